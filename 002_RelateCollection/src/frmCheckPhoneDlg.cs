@@ -116,9 +116,8 @@ namespace Relate.Collection
 								position =iIndex;
 								break;
 							case 2:
-								// With the city field disabled, the second part goes to the local
-								// field and the third to the extension, so every part after the
-								// first moves up one field.
+								// With the city field disabled, the second and third parts both go to
+								// the local field; the part after the last separator is placed below.
 								if(txtCity.Enabled)
 								{
 									txtCity.Text = strWord.Substring(0, strWord.Length-1);
@@ -138,7 +137,7 @@ namespace Relate.Collection
 								}
 								else
 								{
-									txtExtension.Text = strWord.Substring(0, strWord.Length-1);
+									txtLocal.Text += strWord.Substring(0, strWord.Length-1);
 									position =iIndex;
 								}
                                 break;
