@@ -1,5 +1,4 @@
 #region Import_Directives
-using RDOMessageBoxControl;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -129,13 +129,13 @@ namespace VelroZo
 				objSQlComm.Transaction = objSQLTran;
 
                 // A null or empty grid leaves the allocations as they are.
-                if (dblJobDataTable == null) return;
-                if (dblJobDataTable.Rows.Count == 0) return;
+                if (JobDataTable == null) return;
+                if (JobDataTable.Rows.Count == 0) return;
 
                 // For each row, the WIP allocated amount is updated from the old and new amounts,
                 // and the allocation is then rewritten as a delete followed by an insert. The
                 // insert must come after the delete, or the row would end up duplicated.
-                foreach (DataRow drow in dblJobDataTable.Rows)
+                foreach (DataRow drow in JobDataTable.Rows)
                 {
                     // The first two arguments are the new and old totals, discount plus
                     // allocation. The next two are the new and old discounts on their own.

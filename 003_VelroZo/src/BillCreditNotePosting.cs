@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Data.OleDb;
 using System.Collections;
-using MelmeRex;
 namespace VelroZo
 {
 	public partial class BillCreditNotePosting

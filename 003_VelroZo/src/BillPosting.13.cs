@@ -9,68 +9,8 @@ namespace VelroZo
     /// <summary>
     /// This class is used in Billing's Bill Posting module
     /// </summary>
-    public class BillPosting
+    public partial class BillPosting
     {
-        string strErrMsg; // For error message
-        int intTranID, intClientID;
-        double dblCurrencyFactor;
-        #region Properties
-
-        /// <summary>
-        /// Connection property is used to hold the singleton database connection object for the process of Bill Posting
-        /// </summary>
-        public SqlConnection Connection { get; set; }
-
-        /// <summary>
-        /// SQLTran property is used to hold the transaction object for the process of Bill Posting
-        /// </summary>
-        public SqlTransaction SQLTran { get; set; }
-
-        /// <summary>
-        /// ErrorMsg property is used to set and get Error Message when any Error Occurs in any operation
-        /// </summary>
-        public string ErrorMsg { get; set; }
-
-        /// <summary>
-        /// ID property is used to set and get the Bill ID 
-        /// </summary>
-        public int ID { get; set; }
-
-        /// <summary>
-        /// TranID property is used to set and get the Bill Tran ID 
-        /// </summary>
-        public int TranID { get; set; }
-
-        /// <summary>
-        /// ParentClientID property is used to set and get the Parent Client ID 
-        /// </summary>
-        public int ParentClientID { get; set; }
-
-        /// <summary>
-        /// TranType property is used to set and get the Tran Type 
-        /// </summary>
-        public string TranType { get; set; }
-
-        /// <summary>
-        /// NetAmount property is used to set and get the Net Amount 
-        /// </summary>
-        public double NetAmount { get; set; }
-
-        /// <summary>
-        /// GrossAmount property is used to set and get the Gross Amount 
-        /// </summary>
-        public double GrossAmount { get; set; }
-
-        /// <summary>
-        /// VATAmount property is used to set and get the VAT Amount 
-        /// </summary>
-        public double VATAmount { get; set; }
-
-        /// <summary>
-        /// VATDate property is used to set and get the VAT Date
-        /// </summary>
-        public DateTime VATDate { get; set; }
-        #endregion
 
         #region Methods
 

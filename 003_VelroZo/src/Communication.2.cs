@@ -1047,38 +1047,5 @@ namespace VelroZo
             }
             return dctCommunications;
         }
-
-        /// <summary>
-        /// Splits a comma-separated list of type names into plain values. Commas inside single
-        /// quotes do not split. A doubled quote inside quotes becomes one literal quote. Whitespace
-        /// outside quotes is dropped. For example "'Email', 'Phone Call'" gives ["Email", "Phone
-        /// Call"].
-        /// </summary>
-        private static List<string> ParseCommTypeList(string strList)
-        {
-            List<string> values = new List<string>();
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            bool inQuote = false;
-            for (int i = 0; i < strList.Length; i++)
-            {
-                char c = strList[i];
-                if (inQuote)
-                {
-                    if (c == '\'')
-                    {
-                        if (i + 1 < strList.Length && strList[i + 1] == '\'') { sb.Append('\''); i++; }
-                        else inQuote = false;
-                    }
-                    else sb.Append(c);
-                }
-                else if (c == '\'') inQuote = true;
-                else if (c == ',') { values.Add(sb.ToString()); sb.Clear(); }
-                else if (!char.IsWhiteSpace(c)) sb.Append(c);
-            }
-            // The last value is always added, so an empty input returns one empty string, and a
-            // trailing comma adds an empty entry.
-            values.Add(sb.ToString());
-            return values;
-        }
     }
 }

@@ -5,9 +5,6 @@ using DevExpress.XtraEditors;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Data.OleDb;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraLayout;
 namespace VelroZo
 {
     public class CostCentre

@@ -2,7 +2,6 @@
 
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
 
 #endregion
 

@@ -8,7 +8,6 @@ namespace VelroZo
     public partial class DiaryData
     {
         #region DataObject Properties
-        private DateTime StartDate;
         #endregion
 
         #region Method

@@ -549,7 +549,7 @@ using System.Windows.Forms;
                     
                     if (strLinkCon.Substring(0,13) != "Linked Outlay")
                     {
-                        // SetBatchDate fills strBatchType and the batch start and end dates used
+                        // SetBatchDate fills, for strBatchType, the batch start and end dates used
                         // just below. For example, a weekly batch shows as "12 [01/03/2021 -
                         // 07/03/2021]".
                         SetBatchDate(dr["BATCHNO"].ToString());

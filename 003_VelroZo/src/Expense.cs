@@ -1091,6 +1091,31 @@ namespace VelroZo
 
 
 		}
+
+		/// <summary>
+		/// The job's cost centre code, looked up on BrowseConnection the way the timesheet does.
+		/// </summary>
+		private string GetCostCentreCode(int JobID)
+		{
+			GenerateTimesheet objTimesheet = new GenerateTimesheet();
+			objTimesheet.BrowseConnection = sqlBrowseConn;
+			string strCode = objTimesheet.GetCostCentreCode(JobID);
+			if (objTimesheet.ErrorMsg != null) strErrMsg = objTimesheet.ErrorMsg;
+			return strCode;
+		}
+
+		/// <summary>
+		/// Sets dtBatchStartDate and dtBatchEndDate for the batch name under strBatchType, by the
+		/// timesheet's batch rules, bounded by PracticeStartDate and PracticeEndDate.
+		/// </summary>
+		private void SetBatchDate(string _batchname)
+		{
+			GenerateTimesheet objTimesheet = new GenerateTimesheet();
+			objTimesheet.BatchType = strBatchType;
+			objTimesheet.PracticeStartDate = PracticeStartDate;
+			objTimesheet.PracticeEndDate = PracticeEndDate;
+			objTimesheet.SetBatchDate(_batchname, ref dtBatchStartDate, ref dtBatchEndDate);
+		}
 		
 	}
 }

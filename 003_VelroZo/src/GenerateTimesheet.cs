@@ -3057,6 +3057,19 @@ namespace VelroZo
             }
         }
 
+        /// <summary>
+        /// SetBatchDate for another holder of batch dates (Expense): starts from its dates and
+        /// hands back the ones that the batch name and BatchType give.
+        /// </summary>
+        internal void SetBatchDate(string _batchname, ref DateTime dtStart, ref DateTime dtEnd)
+        {
+            dtBatchStartDate = dtStart;
+            dtBatchEndDate = dtEnd;
+            SetBatchDate(_batchname);
+            dtStart = dtBatchStartDate;
+            dtEnd = dtBatchEndDate;
+        }
+
         private void SetBatchDate(string _batchname)
         {
             int iYear = 0;
@@ -4319,7 +4332,7 @@ namespace VelroZo
             }
         }
 
-        private string GetCostCentreCode(int JobID)
+        internal string GetCostCentreCode(int JobID)
         {
             string strCostCentreCode = "";
             string strSQL = "SELECT CODE FROM COSTCENTRE WHERE ID = (SELECT COSTCENTREID FROM JOB WHERE ID = @ID)";
@@ -4359,7 +4372,7 @@ namespace VelroZo
             }
         }
 
-        private double ConvertToDecimalHours(double dblTime)
+        internal static double ConvertToDecimalHours(double dblTime)
         {
             if (dblTime == 0) return 0;
             double days = Math.Floor(Math.Abs(dblTime));
@@ -4380,7 +4393,7 @@ namespace VelroZo
             }
         }
 
-        private double ConvertToHoursMinutes(double dblTime)
+        internal static double ConvertToHoursMinutes(double dblTime)
         {
             if (dblTime == 0) return 0;
 

@@ -635,7 +635,7 @@ namespace VelroZo
                 sqlComm.Parameters.Add(new SqlParameter("@NominalID", SqlDbType.Int));
                 sqlComm.Parameters["@NominalID"].Value = intNominalID;
                 sqlComm.Parameters.Add(new SqlParameter("@AnalysisID", SqlDbType.Int));
-                sqlComm.Parameters["@AnalysisID"].Value = intAnalysisID;
+                sqlComm.Parameters["@AnalysisID"].Value = AnalysisID;
                 sqlComm.Parameters.Add(new SqlParameter("@Debit", SqlDbType.Float));
                 sqlComm.Parameters["@Debit"].Value = 0;
                 sqlComm.Parameters.Add(new SqlParameter("@Credit", SqlDbType.Float));

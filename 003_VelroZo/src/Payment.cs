@@ -9,7 +9,7 @@ namespace VelroZo
     ///    Payment Class that implements the Journal payment records and it's
     ///    methods to retrieve them
     /// </summary>
-    public class Payment
+    public partial class Payment
     {
         /// <summary>
         /// Every field is zero, null or the default date until FetchData fills it from the row
@@ -47,6 +47,17 @@ namespace VelroZo
         /// </summary>
         private SqlCommand sqlComm;
         private string strErrMsg = string.Empty;
+        /// <summary>
+        /// Set when the payment is negative: FetchInvoiceData then lists no documents to allocate.
+        /// </summary>
+        public bool boolNegativePayment = false;
+        private SqlTransaction sqlTran;
+        private bool boolInTran;
+        private int intWIPBatchID;
+        private double dblDiscAmount;
+        private int intUserID;
+        private bool boolRelateUser;
+        private string strYearFlag;
 
         /// <summary>
         /// This property corresponds to the mebmer variable
@@ -271,7 +282,274 @@ namespace VelroZo
         public string Payee { get; set; }
 
         //This will tell in the UI that Record is from previous year or not
-        public string YearFlag { get; set; }
+        public string YearFlag
+        {
+            get { return strYearFlag; }
+            set { strYearFlag = value; }
+        }
+
+        public double DiscAmount
+        {
+            get { return dblDiscAmount; }
+            set { dblDiscAmount = value; }
+        }
+
+        public int UserID
+        {
+            get { return intUserID; }
+            set { intUserID = value; }
+        }
+
+        public bool RelateUser
+        {
+            get { return boolRelateUser; }
+            set { boolRelateUser = value; }
+        }
+
+        /// <summary>
+        /// Starts a transaction on a newly opened connection. Until CommitTransaction or
+        /// RollbackTransaction, the methods that test boolInTran reuse it and leave the commit or
+        /// rollback to the caller.
+        /// </summary>
+        public bool BeginTransaction()
+        {
+            try
+            {
+                if (sqlConn.State == ConnectionState.Open)
+                {
+                    sqlConn.Close();
+                }
+                sqlConn.Open();
+                sqlTran = sqlConn.BeginTransaction();
+                sqlComm = new SqlCommand();
+                sqlComm.Connection = this.Connection;
+                sqlComm.Transaction = sqlTran;
+                boolInTran = true;
+                return true;
+            }
+            catch (Exception e)
+            {
+                ErrorMsg = e.ToString();
+                return false;
+            }
+        }
+
+        public void CommitTransaction()
+        {
+            try
+            {
+                sqlTran.Commit();
+                sqlComm.Dispose();
+                this.Connection.Close();
+                boolInTran = false;
+            }
+            catch (Exception e)
+            {
+                ErrorMsg = e.ToString();
+            }
+        }
+
+        public void RollbackTransaction()
+        {
+            try
+            {
+                sqlTran.Rollback();
+                sqlComm.Dispose();
+                this.Connection.Close();
+                boolInTran = false;
+            }
+            catch (Exception e)
+            {
+                ErrorMsg = e.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Undoes the balance effects of the payment and its linked outlays, keyed by TranID and
+        /// ID, so it must run inside the open transaction before those rows change. With
+        /// RelateUser off it does nothing; any exception becomes a false return.
+        /// </summary>
+        private bool ReverseBalances()
+        {
+            try
+            {
+                if (boolRelateUser)
+                {
+                    Functions.UpdateNomAnalBalance(sqlComm, true, intTranID, "Payment");
+                    // The payment lowered the supplier balance, so reversing adds its gross back.
+                    Functions.UpdateSupplierBalance(sqlComm, false, intID);
+
+                    // Linked Outlays
+                    Functions.UpdateClientWIPBalance(sqlComm, true, intID);
+                    Functions.UpdateJobWIPBalance(sqlComm, true, intID);
+                    Functions.UpdateWIPAnalBalance(sqlComm, true, intID);
+                }
+                return true;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Rounds half away from zero to intDigit places, as the purchase documents do.
+        /// </summary>
+        public static double Round(double dblVal, int intDigit)
+        {
+            return PurchaseCreditNote.Round(dblVal, intDigit);
+        }
+
+        /// <summary>
+        /// Takes back every allocation this payment made: each document's AllocAmount loses the
+        /// allocated amount and discount, its Control lines lose their gross share, the payment's
+        /// own AllocAmount and DiscAmount go to 0 and its Allocation rows are deleted.
+        /// </summary>
+        public bool ReverseAllocation()
+        {
+            string SqlStr;
+            DataTable dtAlloc = null;
+            DataTable dtbl = null;
+            SqlDataReader sqlRdr = null;
+
+            Cursor.Current = Cursors.WaitCursor;
+
+            try
+            {
+                if (!boolInTran)
+                {
+                    if (this.Connection.State == ConnectionState.Open)
+                    {
+                        this.Connection.Close();
+                    }
+                    sqlConn.Open();
+                    sqlTran = sqlConn.BeginTransaction();
+                    sqlComm = new SqlCommand();
+                    sqlComm.Connection = this.Connection;
+                    sqlComm.Transaction = sqlTran;
+                }
+                // Update document allocation reducing the allocation & discount amount
+                SqlStr = "UPDATE Journal SET Journal.AllocAmount = abs(J.AllocAmount) - A.Amount - A.Discount ";
+                SqlStr += "FROM Journal J, Allocation A WHERE A.DocID = J.ID AND A.AdjID = @AdjID AND A.AdjTranType = 'Payment' ";
+                sqlComm.CommandText = SqlStr;
+                sqlComm.Parameters.Clear();
+                sqlComm.Parameters.Add(new SqlParameter("@AdjID", SqlDbType.Int));
+                sqlComm.Parameters["@AdjID"].Value = intID;
+                sqlComm.ExecuteNonQuery();
+
+                SqlStr = "SELECT J.ID, J.TranID, J.TranType, J.GrossAmount, A.DocID, ";
+                SqlStr += "A.Amount AllocAmount, Discount FROM Allocation A, Journal J ";
+                SqlStr += "WHERE A.AdjID = @AdjID AND A.AdjTranType = 'Payment' ";
+                SqlStr += "AND A.DocID = J.ID ";
+                sqlComm.CommandText = SqlStr;
+                sqlComm.Parameters.Clear();
+                sqlComm.Parameters.Add(new SqlParameter("@AdjID", SqlDbType.Int));
+                sqlComm.Parameters["@AdjID"].Value = intID;
+                sqlRdr = sqlComm.ExecuteReader();
+
+                dtAlloc = new DataTable();
+                dtAlloc.Columns.Add("ID", System.Type.GetType("System.Int32"));
+                dtAlloc.Columns.Add("TranID", System.Type.GetType("System.Int32"));
+                dtAlloc.Columns.Add("TranType", System.Type.GetType("System.String"));
+                dtAlloc.Columns.Add("GrossAmount", System.Type.GetType("System.Double"));
+                dtAlloc.Columns.Add("AllocAmount", System.Type.GetType("System.Double"));
+                dtAlloc.Columns.Add("DiscAmount", System.Type.GetType("System.Double"));
+                while (sqlRdr.Read())
+                {
+                    dtAlloc.Rows.Add(new object[] {Convert.ToInt32(sqlRdr["ID"]),
+                                                      Convert.ToInt32(sqlRdr["TranID"]),
+                                                      Convert.ToString(sqlRdr["TranType"]),
+                                                      Convert.ToDouble(sqlRdr["GrossAmount"]),
+                                                      Convert.ToDouble(sqlRdr["AllocAmount"]),
+                                                      Convert.ToDouble(sqlRdr["Discount"])
+                                                  });
+                }
+                sqlRdr.Close();
+
+                dtbl = new DataTable();
+                dtbl.Columns.Add("ID", System.Type.GetType("System.Int32"));
+                dtbl.Columns.Add("Amount", System.Type.GetType("System.Double"));
+
+                foreach (DataRow dr in dtAlloc.Rows)
+                {
+                    // Get the gross amount of each cost centre's Control line of the document
+                    SqlStr = "SELECT ID, GrossAmount FROM Journal ";
+                    SqlStr += "WHERE TranID = @TranID AND TranType = @TranType ";
+                    SqlStr += "AND TranSubType = 'Control' ";
+                    sqlComm.CommandText = SqlStr;
+                    sqlComm.Parameters.Clear();
+                    sqlComm.Parameters.Add(new SqlParameter("@TranID", SqlDbType.Int));
+                    sqlComm.Parameters["@TranID"].Value = Convert.ToInt32(dr["TranID"]);
+                    sqlComm.Parameters.Add(new SqlParameter("@TranType", SqlDbType.VarChar));
+                    sqlComm.Parameters["@TranType"].Value = Convert.ToString(dr["TranType"]);
+                    sqlRdr = sqlComm.ExecuteReader();
+                    dtbl.Rows.Clear();
+                    while (sqlRdr.Read())
+                    {
+                        dtbl.Rows.Add(new object[] {Convert.ToInt32(sqlRdr["ID"]),
+                                                      Convert.ToDouble(sqlRdr["GrossAmount"])});
+                    }
+                    sqlRdr.Close();
+
+                    // Each Control line loses its gross share of (allocation + discount)
+                    foreach (DataRow drc in dtbl.Rows)
+                    {
+                        SqlStr = "UPDATE Journal SET AllocAmount = abs(AllocAmount) - @AllocAmount ";
+                        SqlStr += "WHERE ID = @ID ";
+                        sqlComm.CommandText = SqlStr;
+                        sqlComm.Parameters.Clear();
+                        sqlComm.Parameters.Add(new SqlParameter("@AllocAmount", SqlDbType.Float));
+                        sqlComm.Parameters["@AllocAmount"].Value = Round(Convert.ToDouble(drc["Amount"]) * (Convert.ToDouble(dr["AllocAmount"]) + Convert.ToDouble(dr["DiscAmount"])) / Convert.ToDouble(dr["GrossAmount"]), 2);
+                        sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
+                        sqlComm.Parameters["@ID"].Value = Convert.ToInt32(drc["ID"]);
+                        sqlComm.ExecuteNonQuery();
+                    }
+                }
+                dtAlloc.Dispose();
+                dtbl.Dispose();
+
+                // The allocation also added to the payment's own AllocAmount and DiscAmount
+                SqlStr = "UPDATE Journal SET AllocAmount = 0, DiscAmount = 0 WHERE ID = @ID ";
+                sqlComm.CommandText = SqlStr;
+                sqlComm.Parameters.Clear();
+                sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
+                sqlComm.Parameters["@ID"].Value = intID;
+                sqlComm.ExecuteNonQuery();
+
+                // Remove the allocation record
+                SqlStr = "DELETE FROM Allocation WHERE AdjID = @AdjID AND ";
+                SqlStr += "AdjTranType = 'Payment' ";
+                sqlComm.CommandText = SqlStr;
+                sqlComm.Parameters.Clear();
+                sqlComm.Parameters.Add(new SqlParameter("@AdjID", SqlDbType.Int));
+                sqlComm.Parameters["@AdjID"].Value = intID;
+                sqlComm.ExecuteNonQuery();
+
+                if (!boolInTran)
+                {
+                    sqlTran.Commit();
+                    sqlComm.Dispose();
+                    this.Connection.Close();
+                }
+
+                Cursor.Current = Cursors.Default;
+                return true;
+            }
+            catch (SqlException er)
+            {
+                ErrorMsg = er.ToString();
+                if (sqlRdr != null && !sqlRdr.IsClosed) sqlRdr.Close();
+                if (!boolInTran)
+                {
+                    sqlTran.Rollback();
+                    sqlComm.Dispose();
+                    this.Connection.Close();
+                }
+
+                Cursor.Current = Cursors.Default;
+                return false;
+            }
+        }
 		
 		/// <summary>
         /// This method is used to fetch the payment grid data filtered by bank and transaction year

@@ -400,10 +400,10 @@ namespace VelroZo
 				dtrPCS.Close();
 				// Totals are compared at 2 decimals, so float noise below a cent is not treated as
 				// a difference.
-				dblCControlTotalDebit = this.Round(dblCControlTotalDebit,2);
-				dblCControlTotalCredit = this.Round(dblCControlTotalCredit,2);
-				dblCControlTotalNet = this.Round(dblCControlTotalNet,2);
-				dblCControlTotalVAT = this.Round(dblCControlTotalVAT,2);
+				dblCControlTotalDebit = Round(dblCControlTotalDebit,2);
+				dblCControlTotalCredit = Round(dblCControlTotalCredit,2);
+				dblCControlTotalNet = Round(dblCControlTotalNet,2);
+				dblCControlTotalVAT = Round(dblCControlTotalVAT,2);
 									  
 
 				strSQL = "";
@@ -426,10 +426,10 @@ namespace VelroZo
 					dblControlTotalNet = this.SetDoubleValue(dtrPCS["TotalNet"]);
 					dblControlTotalVAT = this.SetDoubleValue(dtrPCS["TotalVAT"]);
 				}
-				dblControlTotalDebit = this.Round(dblControlTotalDebit,2);
-				dblControlTotalCredit = this.Round(dblControlTotalCredit,2);
-				dblControlTotalNet = this.Round(dblControlTotalNet,2);
-				dblControlTotalVAT = this.Round(dblControlTotalVAT,2);
+				dblControlTotalDebit = Round(dblControlTotalDebit,2);
+				dblControlTotalCredit = Round(dblControlTotalCredit,2);
+				dblControlTotalNet = Round(dblControlTotalNet,2);
+				dblControlTotalVAT = Round(dblControlTotalVAT,2);
 				dtrPCS.Close();
 				
 				double dblControlDebitRoundOff=0;
@@ -451,10 +451,10 @@ namespace VelroZo
 				if (dblControlTotalVAT != dblCControlTotalVAT)
 					dblControlVATRoundOff = dblControlTotalVAT - 
 						dblCControlTotalVAT;
-				dblControlDebitRoundOff = this.Round(dblControlDebitRoundOff,2);
-				dblControlCreditRoundOff = this.Round(dblControlCreditRoundOff,2);		
-				dblControlNetRoundOff = this.Round(dblControlNetRoundOff,2);		
-				dblControlVATRoundOff = this.Round(dblControlVATRoundOff,2);			
+				dblControlDebitRoundOff = Round(dblControlDebitRoundOff,2);
+				dblControlCreditRoundOff = Round(dblControlCreditRoundOff,2);		
+				dblControlNetRoundOff = Round(dblControlNetRoundOff,2);		
+				dblControlVATRoundOff = Round(dblControlVATRoundOff,2);			
 				if (dblControlDebitRoundOff != 0 || 
 					dblControlCreditRoundOff != 0 ||
 					dblControlNetRoundOff !=0 ||
@@ -533,7 +533,7 @@ namespace VelroZo
 					dblAdjustAmt = dblTotalCredit - dblTotalDebit;
 				else
 					dblAdjustAmt = dblTotalDebit - dblTotalCredit;
-				dblAdjustAmt = this.Round(dblAdjustAmt,2);
+				dblAdjustAmt = Round(dblAdjustAmt,2);
 
 				//Fetch the last Analysis line
 				strSQL = "";

@@ -1,7 +1,6 @@
 using System;
 using DevExpress.XtraEditors;
 using System.Windows.Forms;
-using Basis;
 using System.Data;
 using System.Data.SqlClient;
 namespace VelroZo

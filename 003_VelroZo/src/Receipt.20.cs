@@ -7,25 +7,8 @@ using System.Windows.Forms;
 
 namespace VelroZo
 {
-    public class Receipt
+    public partial class Receipt
     {
-        private int intClientID;
-        private string strErrMsg;
-
-
-        #region "Properties"
-
-        public System.Data.SqlClient.SqlConnection Connection { get; set; }
-        public string ConnectionString { get; set; }
-        public int ID { get; set; }
-        public string DocNo { get; set; }
-        public string TranType { get; set; }
-        public string TranSubType { get; set; }
-        public string Reconciled { get; set; }
-        public string ClientAccRefID { get; set; }
-        public DateTime ReconcileDate { get; set; }
-
-        #endregion
         #region "Private Functions"
 
         /// <summary>

@@ -3,8 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 
-using RDBEntire;
-using DevExpress.XtraEditors.Controls;
 
 namespace VelroZo
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using RelateTools;
 using System.Windows.Forms;
-using RelateGlobVar;
 using DevExpress.XtraEditors;
 
 namespace VelroZo

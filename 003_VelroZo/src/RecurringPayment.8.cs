@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid;
 
 
 namespace VelroZo

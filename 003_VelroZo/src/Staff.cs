@@ -8,6 +8,96 @@ namespace VelroZo
 {
     public partial class Staff
     {
+        private SqlConnection objConnection;
+        private SqlCommand objCommand;
+        private SqlDataReader objReader;
+        private string strSQL;
+        private string strErrMsg;
+        private string strErrType;
+        private int intID;
+        private int intLastChangedBy;
+        private int intDeptID;
+        private int intOfficeID;
+        private string strVersion1;
+        private string strVersion2;
+
+        /// <summary>
+        /// The shared connection; the methods open and close it themselves.
+        /// </summary>
+        public SqlConnection Connection
+        {
+            get { return objConnection; }
+            set { objConnection = value; }
+        }
+
+        /// <summary>
+        /// The workflow-state methods open a connection of their own from this string.
+        /// </summary>
+        public string ConnStr { get; set; }
+
+        public string ErrorMsg
+        {
+            get { return strErrMsg; }
+            set { strErrMsg = value; }
+        }
+
+        public string ErrorType
+        {
+            get { return strErrType; }
+            set { strErrType = value; }
+        }
+
+        public int ID
+        {
+            get { return intID; }
+            set { intID = value; }
+        }
+
+        public int LastChangedBy
+        {
+            get { return intLastChangedBy; }
+            set { intLastChangedBy = value; }
+        }
+
+        public int DeptID
+        {
+            get { return intDeptID; }
+            set { intDeptID = value; }
+        }
+
+        public int OfficeID
+        {
+            get { return intOfficeID; }
+            set { intOfficeID = value; }
+        }
+
+        /// <summary>
+        /// The application versions that SetApplicationVersion records for this staff member.
+        /// </summary>
+        public string Version1
+        {
+            get { return strVersion1; }
+            set { strVersion1 = value; }
+        }
+
+        public string Version2
+        {
+            get { return strVersion2; }
+            set { strVersion2 = value; }
+        }
+
+        private void AddCharParameter(SqlCommand objCmd, string strParameterName, string strValue)
+        {
+            // A null string is sent as NULL.
+            objCmd.Parameters.Add(new SqlParameter(strParameterName, SqlDbType.VarChar));
+            objCmd.Parameters[strParameterName].Value = (strValue == null ? Convert.DBNull : strValue);
+        }
+
+        private void AddIntParameter(SqlCommand objCmd, string strParameterName, int intValue)
+        {
+            objCmd.Parameters.Add(new SqlParameter(strParameterName, SqlDbType.Int));
+            objCmd.Parameters[strParameterName].Value = intValue;
+        }
 
         private string GetStaffName(int iStaffID)
         {

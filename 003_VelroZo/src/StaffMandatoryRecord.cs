@@ -19,7 +19,7 @@ namespace VelroZo
 
 		public string Field
 		{
-			get{return field;}
+			get{return this.field;}
 		}
 
 		private string defaultValue;

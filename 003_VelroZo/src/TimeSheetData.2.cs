@@ -5,8 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 
-using RelateUtility;
-using Logging;
 
 #endregion
 

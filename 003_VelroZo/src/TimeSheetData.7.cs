@@ -803,6 +803,106 @@ namespace VelroZo
             }
         }
 
+        /// <summary>
+        /// A GenerateTimesheet on this object's connections and entry ID, for the timesheet
+        /// helpers that it holds.
+        /// </summary>
+        private GenerateTimesheet Timesheet()
+        {
+            GenerateTimesheet objTimesheet = new GenerateTimesheet();
+            objTimesheet.Connection = sqlConn;
+            objTimesheet.BrowseConnection = sqlBrowseConn;
+            objTimesheet.ID = intID;
+            return objTimesheet;
+        }
+
+        private string GetCostCentreCode(int JobID)
+        {
+            GenerateTimesheet objTimesheet = Timesheet();
+            string strCode = objTimesheet.GetCostCentreCode(JobID);
+            if (objTimesheet.ErrorMsg != null) strErrMsg = objTimesheet.ErrorMsg;
+            return strCode;
+        }
+
+        public double GetOriginalRateAmount()
+        {
+            GenerateTimesheet objTimesheet = Timesheet();
+            double dblRateAmount = objTimesheet.GetOriginalRateAmount();
+            if (objTimesheet.ErrorMsg != null) strErrMsg = objTimesheet.ErrorMsg;
+            return dblRateAmount;
+        }
+
+        public double GetWIPAllocAmount(int intWIPID)
+        {
+            GenerateTimesheet objTimesheet = Timesheet();
+            double dblAllocAmount = objTimesheet.GetWIPAllocAmount(intWIPID);
+            if (objTimesheet.ErrorMsg != null) strErrMsg = objTimesheet.ErrorMsg;
+            return dblAllocAmount;
+        }
+
+        private double ConvertToDecimalHours(double dblTime)
+        {
+            return GenerateTimesheet.ConvertToDecimalHours(dblTime);
+        }
+
+        private double ConvertToHoursMinutes(double dblTime)
+        {
+            return GenerateTimesheet.ConvertToHoursMinutes(dblTime);
+        }
+
+        /// <summary>
+        /// Adds units to a running total. In "Hours and Minutes" mode both hold minutes after the
+        /// point, so the sum goes through decimal hours: 1.30 plus 1.45 gives 3.15.
+        /// </summary>
+        private double AddUnits(double dblTotal, double dblUnits)
+        {
+            if (TimeUnitType == "Hours and Minutes")
+                return ConvertToHoursMinutes(ConvertToDecimalHours(dblTotal) + ConvertToDecimalHours(dblUnits));
+            return dblTotal + dblUnits;
+        }
+
+        /// <summary>
+        /// Counts the staff member's "Time" entries of the batch, year prefix and year flag that
+        /// are not passed (Passed other than 'Yes', or null). A database error gives the count so
+        /// far (0) with the message in strErrMsg.
+        /// </summary>
+        private int CountUnPass(int intBatch, int intYear, string strYearFlag, int intStaff)
+        {
+            int intCount = 0;
+            string strSQL = "SELECT COUNT(*) AS CNT FROM WIP WHERE STAFFID = @STAFFID " +
+                            " AND BATCHID = @BATCHID AND YRPREFIX = @YRPREFIX AND TRANTYPE = @TRANTYPE " +
+                            " AND YEARFLAG = @YEARFLAG AND (PASSED IS NULL OR PASSED <> 'Yes')";
+
+            SqlCommand myCommand = new SqlCommand(strSQL, Connection);
+            myCommand.Parameters.Add(new SqlParameter("@STAFFID", SqlDbType.Int));
+            myCommand.Parameters["@STAFFID"].Value = intStaff;
+            myCommand.Parameters.Add(new SqlParameter("@BATCHID", SqlDbType.Int));
+            myCommand.Parameters["@BATCHID"].Value = intBatch;
+            myCommand.Parameters.Add(new SqlParameter("@YRPREFIX", SqlDbType.Int));
+            myCommand.Parameters["@YRPREFIX"].Value = intYear;
+            myCommand.Parameters.Add(new SqlParameter("@TRANTYPE", SqlDbType.VarChar));
+            myCommand.Parameters["@TRANTYPE"].Value = "Time";
+            myCommand.Parameters.Add(new SqlParameter("@YEARFLAG", SqlDbType.VarChar));
+            myCommand.Parameters["@YEARFLAG"].Value = strYearFlag;
+            try
+            {
+                if (Connection.State == ConnectionState.Closed)
+                {
+                    Connection.Open();
+                }
+                intCount = Convert.ToInt32(myCommand.ExecuteScalar());
+                myCommand.Dispose();
+                return intCount;
+            }
+            catch (SqlException myerror)
+            {
+                strErrMsg = myerror.Message;
+                Connection.Close();
+                myCommand.Dispose();
+                return intCount;
+            }
+        }
+
         #endregion
     }
 }

@@ -10,6 +10,47 @@ namespace VelroZo
     /// </summary>
     public partial class clsSettings
     {
+        private SqlConnection sqlConn;
+        private string strErrMsg;
+        private DateTime dtRecBillDate;
+        private int intStartNumber;
+        private string strFrequency;
+
+        public SqlConnection Connection
+        {
+            get { return sqlConn; }
+            set { sqlConn = value; }
+        }
+
+        public string ErrorMsg
+        {
+            get { return strErrMsg; }
+            set { strErrMsg = value; }
+        }
+
+        public string CheckVersion { get; set; }
+
+        public string ArchiveDocumentLocation { get; set; }
+
+        /// <summary>
+        /// The last recurring bill date, start number and frequency that GetLastSavedRecValues
+        /// loads.
+        /// </summary>
+        public DateTime RecBillDate
+        {
+            get { return dtRecBillDate; }
+        }
+
+        public int StartNumber
+        {
+            get { return intStartNumber; }
+        }
+
+        public string Frequency
+        {
+            get { return strFrequency; }
+        }
+
         /// <summary>
         /// Loads SETTINGS.CheckVersion into CheckVersion; a SqlException is kept in ErrorMsg rather
         /// than thrown, so callers must check ErrorMsg.

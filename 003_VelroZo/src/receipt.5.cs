@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
-using RelateSetting;
-using RelateExceptions;
 
 namespace VelroZo
 {
