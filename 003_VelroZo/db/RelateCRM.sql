@@ -91,7 +91,7 @@ CREATE TABLE Allocation (
     COSTCENTREID int NULL,
     CreatedBy int NULL,
     CreatedOn datetime NULL,
-    Discount decimal(18,4) NULL,
+    Discount decimal(18,4) NULL DEFAULT 0,
     DocID int NULL,
     DocTranDate datetime NULL,
     DocTranType varchar(255) NULL,
@@ -404,6 +404,10 @@ CREATE TABLE Category (
 
 CREATE TABLE ChargeoutRates (
     ID int IDENTITY(1,1) PRIMARY KEY,
+    RefID int NULL,
+    RefType varchar(255) NULL,
+    RateStartDate datetime NULL,
+    RateEndDate datetime NULL,
     ChargeRate1 float NULL,
     ChargeRate2 float NULL,
     ChargeRate3 float NULL,
@@ -422,8 +426,6 @@ CREATE TABLE ChargeoutRates (
     CostRate7 float NULL,
     CostRate8 float NULL,
     CostRate9 float NULL,
-    CreatedBy int NULL,
-    CreatedOn datetime NULL,
     Desc1 varchar(255) NULL,
     Desc2 varchar(255) NULL,
     Desc3 varchar(255) NULL,
@@ -433,14 +435,12 @@ CREATE TABLE ChargeoutRates (
     Desc7 varchar(255) NULL,
     Desc8 varchar(255) NULL,
     Desc9 varchar(255) NULL,
-    LastChangedBy int NULL,
-    LastChangedOn datetime NULL,
     Mileage float NULL,
-    RateEndDate datetime NULL,
-    RateStartDate datetime NULL,
-    RefID int NULL,
-    RefType varchar(255) NULL,
-    TransferRate float NULL
+    TransferRate float NULL,
+    CreatedBy int NULL,
+    CreatedOn datetime NULL,
+    LastChangedBy int NULL,
+    LastChangedOn datetime NULL
 );
 
 CREATE TABLE CITY (
@@ -796,6 +796,7 @@ CREATE TABLE ClientMandatory (
     YearEnd varchar(255) NULL,
     YearEndMandatory varchar(255) NULL
 );
+INSERT INTO ClientMandatory (DefClientType) VALUES (NULL);
 
 CREATE TABLE ClientOtherInfo (
     ClientID int NULL
@@ -1223,13 +1224,13 @@ CREATE TABLE EXPENSESETUP (
 );
 
 CREATE TABLE FolderInfo (
-    DepartmentID int NULL,
-    FolderDesc varchar(4000) NULL,
     FolderID int NULL,
-    OrderID int NULL,
+    FolderDesc varchar(4000) NULL,
     ParentFolderID int NULL,
+    RefType varchar(255) NULL,
     RefID int NULL,
-    RefType varchar(255) NULL
+    OrderID int NULL,
+    DepartmentID int NULL
 );
 
 CREATE TABLE HistoryPartnerManagerLeadStaff (
@@ -1701,8 +1702,7 @@ CREATE TABLE NominalAnalysis (
     SubstituteID int NULL,
     SubstituteType varchar(255) NULL,
     TransferID int NULL,
-    Type varchar(255) NULL,
-    YearFlag varchar(255) NULL
+    Type varchar(255) NULL
 );
 
 CREATE TABLE NominalBudComp (
@@ -1773,7 +1773,7 @@ CREATE TABLE PendingLicence (
 );
 
 CREATE TABLE PeriodsDate (
-    ID int IDENTITY(1,1) PRIMARY KEY,
+    -- No ID column: MultipleJournal.FetchData filters an unqualified ID over Journal J LEFT JOIN PeriodsDate.
     IsLocked varchar(255) NULL,
     PeriodDesc varchar(4000) NULL,
     PeriodFromDate datetime NULL,
@@ -2475,7 +2475,7 @@ CREATE TABLE Task (
     AllDay varchar(255) NULL,
     Amount float NULL,
     Approved varchar(255) NULL,
-    ApprovedBy int NULL,
+    ApprovedBy int NULL DEFAULT 0,
     AssignToID int NULL,
     Attachment varchar(4000) NULL,
     CallTypeID int NULL,
@@ -2495,7 +2495,7 @@ CREATE TABLE Task (
     EndDate datetime NULL,
     EndDateTime datetime NULL,
     EndTime datetime NULL,
-    EventType int NULL,
+    EventType int NULL DEFAULT 0,
     FolderID int NULL,
     Frequency varchar(255) NULL,
     HasAttachment varchar(255) NULL,
@@ -2612,7 +2612,7 @@ CREATE TABLE TrainingRegister (
 );
 
 CREATE TABLE UserLock (
-    LockItem varchar(255) NULL,
+    LockItem varchar(255) NOT NULL PRIMARY KEY,
     LockType varchar(255) NULL,
     MachineName varchar(255) NULL,
     UserID int NULL,
@@ -2650,15 +2650,15 @@ CREATE TABLE WIP (
     ID int IDENTITY(1,1) PRIMARY KEY,
     AccUnits float NULL,
     ActivityID int NULL,
-    AllocAmount decimal(18,4) NULL,
-    AllocDisc decimal(18,4) NULL,
+    AllocAmount decimal(18,4) NULL DEFAULT 0,
+    AllocDisc decimal(18,4) NULL DEFAULT 0,
     Balance decimal(18,4) NULL,
     BatchDate datetime NULL,
     BatchID int NULL,
     BatchNo varchar(255) NULL,
     BatchTotal float NULL,
     Cap float NULL,
-    Chargeable float NULL,
+    Chargeable float NULL DEFAULT 0,
     CheckTotal float NULL,
     ChequeNo varchar(255) NULL,
     ClientID int NULL,
@@ -2693,10 +2693,10 @@ CREATE TABLE WIP (
     MarkupPercent float NULL,
     Narration varchar(4000) NULL,
     NetAmount decimal(18,4) NULL,
-    NonChargeable float NULL,
+    NonChargeable float NULL DEFAULT 0,
     OriginalDate datetime NULL,
     OriginalRate float NULL,
-    OverTime float NULL,
+    OverTime float NULL DEFAULT 0,
     ParentClientID int NULL,
     Passed varchar(255) NULL,
     PeriodNo int NULL,
@@ -2716,7 +2716,7 @@ CREATE TABLE WIP (
     StartTime datetime NULL,
     SurchargeAmount float NULL,
     SurchargePercent float NULL,
-    Total float NULL,
+    Total float NULL DEFAULT 0,
     TranDate datetime NULL,
     TranSubType varchar(255) NULL,
     TranType varchar(255) NULL,
@@ -2724,9 +2724,9 @@ CREATE TABLE WIP (
     VATAmount decimal(18,4) NULL,
     VATCode varchar(255) NULL,
     VATRate float NULL,
-    WIPCrID int NULL,
-    WIPDrID int NULL,
-    YearFlag varchar(255) NULL,
+    WIPCrID int NULL DEFAULT 0,
+    WIPDrID int NULL DEFAULT 0,
+    YearFlag varchar(255) NULL DEFAULT 'C',
     YrPrefix int NULL
 );
 

@@ -482,7 +482,7 @@ namespace VelroZo
             string YE;
             string ARD;
 
-            strSQL = "SELECT C.ID, C.RefID, C.AddrID1, C.Code, BN.Name, C.ClientType, C.FileAs, PN.ParentName, C.OtherRef, NCON1.Name as Contact1, C.TakeOnDate, C.BusinessTypeID, C.YearEnd, C.ARDate, C.FeesBalance, C.WIPBalance, ET.Description as EntityType, LTRIM(RTRIM(A.Addr11 + ' ' + A.Addr12 + ' ' + A.Addr13 + ' ' + A.Addr14)) as Addr1, A.City1, A.County1, A.PostCode1, A.Country1, C.Phone1, C.Mobile1, C.Fax, C.SkypeID, C.Email1, BT.Description as BusinessType, O.Description as OfficeDesc, SP.Name as PartnerName, D.Description as DeptDesc, SM.Name as ManagerName, SC.Description as ClientStatus from Client C Left Join Name BN on C.NameID = BN.ID Left Join Contact CON1 on C.Contact1ID = CON1.ID Left Join Name NCON1 on CON1.NameID = NCON1.ID Left Join EntityType ET on C.EntityTypeID = ET.ID Left Join Client CP on C.ParentID = CP.ID Left Join Name PN on CP.NameID = PN.ID Left Join Address A on C.AddrID1 = A.ID Left Join BusinessType BT on C.BusinessTypeID = BT.ID  Left Join Office O on C.OfficeID = O.ID   Left Join Staff SP on C.PartnerID = SP.ID  Left Join Department D on C.DeptID = D.ID  Left Join Staff SM on C.ManagerID = SM.ID  Left Join ClientStatus SC on C.StatusID = SC.ID ";
+            strSQL = "SELECT C.ID, C.RefID, C.AddrID1, C.Code, BN.Name, C.ClientType, C.FileAs, PN.Name as ParentName, C.OtherRef, NCON1.Name as Contact1, C.TakeOnDate, C.BusinessTypeID, C.YearEnd, C.ARDate, C.FeesBalance, C.WIPBalance, ET.Description as EntityType, LTRIM(RTRIM(A.Addr11 + ' ' + A.Addr12 + ' ' + A.Addr13 + ' ' + A.Addr14)) as Addr1, A.City1, A.County1, A.PostCode1, A.Country1, C.Phone1, C.Mobile1, C.Fax, C.SkypeID, C.Email1, BT.Description as BusinessType, O.Description as OfficeDesc, SP.Name as PartnerName, D.Description as DeptDesc, SM.Name as ManagerName, SC.Description as ClientStatus from Client C Left Join Name BN on C.NameID = BN.ID Left Join Contact CON1 on C.Contact1ID = CON1.ID Left Join Name NCON1 on CON1.NameID = NCON1.ID Left Join EntityType ET on C.EntityTypeID = ET.ID Left Join Client CP on C.ParentID = CP.ID Left Join Name PN on CP.NameID = PN.ID Left Join Address A on C.AddrID1 = A.ID Left Join BusinessType BT on C.BusinessTypeID = BT.ID  Left Join Office O on C.OfficeID = O.ID   Left Join Staff SP on C.PartnerID = SP.ID  Left Join Department D on C.DeptID = D.ID  Left Join Staff SM on C.ManagerID = SM.ID  Left Join ClientStatus SC on C.StatusID = SC.ID Where C.ID <> 0 ";
 
             // Check the type of client
             if (intFilterID > 0)
@@ -490,15 +490,15 @@ namespace VelroZo
                 // Here Deptwise and Officewise compare the client's department or office directly
                 // with @FilterID.
                 if (strAccess == "Staffwise")
-                    strSQL += "Where C.LeadStaffID = @FilterID ";
+                    strSQL += "And C.LeadStaffID = @FilterID ";
                 else if (strAccess == "Managerwise")
-                    strSQL += "Where C.ManagerID = @FilterID ";
+                    strSQL += "And C.ManagerID = @FilterID ";
                 else if (strAccess == "Deptwise")
-                    strSQL += "Where C.DeptID = @FilterID ";
+                    strSQL += "And C.DeptID = @FilterID ";
                 else if (strAccess == "Partnerwise")
-                    strSQL += "Where C.PartnerID = @FilterID ";
+                    strSQL += "And C.PartnerID = @FilterID ";
                 else if (strAccess == "Officewise")
-                    strSQL += "Where C.OfficeID = @FilterID ";
+                    strSQL += "And C.OfficeID = @FilterID ";
 
                 if (strType != "")
                     strSQL = strSQL + "And C.ClientType = @ClientType ";
@@ -506,12 +506,12 @@ namespace VelroZo
             else
             {
                 if (strType != "")
-                    strSQL = strSQL + "Where C.ClientType = @ClientType ";
+                    strSQL = strSQL + "And C.ClientType = @ClientType ";
             }
 
             // To hide clients based on the client status
             if (GetHideClosedClients() == "Yes")
-                strSQL += "AND SC.Description <> 'Closed' ";
+                strSQL += "AND (SC.Description <> 'Closed' OR SC.Description IS NULL) ";
 
 
             strSQL += "Order By C.CODE";

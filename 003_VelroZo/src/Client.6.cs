@@ -411,7 +411,7 @@ namespace VelroZo
                 AddDateParameter(sqlComm, "@CreatedOn", CreatedOn);
                 AddIntParameter(sqlComm, "@LastChangedBy", UserID);
                 AddDateParameter(sqlComm, "@LastChangedOn", LastChangedOn);
-                AddDateParameter(sqlComm, "IncorporationDate", IncorporationDate);
+                AddDateParameter(sqlComm, "@IncorporationDate", IncorporationDate);
                 AddIntParameter(sqlComm, "@CostCentreID", CostCentreID);
                 AddCharParameter(sqlComm, "@ChargeInterest", ChargeInterest);
                
@@ -551,11 +551,9 @@ namespace VelroZo
             DeleteJobs();
             DeleteRecJobs();
             DeleteContacts("Client", ID);
-            DeleteClient(bName, bAddr1, bAddr2, bAddr3, bAddr4,bAddr5,bAddr6);
-
-            // True means the checks passed and every delete step was called. The outcomes of those
-            // steps are not read here.
-            return true;
+            // True means the checks passed and the client row went with its links; the outcomes of
+            // the job and contact steps are not read here.
+            return DeleteClient(bName, bAddr1, bAddr2, bAddr3, bAddr4,bAddr5,bAddr6);
         }
         /// <summary>
         /// Reads the ClientType column of the client with the given ID.

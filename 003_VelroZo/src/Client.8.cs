@@ -524,9 +524,14 @@ namespace VelroZo
 			}
 		}
 
+		/// <summary>
+		/// Deletes the client intClientID as DeleteData() does. Its addresses (the three given
+		/// among them) are read from its row there and go with it when nothing else uses them.
+		/// </summary>
 		public bool DeleteData(int intClientID, int intAddressID1, int intAddressID2, int intAddressID3)
 		{
-			return true;
+			ID = intClientID;
+			return DeleteData();
 		}
 
         /// <summary>

@@ -148,7 +148,7 @@ namespace VelroZo
             }
             catch (Exception sqlex)
             {
-                string strErr = sqlex.ToString();
+                ErrorMsg = sqlex.ToString();
                 sqlComm.Dispose();
                 sqlConn.Close();
                 Cursor.Current = Cursors.Default;

@@ -59,9 +59,6 @@ namespace VelroZo
 				}
 				else
 				{
-					// Outside the client, supplier and staff branches, @TaskType is added to the
-					// SQL but never bound. So filtering by type alone, with no owner set, makes
-					// the command fail.
 					name = " TaskType = @TaskType";
 				}
 
@@ -220,6 +217,11 @@ namespace VelroZo
 						}
 					}
 				}
+			}
+			else if (TaskType != "All" && TaskType != "Job Plan")
+			{
+				cmd.Parameters.Add(new SqlParameter("@TASKTYPE", SqlDbType.VarChar));
+				cmd.Parameters["@TASKTYPE"].Value = TaskType.Substring(0, TaskType.Length - 1);
 			}
 			SqlDataReader dr = null;
 			try

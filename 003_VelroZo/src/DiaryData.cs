@@ -868,11 +868,17 @@ namespace VelroZo
         #region Public Holiday Data
         private DataTable dtblPublicHolidays;
         /// <summary>
-        /// Replaces any earlier public holiday table with a new empty one.
+        /// Replaces any earlier public holiday table with a new empty one and takes the working
+        /// hours (Settings DiaryStartTime and DiaryEndTime) as the start and end of a holiday.
         /// </summary>
         public  void InitDatabaseFields()
         {
             dtblPublicHolidays = new DataTable();
+            GetUDLeaveDescriptions();
+            intStartHour = dtSettingDiaryWorkHrFrom.Hour;
+            intStartMinute = dtSettingDiaryWorkHrFrom.Minute;
+            intEndHour = dtSettingDiaryWorkHrTo.Hour;
+            intEndMinute = dtSettingDiaryWorkHrTo.Minute;
 
         }
         public RecordHoliday[] Holiday;

@@ -2846,10 +2846,10 @@ namespace VelroZo
             Cursor.Current = Cursors.WaitCursor;
 
             string strSQL = "SELECT STAFFID, YRPREFIX, BATCHID, HEADERPASSED, POSTDATE,  BATCHDATE, BATCHNO,";
-            strSQL += "REFNO , CHARGEABLE, NONCHARGEABLE, OVERTIME, ACCUNITS ";
+            strSQL += "REFNO , CHARGEABLE, NONCHARGEABLE, TOTAL, OVERTIME, ACCUNITS ";
             strSQL += "FROM WIP WHERE STAFFID = @ID AND YEARFLAG = 'C' ";
             strSQL += "AND TRANTYPE='Time' GROUP BY STAFFID, YRPREFIX, BATCHID,HEADERPASSED,";
-            strSQL += "POSTDATE, BATCHDATE, BATCHNO, REFNO, BATCHTOTAL, ACCUNITS) ";
+            strSQL += "POSTDATE, BATCHDATE, BATCHNO, REFNO, CHARGEABLE, NONCHARGEABLE, TOTAL, OVERTIME, ACCUNITS ";
 
             SqlCommand objCommand = new SqlCommand(strSQL, Connection);
             objCommand.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
@@ -4176,13 +4176,10 @@ namespace VelroZo
                 }
                 SqlDataReader objStaffDataReader = null;
                 objStaffDataReader = objCommand.ExecuteReader();
-                while (objStaffDataReader.Read())
-                {
-                    return true;
-                }
+                bool blnFound = objStaffDataReader.Read();
                 objStaffDataReader.Close();
                 objCommand.Dispose();
-                return false;
+                return blnFound;
             }
             catch (SqlException objException)
             {

@@ -1,0 +1,38 @@
+using System;
+using System.Data.SqlClient;
+
+namespace VelroZo.Tests
+{
+	// The tests' link to the SQL Server stand-in (stubs/SqlServer) on this machine.
+	public static class Db
+	{
+		public const string ConnectionString =
+			"data source=127.0.0.1;initial catalog=RelateCRM;user id=sa;password=sa;persist security info=False";
+
+		public static SqlConnection Open()
+		{
+			var conn = new SqlConnection(ConnectionString);
+			conn.Open();
+			return conn;
+		}
+
+		// Runs one statement with @p0, @p1 … parameters and returns the first column of the first row.
+		public static object Scalar(string sql, params object[] args)
+		{
+			using (var conn = Open())
+			using (var cmd = new SqlCommand(sql, conn))
+			{
+				for (int i = 0; i < args.Length; i++)
+					cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
+				object value = cmd.ExecuteScalar();
+				return value == DBNull.Value ? null : value;
+			}
+		}
+
+		// A code no other test run has used, for rows a test makes.
+		public static string Unique(string prefix)
+		{
+			return prefix + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+		}
+	}
+}
