@@ -1,12 +1,5 @@
-using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraGrid;
-using DevExpress.XtraGrid.Columns;
-using DevExpress.XtraGrid.Views.Grid;
-using DevExpress.XtraTreeList;
-using DevExpress.XtraTreeList.Nodes;
 using System;
 using System.Data.SqlClient;
 using System.Drawing.Imaging;

@@ -6,8 +6,6 @@ using System.Data.SqlClient;
 using System.Windows.Forms;
 
 using DevExpress.XtraEditors;
-using DevExpress.XtraGrid.Views.Base;
-using DevExpress.XtraGrid.Views.Grid;
 
 namespace AlertManager
 {

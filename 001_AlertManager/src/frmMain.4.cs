@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Net.Mail;
 using System.Collections;
-using RDal;
 namespace AlertManager
 {
     public partial class frmMain : Form 

@@ -2,9 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Windows.Forms;
-using DBConn;
 using RelateControls;
-using RelateControls.MacroPanels;
 
 namespace AlertManager
 {
@@ -375,19 +373,19 @@ namespace AlertManager
 					// Allow login through SQL security
 					if (RelateVariables.AuthenticationType == "Windows Authentication")
 					{				
-						// "Named Pipes" selects the named-pipes library (dbnmpntw). Every other
-						// protocol value falls to TCP (dbmssocn).
+						// "Named Pipes" selects the named-pipes prefix (np:). Every other
+						// protocol value falls to TCP (tcp:).
 						if (RelateVariables.NetworkProtocol == "Named Pipes")
-							strConnectionString = "Server = " + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; Trusted_Connection = True; Net = dbnmpntw;";
+							strConnectionString = "Server = np:" + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; Trusted_Connection = True;";
 						else				
-							strConnectionString = "Server = " + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; Trusted_Connection = True; Net = dbmssocn;";
+							strConnectionString = "Server = tcp:" + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; Trusted_Connection = True;";
 					}
 					else
 					{
 						if (RelateVariables.NetworkProtocol == "Named Pipes")
-							strConnectionString = "Server = " + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; User ID = " + RelateVariables.DatabaseUserName + "; Password = " + RelateVariables.DatabasePassword + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbnmpntw;";
+							strConnectionString = "Server = np:" + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; User ID = " + RelateVariables.DatabaseUserName + "; Password = " + RelateVariables.DatabasePassword + "; Trusted_Connection = False; PersistSecurityInfo = True;";
 						else
-							strConnectionString = "Server = " + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; User ID = " + RelateVariables.DatabaseUserName + "; Password = " + RelateVariables.DatabasePassword + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbmssocn;";
+							strConnectionString = "Server = tcp:" + RelateVariables.DatabaseServerName + "; Database = " + RelateVariables.DatabaseName + "; User ID = " + RelateVariables.DatabaseUserName + "; Password = " + RelateVariables.DatabasePassword + "; Trusted_Connection = False; PersistSecurityInfo = True;";
 					}
 				
 					objConnection.ConnectionString = strConnectionString;

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using DevExpress.XtraBars;
-using RelateCollection;
 
 namespace AlertManager
 {

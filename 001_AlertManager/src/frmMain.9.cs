@@ -11,9 +11,6 @@ using System.Xml.Xsl;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
-using ML.Email;
-using RelateAdmin;
-using ML.SMS;
 
 namespace AlertManager
 {

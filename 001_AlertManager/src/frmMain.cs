@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlClient;
 using DevExpress.XtraEditors;
-using DevExpress.XtraBars;
 using Microsoft.Win32;
 using System.Net;
 using System.Text;

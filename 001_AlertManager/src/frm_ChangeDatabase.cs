@@ -443,12 +443,12 @@ namespace AlertManager
             {
                 try
                 {
-                    // dbnmpntw selects Named Pipes and dbmssocn selects TCP/IP. Any protocol text
+                    // The np: prefix selects Named Pipes and tcp: selects TCP/IP. Any protocol text
                     // other than Named Pipes falls through to TCP/IP.
                     if (cmb_Protocol.Text == "Named Pipes")
-                        strConnSttring = "Server = " + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; Trusted_Connection = True; Net = dbnmpntw;";
+                        strConnSttring = "Server = np:" + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; Trusted_Connection = True;";
                     else
-                        strConnSttring = "Server = " + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; Trusted_Connection = True; Net = dbmssocn;";
+                        strConnSttring = "Server = tcp:" + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; Trusted_Connection = True;";
 
                     sqlConnect.ConnectionString = strConnSttring;
                     sqlConnect.Open();
@@ -467,9 +467,9 @@ namespace AlertManager
                     // PersistSecurityInfo = True keeps the password readable in ConnectionString
                     // after the connection opens.
                     if (cmb_Protocol.Text == "Named Pipes")
-                        strConnSttring = "Server = " + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbnmpntw;";
+                        strConnSttring = "Server = np:" + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True;";
                     else
-                        strConnSttring = "Server = " + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbmssocn;";
+                        strConnSttring = "Server = tcp:" + txt_Server.Text.Trim() + "; Database = " + cmb_Database.Text.Trim() + "; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True;";
 
                     sqlConnect.ConnectionString = strConnSttring;
                     sqlConnect.Open();
@@ -531,9 +531,9 @@ namespace AlertManager
                 try
                 {
                     if (cmb_Protocol.Text == "Named Pipes")
-                        strConnSttring = "Server = " + strServer + "; Database = master; Trusted_Connection = True; Net = dbnmpntw;";
+                        strConnSttring = "Server = np:" + strServer + "; Database = master; Trusted_Connection = True;";
                     else
-                        strConnSttring = "Server = " + strServer + "; Database = master; Trusted_Connection = True; Net = dbmssocn;";
+                        strConnSttring = "Server = tcp:" + strServer + "; Database = master; Trusted_Connection = True;";
 
                     sqlConnect.ConnectionString = strConnSttring;
                     sqlConnect.Open();
@@ -550,9 +550,9 @@ namespace AlertManager
                 try
                 {
                     if (cmb_Protocol.Text == "Named Pipes")
-                        strConnSttring = "Server = " + strServer + "; Database = master; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbnmpntw;";
+                        strConnSttring = "Server = np:" + strServer + "; Database = master; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True;";
                     else
-                        strConnSttring = "Server = " + strServer + "; Database = master; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True; Net = dbmssocn;";
+                        strConnSttring = "Server = tcp:" + strServer + "; Database = master; User ID = " + txt_Username.Text.Trim() + "; Password = " + txt_Password.Text.Trim() + "; Trusted_Connection = False; PersistSecurityInfo = True;";
 
                     sqlConnect.ConnectionString = strConnSttring;
                     sqlConnect.Open();

@@ -166,7 +166,6 @@ namespace VelroZo {
             }
         }
         public string AddCustomField() {
-            int RecCnt = 0;
             string strSqlSt = "";
             OleDbConnection DBConn = null;
             OleDbCommand DBCmd = null;
@@ -206,7 +205,7 @@ namespace VelroZo {
                 DBConn.Close();
                 DBConn.Dispose();
                 DBCmd.Dispose();
-                if (RecCnt > 0) {
+                if (CatID > 0) {
                     return "";
                 } else {
                     return "Invalid Adest Database";

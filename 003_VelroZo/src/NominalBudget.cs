@@ -110,7 +110,7 @@ namespace VelroZo
 				if (sqlConn.State != ConnectionState.Closed) {
 					sqlConn.Close();
 				}
-				string sqlText = "SELECT IsYearToDate, Amount ";
+				string sqlText = "SELECT N.ID AS NomID, A.NominalID AS BudID, IsYearToDate, Amount ";
 				sqlText += "FROM NominalAnalysis N LEFT JOIN NominalBudget A ON ";
 				sqlText += "(N.ID = A.NominalID AND A.PracticeStartDate = @PracticeStartDate ";
 				sqlText += "AND A.PracticeEndDate = @PracticeEndDate AND ";
@@ -299,7 +299,7 @@ namespace VelroZo
 				if (sqlConn.State != ConnectionState.Closed) {
 					sqlConn.Close();
 				}
-				string sqlText = "SELECT IsYearToDate, Amount ";
+				string sqlText = "SELECT N.ID AS NomID, A.NominalID AS BudID, IsYearToDate, Amount ";
 				sqlText += "FROM NominalAnalysis N LEFT JOIN NominalBudget A ON ";
 				sqlText += "(N.ID = A.NominalID AND PracticeStartDate = @PracticeStartDate ";
 				sqlText += "AND PracticeEndDate = @PracticeEndDate AND ";

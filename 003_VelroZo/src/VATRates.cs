@@ -479,8 +479,8 @@ namespace VelroZo
 
         /// <summary>
         /// Table and field names are concatenated into the SQL, so only the fixed names passed from
-        /// this class are used. A positive intID selects an integer match on this object's ID;
-        /// otherwise the match is on Code as varchar. Returns true when the count is above zero.
+        /// this class are used. A positive intID selects an integer match on intID;
+        /// otherwise the match is on strCode as varchar. Returns true when the count is above zero.
         /// </summary>
         private bool IsVATExists(string strTableName, string strFieldName, int intID, string strCode)
         {
@@ -497,12 +497,12 @@ namespace VelroZo
             if (intID > 0)
             {
                 sqlCmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Id", System.Data.SqlDbType.Int));
-                sqlCmd.Parameters["@Id"].Value = ID;
+                sqlCmd.Parameters["@Id"].Value = intID;
             }
             else
             {
                 sqlCmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Id", System.Data.SqlDbType.VarChar));
-                sqlCmd.Parameters["@Id"].Value = Code;
+                sqlCmd.Parameters["@Id"].Value = strCode;
             }
 
             try

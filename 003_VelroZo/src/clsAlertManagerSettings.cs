@@ -25,6 +25,13 @@ namespace VelroZo
         string strSMS;
         string strFrequency;
         string strActive;
+        string strEMailPartner;
+        string strSMSPartner;
+        string strFrequencyPartner;
+        string strEMailManager;
+        string strSMSManager;
+        string strFrequencyManager;
+        string strExtraEmail;
 
         /// <summary>
         /// A year of 1 means an unset DateTime (default or MinValue), which is stored as NULL. For
@@ -77,6 +84,13 @@ namespace VelroZo
             strSMS = "";
             strFrequency = "";
             strActive = "";
+            strEMailPartner = "";
+            strSMSPartner = "";
+            strFrequencyPartner = "";
+            strEMailManager = "";
+            strSMSManager = "";
+            strFrequencyManager = "";
+            strExtraEmail = "";
        }
 
        public clsAlertManagerSettings()
@@ -192,6 +206,90 @@ namespace VelroZo
                 strActive = value;
             }
         }
+
+        public string EMailPartner
+        {
+            get
+            {
+                return strEMailPartner;
+            }
+            set
+            {
+                strEMailPartner = value;
+            }
+        }
+
+        public string SMSPartner
+        {
+            get
+            {
+                return strSMSPartner;
+            }
+            set
+            {
+                strSMSPartner = value;
+            }
+        }
+
+        public string FrequencyPartner
+        {
+            get
+            {
+                return strFrequencyPartner;
+            }
+            set
+            {
+                strFrequencyPartner = value;
+            }
+        }
+
+        public string EMailManager
+        {
+            get
+            {
+                return strEMailManager;
+            }
+            set
+            {
+                strEMailManager = value;
+            }
+        }
+
+        public string SMSManager
+        {
+            get
+            {
+                return strSMSManager;
+            }
+            set
+            {
+                strSMSManager = value;
+            }
+        }
+
+        public string FrequencyManager
+        {
+            get
+            {
+                return strFrequencyManager;
+            }
+            set
+            {
+                strFrequencyManager = value;
+            }
+        }
+
+        public string ExtraEmail
+        {
+            get
+            {
+                return strExtraEmail;
+            }
+            set
+            {
+                strExtraEmail = value;
+            }
+        }
      
 
         /// <summary>
@@ -247,12 +345,13 @@ namespace VelroZo
 
                 sqlComm.CommandText = "IF EXISTS (Select * from AlertManagerSettings where Section=@Section) " +
                                 " Update AlertManagerSettings " +                        
-                                " set  Partner=@Partner,Manager=@Manager,Staff=@Staff,EMail=@EMail,SMS=@SMS,Frequency=@Frequency,Active=@Active " +                                
+                                " set  Partner=@Partner,Manager=@Manager,Staff=@Staff,EMail=@EMail,SMS=@SMS,Frequency=@Frequency,Active=@Active, " +
+                                " EMailPartner=@EMailPartner,SMSPartner=@SMSPartner,FrequencyPartner=@FrequencyPartner,EMailManager=@EMailManager,SMSManager=@SMSManager,FrequencyManager=@FrequencyManager,ExtraEmail=@ExtraEmail " +                                
                                 " where  Section=@Section " +
                                 " ELSE " +
                                 " INSERT INTO AlertManagerSettings " +
-                                " ( Section,Partner,Manager,Staff,EMail,SMS,Frequency,Active) " +
-                                " VALUES (@Section,@Partner,@Manager,@Staff,@EMail,@SMS,@Frequency,@Active) " +
+                                " ( Section,Partner,Manager,Staff,EMail,SMS,Frequency,Active,EMailPartner,SMSPartner,FrequencyPartner,EMailManager,SMSManager,FrequencyManager,ExtraEmail) " +
+                                " VALUES (@Section,@Partner,@Manager,@Staff,@EMail,@SMS,@Frequency,@Active,@EMailPartner,@SMSPartner,@FrequencyPartner,@EMailManager,@SMSManager,@FrequencyManager,@ExtraEmail) " +
                                 " SELECT @@IDENTITY AS ID";
                  
                 // Every value is trimmed before sending, so FetchData returns the same text that
@@ -265,6 +364,13 @@ namespace VelroZo
                 AddCharParameter(sqlComm, "@SMS", this.SMS.Trim());
                 AddCharParameter(sqlComm, "@Frequency", this.Frequency.Trim());
                 AddCharParameter(sqlComm, "@Active", this.Active.Trim());
+                AddCharParameter(sqlComm, "@EMailPartner", this.EMailPartner.Trim());
+                AddCharParameter(sqlComm, "@SMSPartner", this.SMSPartner.Trim());
+                AddCharParameter(sqlComm, "@FrequencyPartner", this.FrequencyPartner.Trim());
+                AddCharParameter(sqlComm, "@EMailManager", this.EMailManager.Trim());
+                AddCharParameter(sqlComm, "@SMSManager", this.SMSManager.Trim());
+                AddCharParameter(sqlComm, "@FrequencyManager", this.FrequencyManager.Trim());
+                AddNTextParameter(sqlComm, "@ExtraEmail", this.ExtraEmail.Trim());
               
              
                 sqlComm.ExecuteNonQuery();
@@ -314,6 +420,13 @@ namespace VelroZo
                     SMS = Convert.ToString(oReader["SMS"]).Trim();
                     Frequency = Convert.ToString(oReader["Frequency"]).Trim();
                     Active = Convert.ToString(oReader["Active"]).Trim();
+                    EMailPartner = Convert.ToString(oReader["EMailPartner"]).Trim();
+                    SMSPartner = Convert.ToString(oReader["SMSPartner"]).Trim();
+                    FrequencyPartner = Convert.ToString(oReader["FrequencyPartner"]).Trim();
+                    EMailManager = Convert.ToString(oReader["EMailManager"]).Trim();
+                    SMSManager = Convert.ToString(oReader["SMSManager"]).Trim();
+                    FrequencyManager = Convert.ToString(oReader["FrequencyManager"]).Trim();
+                    ExtraEmail = Convert.ToString(oReader["ExtraEmail"]).Trim();
                     
                 }
                 oReader.Close();
@@ -329,6 +442,47 @@ namespace VelroZo
                 return false;
             }
             finally { }
+        }
+
+        /// <summary>
+        /// Records a just-once timesheet alert for a staff member's week and recipient type in
+        /// TimesheetAlertData. Returns true when that staff, week and recipient type already had a
+        /// row (the alert was already sent), false when the row is new or cannot be written.
+        /// </summary>
+        public bool InsertTimeSheetAlertData(int intStaffID, string strWeekNo, double dblUnits, double dblOutstanding, string strSendTo)
+        {
+            bool blnAlreadySent = false;
+            try
+            {
+                if (sqlConn.State == ConnectionState.Open) sqlConn.Close();
+                sqlConn.Open();
+
+                sqlComm = new SqlCommand();
+                sqlComm.Connection = sqlConn;
+                sqlComm.CommandText = "SELECT COUNT(*) FROM TimesheetAlertData WHERE StaffID=@StaffID AND WeekNo=@WeekNo AND SendTo=@SendTo";
+                AddIntParameter(sqlComm, "@StaffID", intStaffID);
+                AddCharParameter(sqlComm, "@WeekNo", strWeekNo.Trim());
+                AddCharParameter(sqlComm, "@SendTo", strSendTo.Trim());
+                blnAlreadySent = Convert.ToInt32(sqlComm.ExecuteScalar()) > 0;
+
+                if (!blnAlreadySent)
+                {
+                    sqlComm.CommandText = "INSERT INTO TimesheetAlertData (StaffID, WeekNo, Units, Outstanding, SendTo) VALUES (@StaffID, @WeekNo, @Units, @Outstanding, @SendTo)";
+                    AddDblParameter(sqlComm, "@Units", dblUnits);
+                    AddDblParameter(sqlComm, "@Outstanding", dblOutstanding);
+                    sqlComm.ExecuteNonQuery();
+                }
+                sqlComm.Parameters.Clear();
+                sqlConn.Close();
+                sqlComm.Dispose();
+                return blnAlreadySent;
+            }
+            catch (SqlException sqlEX)
+            {
+                sqlComm.Dispose();
+                sqlConn.Close();
+                return false;
+            }
         }
 
     }//end of class

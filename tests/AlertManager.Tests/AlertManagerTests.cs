@@ -1,0 +1,162 @@
+using System;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using AlertManager;
+using netDumbster.smtp;
+using Xunit;
+
+namespace AlertManager.Tests
+{
+    // Runs the program's start as Program.Main does (config, login, frmMain) once against the
+    // SQL Server stand-in, with a sender account on an SMTP server on 127.0.0.1.
+    public class StartFixture : IDisposable
+    {
+        public const string Conn = "data source=127.0.0.1;initial catalog=RelateCRM;user id=sa;password=sa;persist security info=False";
+        public static readonly string Dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_AlertManager"));
+        public readonly SimpleSmtpServer Smtp;
+        public readonly frmMain Main;
+
+        public StartFixture()
+        {
+            int port = 2525;   // MailSettings keeps the port as a short
+            while (Smtp == null)
+            {
+                try { Smtp = SimpleSmtpServer.Start(port); } catch (SocketException) { port++; }
+            }
+            Sql("DELETE FROM MailSettings WHERE StaffID = 0");
+            Sql("INSERT INTO MailSettings (StaffID, AccountName, EMail, SMTPServer, SMTPPort, IsDefault, IsAuthenticate, OutSSL) VALUES (0, 'Relate Practice', 'alerts@example.com', '127.0.0.1', " + port + ", 'Yes', 'No', 'None')");
+            RelateFunctions.SetServerName("");   // a first start: the login's settings are used
+            Main = StartProgram();
+        }
+
+        public static frmMain StartProgram()
+        {
+            Type program = typeof(frmMain).Assembly.GetType("AlertManager.Program");
+            program.GetMethod("ReadxmlAndConnectDatabase", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Path.Combine(Dir, "Relateconfig.Master") });
+            return new frmMain();
+        }
+
+        public static object Sql(string strSQL)
+        {
+            using (SqlConnection c = new SqlConnection(Conn))
+            {
+                c.Open();
+                return new SqlCommand(strSQL, c).ExecuteScalar();
+            }
+        }
+
+        public static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+
+        public static object Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+
+        public static void Click(object o, string name) => Call(o, name, o, EventArgs.Empty);
+
+        public void Dispose()
+        {
+            Main.Dispose();
+            Smtp.Stop();
+        }
+    }
+
+    public class AlertManagerTests : IClassFixture<StartFixture>
+    {
+        private readonly StartFixture fx;
+
+        public AlertManagerTests(StartFixture fixture) { fx = fixture; }
+
+        [Fact]
+        public void Start_ConnectsFromConfig_UpdatesSchema_ShowsServer()
+        {
+            StartFixture.Sql("ALTER TABLE TimesheetAlertData DROP COLUMN SendTo");
+            using (frmMain main = StartFixture.StartProgram())
+            {
+                Assert.Equal("127.0.0.1", StartFixture.Field<TextBox>(main, "txt_Server").Text);
+                Assert.Equal("RelateCRM", StartFixture.Field<TextBox>(main, "txt_Database").Text);
+                Assert.True(StartFixture.Field<NotifyIcon>(main, "m_notifyicon").Visible);
+            }
+            Assert.Equal(0, Convert.ToInt32(StartFixture.Sql("SELECT COUNT(SendTo) FROM TimesheetAlertData")));
+        }
+
+        [Fact]
+        public void Settings_SavedByDialog_AreReadBackByFetchSettings()
+        {
+            using (frmAlertManagerDlg dlg = new frmAlertManagerDlg())
+            {
+                StartFixture.Click(dlg, "frmAlertManagerDlg_Load");
+                StartFixture.Field<CheckBox>(dlg, "chk_Timesheet").Checked = true;
+                StartFixture.Field<CheckBox>(dlg, "chk_TimesheetByEMailPartner").Checked = true;
+                StartFixture.Field<RadioButton>(dlg, "rbtnTimesheetWeeklyManager").Checked = true;
+                StartFixture.Field<TextBox>(dlg, "txtEmailSendToTimesheets").Text = "office@example.com";
+                StartFixture.Click(dlg, "btn_OK_Click");
+            }
+            object[] a = { "Timesheet", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+            StartFixture.Call(fx.Main, "FetchSettings", a);
+            Assert.Equal(new object[] { "Yes", "Weekly", "Yes" }, new[] { a[3], a[8], a[13] });
+            Assert.Equal("office@example.com", StartFixture.Sql("SELECT ExtraEmail FROM AlertManagerSettings WHERE Section = 'Timesheet'"));
+            using (frmAlertManagerDlg dlg = new frmAlertManagerDlg())
+            {
+                StartFixture.Click(dlg, "frmAlertManagerDlg_Load");
+                Assert.True(StartFixture.Field<CheckBox>(dlg, "chk_TimesheetByEMailPartner").Checked);
+            }
+        }
+
+        [Fact]
+        public void ChangeDatabase_StoresTheChoice_ThatTheNextConnectUses()
+        {
+            using (frm_ChangeDatabase f = new frm_ChangeDatabase("", ""))
+            {
+                StartFixture.Click(f, "frm_ChangeDatabase_Load");
+                StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;
+                StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
+                StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
+                StartFixture.Field<TextBox>(f, "txt_Username").Text = "sa";
+                StartFixture.Field<TextBox>(f, "txt_Password").Text = "sa";
+                StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
+                StartFixture.Click(f, "btn_Ok_Click");
+                Assert.Equal(DialogResult.OK, f.DialogResult);
+            }
+            Assert.Equal("sa", RelateFunctions.Decrypt(RelateFunctions.GetDatabasePassword()));
+            StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text = "";
+            Assert.True((bool)StartFixture.Call(fx.Main, "ConnectToDatabase"));
+            Assert.Equal("RelateCRM", StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text);
+        }
+
+        [Fact]
+        public void SetPath_StoresTheWorkingFolder()
+        {
+            string saved = RelateFunctions.GetPath("LOC");
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "am-setpath")).FullName;
+            try
+            {
+                ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlertManager.exe") + "\" setpath here") { WorkingDirectory = dir, UseShellExecute = false };
+                Process.Start(psi).WaitForExit(60000);
+                Assert.Equal(dir.TrimEnd('/'), RelateFunctions.GetPath("LOC"));
+            }
+            finally { RelateFunctions.SetSetting(RelateFunctions.strAlertManagerKey, "LOC", saved); }
+        }
+
+        [Fact]
+        public void Tray_ShowHideOkCancelShutdown()
+        {
+            frmMain main = StartFixture.StartProgram();
+            StartFixture.Click(main, "Show_Click");
+            Assert.True(main.Visible);
+            StartFixture.Click(main, "Hide_Click");
+            Assert.False(main.Visible);
+            foreach (string button in new[] { "btn_OK_Click", "btn_Cancel_Click" })
+            {
+                RelateFunctions.SetSetting(RelateFunctions.strAlertManagerKey + @"\FormDimensions\frmMain", "Width", "0");
+                StartFixture.Click(main, "Show_Click");
+                StartFixture.Click(main, button);
+                Assert.False(main.Visible);
+                Assert.Equal(main.Width.ToString(), RelateFunctions.GetSetting(RelateFunctions.strAlertManagerKey + @"\FormDimensions\frmMain", "Width"));
+            }
+            StartFixture.Click(main, "btn_Shutdown_Click");
+            Assert.True(main.IsDisposed);
+        }
+    }
+}
