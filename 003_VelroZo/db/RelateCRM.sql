@@ -1568,7 +1568,7 @@ CREATE TABLE Journal (
     VATID int NULL,
     VATRate float NULL,
     VATRefID int NULL,
-    YearFlag varchar(255) NULL
+    YearFlag varchar(255) NULL DEFAULT 'C'
 );
 
 CREATE TABLE LicenceInformation (
@@ -2692,7 +2692,7 @@ CREATE TABLE WIP (
     MarkupAmount float NULL,
     MarkupPercent float NULL,
     Narration varchar(4000) NULL,
-    NetAmount decimal(18,4) NULL,
+    NetAmount decimal(18,4) NULL DEFAULT 0,
     NonChargeable float NULL DEFAULT 0,
     OriginalDate datetime NULL,
     OriginalRate float NULL,

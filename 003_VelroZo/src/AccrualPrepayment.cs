@@ -407,8 +407,10 @@ namespace VelroZo
 
 		public bool FetchData()
 		{
-			// Initializing Database Fields
+			// Initializing Database Fields; TranID and TranType, which the grid row gave, stay for the lock and delete
+			int intKeepTranID = intTranID; string strKeepTranType = strTranType;
 			InitDatabaseFields();
+			intTranID = intKeepTranID; strTranType = strKeepTranType;
 			
 			strSQL = "SELECT J.DocNO, J.RefNo, J.TranDate, J.PeriodNo, PD.PeriodDesc, J.NominalID, ";
 			strSQL += "J.AnalysisID, J.Debit + J.Credit Amount, J.Narration, J.HeaderNarration, J.CostCentreID, ";

@@ -3174,6 +3174,9 @@ namespace VelroZo
                 bool boolResult;
                 VelroZo.UserLock objUserLock = new VelroZo.UserLock();
                 objUserLock.Connection = this.sqlConn;
+                objUserLock.UserID = UserID;
+                objUserLock.LockCode = "AD";
+                objUserLock.LockUNO = ID;
                 boolResult = objUserLock.Insertlock();
                 if (!boolResult)
                 {
@@ -3196,6 +3199,9 @@ namespace VelroZo
                 bool boolResult;
                 VelroZo.UserLock objUserLock = new VelroZo.UserLock();
                 objUserLock.Connection = this.sqlConn;
+                objUserLock.UserID = UserID;
+                objUserLock.LockCode = "AD";
+                objUserLock.LockUNO = ID;
                 boolResult = objUserLock.Releaselock();
                 return boolResult;
             }

@@ -179,7 +179,7 @@ namespace VelroZo
 			}
 			catch (Exception ErrorMessage)
 			{
-                string strErrText = ErrorMessage.ToString();
+                ErrorMsg = ErrorMessage.ToString();
 				sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;

@@ -41,7 +41,7 @@ namespace VelroZo
 		DateTime dtDraftDate, dtReviewDate, dtApproveDate, dtSignOffDate;
 		int intDraftedByID,intReviewedByID,intApprovedByID,intSignOffByID;
         int intPartnerID = 0, intManagerID = 0, intLeadStaffID = 0;
-		string strDraftBilling = "";
+		string strDraftBilling = "No";
 		int intSalesControlID;
 		int intVATControlID;
 		int intBillRaisedCont;

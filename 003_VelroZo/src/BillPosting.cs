@@ -162,7 +162,7 @@ namespace VelroZo
                 strConnStr = value;
             }
         }
-        private string strDraftBilling = "";
+        private string strDraftBilling = "No";
 		public string DraftBilling
 		{
             set{strDraftBilling = value;}

@@ -514,8 +514,10 @@ namespace VelroZo
                 objCommand.Parameters.Clear();
 
                 // Both statements mark the row completed, but each sets only the history flag for
-                // the role intOwnerID holds. When intOwnerID is neither owner nor assignee,
-                // nothing changes and the method still returns true.
+                // the role intOwnerID holds. Without a grid fetch the owner is the user making
+                // the change. When that user is neither owner nor assignee, nothing changes and
+                // the method still returns true.
+                if (intOwnerID < 1) intOwnerID = intLastChangedBy;
                 objCommand.CommandText = "UPDATE Communication Set Completed = 'Yes', History = 'Yes', StatusID = " + intStatusID.ToString() + ",CompletedOn = @CompletedOn, EndDate = @EndDate, LastChangedBy = @LastChangedBy, LastChangedOn = @LastChangedOn where ID = @ID and StaffID=" + intOwnerID+"; ";                
                 objCommand.CommandText = objCommand.CommandText + " UPDATE Communication Set Completed = 'Yes', AssignToHistory = 'Yes', StatusID = " + intStatusID.ToString() + ",CompletedOn = @CompletedOn, EndDate = @EndDate, LastChangedBy = @LastChangedBy, LastChangedOn = @LastChangedOn where ID = @ID and AssignToID=" + intOwnerID;                
 

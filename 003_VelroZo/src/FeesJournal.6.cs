@@ -336,9 +336,9 @@ namespace VelroZo
                         dblDiscount + dblThisAlloc, 0d, dblDiscount, 0d);
 
                     int MasterID = GetMasterTranID(objSQlComm, Convert.ToInt32(Row["JOURNALID"].ToString()));
-                    int WIPCostID = GetWIPCostCentre(objSQlComm, Convert.ToInt32(Row["JOURNALID"].ToString()), intClientID, Convert.ToInt32(Row["JOBID"].ToString()), "Bill");
+                    int WIPCostID = GetWIPCostCentre(objSQlComm, Convert.ToInt32(Row["JOURNALID"].ToString()), intRecClient, Convert.ToInt32(Row["JOBID"].ToString()), "Bill");
 
-                    UpdateInvoiceControl(objSQlComm, MasterID, WIPCostID, dblDiscAmount + dblThisAlloc, 0, dblDiscAmount, 0, "Sales Invoice");
+                    UpdateInvoiceControl(objSQlComm, MasterID, WIPCostID, dblDiscount + dblThisAlloc, 0, dblDiscount, 0, "Sales Invoice");
                 }
                 objSQlComm.Dispose();
                 return bln;

@@ -326,7 +326,7 @@ namespace VelroZo
         /// This gathers the allocations made by this entry, either as a Fees Journal or as a
         /// Currency Adjustment depending on strFromPosting. In "Delete" mode it takes each
         /// allocated amount back off the matching Bills Raised WIP line. It then builds
-        /// per-document totals and per-cost-centre Control amounts in local tables. This runs
+        /// per-document totals and per-cost-centre Control amounts and writes them to JOURNAL. This runs
         /// inside SQLTran, so it must be called while that transaction is open.
         /// </summary>
         public void UpdateAllocatedAmount(string mMode)
@@ -532,6 +532,21 @@ namespace VelroZo
                 objSQLReader.Close();
             }
             objSQLReader.Close();
+
+            // The gathered totals are written back: each document's Master Control line and each
+            // of its cost-centre Control lines take their allocated amount and discount.
+            foreach (DataRow dbRow in dbTbl.Rows)
+            {
+                objSQlComm.Parameters.Clear();
+                objSQlComm.CommandText = "UPDATE JOURNAL SET ALLOCAMOUNT = @ALLOCAMOUNT, DISCAMOUNT = @DISCAMOUNT WHERE ID = @ID";
+                objSQlComm.Parameters.Add(new SqlParameter("@ALLOCAMOUNT", SqlDbType.Decimal));
+                objSQlComm.Parameters.Add(new SqlParameter("@DISCAMOUNT", SqlDbType.Decimal));
+                objSQlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
+                objSQlComm.Parameters["@ALLOCAMOUNT"].Value = Convert.ToDouble(dbRow["AllocAmount"]);
+                objSQlComm.Parameters["@DISCAMOUNT"].Value = Convert.ToDouble(dbRow["DiscAmount"]);
+                objSQlComm.Parameters["@ID"].Value = Convert.ToInt32(dbRow["ID"]);
+                objSQlComm.ExecuteNonQuery();
+            }
         }
 
         /// <summary>

@@ -163,9 +163,9 @@ namespace VelroZo
 			catch (SqlException SQLexc)
 			{
 				ErrorMsg = SQLexc.ToString();
-				// On failure the whole shared transaction is rolled back, not just this delete, so
-				// the caller must not commit or keep using SQLTran after a false return.
-				SQLTran.Rollback();
+				// On failure the command's whole transaction is rolled back, not just this delete,
+				// so the caller must not commit or keep using it after a false return.
+				objSQlComm.Transaction.Rollback();
 				objSQlComm.Dispose();
 				return false;
 			}
@@ -244,7 +244,7 @@ namespace VelroZo
 			catch (SqlException SQLexc)
 			{
 				ErrorMsg = SQLexc.ToString();
-				SQLTran.Rollback();
+				objSQlComm.Transaction.Rollback();
 				objSQlComm.Dispose();
 				return false;
 			}
@@ -281,7 +281,7 @@ namespace VelroZo
 			catch (SqlException SQLexc)
 			{
 				ErrorMsg = SQLexc.ToString();
-				SQLTran.Rollback();
+				objSQlComm.Transaction.Rollback();
 				objSQlComm.Dispose();
 				return false;
 			}
@@ -575,7 +575,7 @@ namespace VelroZo
 			catch (SqlException SQLexc)
 			{
 				ErrorMsg = SQLexc.ToString();
-				SQLTran.Rollback();
+				objSQlComm.Transaction.Rollback();
 				objSQlComm.Dispose();
 				return false;
 			}

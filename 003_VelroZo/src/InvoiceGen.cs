@@ -598,7 +598,7 @@ public bool FetchData()
 				// therefore comes only from the journal and the start numbers.
 				if(boolUseSameSequence)
 					if(strTableName == "Settings" || strTableName == "CostCentre" || strTableName == "Office"
-						|| strTableName == "Department" || strTableName == "Partner")
+						|| strTableName == "Department" || strTableName == "Staff")
 					{
 						if(boolIsInvoice && boolIsStandard)
 						{

@@ -4380,8 +4380,15 @@ namespace VelroZo
 
         public bool DeleteData(int intJobID , int intAddressID1 , int intAddressID2 , int intAddressID3)
         {
-
-            return true;
+            // Same steps as DeleteData() for a job and addresses the caller already holds.
+            ID = intJobID; intAddrID1 = intAddressID1; intAddrID2 = intAddressID2; intAddrID3 = intAddressID3;
+            if (ID == 0) { this.ErrorMsg = "Job ID is Missing"; return false; }
+            if (!this.IsJobDeletable(ID)) return false;
+            bool blnDelAddr1 = this.IsAddressDeletable("Job", intAddrID1);
+            bool blnDelAddr2 = this.IsAddressDeletable("Job", intAddrID2);
+            bool blnDelAddr3 = this.IsAddressDeletable("Job", intAddrID3);
+            this.DeleteContacts("Job", ID);
+            return this.DeleteJob(blnDelAddr1, blnDelAddr2, blnDelAddr3);
         }
         #endregion
 

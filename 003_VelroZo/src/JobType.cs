@@ -333,6 +333,8 @@ namespace VelroZo
                 UserLock userLock = new UserLock();
                 userLock.Connection = sqlConn;
                 userLock.UserID = intUserID;
+                userLock.LockCode = "JT";
+                userLock.LockUNO = intID;
 
                 result = userLock.Insertlock();
                 if (!result)
@@ -357,6 +359,8 @@ namespace VelroZo
                 UserLock userLock = new UserLock();
                 userLock.Connection = sqlConn;
                 userLock.UserID = intUserID;
+                userLock.LockCode = "JT";
+                userLock.LockUNO = intID;
 
                 result = userLock.Releaselock();
 

@@ -374,6 +374,7 @@ namespace VelroZo
                     // Zero means "no journal seen yet". The first row read sets it to that row's
                     // TranID.
                     int intCurTrnID = 0;
+                    int intLastID = 0;
                     dblDebit = 0;
                     dblCredit = 0;
                     string strDebitAc = "";
@@ -393,7 +394,7 @@ namespace VelroZo
                         // line.
                         if (intCurTrnID != intTranID)
                         {
-                            objTrans.Rows.Add(new object[] { intID,intCurTrnID, dtTranDate, 
+                            objTrans.Rows.Add(new object[] { intLastID,intCurTrnID, dtTranDate, 
                                                             strDocNo,intPeriodNo, strPeriodDesc,
                                                             strHeaderNarration, strTranSubType, dblTrnAmount, strDebitAc,
                                                             strCreditAc, strYearFlag});
@@ -447,6 +448,7 @@ namespace VelroZo
                         // journal with debits of 100 and 50 shows 150.
                         dblTrnAmount += dblDebit;
                         intCurTrnID = intTranID;
+                        intLastID = intID;
                     }
                     // Writes out the last journal, since no TranID change follows it. Nothing is
                     // added when the reader returned no rows.

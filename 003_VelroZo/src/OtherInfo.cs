@@ -116,6 +116,7 @@ namespace VelroZo
 				}
 				sqlValRdr.Close();
 				sqlComm.Dispose();
+				if (ErrorMsg == "Duplicate Field Description") return false;
 			}
 			// Only these four values are accepted. The same four are the ones the OtherInfoFor
 			// setter maps to tables.

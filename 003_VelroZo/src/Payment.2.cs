@@ -676,6 +676,8 @@ namespace VelroZo
                 {
                     if (intPeriodNo != 9999 && strYearFlag != "L")
                         Functions.UpdateNomAnalBalance(sqlComm, intNominalID, dblGrossAmount, 0);
+                    // ReverseBalances gave the supplier the old gross back; the payment takes the new gross off again
+                    Functions.UpdateSupplierBalance(sqlComm, true, intID);
                 }
                
 

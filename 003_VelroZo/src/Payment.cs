@@ -279,7 +279,11 @@ namespace VelroZo
 
         public double ConversionRate { get; set; }
 
-        public string Payee { get; set; }
+        public string Payee
+        {
+            get { return strPayee; }
+            set { strPayee = value; }
+        }
 
         //This will tell in the UI that Record is from previous year or not
         public string YearFlag

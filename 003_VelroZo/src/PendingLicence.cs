@@ -500,7 +500,8 @@ namespace VelroZo
 			}
 		}
 		/// <summary>
-		/// The statement has no WHERE clause, so it applies to every row in Registration.
+		/// The statement has no WHERE clause, so it applies to every row in Registration. Only
+		/// boolNewMethod sets the statement.
 		/// </summary>
 		public bool UpdateData(bool boolNewMethod, string strSLNO)
 		{
@@ -554,7 +555,16 @@ namespace VelroZo
 					AddIntParameter(objCommand, "@NoUsers", intNoUsers);
 					AddVarCharParameter(objCommand, "@SerialNo", strSerialNo);
 					AddboolParameter(objCommand, "@UnlimitedClient", boolUnlimitedClient);
-					
+					// The columns a licence request does not carry keep their current values.
+					string strUpdate = objCommand.CommandText;
+					objCommand.CommandText = "SELECT * FROM Registration";
+					objReader = objCommand.ExecuteReader();
+					bool boolRow = objReader.Read();
+					foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(strUpdate, @"(\w+) ?= ?@(\w+)"))
+						if (!objCommand.Parameters.Contains("@" + m.Groups[2].Value))
+							objCommand.Parameters.AddWithValue("@" + m.Groups[2].Value, boolRow ? objReader[m.Groups[1].Value] : DBNull.Value);
+					objReader.Close();
+					objCommand.CommandText = strUpdate;
 					objCommand.ExecuteNonQuery();
 					objCommand.Parameters.Clear();
 				objTransaction.Commit();
@@ -598,7 +608,8 @@ namespace VelroZo
 				objCommand = new SqlCommand();
 				objCommand.Transaction = objTransaction;
 				objCommand.Connection = objConnection;
-
+				objCommand.CommandText = "DELETE FROM PendingLicence WHERE ID=@ID";
+				AddIntParameter(objCommand, "@ID", intID);
 				objCommand.ExecuteNonQuery();
 				objCommand.Parameters.Clear();
 

@@ -2205,6 +2205,10 @@ namespace VelroZo
 				Cursor.Current = Cursors.Default;
 				return false;
 			}
+			finally
+			{
+				boolInTran = false;
+			}
 		}
 
 		// Reverse all the allocation transactions

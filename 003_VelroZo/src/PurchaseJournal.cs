@@ -2019,6 +2019,10 @@ namespace VelroZo
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 return false;
             }
+            finally
+            {
+                this.boolInTran = false;
+            }
         }
 
         /// <summary>

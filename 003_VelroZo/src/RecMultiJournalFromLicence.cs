@@ -397,6 +397,7 @@ namespace VelroZo
 				UserLock myLock = new UserLock();
 				myLock.Connection = this.Connection;
 				myLock.UserID = this.LastChangedBy;
+				myLock.LockCode = "RB";
 				myLock.LockUNO = this.TranID;
 				//try to xlock the record to the user
 				boolReturnCode = myLock.Insertlock();
@@ -428,6 +429,7 @@ namespace VelroZo
 				UserLock myLock = new UserLock();
 				myLock.Connection = this.Connection;
 				myLock.UserID = this.LastChangedBy;
+				myLock.LockCode = "RB";
 				myLock.LockUNO = this.TranID;
 				//release record lock
 				boolReturnCode = myLock.Releaselock();

@@ -1020,8 +1020,6 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
-				// This catch rolls back SQLTran, the property, and not the local transaction
-				// created in InsertData.
 				SQLTran.Rollback();
 				objSQlComm.Dispose();
 				return false;
@@ -2472,7 +2470,7 @@ namespace VelroZo
 		public bool InsertData()
 		{
 			SqlCommand objSQlComm=new SqlCommand();
-			SqlTransaction objSQLTran=null;
+			objSQLTran=null;
 			SqlConnection objSQLConn=this.Connection;
 			if(objSQLConn.State == ConnectionState.Open)
 				objSQLConn.Close();
@@ -2534,6 +2532,15 @@ namespace VelroZo
 				objSQLConn.Close();
 				objSQLConn.Dispose();
 				return true;
+			}
+			catch(InvalidOperationException)
+			{
+				// A step failed and rolled SQLTran back already, leaving its message in ErrorMsg.
+				objSQLTran.Dispose();
+				objSQlComm.Dispose();
+				objSQLConn.Close();
+				objSQLConn.Dispose();
+				return false;
 			}
 			catch(SqlException err)
 			{
@@ -2627,7 +2634,7 @@ namespace VelroZo
 		public bool InsertIntoMainJournalTable(int intRecTranID, DateTime dtRecTranDate, int intPeriodNo, int intRecNo, bool IsDraftBill)
 		{
 			SqlCommand objSQlComm=new SqlCommand();
-			SqlTransaction objSQLTran=null;
+			objSQLTran=null;
 			SqlConnection objSQLConn=TranConnection;
 			if(objSQLConn.State == ConnectionState.Open)
 				objSQLConn.Close();
@@ -2670,6 +2677,15 @@ namespace VelroZo
 				dtJournalData.Dispose();
 				intEntriesPosted++;
 				return true;
+			}
+			catch(InvalidOperationException)
+			{
+				// A step failed and rolled SQLTran back already, leaving its message in ErrorMsg.
+				objSQLTran.Dispose();
+				objSQlComm.Dispose();
+				objSQLConn.Close();
+				objSQLConn.Dispose();
+				return false;
 			}
 			catch(SqlException err)
 			{

@@ -1435,7 +1435,7 @@ namespace VelroZo
         public bool InsertData()
         {
             SqlCommand objSQlComm = new SqlCommand();
-            SqlTransaction objSQLTran = null;
+            objSQLTran = null;
 
             SqlConnection objSQlConnLoc;
             objSQlConnLoc = this.Connection;
@@ -1463,6 +1463,15 @@ namespace VelroZo
                 objSQlConnLoc.Close();
                 objSQlConnLoc.Dispose();
                 return true;
+            }
+            catch (InvalidOperationException)
+            {
+                // A step failed and rolled SQLTran back already, leaving its message in ErrorMsg.
+                objSQLTran.Dispose();
+                objSQlComm.Dispose();
+                objSQlConnLoc.Close();
+                objSQlConnLoc.Dispose();
+                return false;
             }
             catch (SqlException objExc)
             {
@@ -1553,7 +1562,7 @@ namespace VelroZo
             int intPeriodNo, int intRecNo,bool IsDraftBill)
         {
             SqlCommand objSQlComm = new SqlCommand();
-            SqlTransaction objSQLTran = null;
+            objSQLTran = null;
             SqlConnection objSQlConnLoc;
             objSQlConnLoc = TranConnection;
 
@@ -1598,6 +1607,15 @@ namespace VelroZo
                 // The in-memory count goes up only after a successful commit.
                 intEntriesPosted = intEntriesPosted + 1;
                 return true;
+            }
+            catch (InvalidOperationException)
+            {
+                // A step failed and rolled SQLTran back already, leaving its message in ErrorMsg.
+                objSQLTran.Dispose();
+                objSQlComm.Dispose();
+                objSQlConnLoc.Close();
+                objSQlConnLoc.Dispose();
+                return false;
             }
             catch (SqlException objExc)
             {

@@ -140,7 +140,7 @@ namespace VelroZo
                 _dr.Close();
                 if (_amount != 0 || _discount != 0)
                 {
-                    Functions.UpdateClientFeesBalance(_com, intClientID, _amount + _discount);
+                    Functions.UpdateClientFeesBalance(_com, _client, _amount + _discount);
                 }
             }
             catch
@@ -281,8 +281,6 @@ namespace VelroZo
             {
                 if (intRecClient != 0)
                 {
-                    // intClientID is set here because ReverseClientFeesBalance(SqlCommand, int)
-                    // posts to intClientID rather than to the client it reads from the journal.
                     intClientID = intRecClient;
                     //Reverse Client Fee Balance
                     ReverseClientFeesBalance(DelSQLCommand, intRecID);
@@ -335,8 +333,6 @@ namespace VelroZo
             {
                 foreach (DataRow MyRow in myTable.Rows)
                 {
-                    // intClientID is set before each call because
-                    // ReverseClientFeesBalance(SqlCommand, int) posts to this field.
                     intClientID = SetIntegerValue(MyRow["CLIENTID"]);
 
                     DeleteData(SetIntegerValue(MyRow["ID"]), SetIntegerValue(MyRow["TRANID"]),

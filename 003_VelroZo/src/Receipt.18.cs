@@ -581,11 +581,11 @@ namespace VelroZo
 
                 strLodgDocNo = LodgPrefix + strLodgeDocNo;
 
-                // Each pass re-reads the stored token and writes it back. The candidate changes
-                // only if TOKEN itself changes between passes.
+                // Each pass moves on to the next number and stores it, so a number already used
+                // as a current-year receipt DocNo is skipped.
                 while (LodgementExists(SaveComm, strLodgDocNo))
                 {
-                    intLodgeDocNoToken = GetLastLodgementToken(SaveComm);
+                    intLodgeDocNoToken = intLodgeDocNoToken + 1;
                     if (intLodgDigits > intLodgeDocNoToken.ToString().Length)
                     {
                         strDocMask = strPrefix + intLodgeDocNoToken.ToString();
@@ -610,7 +610,7 @@ namespace VelroZo
             {
                 strErrMsg = ex.Message;
                 objTran.Rollback("SampleTransaction");
-                SaveTran.Dispose();
+                objTran.Dispose();
                 SaveComm.Dispose();
                 sqlConn.Close();
                 return "";

@@ -250,8 +250,8 @@ namespace VelroZo
         }
 
         /// <summary>
-        /// Same as the method above, except that receipts with YearFlag "L" also keep their
-        /// balances.
+        /// Same as the method above for the one receipt with this journal ID, except that
+        /// receipts with YearFlag "L" also keep their balances.
         /// </summary>
         public void ClearDiscountJournal(int intJournalID)
         {
@@ -275,7 +275,7 @@ namespace VelroZo
                     conn.Open();
 
                 //Clear Discount Transactions
-                string strSQL = "Select * from Journal where TranType='Receipt' and TranSubType='Master Control' and ClientID=" + intJournalID.ToString() + " and DiscAmount<>0 ";
+                string strSQL = "Select * from Journal where TranType='Receipt' and TranSubType='Master Control' and ID=" + intJournalID.ToString() + " and DiscAmount<>0 ";
                 SqlDataAdapter adapter = new SqlDataAdapter(strSQL, conn);
 
                 adapter.Fill(dtblTemp);
@@ -286,6 +286,7 @@ namespace VelroZo
                     intReceiptNominalID = DiscountID;
                     intTranID = SetIntegerValue(dr["TranID"].ToString());
                     strYearFlag = dr["YearFlag"].ToString();
+                    int intClientID = SetIntegerValue(dr["ClientID"].ToString());
                     if (GetDeletableRecord(intClientID, intTranID) > 0)
                     {
                         // The balance reversal is skipped for period 9999 or YearFlag "L".

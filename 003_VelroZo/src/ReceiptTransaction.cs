@@ -51,7 +51,7 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@PayType", SqlDbType.VarChar));
                 // Convert.ToDateTime(null) is DateTime.MinValue. @DOCDATE is only added and filled
                 // when the date differs from that value.
-                if (dtDocDate != Convert.ToDateTime(null))
+                if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@PERIODNO", SqlDbType.Int));
@@ -76,17 +76,17 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@LASTCHANGEDON", SqlDbType.DateTime));
 
                 // This assigns the field, not a local value. The default cost centre therefore
-                // stays in place for the contra entry and any later use on this receipt.
-                if (intCostCentreID == 0)
-                    intCostCentreID = intDefaultCostID;
-                objSQlComm.Parameters["@COSTCENTREID"].Value = intCostCentreID;
+                // stays in place for the contra entry.
+                if (int_CostCentreID == 0)
+                    int_CostCentreID = intDefaultCostID;
+                objSQlComm.Parameters["@COSTCENTREID"].Value = int_CostCentreID;
                 objSQlComm.Parameters["@TRANID"].Value = int_TranID;
                 objSQlComm.Parameters["@CLIENTID"].Value = int_CID;
                 objSQlComm.Parameters["@JOBID"].Value = int_JID;
                 objSQlComm.Parameters["@DocNO"].Value = str_DocNo;
                 objSQlComm.Parameters["@REFNO"].Value = str_RefNo;
                 objSQlComm.Parameters["@PayType"].Value = str_PayType;
-                if (dtDocDate != Convert.ToDateTime(null))
+                if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters["@DOCDATE"].Value = dt_DocDate;
                 objSQlComm.Parameters["@TRANDATE"].Value = dt_TranDate;
                 objSQlComm.Parameters["@PERIODNO"].Value = int_PeriodNo;
@@ -120,8 +120,8 @@ namespace VelroZo
 
                 // Nominal balances are not touched when the period is 9999 or the year flag is
                 // "L". The journal row is still written in those cases.
-                if (intPeriodNo != 9999 && strYearFlag != "L")
-                    Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dbl_DAmt, 0);
+                if (int_PeriodNo != 9999 && str_YearFlag != "L")
+                    Functions.UpdateNomAnalBalance(objSQlComm, int_AnalysisID, dbl_DAmt, 0);
 
                 return true;
             }
@@ -166,7 +166,7 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@DocNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@REFNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@PayType", SqlDbType.VarChar));
-                if (dtDocDate != Convert.ToDateTime(null))
+                if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@PERIODNO", SqlDbType.Int));
@@ -190,16 +190,16 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@LASTCHANGEDBY", SqlDbType.Int));
                 objSQlComm.Parameters.Add(new SqlParameter("@LASTCHANGEDON", SqlDbType.DateTime));
 
-                if (intCostCentreID == 0)
-                    intCostCentreID = intDefaultCostID;
-                objSQlComm.Parameters["@COSTCENTREID"].Value = intCostCentreID;
+                if (int_CostCentreID == 0)
+                    int_CostCentreID = intDefaultCostID;
+                objSQlComm.Parameters["@COSTCENTREID"].Value = int_CostCentreID;
                 objSQlComm.Parameters["@TRANID"].Value = int_TranID;
                 objSQlComm.Parameters["@CLIENTID"].Value = int_CID;
                 objSQlComm.Parameters["@JOBID"].Value = int_JID;
                 objSQlComm.Parameters["@DocNO"].Value = str_DocNo;
                 objSQlComm.Parameters["@REFNO"].Value = str_RefNo;
                 objSQlComm.Parameters["@PayType"].Value = str_PayType;
-                if (dtDocDate != Convert.ToDateTime(null))
+                if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters["@DOCDATE"].Value = dt_DocDate;
                 objSQlComm.Parameters["@TRANDATE"].Value = dt_TranDate;
                 objSQlComm.Parameters["@PERIODNO"].Value = int_PeriodNo;
@@ -227,8 +227,8 @@ namespace VelroZo
 
                 // The same period and year-flag rule as the credit entry, so both balances are
                 // updated together or not at all.
-                if (intPeriodNo != 9999 && strYearFlag != "L")
-                    Functions.UpdateNomAnalBalance(objSQlComm, intDiscountID, 0, dbl_DAmt);
+                if (int_PeriodNo != 9999 && str_YearFlag != "L")
+                    Functions.UpdateNomAnalBalance(objSQlComm, int_DiscountID, 0, dbl_DAmt);
                 
                 return true;
             }

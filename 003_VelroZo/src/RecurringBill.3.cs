@@ -410,7 +410,7 @@ namespace VelroZo
         #region Lock and Unlock Jobs
 
         /// <summary>
-        /// Takes the "RJ" lock on this journal's ID for LastChangedBy. False means the lock was not
+        /// Takes the "RB" lock on this recurring bill's ID for LastChangedBy. False means the lock was not
         /// taken. ErrorMsg then holds the lock's own message followed by the "already working"
         /// text.
         /// </summary>
@@ -422,7 +422,7 @@ namespace VelroZo
                 UserLock objLock = new UserLock();
                 objLock.Connection = this.Connection;
                 objLock.UserID = LastChangedBy;
-                objLock.LockCode = "RJ";
+                objLock.LockCode = "RB";
                 objLock.LockUNO = ID;
 
                 boolReturn = objLock.Insertlock();
@@ -451,7 +451,7 @@ namespace VelroZo
                 UserLock objLock = new UserLock();
                 objLock.Connection = this.Connection;
                 objLock.UserID = LastChangedBy;
-                objLock.LockCode = "RJ";
+                objLock.LockCode = "RB";
                 objLock.LockUNO = ID;
                 boolReturn = objLock.Releaselock();
                 return boolReturn;

@@ -63,8 +63,8 @@ namespace VelroZo
 				intTranNo = Functions.GetMaxID(sqlComm, "LastPaymentTranNo");
 
                 intID = RecPaymentID;
-				// FetchData loads the template fields used below. When it fails, the method
-				// returns with the transaction still open.
+				// FetchData loads the template fields used below. When it fails, or a split below
+				// fails, the finally block rolls the transaction back.
 				if(!FetchData())
 				{
 					return false;
@@ -220,8 +220,7 @@ namespace VelroZo
                                 Convert.ToInt32(dr["VATContID"]), Convert.ToString(dr["Narr"]), strLinkedOutlay, strHeaderNarration))
                             {
                                 // boolInTran is set to true above, so this cleanup block is
-                                // skipped. Only the cursor is reset before returning false, and
-                                // the open transaction is left to the caller or the connection.
+                                // skipped; the finally block rolls the transaction back.
                                 if (!boolInTran)
                                 {
                                     dtLinkedOutlay.Dispose();
@@ -843,6 +842,17 @@ namespace VelroZo
 
 				Cursor.Current = Cursors.Default;
 				return false;
+			}
+			finally
+			{
+				// An early return leaves the transaction pending: undo it and end the in-transaction state.
+				if (boolInTran && sqlTran != null && sqlTran.Connection != null)
+				{
+					sqlTran.Rollback();
+					sqlComm.Dispose();
+					this.Connection.Close();
+				}
+				boolInTran = false;
 			}
 		}
 		#endregion 

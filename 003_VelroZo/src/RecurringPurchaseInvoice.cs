@@ -1756,6 +1756,10 @@ namespace VelroZo
                 intID = RecurringInvoiceID;
                 if (!FetchData())
                 {
+                    sqlTran.Rollback();
+                    sqlComm.Dispose();
+                    this.Connection.Close();
+                    Cursor.Current = Cursors.Default;
                     return false;
                 }
                 dtbLinkOutlayData = FetchLinkedOutlayData(RecurringInvoiceID);
@@ -2533,6 +2537,10 @@ namespace VelroZo
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return false;
+            }
+            finally
+            {
+                boolInTran = false;
             }
         }
         private double GetConvNetAmount(int intTranID)

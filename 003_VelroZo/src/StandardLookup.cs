@@ -2177,6 +2177,9 @@ namespace VelroZo
             UserLock objLock = new UserLock();
 
             objLock.Connection = Connection;
+            objLock.UserID = UserID;
+            objLock.LockCode = TableName;
+            objLock.LockUNO = ID;
 
             result = objLock.Insertlock();
             if (result == false)
@@ -2204,6 +2207,9 @@ namespace VelroZo
             UserLock objLock = new UserLock();
 
             objLock.Connection = Connection;
+            objLock.UserID = UserID;
+            objLock.LockCode = TableName;
+            objLock.LockUNO = ID;
 
             result = objLock.Releaselock();
             return result;

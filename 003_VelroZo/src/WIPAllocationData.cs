@@ -144,7 +144,12 @@ string selectSql = "Select WA.WIPID,WA.WIPTranType,WA.WIPTranDate,WA.AdjID,WA.Ad
                         return false;
                     }
                 }
-		return false;
+                // The filtered query reads the merged rows back: true when the client (and job)
+                // now holds allocations in WIPAllocation.
+                dr = selectCmd.ExecuteReader();
+                bool boolFound = dr.Read();
+                dr.Close();
+		return boolFound;
 	}
 }
 }

@@ -349,7 +349,7 @@ namespace VelroZo
 
             try
             {
-                intPeriodNo = Functions.GetPeriodNo(Connection, dtTranDate);
+                intPeriodNo = boolInTran ? Functions.GetPeriodNo(sqlComm, dtTranDate) : Functions.GetPeriodNo(Connection, dtTranDate);
 
                 if (!boolInTran)
                 {
@@ -564,7 +564,7 @@ namespace VelroZo
 
             try
             {
-                intPeriodNo = Functions.GetPeriodNo(Connection, dtTranDate);
+                intPeriodNo = boolInTran ? Functions.GetPeriodNo(sqlComm, dtTranDate) : Functions.GetPeriodNo(Connection, dtTranDate);
 
                 if (!boolInTran)
                 {

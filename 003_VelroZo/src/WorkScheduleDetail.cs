@@ -832,8 +832,8 @@ namespace VelroZo
                 // Tasks are deleted before the line they point to through PlanID.
                 string strSQL = "DELETE FROM Task WHERE PlanID = @WorkScheduleDtlID ";
                 sqlComm.CommandText = strSQL;
-                sqlComm.Parameters.Add(new SqlParameter("@WorkScheduleDtlID ", SqlDbType.Int));
-                sqlComm.Parameters["@WorkScheduleDtlID "].Value = WorkScheduleDtlID;
+                sqlComm.Parameters.Add(new SqlParameter("@WorkScheduleDtlID", SqlDbType.Int));
+                sqlComm.Parameters["@WorkScheduleDtlID"].Value = WorkScheduleDtlID;
                 sqlComm.ExecuteNonQuery();
                 sqlComm.Parameters.Clear();
 

@@ -1,0 +1,253 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using VelroZo;
+using Xunit;
+
+namespace VelroZo.Tests
+{
+	// A staff member with a client and job, and communications the tests make for them.
+	class CmFx
+	{
+		public readonly int Staff, Client, Job;
+		public readonly string Mail;
+		public CmFx()
+		{
+			string code = Db.Unique("S");
+			Mail = code.ToLower() + "@example.test";
+			Staff = RcFx.Id("INSERT INTO Staff(Code, Name, EMail1) VALUES(@p0, @p1, @p2)", code, "Staff " + code, Mail);
+			Client = RcFx.Client(out Job);
+		}
+		public Communication New(string type = "E-Mail", string subject = null) => new Communication
+		{
+			Connection = new SqlConnection(Db.ConnectionString), StaffID = Staff, CommType = type, Direction = "In",
+			Subject = subject ?? Db.Unique("Subject "), Body = "<p>Hello</p>", BodyText = "Hello", ClientID = Client, JobID = Job,
+			FromAddress = "client@example.test", ToAddress = Mail, Status = "Actual", StartDate = DateTime.Now, ReadFlag = "N",
+			IsNew = "No", CreatedBy = Staff, CreatedOn = DateTime.Now, LastChangedBy = Staff, LastChangedOn = DateTime.Now,
+		};
+		public int Add(string type = "E-Mail", string subject = null)
+		{
+			var c = New(type, subject);
+			int id = c.InsertData();
+			Assert.True(id > 0, c.ErrorMsg);
+			return id;
+		}
+		public Communication Load(int id)
+		{
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id };
+			Assert.True(c.FetchData(), c.ErrorMsg);
+			return c;
+		}
+		public static object Col(string col, int id) => Db.Scalar("SELECT " + col + " FROM Communication WHERE ID=@p0", id);
+		public static bool Has(DataTable t, int id) => t.Rows.Cast<DataRow>().Any(r => Convert.ToInt32(r["ID"]) == id);
+	}
+
+	public class CommunicationRecordTests
+	{
+		[Fact]
+		public void InsertsLoadsUpdatesAndDeletesOneRecord()
+		{
+			var f = new CmFx();
+			int id = f.Add("Phone Call", "First call");
+			var c = f.Load(id);
+			Assert.Equal("First call", c.Subject);
+			Assert.Equal("Phone Call", c.CommType);
+			Assert.Equal(f.Job, c.JobID);
+			Assert.EndsWith("]", c.ClientNameWithCode);
+			c.Subject = "Second call";
+			Assert.True(c.UpdateData(), c.ErrorMsg);
+			Assert.Equal("Second call", CmFx.Col("Subject", id));
+			c.Body = "<p>New</p>";
+			Assert.True(c.UpdateData(id), c.ErrorMsg);
+			Assert.Equal("<p>New</p>", CmFx.Col("Body", id));
+			Assert.True(c.DeleteData("Staff", f.Staff), c.ErrorMsg);
+			Assert.Null(CmFx.Col("ID", id));
+		}
+
+		[Fact]
+		public void AnIncomingMailIsStoredOnce()
+		{
+			var f = new CmFx();
+			var first = f.New();
+			first.MessageID = Db.Unique("<m") + "@x>";
+			Assert.True(first.InsertData() > 0, first.ErrorMsg);
+			var again = f.New();
+			again.MessageID = first.MessageID;
+			Assert.Equal(0, again.InsertData());
+			Assert.Equal("Validation", again.ErrorType);
+		}
+
+		[Fact]
+		public void DeletesATaskUnlessItBelongsToAJobPlan()
+		{
+			var f = new CmFx();
+			int free = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Free', 0)", f.Staff);
+			int planned = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Planned', 7)", f.Staff);
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			Assert.True(c.DeleteTaskData(free), c.ErrorMsg);
+			Assert.False(c.DeleteTaskData(planned));
+			Assert.Equal("Validation", c.ErrorType);
+			Assert.Equal(1, RcFx.Count("Task WHERE ID IN (@p0, @p1)", free, planned));
+		}
+
+		[Fact]
+		public void DeletingFromAMailMergeRemovesOnlyThatLink()
+		{
+			var f = new CmFx();
+			int id = f.Add();
+			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'a@x.test')", id, f.Client);
+			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'b@x.test')", id, f.Client + 1);
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id };
+			Assert.Equal("a@x.test", c.FetchMailMergeAddressID(id, f.Client, "Client", Db.ConnectionString));
+			Assert.True(c.FetchDataMailMerge("Client/Prospects/Contacts", f.Client), c.ErrorMsg);
+			Assert.True(c.DeleteData("Client", f.Client), c.ErrorMsg);
+			Assert.Equal(1, RcFx.Count("CommunicationDtl WHERE CommID=@p0", id));
+			Assert.NotNull(CmFx.Col("ID", id));
+		}
+	}
+
+	public class CommunicationStatusTests
+	{
+		[Fact]
+		public void SetsReadCompleteDraftFolderAndHistoryFlags()
+		{
+			var f = new CmFx();
+			int id = f.Add("Phone Call");
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id };
+			Assert.True(c.MakeRead("Y", f.Staff), c.ErrorMsg);
+			Assert.Equal("Y", CmFx.Col("ReadFlag", id));
+			Assert.Equal("Y", CmFx.Col("AssignToReadFlag", id));
+			Assert.Equal("No", CmFx.Col("Completed", id));
+			Assert.True(c.SetAsDraft(), c.ErrorMsg);
+			Assert.Equal("Draft", CmFx.Col("Status", id));
+			Assert.True(c.UpdateFolderID(id, false, 42), c.ErrorMsg);
+			Assert.Equal(42, CmFx.Col("FolderID", id));
+			c.LastChangedBy = f.Staff; c.LastChangedOn = DateTime.Now;
+			Assert.True(c.MakeComplete(DateTime.Today, true), c.ErrorMsg);
+			Assert.Equal("Yes", CmFx.Col("Completed", id));
+			Assert.Equal(DateTime.Today, CmFx.Col("EndDate", id));
+			Assert.True(new Communication { Connection = c.Connection, ID = id }.UpdateHistory("Yes"));
+			Assert.Equal("Yes", CmFx.Col("History", id));
+			Assert.Equal("Yes", CmFx.Col("AssignToHistory", id));
+		}
+
+		[Fact]
+		public void CompletingToHistorySetsTheFlagOfTheUserWhoCompletesIt()
+		{
+			var f = new CmFx();
+			int other = new CmFx().Staff;
+			var add = f.New("Phone Call");
+			add.AssignToID = other;
+			int id = add.InsertData();
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id, LastChangedBy = other, LastChangedOn = DateTime.Now };
+			Assert.True(c.MakeCompleteAndSendToHistory(DateTime.Now), c.ErrorMsg);
+			Assert.Equal("Yes", CmFx.Col("Completed", id));
+			Assert.Equal("Yes", CmFx.Col("AssignToHistory", id));
+			Assert.Equal("No", CmFx.Col("History", id));
+		}
+
+		[Fact]
+		public void CompletesATaskInTheTaskTable()
+		{
+			var f = new CmFx();
+			int task = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, TaskStatus, PlanID) VALUES(@p0, 'Task', 'Do it', 'Open', 0)", f.Staff);
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = task, CommType = "Task", LastChangedBy = f.Staff, LastChangedOn = DateTime.Now };
+			Assert.True(c.MakeComplete(DateTime.Now, false), c.ErrorMsg);
+			Assert.True(c.UpdateHistory("Yes"), c.ErrorMsg);
+			Assert.Equal("Completed", Db.Scalar("SELECT TaskStatus FROM Task WHERE ID=@p0", task));
+			Assert.Equal("Yes", Db.Scalar("SELECT History FROM Task WHERE ID=@p0", task));
+		}
+	}
+
+	public class CommunicationGridTests
+	{
+		[Fact]
+		public void ListsAStaffMembersCommunicationsByType()
+		{
+			var f = new CmFx();
+			int mail = f.Add("E-Mail"), call = f.Add("Phone Call");
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "E-Mail", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "ClientName", "StaffName" });
+			var t = g.FetchGridData("Staff", f.Staff, f.Staff, false, false, false);
+			Assert.True(CmFx.Has(t, mail), g.ErrorMsg);
+			Assert.False(CmFx.Has(t, call));
+			g.CommType = "'E-Mail', 'Phone Call'";
+			t = g.FetchGridData("All Communications", f.Staff, f.Staff, false, false, false);
+			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, call), g.ErrorMsg);
+		}
+
+		[Fact]
+		public void ListsTasksWithCommunicationsAndTheOtherGrids()
+		{
+			var f = new CmFx();
+			int call = f.Add("Phone Call");
+			int task = RcFx.Id("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
+			var t = g.FetchGridData("Staff", f.Staff, f.Staff, true, false, false);
+			Assert.True(CmFx.Has(t, call) && CmFx.Has(t, task), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchGridData("Staff", f.Staff, f.Staff, false, 0, false), call), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false), call), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false, false), call), g.ErrorMsg);
+		}
+
+		[Fact]
+		public void ListsTheAddressBook()
+		{
+			var f = new CmFx();
+			var set = new Communication { Connection = new SqlConnection(Db.ConnectionString) }.FetchEMailAddresses();
+			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == f.Mail);
+		}
+	}
+
+	public class CommunicationLookupTests
+	{
+		[Fact]
+		public void MatchesAddressesToJobsClientsAndGroups()
+		{
+			var f = new CmFx();
+			string jobMail = Db.Unique("job") + "@example.test";
+			Db.Scalar("UPDATE Job SET EMail1=@p0 WHERE ID=@p1", jobMail, f.Job);
+			var found = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			found.SetOtherIDs(jobMail + " (Someone)", found);
+			Assert.Equal(f.Client, found.ClientID);
+			Assert.Equal(f.Job, found.JobID);
+			string group = Db.Unique("Group");
+			Db.Scalar("INSERT INTO EMailGroup(GroupName, ContactEMail) VALUES(@p0, 'x@a.test') INSERT INTO EMailGroup(GroupName, ContactEMail) VALUES(@p0, 'y@a.test')", group);
+			Assert.Equal("x@a.test,y@a.test,z@a.test", string.Join(",", found.DesolveEMailGroup(group + ", z@a.test").Split(',').OrderBy(x => x)));
+		}
+
+		[Fact]
+		public void LooksUpSignaturesNamesAndAddresses()
+		{
+			var f = new CmFx();
+			int sig = RcFx.Id("INSERT INTO MailSignature(StaffID, SignatureTextHTML, IsDefault) VALUES(@p0, '<b>Regards</b>', 'Yes')", f.Staff);
+			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff));
+			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff, true));
+			Assert.Equal("<b>Regards</b>", c.GetSignature(sig));
+			string code = Db.Scalar("SELECT Code FROM Client WHERE ID=@p0", f.Client).ToString();
+			Assert.Equal(code, c.GetClientCode("Name " + code));
+			Assert.Equal(f.Client, c.GetClientIDByCodeAndName("Name " + code, code));
+			Db.Scalar("UPDATE Job SET EMail1=@p0 WHERE ID=@p1", f.Mail, f.Job);
+			Assert.Equal(f.Mail, c.GetEMailAddress("Job", f.Job));
+			Assert.Equal("", c.GetEMailAddress("Job; DROP TABLE Job", f.Job));
+		}
+
+		[Fact]
+		public void FindsMailsToReorganiseThroughAConnectionString()
+		{
+			var f = new CmFx();
+			var add = f.New();
+			add.StartDate = new DateTime(2019, 3, 4);
+			int id = add.InsertData();
+			var c = new Communication();
+			Assert.Contains(c.FetchEMailStartDates(Db.ConnectionString, "Yearly").Rows.Cast<DataRow>(), r => (int)r["Years"] == 2019);
+			Assert.Contains(c.FetchEMailStartDates(Db.ConnectionString, "Monthly").Rows.Cast<DataRow>(), r => (int)r["Years"] == 2019 && (int)r["Months"] == 3);
+			Assert.True(CmFx.Has(c.FetchEMailsToReOrganise(Db.ConnectionString), id));
+			Assert.Null(c.FetchEMailStartDates(Db.ConnectionString, "Daily"));
+		}
+	}
+}
