@@ -1,6 +1,9 @@
 using System;
 using System.Data.SqlClient;
 
+// The jobs share rows of one database (Settings, TOKEN counters): run them one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace VelroZo.Tests
 {
 	// The tests' link to the SQL Server stand-in (stubs/SqlServer) on this machine.
