@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server: a TDS endpoint on 127.0.0.1:1433 whose batches run on PostgreSQL.
 //   SqlServer serve [port]               listen (PostgreSQL from env SQLSTANDIN_PG or the default in Session)
 //   SqlServer load <database> <file>...   send T-SQL files (batches split at GO lines) through the endpoint
+// The port is 1433 unless the serve argument or env SQLSTANDIN_PORT gives another (load uses SQLSTANDIN_PORT).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,12 +15,14 @@ namespace SqlServerStandIn
 {
     public static class Program
     {
+        public static int Port => int.TryParse(Environment.GetEnvironmentVariable("SQLSTANDIN_PORT"), out int p) ? p : 1433;
+
         public static int Main(string[] args)
         {
             var pgEnv = Environment.GetEnvironmentVariable("SQLSTANDIN_PG");
             if (!string.IsNullOrEmpty(pgEnv)) Session.PgBase = pgEnv;
             if (args.Length > 0 && args[0] == "load") return Loader.Load(args[1], args[2..]);
-            int port = args.Length > 1 ? int.Parse(args[1]) : 1433;
+            int port = args.Length > 1 ? int.Parse(args[1]) : Port;
             var l = new TcpListener(IPAddress.Loopback, port);
             l.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             l.Start();
@@ -38,7 +41,7 @@ namespace SqlServerStandIn
     {
         public static int Load(string db, string[] files)
         {
-            using var c = new TcpClient("127.0.0.1", 1433);
+            using var c = new TcpClient("127.0.0.1", Program.Port);
             var io = new TdsPackets(c.GetStream());
             io.Send(0x12, new byte[] { 0xFF });
             io.Read();

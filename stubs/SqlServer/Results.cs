@@ -13,8 +13,27 @@ namespace SqlServerStandIn
         {
             if (string.IsNullOrWhiteSpace(tr.Sql)) return;
             List<Col> cols = null; var rows = new List<object[]>(); int affected = -1;
+            bool share = tx != null && !fmtOnly && tr.Head == "SELECT" && tr.DdlTable == null && !NoShare.IsMatch(tr.Sql);
             Guarded(() =>
             {
+                if (share)
+                {
+                    tx.Save("tds_read");
+                    try
+                    {
+                        using (var set = new NpgsqlCommand("SET LOCAL lock_timeout = '20s'", pg, tx)) set.ExecuteNonQuery();
+                        using var sc = new NpgsqlCommand(tr.Sql + " FOR SHARE", pg, tx);
+                        using var sr = sc.ExecuteReader();
+                        if (sr.FieldCount > 0) { cols = Columns(sr, tr); while (sr.Read()) { var a = new object[sr.FieldCount]; for (int i = 0; i < a.Length; i++) a[i] = SafeValue(sr, i); rows.Add(a); } }
+                        sr.Close();
+                        tx.Rollback("tds_read");
+                        return;
+                    }
+                    catch (PostgresException e) when (e.SqlState == "0A000" || e.SqlState == "55P03" || e.SqlState == "55000" || e.SqlState.StartsWith("42"))
+                    {
+                        tx.Rollback("tds_read"); cols = null; rows.Clear();
+                    }
+                }
                 using var cmd = new NpgsqlCommand(tr.Sql, pg, tx);
                 using var r = cmd.ExecuteReader(fmtOnly ? System.Data.CommandBehavior.SchemaOnly : System.Data.CommandBehavior.Default);
                 if (r.FieldCount > 0)
@@ -52,6 +71,14 @@ namespace SqlServerStandIn
             int cmdCode = tr.Head == "INSERT" ? 0xC3 : tr.Head == "UPDATE" ? 0xC5 : tr.Head == "DELETE" ? 0xC4 : tr.Head == "SELECT" ? 0xC1 : 0;
             tw.Done(doneToken, more | (dml && affected >= 0 ? TokenWriter.DoneCount : 0), cmdCode, dml && affected >= 0 ? affected : 0);
         }
+
+        // Inside a transaction a plain SELECT waits for rows that another open transaction has changed, as
+        // SQL Server's locking READ COMMITTED does: it reads FOR SHARE behind a savepoint that is rolled back
+        // once the rows are read, which lets the share locks go at once. Queries that PostgreSQL cannot lock
+        // (aggregates, DISTINCT, UNION, outer joins) and a wait over 20 s read without waiting.
+        static readonly System.Text.RegularExpressions.Regex NoShare = new System.Text.RegularExpressions.Regex(
+            @"\b(count|sum|tds_sum|tds_avg|avg|min|max|string_agg|array_agg)\s*\(|\b(union|except|intersect|distinct|group|having|over|left|right|full)\b",
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
         static object SafeValue(NpgsqlDataReader r, int i)
         {

@@ -256,6 +256,7 @@ namespace SqlServerStandIn
             var parts = SplitAt(t, x => x.Is("UNION") || x.Is("EXCEPT") || x.Is("INTERSECT"), true);
             if (parts.Count > 1)
             {
+                parts[parts.Count - 1] = UnionOrderBy(parts[0], parts[parts.Count - 1]);
                 var o = new List<Tok>();
                 for (int i = 0; i < parts.Count; i++)
                 {
@@ -269,6 +270,46 @@ namespace SqlServerStandIn
                 return o;
             }
             return OneSelect(t, r, out _);
+        }
+
+        // ORDER BY after a UNION names the first select's items, also as that select wrote them (N.Name):
+        // an item written as an expression of the first select list becomes that column's position.
+        static List<Tok> UnionOrderBy(List<Tok> first, List<Tok> last)
+        {
+            int ob = FindTop(last, 0, "ORDER");
+            int s = 0; while (s < first.Count && (first[s].Is("UNION") || first[s].Is("ALL") || first[s].Is("("))) s++;
+            if (ob < 0 || ob + 1 >= last.Count || !last[ob + 1].Is("BY") || s >= first.Count || !first[s].Is("SELECT")) return last;
+            int i = s + 1;
+            if (i < first.Count && (first[i].Is("DISTINCT") || first[i].Is("ALL"))) i++;
+            if (i < first.Count && first[i].Is("TOP")) { i++; i = i < first.Count && first[i].Is("(") ? Match(first, i) + 1 : i + 1; }
+            int end = FindTop(first, i, "FROM", "INTO", "WHERE", "GROUP", "ORDER", "HAVING", "FOR", "OPTION");
+            var items = SplitCommas(first.GetRange(i, (end < 0 ? first.Count : end) - i));
+            string Key(IEnumerable<Tok> x) => string.Join(" ", x.Select(k => k.Text.ToLowerInvariant()));
+            var exprs = items.Select(it =>
+            {
+                if (it.Count > 2 && it[0].IsName && it[1].Is("=")) return Key(it.Skip(2));
+                int c = it.Count;
+                if (c > 2 && it[c - 2].Is("AS")) return Key(it.Take(c - 2));
+                if (c > 1 && it[c - 1].IsName && !it[c - 2].Is(".") && IsValueEnd(it[c - 2])) return Key(it.Take(c - 1));
+                return Key(it);
+            }).ToList();
+            var names = items.Select(it => it.Count > 2 && it[0].IsName && it[1].Is("=") ? it[0].Text : WrittenName(it)).ToList();
+            int oend = FindTop(last, ob + 2, "OPTION", "FOR");
+            if (oend < 0) oend = last.Count;
+            var order = SplitCommas(last.GetRange(ob + 2, oend - ob - 2)).Select(it =>
+            {
+                int e = it.Count > 1 && (it[it.Count - 1].Is("ASC") || it[it.Count - 1].Is("DESC")) ? it.Count - 1 : it.Count;
+                if (e == 1 && it[0].Kind == TK.Num) return it;
+                string key = Key(it.Take(e));
+                int k = exprs.IndexOf(key);
+                if (k < 0 && e == 3 && it[1].Is(".") && it[2].IsName)
+                    k = names.FindIndex(n => n != null && n.Equals(it[2].Text, StringComparison.OrdinalIgnoreCase));
+                if (k < 0 || (e == 1 && it[0].IsName && names.Any(n => n != null && n.Equals(it[0].Text, StringComparison.OrdinalIgnoreCase)))) return it;
+                var n2 = new List<Tok> { new Tok(TK.Num, (k + 1).ToString(), true) }; n2.AddRange(it.Skip(e));
+                return n2;
+            }).ToList();
+            var o = last.Take(ob + 2).ToList(); o.AddRange(Join(order)); o.AddRange(last.Skip(oend));
+            return o;
         }
 
         static List<Tok> OneSelect(List<Tok> t, Translated r, out bool limited)
@@ -399,7 +440,31 @@ namespace SqlServerStandIn
                 }
                 return s;
             }
+            // The target named by its table while FROM gives that table an alias: SQL Server binds it to that
+            // single reference.
+            var named = segs.Where(s => SegAlias(s) != null && SegName(s).Equals(target, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (named.Count == 1 && !segs.Any(s => target.Equals(SegAlias(s), StringComparison.OrdinalIgnoreCase)))
+            {
+                var s = named[0]; int i = segs.IndexOf(s);
+                segs.RemoveAt(i);
+                if (s.On != null) conds.Add(s.On);
+                if (i == 0 && segs.Count > 0)
+                {
+                    if (segs[0].On != null) conds.Add(segs[0].On);
+                    segs[0].On = null; segs[0].Join.Clear();
+                }
+                return s;
+            }
             return null;
+        }
+
+        // name.column becomes alias.column, where the target table took the alias that FROM gave it.
+        static List<Tok> Requalify(List<Tok> t, string name, Seg seg)
+        {
+            string alias = seg == null ? null : SegAlias(seg);
+            if (alias == null || name == null || alias.Equals(name, StringComparison.OrdinalIgnoreCase)) return t;
+            return t.Select((x, i) => x.IsName && x.Text.Equals(name, StringComparison.OrdinalIgnoreCase) && i + 1 < t.Count && t[i + 1].Is(".") && (i == 0 || !t[i - 1].Is("."))
+                ? new Tok(x.Kind, alias, x.Space) : x).ToList();
         }
 
         static List<Tok> RenderSegs(List<Seg> segs)
@@ -453,12 +518,13 @@ namespace SqlServerStandIn
             var o = new List<Tok> { t[0] };
             var conds = new List<List<Tok>>();
             List<Tok> fromToks = null;
+            Seg takenSeg = null; string tname = null;
             if (from >= 0)
             {
                 int fEnd = where > from ? where : t.Count;
                 var segs = Segments(t.GetRange(from + 1, fEnd - from - 1));
-                string tname = target.Count == 1 ? target[0].Text : null;
-                var seg = tname != null ? TakeTarget(segs, tname, conds) : null;
+                tname = target.Count == 1 ? target[0].Text : null;
+                var seg = takenSeg = tname != null ? TakeTarget(segs, tname, conds) : null;
                 if (seg != null && SegAlias(seg) != null) target = seg.Table;
                 if (segs.Count > 0) { fromToks = new List<Tok> { W("FROM") }; fromToks.AddRange(RenderSegs(segs)); }
             }
@@ -467,7 +533,7 @@ namespace SqlServerStandIn
             o.AddRange(target); o.Add(W("SET")); o.AddRange(Join(assigns));
             if (fromToks != null) o.AddRange(fromToks);
             o.AddRange(WhereWith(conds, where >= 0 ? t.Skip(where + 1).ToList() : null));
-            return o;
+            return Requalify(o, tname, takenSeg);
         }
 
         static List<Tok> Delete(List<Tok> t)
@@ -487,7 +553,7 @@ namespace SqlServerStandIn
             o.AddRange(seg != null ? seg.Table : target);
             if (segs.Count > 0) { o.Add(W("USING")); o.AddRange(RenderSegs(segs)); }
             o.AddRange(WhereWith(conds, where >= 0 ? t.Skip(where + 1).ToList() : null));
-            return o;
+            return Requalify(o, target[target.Count - 1].Text, seg);
         }
 
         static List<Tok> Insert(List<Tok> t, Translated r)

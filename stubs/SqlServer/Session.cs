@@ -31,6 +31,8 @@ namespace SqlServerStandIn
         long lastRowCount; int lastError;
         bool fmtOnly; string bulkTable;
 
+        static int sessions;
+        readonly int id = System.Threading.Interlocked.Increment(ref sessions);
         public Session(TcpClient c) { client = c; io = new TdsPackets(c.GetStream()); }
 
         public void Run()
@@ -40,7 +42,7 @@ namespace SqlServerStandIn
                 while (true)
                 {
                     var (type, status, data) = io.Read();
-                    if (Trace) Console.WriteLine($"message 0x{type:X2} ({data.Length} bytes)");
+                    if (Trace) Console.WriteLine($"[{id}] message 0x{type:X2} ({data.Length} bytes)");
                     if ((status & 0x08) != 0 || (status & 0x10) != 0) Reset();
                     switch (type)
                     {
@@ -244,7 +246,7 @@ namespace SqlServerStandIn
 
         void RunBatch(string sql, TokenWriter tw, byte doneToken)
         {
-            if (Trace) Console.WriteLine("batch: " + sql);
+            if (Trace) Console.WriteLine($"[{id}] batch: " + sql);
             try
             {
                 var stmts = BatchParser.Parse(Lexer.Lex(sql));
@@ -252,6 +254,7 @@ namespace SqlServerStandIn
             }
             catch (SqlError e)
             {
+                if (Trace) Console.WriteLine($"[{id}]    error {e.Number}: {e.Message}");
                 lastError = e.Number;
                 tw.Message(true, e.Number, 16, e.Message);
                 tw.Done(doneToken, TokenWriter.DoneError | TokenWriter.DoneMore, 0, 0);
@@ -276,7 +279,7 @@ namespace SqlServerStandIn
                         if (q.T[0].Is("EXEC") || q.T[0].Is("EXECUTE"))
                             throw new SqlError(2812, $"Could not find stored procedure '{(q.T.Count > 1 ? q.T[1].Text : "")}'.");
                         var tr = Rewriter.Translate(q.T, ResolveVar, ColumnType);
-                        if (Trace) Console.WriteLine("   pg: " + tr.Sql);
+                        if (Trace) Console.WriteLine($"[{id}]    pg: " + tr.Sql);
                         RunSql(tr, tw, doneToken);
                         break;
                     }

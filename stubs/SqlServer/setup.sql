@@ -196,10 +196,12 @@ CREATE FUNCTION tds_intsrc(timestamp) RETURNS double precision IMMUTABLE LANGUAG
 
 -- Catalog views that T-SQL code reads.
 CREATE SCHEMA sys;
+-- A database's name as SQL Server knows it (RelateCRM) is the comment start.sh gives it (PostgreSQL's is relatecrm).
 CREATE VIEW sys.databases AS
-  SELECT d.datname::citext AS name, d.oid::int AS database_id,
+  SELECT coalesce(shobj_description(d.oid, 'pg_database'), d.datname)::citext AS name, d.oid::int AS database_id,
          (pg_stat_file('base/' || d.oid || '/PG_VERSION')).modification::timestamp(3) AS create_date
-  FROM pg_database d;
+  FROM pg_database d WHERE NOT d.datistemplate AND d.datname <> 'postgres';
+CREATE VIEW sysdatabases AS SELECT name, database_id::smallint AS dbid, create_date AS crdate FROM sys.databases;
 CREATE VIEW sys.tables AS
   SELECT c.relname::citext AS name, c.oid::int AS object_id FROM pg_class c
   JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'public' AND c.relkind = 'r';
@@ -216,3 +218,38 @@ CREATE VIEW sys.objects AS
          (CASE c.relkind WHEN 'r' THEN 'U' WHEN 'v' THEN 'V' ELSE 'S' END)::citext AS type
   FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'public' AND c.relkind IN ('r', 'v');
 CREATE VIEW syscolumns AS SELECT object_id AS id, name, column_id AS colid FROM sys.columns;
+
+-- BINARY_CHECKSUM(expr, ...): SQL Server's rotate-and-xor checksum over the characters (case-sensitive).
+CREATE FUNCTION binary_checksum(VARIADIC text[]) RETURNS integer IMMUTABLE LANGUAGE plpgsql AS $$
+DECLARE h bigint := 0; s text; i int;
+BEGIN
+  FOREACH s IN ARRAY $1 LOOP
+    IF s IS NOT NULL THEN
+      s := rtrim(s, ' ');
+      FOR i IN 1 .. length(s) LOOP h := ((((h << 4) & 4294967295) | (h >> 28)) # ascii(substr(s, i, 1))) & 4294967295; END LOOP;
+    END IF;
+  END LOOP;
+  RETURN (CASE WHEN h >= 2147483648 THEN h - 4294967296 ELSE h END)::int;
+END $$;
+
+-- LIKE on a number or a date: SQL Server converts the value to varchar first.
+CREATE FUNCTION tds_like(double precision, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT tds_str($1, 0) ~~* $2';
+CREATE FUNCTION tds_like(numeric, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT tds_str($1, 0) ~~* $2';
+CREATE FUNCTION tds_like(bigint, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT tds_str($1, 0) ~~* $2';
+CREATE FUNCTION tds_like(integer, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT tds_str($1, 0) ~~* $2';
+CREATE FUNCTION tds_like(timestamp, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT tds_str($1, 0) ~~* $2';
+CREATE FUNCTION tds_notlike(double precision, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT NOT tds_like($1, $2)';
+CREATE FUNCTION tds_notlike(numeric, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT NOT tds_like($1, $2)';
+CREATE FUNCTION tds_notlike(bigint, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT NOT tds_like($1, $2)';
+CREATE FUNCTION tds_notlike(integer, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT NOT tds_like($1, $2)';
+CREATE FUNCTION tds_notlike(timestamp, text) RETURNS boolean IMMUTABLE STRICT LANGUAGE sql AS 'SELECT NOT tds_like($1, $2)';
+CREATE OPERATOR ~~ (LEFTARG = double precision, RIGHTARG = text, FUNCTION = tds_like, NEGATOR = !~~);
+CREATE OPERATOR ~~ (LEFTARG = numeric, RIGHTARG = text, FUNCTION = tds_like, NEGATOR = !~~);
+CREATE OPERATOR ~~ (LEFTARG = bigint, RIGHTARG = text, FUNCTION = tds_like, NEGATOR = !~~);
+CREATE OPERATOR ~~ (LEFTARG = integer, RIGHTARG = text, FUNCTION = tds_like, NEGATOR = !~~);
+CREATE OPERATOR ~~ (LEFTARG = timestamp, RIGHTARG = text, FUNCTION = tds_like, NEGATOR = !~~);
+CREATE OPERATOR !~~ (LEFTARG = double precision, RIGHTARG = text, FUNCTION = tds_notlike, NEGATOR = ~~);
+CREATE OPERATOR !~~ (LEFTARG = numeric, RIGHTARG = text, FUNCTION = tds_notlike, NEGATOR = ~~);
+CREATE OPERATOR !~~ (LEFTARG = bigint, RIGHTARG = text, FUNCTION = tds_notlike, NEGATOR = ~~);
+CREATE OPERATOR !~~ (LEFTARG = integer, RIGHTARG = text, FUNCTION = tds_notlike, NEGATOR = ~~);
+CREATE OPERATOR !~~ (LEFTARG = timestamp, RIGHTARG = text, FUNCTION = tds_notlike, NEGATOR = ~~);

@@ -1,8 +1,9 @@
 #!/bin/bash
-# Starts the SQL Server stand-in: PostgreSQL 15, a fresh RelateCRM database (PostgreSQL "relatecrm") with the
-# T-SQL built-ins of setup.sql, the TDS endpoint on 127.0.0.1:1433, then the schema 003_VelroZo/db/*.sql
-# loaded through the endpoint. Does nothing when the endpoint already answers on port 1433;
-# `start.sh restart` stops that endpoint first (fresh database, rebuilt endpoint).
+# Starts the SQL Server stand-in: PostgreSQL 15, a fresh RelateCRM database (PostgreSQL "relatecrm") and a
+# master database (for logins that list databases), each with the T-SQL built-ins of setup.sql, the TDS
+# endpoint on 127.0.0.1:1433, then the schema 003_VelroZo/db/*.sql loaded through the endpoint. Does nothing
+# when the endpoint already answers on port 1433; `start.sh restart` stops that endpoint first (fresh
+# database, rebuilt endpoint).
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 root="$(cd "$here/../.." && pwd)"
@@ -28,8 +29,12 @@ DO $$BEGIN IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'relate') THEN
   CREATE ROLE relate LOGIN SUPERUSER PASSWORD 'relate'; END IF; END$$;
 DROP DATABASE IF EXISTS relatecrm WITH (FORCE);
 CREATE DATABASE relatecrm OWNER relate TEMPLATE template0 ENCODING 'UTF8';
+COMMENT ON DATABASE relatecrm IS 'RelateCRM';
+DROP DATABASE IF EXISTS master WITH (FORCE);
+CREATE DATABASE master OWNER relate TEMPLATE template0 ENCODING 'UTF8';
 SQL
 pgsql -d relatecrm < "$here/setup.sql"
+pgsql -d master < "$here/setup.sql"
 [ "$1" = restart ] || build
 
 dll="$here/bin/Release/net10.0/SqlServer.dll"

@@ -93,6 +93,7 @@ public class DialectTests
             Fresh(c, "T_Ident", "ID int IDENTITY(1,1) NOT NULL PRIMARY KEY, ClientName varchar(50), Amount money, Active bit DEFAULT 0");
             Assert.Equal(1, Convert.ToInt32(Scalar(c, "INSERT INTO T_Ident (ClientName, Amount) VALUES ('A', 10.5) SELECT @@IDENTITY AS ID")));
             Assert.Equal(2, Convert.ToInt32(Scalar(c, "INSERT T_Ident (ClientName, Amount, Active) VALUES ('B', 2, 1); SELECT @@IDENTITY")));
+            Assert.Equal("B", Scalar(c, "SELECT T.ClientName FROM T_Ident T WHERE T.ID = 1 UNION SELECT T.ClientName FROM T_Ident T ORDER BY T.ClientName DESC"));
             Assert.Equal(2, Exec(c, "UPDATE T_Ident SET Amount = Amount * 2 WHERE Active = 0 OR ClientName = 'b'"));
             Assert.IsType<int>(Scalar(c, "SELECT COUNT(*) FROM T_Ident"));
             var t = Table(c, "SELECT TOP 1 *, Total = Amount + 1, ClientName AS [Who Is], ID FROM T_Ident ORDER BY ID DESC");
