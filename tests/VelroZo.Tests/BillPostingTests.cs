@@ -169,17 +169,17 @@ namespace VelroZo.Tests
 	[Collection("FeesWip")]
 	public class BillCreditNoteTests
 	{
-		// Posts a 50 + 10 credit note, allocating alloc of it to the bill journal billJ (WIP row billW).
-		static BillCreditNotePosting Post(int client, int job, int billJ, int billW, double alloc)
+		// Posts a 50 + 10 credit note, allocating alloc of it to the bill journal billJ.
+		static BillCreditNotePosting Post(int client, int job, int billJ, double alloc)
 		{
 			var c = new BillCreditNotePosting { Connection = Db.Open(), DelConnection = Db.Open(), ConnStr = Db.ConnectionString };
 			c.InitializeData();
-			c.UserID = 1; c.TranID = R.Ref(); c.ParentClientID = client; c.ClientID = client; c.JobID = job; c.DocNo = Db.Unique("CRN"); c.RefNo = "R";
+			c.UserID = 1; c.TranID = R.Ref(); c.ParentClientID = c.ComboClientID = client; c.ClientID = client; c.JobID = job; c.DocNo = Db.Unique("CRN"); c.RefNo = "R";
 			c.TranDate = DateTime.Today; c.PeriodNo = R.Ref(); c.YearFlag = "C"; c.AddEditMode = "Add"; c.CurrentStatus = "Draft"; c.ConversionRate = 1;
 			c.SalesControlID = R.Nominal(); c.VATControlID = R.Nominal(); c.AnalysisID = R.Nominal();
 			c.NetAmount = 50; c.VATAmount = 10; c.GrossAmount = 60; c.Narration = "CN"; c.SplitNarration = "S"; c.EnhancedLinkedClientFunction = "No";
 			c.BillRaisedCont = R.WipCode(); c.WIPBilledCont = R.WipCode();
-			c.JobDataTable = R.Grid(billW, billJ, client, job, "Bill", alloc);
+			c.JobDataTable = R.Alloc(c.FetchAllocGridData(client, job, 0, false), billJ, alloc);
 			c.BeginTransaction();
 			Assert.True(c.InsertJournal(false), c.ErrorMsg);
 			c.InsertWIPData();
@@ -196,7 +196,7 @@ namespace VelroZo.Tests
 			int client = R.Client(), job = R.Job(client);
 			int billJ = R.Jnl(client, job, "Sales Invoice", 120);
 			int billW = R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ);
-			BillCreditNotePosting c = Post(client, job, billJ, billW, 60);
+			BillCreditNotePosting c = Post(client, job, billJ, 60);
 			int tran = c.TranID;
 			Assert.Equal(3, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Sales Credit Note'", tran));
 			Assert.Equal(60, R.Get("Journal.Credit", c.ID));
@@ -234,9 +234,9 @@ namespace VelroZo.Tests
 		{
 			int client = R.Client(), job = R.Job(client);
 			int billJ = R.Jnl(client, job, "Sales Invoice", 120);
-			int billW = R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ);
+			R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ);
 			int time = R.Wip(client, job, "Time", "", 100, R.WipCode());
-			BillCreditNotePosting c = Post(client, job, billJ, billW, 60);
+			BillCreditNotePosting c = Post(client, job, billJ, 60);
 			Assert.True(c.IsBillDuplicate("Add", c.DocNo));
 			Assert.False(c.IsBillDuplicate("Edit", c.DocNo));
 			c.BeginTransaction();

@@ -37,16 +37,11 @@ namespace VelroZo.Tests
 			return Id("INSERT INTO Journal (TranID, TranType, TranSubType, ClientID, JobID, DocNo, TranDate, PeriodNo, NominalID, Debit, Credit, NetAmount, VATAmount, GrossAmount, AllocAmount, DiscAmount, CostCentreID, YearFlag) " +
 				"VALUES (@p0, @p1, 'Master Control', @p2, @p3, 'DOC', @p4, 0, 0, 0, 0, @p5, 0, @p5, 0, 0, 0, 'C')", Ref(), type, client, job, DateTime.Today, gross);
 		}
-		// One allocation-grid row with the columns that FetchAllocGridData gives (ID is the WIP row).
-		internal static DataTable Grid(int wip, int jnl, int client, int job, string type, double alloc)
+		// The allocation grid with thisAlloc entered against the document journal jnl, as a user does.
+		internal static DataTable Alloc(DataTable grid, int jnl, double thisAlloc)
 		{
-			var t = new DataTable();
-			foreach (string c in "ID,JOURNALID,TRANTYPE".Split(',')) t.Columns.Add(c, typeof(string));
-			foreach (string c in "CLIENTID,JOBID".Split(',')) t.Columns.Add(c, typeof(int));
-			foreach (string c in "THISALLOC,OLDTHISALLOC,DISCOUNT,OLDDISCOUNT".Split(',')) t.Columns.Add(c, typeof(double));
-			t.Columns.Add("TRANDATE", typeof(DateTime));
-			t.Rows.Add(wip.ToString(), jnl.ToString(), type, client, job, alloc, 0.0, 0.0, 0.0, DateTime.Today);
-			return t;
+			grid.Rows.Cast<DataRow>().Single(r => r["JOURNALID"].ToString() == jnl.ToString())["THISALLOC"] = thisAlloc;
+			return grid;
 		}
 		// A period around a far date no other test uses; returns that date.
 		internal static DateTime Period(out int period)
@@ -434,7 +429,7 @@ namespace VelroZo.Tests
 			int billW = R.Wip(client, job, "Bill", "Bills Raised", 150, 0, billJ);
 			FeesJournal f = Journal(client, job, "Write-Off Bad Debts", 100, 20, out tran);
 			Assert.False(f.IsBillDuplicate("Add", f.DocNo));
-			f.AllocationDataTable = R.Grid(billW, billJ, client, job, "Bill", 120);
+			f.AllocationDataTable = R.Alloc(f.FetchAllocGridData(client, job, 0, false), billJ, 120);
 			Post(f);
 
 			Assert.Equal(3, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Fees Journal'", tran));
