@@ -12,11 +12,11 @@ namespace VelroZo.Tests
 	{
 		public readonly int Staff, Client, Job;
 		public readonly string Mail;
-		public CmFx()
+		public CmFx(int dept = 0)
 		{
 			string code = Db.Unique("S");
 			Mail = code.ToLower() + "@example.test";
-			Staff = RcFx.Id("INSERT INTO Staff(Code, Name, EMail1) VALUES(@p0, @p1, @p2)", code, "Staff " + code, Mail);
+			Staff = RcFx.Id("INSERT INTO Staff(Code, Name, EMail1, OfficeID, DeptID) VALUES(@p0, @p1, @p2, 0, @p3)", code, "Staff " + code, Mail, dept);
 			Client = RcFx.Client(out Job);
 		}
 		public Communication New(string type = "E-Mail", string subject = null) => new Communication
@@ -61,6 +61,13 @@ namespace VelroZo.Tests
 			c.Body = "<p>New</p>";
 			Assert.True(c.UpdateData(id), c.ErrorMsg);
 			Assert.Equal("<p>New</p>", CmFx.Col("Body", id));
+			c.Subject = "Mail"; c.ToAddress = "to@example.test";
+			Assert.True(c.UpdateData_Mail(f.Staff), c.ErrorMsg);
+			Assert.True(c.UpdateMailFromRML(), c.ErrorMsg);
+			c.Subject = "Phone and mail";
+			Assert.True(c.UpdateData_PhnAndMail(f.Staff), c.ErrorMsg);
+			Assert.Equal("Phone and mail", CmFx.Col("Subject", id));
+			Assert.Equal("to@example.test", CmFx.Col("ToAddress", id));
 			Assert.True(c.DeleteData("Staff", f.Staff), c.ErrorMsg);
 			Assert.Null(CmFx.Col("ID", id));
 		}
@@ -145,6 +152,8 @@ namespace VelroZo.Tests
 			Assert.Equal("Yes", CmFx.Col("Completed", id));
 			Assert.Equal("Yes", CmFx.Col("AssignToHistory", id));
 			Assert.Equal("No", CmFx.Col("History", id));
+			Assert.True(c.MakeCompleteAndSendToHistory_ForAll(DateTime.Now), c.ErrorMsg);
+			Assert.Equal("Yes", CmFx.Col("History", id));
 		}
 
 		[Fact]
@@ -180,15 +189,19 @@ namespace VelroZo.Tests
 		[Fact]
 		public void ListsTasksWithCommunicationsAndTheOtherGrids()
 		{
-			var f = new CmFx();
-			int call = f.Add("Phone Call");
+			var f = new CmFx(RcFx.Id("INSERT INTO Department(Description) VALUES('Support')"));
+			var add = f.New("Phone");
+			add.CampaignID = RcFx.Id("INSERT INTO Campaign(CampName) VALUES('Spring')");
+			int call = add.InsertData();
+			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
 			int task = RcFx.Id("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
-			var t = g.FetchGridData("Staff", f.Staff, f.Staff, true, false, false);
+			var t = g.FetchGridData("Client", f.Client, f.Staff, true, false, false);
 			Assert.True(CmFx.Has(t, call) && CmFx.Has(t, task), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
-			Assert.True(CmFx.Has(g.FetchGridData("Staff", f.Staff, f.Staff, false, 0, false), call), g.ErrorMsg);
+			g.arrColumns.Remove("StartDate");
+			Assert.True(CmFx.Has(g.FetchGridData("All Communications", 0, f.Staff, false, add.CampaignID, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false, false), call), g.ErrorMsg);
 		}

@@ -30,7 +30,7 @@ namespace VelroZo.Tests
 			return new Receipt
 			{
 				Connection = new SqlConnection(Db.ConnectionString), ConnectionString = Db.ConnectionString,
-				Mode = "Add", UserID = 1, ClientID = client, JobID = job, TranID = TranID(), DocNo = doc, RefNo = "CHQ",
+				Mode = "Add", UserID = 1, ClientID = client, ParentClientID = client, JobID = job, TranID = TranID(), DocNo = doc, RefNo = "CHQ",
 				TranDate = DateTime.Today, DocDate = DateTime.Today, PeriodNo = 1, NominalID = bank, AnalysisID = debtors,
 				GrossAmount = amount, NetAmount = amount, HeaderTotal = amount, RelateUser = true, DefaultCostID = 1,
 				CostCentreID = 1, YearFlag = "C", CurrencyFactor = 1, Reconciled = "No",
@@ -47,6 +47,7 @@ namespace VelroZo.Tests
 			Assert.True(r.InsertWIPData(1), r.ErrorMsg);
 			r.UpdateClientFeesBalance(amount, disc);
 			r.UpdateJobFeesBalance(job, amount, disc);
+			r.RecalculateConvertedAmount();
 			r.EndTransaction();
 			return r;
 		}
@@ -68,6 +69,54 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void PostsABankLodgementSplitOverNominals()
+		{
+			int bank = RcFx.Nominal("Yes"), income = RcFx.Nominal(), vat = RcFx.Nominal();
+			var r = RcFx.NewReceipt(0, 0, bank, 0, Db.Unique("L"), 120);
+			r.NonDebtorsID = income; r.VATControlID = vat; r.NetAmount = 100; r.VATAmount = 20;
+			var split = new DataTable();
+			foreach (string col in "GROSS VATID VATRate VATAmt NomID COSTCENTREID DiscountNet VATCode Narr".Split(' ')) split.Columns.Add(col);
+			split.Rows.Add(120, 1, 20, 20, income, 1, "", "S", "Rent");
+			r.SplitDataTable = split;
+			r.BeginTransaction();
+			Assert.True(r.InsertData(), r.ErrorMsg);
+			r.EndTransaction();
+			Assert.Equal(120, RcFx.Num("SELECT DEBIT FROM JOURNAL WHERE ID=@p0", r.ID));
+			Assert.Equal(120, RcFx.Num("SELECT SUM(CREDIT) FROM JOURNAL WHERE DOCNO=@p0 AND TRANSUBTYPE IN ('Analysis', 'VAT')", r.DocNo));
+			Assert.Equal(0, RcFx.Count("WIP WHERE DOCNO=@p0", r.DocNo));
+		}
+
+		[Fact]
+		public void ShowsWhatIsLeftToAllocateOnABill()
+		{
+			int c = RcFx.Client(out int j), jid = RcFx.TranID();
+			Db.Scalar("INSERT INTO WIP(JOURNALID, PARENTCLIENTID, CLIENTID, JOBID, DOCNO, TRANDATE, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, ALLOCAMOUNT, DISCAMOUNT, CONVERSIONRATE, YEARFLAG) VALUES(@p0, @p1, @p1, @p2, 'B7', @p3, 'Bill', 'Bills Raised', 80, 30, 0, 1, 'C')", jid, c, j, DateTime.Today);
+			Db.Scalar("INSERT INTO ALLOCATION(DOCID, ADJID, CLIENTID, JOBID, AMOUNT, DISCOUNT) VALUES(@p0, 1, @p1, @p2, 30, 0)", jid, c, j);
+			var r = new Receipt { Connection = Db.Open(), EnhancedLinkedClientFunction = "Yes" };
+			var cmd = new SqlCommand("", r.Connection);
+			DataRow bill = r.FetchAllocGridData(cmd, c, j, 0, false, false).Rows.Cast<DataRow>().Single();
+			Assert.Equal(50.0, bill["UNALLOCATED"]);
+			Assert.Equal(30, r.GetTotalAllocAmount(cmd, jid, false));
+		}
+
+		[Fact]
+		public void RebuildsClientAndJobFeeBalancesFromTheLedger()
+		{
+			int c = RcFx.Client(out int j);
+			Db.Scalar("INSERT INTO WIP(PARENTCLIENTID, CLIENTID, JOBID, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, ALLOCDISC) VALUES(@p0, @p0, @p1, 'Bill', 'Bills Raised', 300, 0)", c, j);
+			RcFx.Post(c, j, out _, out _, 100);
+			Db.Scalar("UPDATE Client SET FeesBalance=0 WHERE ID=@p0 UPDATE Job SET FeesBalance=0 WHERE ID=@p1", c, j);
+			var r = new Receipt { Connection = new SqlConnection(Db.ConnectionString) };
+			r.BeginTransaction();
+			r.UpdateClientFeesBalance(c);
+			r.UpdateClientJobFeesBalance(c);
+			r.EndTransaction();
+			Assert.Equal(200, RcFx.Num("SELECT FeesBalance FROM Client WHERE ID=@p0", c));
+			Assert.Equal(200, RcFx.Num("SELECT FeesBalance FROM Job WHERE ID=@p0", j));
+			Assert.Equal(0, RcFx.Count("sys.tables WHERE name LIKE @p0", "Temp_%" + c));
+		}
+
+		[Fact]
 		public void ListsAndLooksUpPostedReceipts()
 		{
 			int c = RcFx.Client(out int j);
@@ -78,6 +127,10 @@ namespace VelroZo.Tests
 			var batch = r.FetchBatchData("C");
 			Assert.Equal(c.ToString(), batch.Rows.Cast<DataRow>().Single()["CLIENTID"]);
 			Assert.Equal(r.TranID, r.GetTranID(r.ID));
+			int child = RcFx.Client(out _);
+			Db.Scalar("INSERT INTO ClientLink(MasterID, ChildID, LinkType) VALUES(@p0, @p1, 'Linked for Billing')", c, child);
+			Assert.Equal(75.0, r.FetchData().Rows.Cast<DataRow>().Single()["CONVGROSSAMOUNT"]);
+			Assert.Equal(child.ToString(), r.ClientLink);
 		}
 
 		[Fact]
@@ -191,6 +244,8 @@ namespace VelroZo.Tests
 			Assert.Equal(3, RcFx.Count("RECURRINGJOURNAL WHERE TRANID=@p0", tid));
 			r.Connection = new SqlConnection(Db.ConnectionString);
 			Assert.Equal("6", r.FetchData().Rows[0]["NOOFENTRIES"]);
+			var l = new RecReceiptFromLicenceManager { Connection = r.Connection, ID = r.ID };
+			Assert.Equal("6", l.FetchData().Rows[0]["NOOFENTRIES"]);
 			Assert.True(r.DeleteRecurringReceipts(tid), r.ErrorMsg);
 			Assert.Equal(0, RcFx.Count("RECURRINGJOURNAL WHERE TRANID=@p0", tid));
 		}
@@ -223,6 +278,23 @@ namespace VelroZo.Tests
 			Assert.EndsWith("this Recurring Receipt", other.ErrorMsg);
 			Assert.True(r.ReleaseLock(), r.ErrorMsg);
 			Assert.Equal(0, RcFx.Count("UserLock WHERE LockItem=@p0", "RE:" + r.ID));
+		}
+	}
+
+	public class RecReceiptRollbackTests
+	{
+		[Fact]
+		public void AFailedStepRollsTheWholeTemplateBack()
+		{
+			int c = RcFx.Client(out int j), tid = RcFx.TranID();
+			var r = new RecReceipt { Connection = new SqlConnection(), ConnString = Db.ConnectionString, Mode = "Add", TranID = tid,
+				ClientID = c, JobID = j, GrossAmount = 1e20, FirstEntry = DateTime.Today };
+			Assert.False(r.InsertData());
+			Assert.Contains("overflow", r.ErrorMsg);
+			var l = new RecReceiptFromLicenceManager { Connection = new SqlConnection(), ConnString = Db.ConnectionString, TranID = tid,
+				GrossAmount = 1e20, SplitDataTable = new DataTable() };
+			Assert.False(l.InsertData());
+			Assert.Equal(0, RcFx.Count("RECURRINGJOURNAL WHERE TRANID=@p0", tid));
 		}
 	}
 
@@ -395,6 +467,7 @@ namespace VelroZo.Tests
 			Assert.Equal("No", Db.Scalar("SELECT DemoData FROM Registration"));
 			var r = Reg();
 			r.FetchData();
+			Unregister(); // other jobs read Registration's module flags
 			Assert.True(r.RegistrationExpired);
 		}
 	}
