@@ -341,7 +341,7 @@ namespace AlertManager
 
                 if (BySMS == "Yes")
                 {
-                    if (strPartnerPhone.Trim() != "")
+                    if (strPartnerPhone.Trim() != "" && strPartner == "Yes")
                     {
                         // The partner SMS line is skipped only when the staff member is their own
                         // partner and staff messages are switched on. In that case the same person
@@ -352,7 +352,7 @@ namespace AlertManager
                             strSMSBody = strSMSBody + ConstructDeadlineSMSBody("Partner", strName, dtStart, strPartnerName, strStaffName, strTaskStatus);
                         }
                     }
-                    if (strManagerPhone.Trim() != "")
+                    if (strManagerPhone.Trim() != "" && strManager == "Yes")
                     {
                         // The same rule applies for a staff member who is their own manager.
                         if (intStaffID != intManagerID || (intStaffID == intManagerID && strStaff != "Yes"))

@@ -85,15 +85,12 @@ namespace AlertManager
                                 strEmailBody = strEmailBody + ConstructFeesWIPEmailBody("Fees", strName, strManagerName, dblBudget, dblBalance, ref strSub);
                         }
                     }
-                    // Partner SMS text here is added only when intRecCount is greater than 1, and
-                    // it is gated on the manager flag rather than the partner flag.
                     if (BySMS == "Yes")
                     {
                         //Send Partner SMS
-                        if (strPartnerSMS.Trim() != "" && strManager == "Yes")
+                        if (strPartnerSMS.Trim() != "" && strPartner == "Yes")
                         {
-                            if (intRecCount > 1)
-                                strSMSBody = strSMSBody + ConstructFeesWIPSMSBody("Fees", strName, strPartnerName, dblBudget, dblBalance);
+                            strSMSBody = strSMSBody + ConstructFeesWIPSMSBody("Fees", strName, strPartnerName, dblBudget, dblBalance);
                         }
                         //Send Manager SMS
                         if (strManagerSMS.Trim() != "" && strManager == "Yes")
@@ -819,13 +816,13 @@ namespace AlertManager
                     if (BySMS == "Yes")
                     {
                         //Send Partner SMS
-                        if (strPartnerSMS.Trim() != "")
+                        if (strPartnerSMS.Trim() != "" && strPartner == "Yes")
                         {
                             strFirstName = RelateFunctions.GetString("Staff", "FirstName", PartnerID);
                             strSMSBody = strSMSBody + ConstructCreditControlSMSBody(strName, strFirstName, dtFollowupDate);
                         }
                         //Send Manager SMS
-                        if (strManagerSMS.Trim() != "")
+                        if (strManagerSMS.Trim() != "" && strManager == "Yes")
                         {
                             strFirstName = RelateFunctions.GetString("Staff", "FirstName", ManagerID);
                             strSMSBody = strSMSBody + ConstructCreditControlSMSBody(strName, strFirstName, dtFollowupDate);

@@ -374,17 +374,14 @@ namespace AlertManager
 
                     }
                 }
-                // SMS lines check only that a phone number exists, not the role flag. So a
-                // partner's own run also adds a line for the manager of the same row when that
-                // manager has a mobile number, and the manager's run adds one for the partner.
                 if (BySMS == "Yes")
                 {
-                    if (strPartnerPhoneNo.Trim() != "")
+                    if (strPartnerPhoneNo.Trim() != "" && strPartner == "Yes")
                     {
                         strStaffFirstName = RelateFunctions.GetString("Staff", "FirstName", PartnerID);
                         strSMSBody = strSMSBody + ConstructCreditControlSMSBody(strClientName, strStaffFirstName, dtFollowUp);
                     }
-                    if (strManagerPhoneNo.Trim() != "")
+                    if (strManagerPhoneNo.Trim() != "" && strManager == "Yes")
                     {
                         strStaffFirstName = RelateFunctions.GetString("Staff", "FirstName", ManagerID);
                         strSMSBody = strSMSBody + ConstructCreditControlSMSBody(strClientName, strStaffFirstName, dtFollowUp);

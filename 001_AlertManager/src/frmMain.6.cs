@@ -160,7 +160,7 @@ namespace AlertManager
                                 {
                                     boolSendTimesheetDailyManager = true;
                                     RelateFunctions.WriteToLogFile("Fetch Timesheet Daily data started");
-                                    FetchTimesheetData(send_partner, send_email_man, send_email_staff, sendtime_man, send_sms_man, false);
+                                    FetchTimesheetData("", send_email_man, "", sendtime_man, send_sms_man, false);
                                     RelateFunctions.WriteToLogFile("Fetch Timesheet Daily data ended");
                                 }
                                 break;
@@ -953,8 +953,7 @@ namespace AlertManager
                             default:
                                 break;
                         }
-                        // The manager check for Quotes sits inside the partner block. As a result,
-                        // manager Quotes alerts are only considered when send_partner is "Yes".
+                    }
                         if (send_email_man == "Yes")
                         {
                             switch (send_when_manager)
@@ -987,7 +986,6 @@ namespace AlertManager
 
                             }
                         }
-                    }
                 }
   
 

@@ -386,10 +386,7 @@ namespace AlertManager
                     //Partner
                     if (strPartnerName.Trim() != "" & strPartner == "Yes")
                     {
-                        // For partners, SMS text is only added when the recipient has more than
-                        // one quote. The manager branch below has no such count check.
-                        if (intRecCount > 1)
-                            strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strPartnerMobile, dblSumAmount, dblTransAmount);
+                        strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strPartnerMobile, dblSumAmount, dblTransAmount);
                     }
                     //Manager
                     if (strManagerName.Trim() != "" & strManager == "Yes")
@@ -519,13 +516,13 @@ namespace AlertManager
                     if (BySMS == "Yes")
                     {
                         //Partner
-                        if (cellphonePartner.Trim() != "")
+                        if (cellphonePartner.Trim() != "" & strPartner == "Yes")
                         {
                             strmobile = RelateFunctions.GetString("Staff", "FirstName", intPartnerid);
                             strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strmobile, dblSumAmount, dblTransAmount);
                         }
                         //Manager
-                        if (cellphoneManager.Trim() != "")
+                        if (cellphoneManager.Trim() != "" & strManager == "Yes")
                         {
                             strmobile = RelateFunctions.GetString("Staff", "FirstName", intManagerid);
                             strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strmobile, dblSumAmount, dblTransAmount);
@@ -989,9 +986,8 @@ namespace AlertManager
                         return false;
                 }
 
-                // The section name is matched exactly, including its spacing, so callers must pass
-                // this same string for the Credit Control flags to take effect.
-                if (strSection == " Credit Control")
+                // The section name is matched exactly, as TransferAll passes it.
+                if (strSection == "Credit Control")
                 {
                     if (boolSendCCDailyStaff && strSendTo == "Staff")
                         return false;

@@ -523,7 +523,6 @@ CREATE TABLE Client (
     MiddleName varchar(255) NULL,
     Mobile1 varchar(255) NULL,
     Mobile2 varchar(255) NULL,
-    Name varchar(255) NULL,
     NameID int NULL,
     NominalID int NULL,
     OfficeID int NULL,

@@ -16,7 +16,8 @@ namespace AlertManager.Tests
     public class StartFixture : IDisposable
     {
         public const string Conn = "data source=127.0.0.1;initial catalog=RelateCRM;user id=sa;password=sa;persist security info=False";
-        public static readonly string Dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_AlertManager"));
+        public static readonly string Dir = Path.GetFullPath(Path.Combine(Source(), "../../../001_AlertManager"));   // found from this file, as --artifacts-path moves the build
+        private static string Source([System.Runtime.CompilerServices.CallerFilePath] string file = "") => file;
         public readonly SimpleSmtpServer Smtp;
         public readonly frmMain Main;
 
@@ -35,6 +36,7 @@ namespace AlertManager.Tests
 
         public static frmMain StartProgram()
         {
+            World.Normalise();   // frmMain starts with an alert pass
             Type program = typeof(frmMain).Assembly.GetType("AlertManager.Program");
             program.GetMethod("ReadxmlAndConnectDatabase", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Path.Combine(Dir, "Relateconfig.Master") });
             return new frmMain();

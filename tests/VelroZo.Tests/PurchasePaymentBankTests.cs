@@ -77,7 +77,7 @@ namespace VelroZo.Tests
 		[Fact]
 		public void BankMaster_ClientListAndInUseChecks()
 		{
-			int client = Pb.Id("INSERT INTO Client (Code, Name) VALUES (@p0, @p0)", Db.Unique("C"));
+			int client = Pb.Id("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
 			var b = new BankMaster { Connection = Db.Open(), BankCode = Db.Unique("B"), BankName = "Client", ClientID = client };
 			Assert.True(b.InsertData(), b.ErrorMsg);
 			b.ID = Pb.Int("SELECT ID FROM BankMaster WHERE BankCode = @p0", b.BankCode);
@@ -149,7 +149,7 @@ namespace VelroZo.Tests
 		[Fact]
 		public void ClientBankReconciliation_ListBalanceAndMark()
 		{
-			int client = Pb.Id("INSERT INTO Client (Code, Name) VALUES (@p0, @p0)", Db.Unique("C"));
+			int client = Pb.Id("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
 			int bank = Pb.Id("INSERT INTO BankMaster (BankCode, BankName, Balance) VALUES (@p0, @p0, 0)", Db.Unique("B"));
 			var day = new DateTime(2024, 6, 10);
 			int rec = Pb.Id("INSERT INTO ClientReceipt (TranDate, ClientID, BankID, RefNo, Amount) VALUES (@p0, @p1, @p2, 'R9', 500)", day, client, bank);
@@ -498,7 +498,7 @@ namespace VelroZo.Tests
 		public void PurchaseDocuments_LinkedOutlaysRechargeClientJob()
 		{
 			int sup = Pb.Supplier(), ctl, an, vat;
-			int client = Pb.Id("INSERT INTO Client (Code, Name, WIPBalance) VALUES (@p0, @p0, 0)", Db.Unique("C"));
+			int client = Pb.Id("INSERT INTO Client (Code, WIPBalance) VALUES (@p0, 0)", Db.Unique("C"));
 			int job = Pb.Id("INSERT INTO Job (ClientID, Code, Name, WIPBalance) VALUES (@p0, @p1, 'j', 0)", client, Db.Unique("J"));
 			var p = PurchaseDocumentTests.Invoice(sup, out ctl, out an, out vat);
 			// cost 200 with 30 markup recharges 230
