@@ -228,7 +228,9 @@ namespace SqlServerStandIn
             string col = (string)rows[0][0];
             if (!tr.InsertColumns.Any(c => c.Equals(col, StringComparison.OrdinalIgnoreCase))) return;
             string tbl = Literal(tr.InsertTable.ToLowerInvariant(), null);
-            Query($"SELECT setval(pg_get_serial_sequence({tbl}, {Literal(col, null)}), (SELECT max(\"{col}\") FROM \"{tr.InsertTable.ToLowerInvariant()}\"))");
+            // A highest value below 1 (an ID 0 row alone) leaves the next identity at 1.
+            string max = $"COALESCE((SELECT max(\"{col}\") FROM \"{tr.InsertTable.ToLowerInvariant()}\"), 0)";
+            Query($"SELECT setval(pg_get_serial_sequence({tbl}, {Literal(col, null)}), GREATEST({max}, 1), {max} >= 1)");
         }
 
         // A table made by SELECT ... INTO compares its character columns without case, like the tables of the DDL.
