@@ -375,7 +375,7 @@ namespace VelroZo.Tests
 		{
 			int client = JobTests.NewRef();
 			int course = Convert.ToInt32(Db.Scalar("INSERT INTO Course (Description) VALUES ('Payroll') SELECT @@IDENTITY"));
-			var t = new TrainingRegister { Connection = Db.Open(), ClientID = client, CourseID = course, StaffID = 1, TrainingDate = new DateTime(2025, 5, 6), CreatedByID = 1 };
+			var t = new TrainingRegister { Connection = Db.Open(), ClientID = client, CourseID = course, StaffID = AddressTests.NewStaff(Db.Unique("T")), TrainingDate = new DateTime(2025, 5, 6), CreatedByID = 1 };
 			Assert.True(t.InsertData());
 			DataTable g = t.FetchGridData(client);
 			Assert.Equal("Payroll", g.Rows.Cast<DataRow>().Single()["CourseName"].ToString().Trim());
