@@ -174,6 +174,8 @@ namespace VelroZo.Tests
 		public void CostCentreMaintainAndDeleteChecks()
 		{
 			string code = Db.Unique("CC");
+			// Other tests name cost centre 1 as a bare number: a row of its own keeps ID 1 from this one.
+			Db.Scalar("INSERT INTO CostCentre (Code) VALUES (@p0)", Db.Unique("CC"));
 			var c = new CostCentre { Connection = Db.Open(), Code = code, Description = "Dublin", UserID = 1 };
 			Assert.True(c.InsertData(), c.ErrorMsg);
 			c.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM CostCentre WHERE Code=@p0", code));
