@@ -11,8 +11,7 @@ namespace VelroZo.Tests
     static class Rows
     {
         public static SqlConnection Conn() { return new SqlConnection(Db.ConnectionString); }
-        public static int Ins(string sql, params object[] a) { return Convert.ToInt32(Db.Scalar(sql + " SELECT @@IDENTITY AS ID", a)); }
-        public static int NewStaff(int managerID = 0) { string c = Db.Unique("S"); return Ins("INSERT INTO Staff (Code, Name, ManagerID, PartnerID, AccUnits) VALUES (@p0, @p1, @p2, @p2, 7)", c, "Staff " + c, managerID); }
+        public static int NewStaff(int managerID = 0) { string c = Db.Unique("S"); return Db.Insert("INSERT INTO Staff (Code, Name, ManagerID, PartnerID, AccUnits) VALUES (@p0, @p1, @p2, @p2, 7)", c, "Staff " + c, managerID); }
         public static object Get(string table, string col, int id) { return Db.Scalar("SELECT " + col + " FROM " + table + " WHERE ID = @p0", id); }
         public static void Settings() { Db.Scalar("IF NOT EXISTS (SELECT 1 FROM Settings) INSERT INTO Settings (WIPTrType) VALUES ('Decimal Hours')"); }
         public static TimeSheetData Entry(int staff, int client, int batch, DateTime day, double units, int job = 0, int rate = 0)
@@ -29,7 +28,7 @@ namespace VelroZo.Tests
             var c = new Client { Connection = Conn() };
             c.InitDatabaseFields();
             c.Code = code; c.ClientType = type; c.FileAs = code; c.UserID = 1;
-            c.NameID = Ins("INSERT INTO Name (Name) VALUES (@p0)", "Name " + code);
+            c.NameID = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", "Name " + code);
             Assert.True(c.InsertData(), c.ErrorMsg);
             return c;
         }
@@ -45,10 +44,10 @@ namespace VelroZo.Tests
             Assert.True(l.FetchData(), l.ErrorMsg);
             Assert.Equal(c.Code, l.Code.Trim());
             Assert.Equal("Name " + c.Code, l.Name.Trim());
-            l.Phone1 = "0123"; l.UserID = 1; l.AddrID1 = Ins("INSERT INTO Address (Addr11) VALUES ('1 Road')");
+            l.Phone1 = "0123"; l.UserID = 1; l.AddrID1 = Db.Insert("INSERT INTO Address (Addr11) VALUES ('1 Road')");
             Assert.True(l.UpdateData(), l.ErrorMsg);
             Assert.Equal("0123", Get("Client", "Phone1", c.ID));
-            int job = Ins("INSERT INTO Job (ClientID, Code, Name) VALUES (@p0, 'J1', 'Job')", c.ID);
+            int job = Db.Insert("INSERT INTO Job (ClientID, Code, Name) VALUES (@p0, 'J1', 'Job')", c.ID);
             Assert.True(new Client { Connection = Conn() }.DeleteData(c.ID, l.AddrID1, 0, 0));
             Assert.Null(Get("Client", "ID", c.ID));
             Assert.Null(Get("Job", "ID", job));
@@ -93,7 +92,7 @@ namespace VelroZo.Tests
             Assert.Equal("Name " + c.Code, row["Name"].ToString());
             Assert.Single(g.FetchGridData1("Client", "", 0).Select("Code = '" + c.Code + "'"));
             Assert.Single(g.FetchGridDataForSubContacts("Client", "", 0, false, "").Select("Code = '" + c.Code + "'"));
-            int name = Ins("INSERT INTO Name (Name) VALUES (@p0)", "Sub " + c.Code);
+            int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", "Sub " + c.Code);
             Db.Scalar("INSERT INTO Contact (RefID, Type, NameID) VALUES (@p0, 'Client', @p1)", c.ID, name);
             DataTable sub = g.FetchGridDataForSubContacts("", "", 0, true, "Sub " + c.Code);
             Assert.Equal(c.Code, sub.Rows.Cast<DataRow>().Single()["Code"]);
@@ -130,7 +129,7 @@ namespace VelroZo.Tests
         public void WorkflowStatusColumnComesFromTheBulkCopiedTable()
         {
             var c = NewClient();
-            int wf = Ins("INSERT INTO Workflow (ClientID, DeadlineDate) VALUES (@p0, @p1)", c.ID, DateTime.Today.AddDays(-3));
+            int wf = Db.Insert("INSERT INTO Workflow (ClientID, DeadlineDate) VALUES (@p0, @p1)", c.ID, DateTime.Today.AddDays(-3));
             Db.Scalar("INSERT INTO WorkflowStageDetails (WorkflowID, Status) VALUES (@p0, 'Pending')", wf);
             var g = new Client { Connection = Conn() };
             g.arrColumns.Add("WorkflowStatus");
@@ -269,7 +268,7 @@ namespace VelroZo.Tests
         {
             Settings();
             Db.Scalar("UPDATE Settings SET WIPTrType = 'Decimal Hours' WHERE WIPTrType IS NULL OR WIPTrType = ''");
-            int staff = NewStaff(), leave = Ins("INSERT INTO WIPAnalysis (Code, Description, Type) VALUES (@p0, 'Holiday', 'Time')", Db.Unique("H"));
+            int staff = NewStaff(), leave = Db.Insert("INSERT INTO WIPAnalysis (Code, Description, Type) VALUES (@p0, 'Holiday', 'Time')", Db.Unique("H"));
             Db.Scalar("UPDATE Settings SET HolidayCont = @p0 WHERE HolidayCont IS NULL OR HolidayCont = 0", leave);
             int code = Convert.ToInt32(Db.Scalar("SELECT HolidayCont FROM Settings"));
             // Friday to Monday: the weekend between counts no days.
@@ -371,9 +370,9 @@ namespace VelroZo.Tests
         {
             int staff = NewStaff();
             var c = NewClient();
-            int disc = Ins("INSERT INTO WIPDiscount (Description, Discount) VALUES ('5%', 5)");
+            int disc = Db.Insert("INSERT INTO WIPDiscount (Description, Discount) VALUES ('5%', 5)");
             Db.Scalar("UPDATE Client SET WIPDiscID = @p0 WHERE ID = @p1", disc, c.ID);
-            int wip = Ins("INSERT INTO WIPAnalysis (Code, Description, Type, SurchargeBefore, SurchargeAfter, Cap) VALUES (@p0, 'Time', 'Time', 10, 0, 0)", Db.Unique("W"));
+            int wip = Db.Insert("INSERT INTO WIPAnalysis (Code, Description, Type, SurchargeBefore, SurchargeAfter, Cap) VALUES (@p0, 'Time', 'Time', 10, 0, 0)", Db.Unique("W"));
             Db.Scalar("INSERT INTO ChargeoutRates (RefID, RefType, ChargeRate1, CostRate1) VALUES (@p0, 'Staff', 100, 40)", staff);
             var t = new TimeSheetData { Connection = Conn(), BrowseConnection = Conn(), StaffID = staff, RateID = 1, Units = 2, TranDate = new DateTime(2026, 2, 2) };
             Assert.Equal(100, t.GetRateAmout(false));
@@ -390,7 +389,7 @@ namespace VelroZo.Tests
             int staff = NewStaff();
             var c = NewClient();
             string jobCode = Db.Unique("J");
-            Ins("INSERT INTO Job (ClientID, Code, Name) VALUES (@p0, @p1, 'Job')", c.ID, jobCode);
+            Db.Insert("INSERT INTO Job (ClientID, Code, Name) VALUES (@p0, @p1, 'Job')", c.ID, jobCode);
             var t = Entry(staff, c.ID, 7, new DateTime(2026, 2, 10), 1);
             Assert.True(t.IsJobforClient(c.Code, jobCode));
             Assert.False(t.IsJobforClient(c.Code, "NOJOB"));
@@ -413,9 +412,9 @@ namespace VelroZo.Tests
             Assert.True(t.UpdateData(), t.ErrorMsg);
             Assert.Equal(100.0, Convert.ToDouble(Get("WIP", "GrossAmount", t.ID)));
             Assert.Equal("kept", Get("WIP", "Narration", t.ID));
-            int disc = Ins("INSERT INTO WIPDiscount (Discount) VALUES (5)");
-            int job = Ins("INSERT INTO Job (ClientID, Code, WIPDiscID) VALUES (@p0, 'J', @p1)", c.ID, disc);
-            int wip = Ins("INSERT INTO WIPAnalysis (Code, SurchargeBefore, Cap) VALUES ('W', 10, 105)");
+            int disc = Db.Insert("INSERT INTO WIPDiscount (Discount) VALUES (5)");
+            int job = Db.Insert("INSERT INTO Job (ClientID, Code, WIPDiscID) VALUES (@p0, 'J', @p1)", c.ID, disc);
+            int wip = Db.Insert("INSERT INTO WIPAnalysis (Code, SurchargeBefore, Cap) VALUES ('W', 10, 105)");
             t.RateID = 1; t.Connection.Open();
             Assert.Equal(99.75, t.CalculateRateAmount(c.ID, wip, job, 100));
             Assert.Equal(5, t.GetJobDiscount(job, c.ID));
@@ -471,7 +470,7 @@ namespace VelroZo.Tests
             int staff = NewStaff();
             var c = NewClient();
             string cc = Db.Unique("C");
-            int job = Ins("INSERT INTO Job (ClientID, Code, Name, CostCentreID) VALUES (@p0, 'J', 'Job', @p1)", c.ID, Ins("INSERT INTO CostCentre (Code) VALUES (@p0)", cc));
+            int job = Db.Insert("INSERT INTO Job (ClientID, Code, Name, CostCentreID) VALUES (@p0, 'J', 'Job', @p1)", c.ID, Db.Insert("INSERT INTO CostCentre (Code) VALUES (@p0)", cc));
             Db.Scalar("INSERT INTO ChargeoutRates (RefID, RefType, ChargeRate1, CostRate1) VALUES (@p0, 'Staff', 80, 0)", staff);
             var t = Entry(staff, c.ID, 1, new DateTime(2026, 1, 2), 1, job, 1);
             Assert.Equal(80, t.GetOriginalRateAmount());

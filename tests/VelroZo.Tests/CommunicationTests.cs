@@ -16,7 +16,7 @@ namespace VelroZo.Tests
 		{
 			string code = Db.Unique("S");
 			Mail = code.ToLower() + "@example.test";
-			Staff = RcFx.Id("INSERT INTO Staff(Code, Name, EMail1, OfficeID, DeptID) VALUES(@p0, @p1, @p2, 0, @p3)", code, "Staff " + code, Mail, dept);
+			Staff = Db.Insert("INSERT INTO Staff(Code, Name, EMail1, OfficeID, DeptID) VALUES(@p0, @p1, @p2, 0, @p3)", code, "Staff " + code, Mail, dept);
 			Client = RcFx.Client(out Job);
 		}
 		public Communication New(string type = "E-Mail", string subject = null) => new Communication
@@ -89,8 +89,8 @@ namespace VelroZo.Tests
 		public void DeletesATaskUnlessItBelongsToAJobPlan()
 		{
 			var f = new CmFx();
-			int free = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Free', 0)", f.Staff);
-			int planned = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Planned', 7)", f.Staff);
+			int free = Db.Insert("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Free', 0)", f.Staff);
+			int planned = Db.Insert("INSERT INTO Task(StaffID, TaskType, TaskDesc, PlanID) VALUES(@p0, 'Task', 'Planned', 7)", f.Staff);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
 			Assert.True(c.DeleteTaskData(free), c.ErrorMsg);
 			Assert.False(c.DeleteTaskData(planned));
@@ -160,7 +160,7 @@ namespace VelroZo.Tests
 		public void CompletesATaskInTheTaskTable()
 		{
 			var f = new CmFx();
-			int task = RcFx.Id("INSERT INTO Task(StaffID, TaskType, TaskDesc, TaskStatus, PlanID) VALUES(@p0, 'Task', 'Do it', 'Open', 0)", f.Staff);
+			int task = Db.Insert("INSERT INTO Task(StaffID, TaskType, TaskDesc, TaskStatus, PlanID) VALUES(@p0, 'Task', 'Do it', 'Open', 0)", f.Staff);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = task, CommType = "Task", LastChangedBy = f.Staff, LastChangedOn = DateTime.Now };
 			Assert.True(c.MakeComplete(DateTime.Now, false), c.ErrorMsg);
 			Assert.True(c.UpdateHistory("Yes"), c.ErrorMsg);
@@ -189,12 +189,12 @@ namespace VelroZo.Tests
 		[Fact]
 		public void ListsTasksWithCommunicationsAndTheOtherGrids()
 		{
-			var f = new CmFx(RcFx.Id("INSERT INTO Department(Description) VALUES('Support')"));
+			var f = new CmFx(Db.Insert("INSERT INTO Department(Description) VALUES('Support')"));
 			var add = f.New("Phone");
-			add.CampaignID = RcFx.Id("INSERT INTO Campaign(CampName) VALUES('Spring')");
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Spring')");
 			int call = add.InsertData();
 			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
-			int task = RcFx.Id("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
 			var t = g.FetchGridData("Client", f.Client, f.Staff, true, false, false);
@@ -236,7 +236,7 @@ namespace VelroZo.Tests
 		public void LooksUpSignaturesNamesAndAddresses()
 		{
 			var f = new CmFx();
-			int sig = RcFx.Id("INSERT INTO MailSignature(StaffID, SignatureTextHTML, IsDefault) VALUES(@p0, '<b>Regards</b>', 'Yes')", f.Staff);
+			int sig = Db.Insert("INSERT INTO MailSignature(StaffID, SignatureTextHTML, IsDefault) VALUES(@p0, '<b>Regards</b>', 'Yes')", f.Staff);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff));
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff, true));

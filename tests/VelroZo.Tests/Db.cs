@@ -32,6 +32,12 @@ namespace VelroZo.Tests
 			}
 		}
 
+		// Runs an INSERT with @p0, @p1 … parameters and returns the identity that it made.
+		public static int Insert(string sql, params object[] args)
+		{
+			return Convert.ToInt32(Scalar(sql + " SELECT @@IDENTITY", args));
+		}
+
 		// A code no other test run has used, for rows a test makes.
 		public static string Unique(string prefix)
 		{

@@ -12,21 +12,20 @@ namespace VelroZo.Tests
 	{
 		static readonly Random Rnd = new Random();
 		internal static int Ref() { lock (Rnd) return Rnd.Next(100000000, 2000000000); }
-		internal static int Id(string sql, params object[] a) { return Convert.ToInt32(Db.Scalar(sql + " SELECT @@IDENTITY", a)); }
 		internal static double Num(string sql, params object[] a) { return Convert.ToDouble(Db.Scalar(sql, a) ?? 0); }
 		internal static double Get(string tableColumn, int id) { string[] t = tableColumn.Split('.'); return Num("SELECT " + t[1] + " FROM " + t[0] + " WHERE ID=@p0", id); }
 		internal static int Client()
 		{
-			int name = Id("INSERT INTO Name (Name) VALUES (@p0)", Db.Unique("Client "));
-			return Id("INSERT INTO Client (Code, NameID, WIPBalance, FeesBalance) VALUES (@p0, @p1, 0, 0)", Db.Unique("C"), name);
+			int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", Db.Unique("Client "));
+			return Db.Insert("INSERT INTO Client (Code, NameID, WIPBalance, FeesBalance) VALUES (@p0, @p1, 0, 0)", Db.Unique("C"), name);
 		}
-		internal static int Job(int client) { return Id("INSERT INTO Job (ClientID, Code, Name, WIPBalance, FeesBalance) VALUES (@p0, @p1, 'Job', 0, 0)", client, Db.Unique("J")); }
-		internal static int Nominal() { return Id("INSERT INTO NominalAnalysis (Code, Description, Debit, Credit) VALUES (@p0, 'Test', 0, 0)", Db.Unique("N")); }
-		internal static int WipCode() { return Id("INSERT INTO WIPAnalysis (Code, Description, Debit, Credit) VALUES (@p0, 'Test', 0, 0)", Db.Unique("W")); }
+		internal static int Job(int client) { return Db.Insert("INSERT INTO Job (ClientID, Code, Name, WIPBalance, FeesBalance) VALUES (@p0, @p1, 'Job', 0, 0)", client, Db.Unique("J")); }
+		internal static int Nominal() { return Db.Insert("INSERT INTO NominalAnalysis (Code, Description, Debit, Credit) VALUES (@p0, 'Test', 0, 0)", Db.Unique("N")); }
+		internal static int WipCode() { return Db.Insert("INSERT INTO WIPAnalysis (Code, Description, Debit, Credit) VALUES (@p0, 'Test', 0, 0)", Db.Unique("W")); }
 		// A passed WIP row (Time, or a Bill row of journal jnl) of amount for client/job.
 		internal static int Wip(int client, int job, string type, string sub, double amount, int drID = 0, int jnl = 0)
 		{
-			return Id("INSERT INTO WIP (JournalID, TranDate, TranType, TranSubType, ParentClientID, ClientID, JobID, StaffID, WIPDrID, WIPCrID, " +
+			return Db.Insert("INSERT INTO WIP (JournalID, TranDate, TranType, TranSubType, ParentClientID, ClientID, JobID, StaffID, WIPDrID, WIPCrID, " +
 				"NetAmount, GrossAmount, VATAmount, AllocAmount, AllocDisc, DiscAmount, Balance, Passed, YearFlag, CostCentreID, DocNo, RefNo, ProformaBill, SignedOff, ConversionRate) " +
 				"VALUES (@p0, @p1, @p2, @p3, @p4, @p4, @p5, 0, @p6, 0, @p7, @p7, 0, 0, 0, 0, @p7, 'Yes', 'C', 0, @p8, '', 'No', 'Yes', 1)",
 				jnl, DateTime.Today, type, sub, client, job, drID, amount, "D" + jnl);
@@ -34,7 +33,7 @@ namespace VelroZo.Tests
 		// A Master Control journal line of a document (bill, receipt …) for client/job.
 		internal static int Jnl(int client, int job, string type, double gross)
 		{
-			return Id("INSERT INTO Journal (TranID, TranType, TranSubType, ClientID, JobID, DocNo, TranDate, PeriodNo, NominalID, Debit, Credit, NetAmount, VATAmount, GrossAmount, AllocAmount, DiscAmount, CostCentreID, YearFlag) " +
+			return Db.Insert("INSERT INTO Journal (TranID, TranType, TranSubType, ClientID, JobID, DocNo, TranDate, PeriodNo, NominalID, Debit, Credit, NetAmount, VATAmount, GrossAmount, AllocAmount, DiscAmount, CostCentreID, YearFlag) " +
 				"VALUES (@p0, @p1, 'Master Control', @p2, @p3, 'DOC', @p4, 0, 0, 0, 0, @p5, 0, @p5, 0, 0, 0, 'C')", Ref(), type, client, job, DateTime.Today, gross);
 		}
 		// The allocation grid with thisAlloc entered against the document journal jnl, as a user does.
@@ -113,7 +112,7 @@ namespace VelroZo.Tests
 		public void CostCentreSchemeIssuesNumbersAndKeepsCounter()
 		{
 			string pre = Db.Unique("I").Substring(0, 6);
-			int cc = R.Id("INSERT INTO CostCentre (Code, Description, SInvPrefix, SStandInvNo, LSStandInvNo) VALUES (@p0, 'CC', @p1, 5, 0)", Db.Unique("CC"), pre);
+			int cc = Db.Insert("INSERT INTO CostCentre (Code, Description, SInvPrefix, SStandInvNo, LSStandInvNo) VALUES (@p0, 'CC', @p1, 5, 0)", Db.Unique("CC"), pre);
 			var g = new InvoiceGen { Connection = Db.Open(), AutoInvoice = true, InvoiceType = "CostCentre", CostCentreID = cc, PrefixDigit = "4" };
 			Assert.True(g.GenerateInvoiceNumber(true, true), g.ErrorMsg);
 			Assert.Equal(pre + "0005", g.InvoiceNumber);
@@ -132,7 +131,7 @@ namespace VelroZo.Tests
 			Assert.False(g.ValidateClient(client));
 			Assert.Equal("No Partner has been define for this Client", g.ErrorMsg);
 			string pre = Db.Unique("P").Substring(0, 6);
-			int partner = R.Id("INSERT INTO Staff (Code, Name, SInvPrefix, SStandInvNo, LSStandInvNo) VALUES (@p0, 'Partner', @p1, 7, 0)", Db.Unique("S"), pre);
+			int partner = Db.Insert("INSERT INTO Staff (Code, Name, SInvPrefix, SStandInvNo, LSStandInvNo) VALUES (@p0, 'Partner', @p1, 7, 0)", Db.Unique("S"), pre);
 			Db.Scalar("UPDATE Client SET PartnerID=@p0 WHERE ID=@p1", partner, client);
 			Assert.True(g.ValidateClient(client));
 			// Partner numbering shares one sequence: the number comes from the start number and
@@ -536,7 +535,7 @@ namespace VelroZo.Tests
 			// Allocated totals go back onto the bill's master and control lines; the journal's own
 			// DiscAmount stays out of the control line's figures.
 			int billJ = R.Jnl(client, job, "Sales Invoice", 150);
-			int ctl = R.Id("INSERT INTO Journal (TranID, TranType, TranSubType, CostCentreID, GrossAmount) SELECT TranID, 'Sales Invoice', 'Control', 0, 150 FROM Journal WHERE ID=@p0", billJ);
+			int ctl = Db.Insert("INSERT INTO Journal (TranID, TranType, TranSubType, CostCentreID, GrossAmount) SELECT TranID, 'Sales Invoice', 'Control', 0, 150 FROM Journal WHERE ID=@p0", billJ);
 			Db.Scalar("UPDATE WIP SET AllocAmount=30 WHERE ID=@p0", R.Wip(client, job, "Bill", "Bills Raised", 150, 0, billJ));
 			Db.Scalar("INSERT INTO Allocation (DocID, DocTranType, AdjID, AdjTranType, Amount, Discount, ClientID, JobID) VALUES (@p0, 'Bill', @p1, 'Fees Journal', 30, 0, @p2, @p3)", billJ, f.ID, client, job);
 			f.DiscAmount = 5;

@@ -199,8 +199,8 @@ namespace VelroZo.Tests
 		public void PostingStatusOfJobAndStaff()
 		{
 			string d = Db.Unique("S");
-			int staff = Convert.ToInt32(Db.Scalar("INSERT INTO Staff (Code, Name) VALUES (@p0, @p1) SELECT @@IDENTITY", d, "Pat " + d));
-			int status = Convert.ToInt32(Db.Scalar("INSERT INTO JobStatus (Description, PostFlag) VALUES (@p0, 'No') SELECT @@IDENTITY", d));
+			int staff = Db.Insert("INSERT INTO Staff (Code, Name) VALUES (@p0, @p1)", d, "Pat " + d);
+			int status = Db.Insert("INSERT INTO JobStatus (Description, PostFlag) VALUES (@p0, 'No')", d);
 			var j = JobTests.NewJob(JobTests.NewRef(), Db.Unique("J"));
 			j.StatusID = status; j.SetByID = staff; j.DateSet = new DateTime(2024, 5, 1);
 			Assert.True(j.UpdateData(), j.ErrorMsg);
@@ -208,10 +208,10 @@ namespace VelroZo.Tests
 			Assert.Equal("No", p.GetJobStatus(j.ID).Trim());
 			Assert.Equal(d, p.Description.Trim());
 			Assert.Equal("Pat " + d, p.LastChangedByName.Trim());
-			int cs = Convert.ToInt32(Db.Scalar("INSERT INTO ClientStatus (Description, PostFlag) VALUES (@p0, 'Yes') SELECT @@IDENTITY", d));
-			int cl = Convert.ToInt32(Db.Scalar("INSERT INTO Client (Code, StatusID, SetByID) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY", d, cs, staff));
+			int cs = Db.Insert("INSERT INTO ClientStatus (Description, PostFlag) VALUES (@p0, 'Yes')", d);
+			int cl = Db.Insert("INSERT INTO Client (Code, StatusID, SetByID) VALUES (@p0, @p1, @p2)", d, cs, staff);
 			Assert.Equal("Yes", p.GetClientStatus(cl).Trim());
-			int wa = Convert.ToInt32(Db.Scalar("INSERT INTO WIPAnalysis (Code, StatusID) VALUES (@p0, 3) SELECT @@IDENTITY", d));
+			int wa = Db.Insert("INSERT INTO WIPAnalysis (Code, StatusID) VALUES (@p0, 3)", d);
 			Assert.False(p.GetWIPStatus(wa));
 		}
 	}
@@ -222,8 +222,8 @@ namespace VelroZo.Tests
 		public void MaintainTemplatesAndGenerationData()
 		{
 			string code = Db.Unique("CL");
-			int name = Convert.ToInt32(Db.Scalar("INSERT INTO Name (Name) VALUES (@p0) SELECT @@IDENTITY", "Client " + code));
-			int client = Convert.ToInt32(Db.Scalar("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1) SELECT @@IDENTITY", code, name));
+			int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", "Client " + code);
+			int client = Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1)", code, name);
 			var rj = new RecurringJob { Connection = Db.Open(), ClientID = client, JobPrefix = "VAT", Name = "VAT return", Frequency = "Monthly", PutOnHold = "No", FirstJobDate = new DateTime(2025, 1, 31), UserID = 1 };
 			Assert.True(rj.InsertData(), rj.ErrorMsg);
 			var held = new RecurringJob { Connection = Db.Open(), ClientID = client, JobPrefix = "AUD", Name = "Audit", Frequency = "Yearly", PutOnHold = "Yes", UserID = 1 };
@@ -385,8 +385,8 @@ namespace VelroZo.Tests
 		public void LicenceRegisterAndBillingSchedule()
 		{
 			string code = Db.Unique("PL");
-			int name = Convert.ToInt32(Db.Scalar("INSERT INTO Name (Name) VALUES (@p0) SELECT @@IDENTITY", code));
-			int client = Convert.ToInt32(Db.Scalar("INSERT INTO Client (Code, NameID, ClientType) VALUES (@p0, @p1, @p0) SELECT @@IDENTITY", code, name));
+			int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", code);
+			int client = Db.Insert("INSERT INTO Client (Code, NameID, ClientType) VALUES (@p0, @p1, @p0)", code, name);
 			var job = JobTests.NewJob(client, Db.Unique("J"));
 			var p = new Product { Connection = Db.Open(), ClientID = client, JobID = job.ID, NoUsers = 3, NoCompanies = 5, RenewalDate = new DateTime(2026, 1, 31), Frequency = "Monthly", FirstEntry = new DateTime(2025, 1, 31), TotalNet = 100, NoOfEntries = 12, PutOnHold = "No" };
 			Assert.True(p.InsertData(), p.ErrorMsg);

@@ -10,7 +10,7 @@ namespace VelroZo.Tests
 	{
 		internal static int NewStaff(string code, string email = "")
 		{
-			return Convert.ToInt32(Db.Scalar("INSERT INTO Staff (Code, Name, Email1) VALUES (@p0, @p1, @p2) SELECT @@IDENTITY", code, "Staff " + code, email));
+			return Db.Insert("INSERT INTO Staff (Code, Name, Email1) VALUES (@p0, @p1, @p2)", code, "Staff " + code, email);
 		}
 
 		[Fact]
@@ -60,7 +60,7 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT GroupName FROM EMailGroup WHERE GroupName=@p0", grp));
 
 			string county = Db.Unique("Co");
-			int cid = Convert.ToInt32(Db.Scalar("INSERT INTO County (Description, CountryID) VALUES (@p0, 0) SELECT @@IDENTITY", county));
+			int cid = Db.Insert("INSERT INTO County (Description, CountryID) VALUES (@p0, 0)", county);
 			Db.Scalar("INSERT INTO City (Description, CountyID, CountryID) VALUES (@p0, @p1, 0)", county + "town", cid);
 			DataTable city = a.ValidateCity(county + "town");
 			Assert.Equal(county, city.Rows[0]["CountyName"].ToString().Trim());
@@ -98,7 +98,7 @@ namespace VelroZo.Tests
 		public void ContactKeepsClientInStepAndDeletesItsName()
 		{
 			var n = NewName(Db.Unique("Ann "));
-			int client = Convert.ToInt32(Db.Scalar("INSERT INTO Client (Code, NameID, Contact1ID, Contact2ID) VALUES (@p0, 0, 0, 0) SELECT @@IDENTITY", Db.Unique("CL")));
+			int client = Db.Insert("INSERT INTO Client (Code, NameID, Contact1ID, Contact2ID) VALUES (@p0, 0, 0, 0)", Db.Unique("CL"));
 			var addr = new Address { Connection = Db.Open(), Address11 = Db.Unique("Quay "), UserID = 1 };
 			Assert.True(addr.InsertData());
 			var c = new Contacts { Connection = Db.Open(), Type = "Client", RefID = client, NameID = n.ID, Name = n.Name, AddrID1 = addr.ID, ContactType = "Director", Position = "CEO" };
@@ -333,8 +333,8 @@ namespace VelroZo.Tests
 			var chk = new DevExpress.XtraEditors.CheckedListBoxControl();
 			Assert.True(new StandardLookup { Connection = Db.Open(), TableName = "Country", Item = c + "X" }.FetchData(chk));
 			Assert.Equal(c + "X", chk.Items.Cast<object>().Single().ToString().Trim());
-			int cl = Convert.ToInt32(Db.Scalar("INSERT INTO Name (Name) VALUES (@p0) SELECT @@IDENTITY", c));
-			cl = Convert.ToInt32(Db.Scalar("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1) SELECT @@IDENTITY", c, cl));
+			int cl = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", c);
+			cl = Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1)", c, cl);
 			Assert.Equal(c, new StandardLookup { Connection = Db.Open(), TableName = "Client", FieldName = "Name", ID = cl }.GetString().Trim());
 
 			Assert.True(l.SetLock(), l.ErrorMsg);
@@ -374,7 +374,7 @@ namespace VelroZo.Tests
 		public void TrainingRecordsOfClient()
 		{
 			int client = JobTests.NewRef();
-			int course = Convert.ToInt32(Db.Scalar("INSERT INTO Course (Description) VALUES ('Payroll') SELECT @@IDENTITY"));
+			int course = Db.Insert("INSERT INTO Course (Description) VALUES ('Payroll')");
 			var t = new TrainingRegister { Connection = Db.Open(), ClientID = client, CourseID = course, StaffID = AddressTests.NewStaff(Db.Unique("T")), TrainingDate = new DateTime(2025, 5, 6), CreatedByID = 1 };
 			Assert.True(t.InsertData());
 			DataTable g = t.FetchGridData(client);
@@ -394,7 +394,7 @@ namespace VelroZo.Tests
 		{
 			int staff = AddressTests.NewStaff(Db.Unique("T"));
 			DateTime due = new DateTime(2030, 1, 2, 9, 30, 0);
-			int task = Convert.ToInt32(Db.Scalar("INSERT INTO Task (StaffID, TaskDesc, TaskRemind, RemindTime, Status) VALUES (@p0, 'Call bank', 'Yes', @p1, 'Yes') SELECT @@IDENTITY", staff, due));
+			int task = Db.Insert("INSERT INTO Task (StaffID, TaskDesc, TaskRemind, RemindTime, Status) VALUES (@p0, 'Call bank', 'Yes', @p1, 'Yes')", staff, due);
 			var rd = new ReminderData { Connection = Db.Open(), ConnStr = Db.ConnectionString };
 			Assert.Equal(task, Convert.ToInt32(rd.FetchReminder(staff, due.AddSeconds(20)).Rows.Cast<DataRow>().Single()["ID"]));
 			Assert.Empty(rd.FetchReminder(staff, due.AddMinutes(1)).Rows);
@@ -412,10 +412,10 @@ namespace VelroZo.Tests
 			Assert.Equal(staff, Convert.ToInt32(rd.FetchNewHolidaysForApproval(staff, "Partner", task).Rows[0]["StaffID"]));
 			rd.UpdateHolApprovSnoozeDateTimeStatus(task, "1 day", false);
 			Assert.InRange(Convert.ToDateTime(Db.Scalar("SELECT HolApprovSnoozeDateTime FROM Task WHERE ID=@p0", task)), DateTime.Now.AddHours(23), DateTime.Now.AddHours(25));
-			int comm = Convert.ToInt32(Db.Scalar("INSERT INTO Communication (AssignToID) VALUES (@p0) SELECT @@IDENTITY", staff));
+			int comm = Db.Insert("INSERT INTO Communication (AssignToID) VALUES (@p0)", staff);
 			rd.UpdateSnoozeDateTimeStatusForFollowUp(comm, staff, "2 hours", false);
 			Assert.Equal("Yes", Db.Scalar("SELECT SnoozeStatus FROM Communication WHERE ID=@p0", comm).ToString().Trim());
-			int quote = Convert.ToInt32(Db.Scalar("INSERT INTO Quote (ClientID) VALUES (0) SELECT @@IDENTITY"));
+			int quote = Db.Insert("INSERT INTO Quote (ClientID) VALUES (0)");
 			rd.UpdateSnoozeDateTimeStatusForQuotes(quote, "", true);
 			Assert.Equal(new DateTime(9999, 12, 31, 23, 59, 59), Convert.ToDateTime(Db.Scalar("SELECT SnoozeDateTime FROM Quote WHERE ID=@p0", quote)));
 		}

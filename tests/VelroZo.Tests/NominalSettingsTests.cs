@@ -13,13 +13,12 @@ namespace VelroZo.Tests
 		static readonly Random Rnd = new Random();
 		public static int R(int lo, int hi) { lock (Rnd) return Rnd.Next(lo, hi); }
 		public static SqlConnection C() => new SqlConnection(Db.ConnectionString);
-		public static int Id(string sql, params object[] a) => Convert.ToInt32(Db.Scalar(sql + " SELECT @@IDENTITY", a));
 		public static double Num(string sql, params object[] a) => Convert.ToDouble(Db.Scalar(sql, a) ?? 0);
 		public static double Col(string table, string col, int id) => Num("SELECT " + col + " FROM " + table + " WHERE ID=@p0", id);
 		public static int Jnl(int nom, int tran, double dr, double cr, int period = 1) =>
-			Id("INSERT INTO Journal(NominalID, TranID, TranType, TranSubType, Debit, Credit, PeriodNo, YearFlag) VALUES(@p0, @p1, 'Bill', 'Analysis', @p2, @p3, @p4, 'C')", nom, tran, dr, cr, period);
+			Db.Insert("INSERT INTO Journal(NominalID, TranID, TranType, TranSubType, Debit, Credit, PeriodNo, YearFlag) VALUES(@p0, @p1, 'Bill', 'Analysis', @p2, @p3, @p4, 'C')", nom, tran, dr, cr, period);
 		public static void Wip(int c, int job, int period, double amt, string type, string date) =>
-			Id("INSERT INTO WIP(ParentClientID, ClientID, JobID, PeriodNo, NetAmount, TranType, TranDate) VALUES(@p0, @p0, @p1, @p2, @p3, @p4, @p5)", c, job, period, amt, type, date);
+			Db.Insert("INSERT INTO WIP(ParentClientID, ClientID, JobID, PeriodNo, NetAmount, TranType, TranDate) VALUES(@p0, @p0, @p1, @p2, @p3, @p4, @p5)", c, job, period, amt, type, date);
 		public static string Str(string sql, params object[] a) => Convert.ToString(Db.Scalar(sql, a));
 		public static NominalAnalCode Nac(string code, int head = 0, int level = 1) => new NominalAnalCode
 		{
@@ -35,13 +34,13 @@ namespace VelroZo.Tests
 		public static int Client(int partner, out int job)
 		{
 			string code = Db.Unique("C");
-			int name = Id("INSERT INTO Name(Name) VALUES(@p0)", "Name " + code);
-			int c = Id("INSERT INTO Client(Code, NameID, ClientType, StatusID, PartnerID, WIPBalance, FeesBalance) VALUES(@p0, @p1, 'Client', 0, @p2, 0, 0)", code, name, partner);
-			job = Id("INSERT INTO Job(ClientID, Code, Name, StatusID, PartnerID, WIPBalance, FeesBalance) VALUES(@p0, @p1, 'Audit', 0, @p2, 0, 0)", c, Db.Unique("J"), partner);
+			int name = Db.Insert("INSERT INTO Name(Name) VALUES(@p0)", "Name " + code);
+			int c = Db.Insert("INSERT INTO Client(Code, NameID, ClientType, StatusID, PartnerID, WIPBalance, FeesBalance) VALUES(@p0, @p1, 'Client', 0, @p2, 0, 0)", code, name, partner);
+			job = Db.Insert("INSERT INTO Job(ClientID, Code, Name, StatusID, PartnerID, WIPBalance, FeesBalance) VALUES(@p0, @p1, 'Audit', 0, @p2, 0, 0)", c, Db.Unique("J"), partner);
 			return c;
 		}
-		public static int Staff(string type = "Partner") => Id("INSERT INTO Staff(Code, Name, StaffType) VALUES(@p0, 'Pat', @p1)", Db.Unique("S"), type);
-		public static int Vat(string code, double rate) => Id("INSERT INTO VATRate(Code, Rate, Description) VALUES(@p0, @p1, 'Std')", code, rate);
+		public static int Staff(string type = "Partner") => Db.Insert("INSERT INTO Staff(Code, Name, StaffType) VALUES(@p0, 'Pat', @p1)", Db.Unique("S"), type);
+		public static int Vat(string code, double rate) => Db.Insert("INSERT INTO VATRate(Code, Rate, Description) VALUES(@p0, @p1, 'Std')", code, rate);
 		public static DataTable Grid(params string[] head)
 		{
 			var dt = new DataTable();
@@ -132,7 +131,7 @@ namespace VelroZo.Tests
 			var n = NsFx.Saved(head.ID, 2);
 			Assert.True(head.IsTransactionExist(false));
 			Assert.False(n.IsTransactionExist(false));
-			NsFx.Id("INSERT INTO Journal(NominalID, Debit, Credit) VALUES(@p0, 1, 0)", n.ID);
+			Db.Insert("INSERT INTO Journal(NominalID, Debit, Credit) VALUES(@p0, 1, 0)", n.ID);
 			Assert.True(n.IsTransactionExist(true));
 			Assert.StartsWith("Transactions already exist", n.ValidationMessage);
 			var s = NsFx.Saved();
@@ -162,7 +161,7 @@ namespace VelroZo.Tests
 			Assert.True(e.UpdateData(), e.ErrorMsg);
 			Assert.Equal("Yearly", NsFx.Str("SELECT Period FROM BudgetHeader WHERE ID=@p0", id));
 			Assert.False(e.IsTransactionExists());
-			NsFx.Id("INSERT INTO BudgetDetails(BudgetID, Type) VALUES(@p0, 'Fees')", id);
+			Db.Insert("INSERT INTO BudgetDetails(BudgetID, Type) VALUES(@p0, 'Fees')", id);
 			Assert.True(e.IsTransactionExists());
 			Assert.True(e.DeleteBudget(), e.ErrorMsg);
 			Assert.Equal(0, NsFx.Num("SELECT COUNT(*) FROM BudgetDetails WHERE BudgetID=@p0", id) + NsFx.Num("SELECT COUNT(*) FROM BudgetHeader WHERE ID=@p0", id));
@@ -180,7 +179,7 @@ namespace VelroZo.Tests
 			int partner = NsFx.Staff(), c = NsFx.Client(partner, out int job);
 			foreach (var (p, amt) in new[] { (3, 100.0), (4, 50.0) })
 				NsFx.Wip(c, job, p, amt, "Bill", "2030-06-01");
-			int budget = NsFx.Id("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
+			int budget = Db.Insert("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
 			var bd = Details(budget, partner, "Client");
 			var dt = NsFx.Grid("ID", "Code", "Name", "JobID", "JobCode", "JobName");
 			bd.FetchBudgetData(dt);
@@ -201,7 +200,7 @@ namespace VelroZo.Tests
 			int partner = NsFx.Staff(), c = NsFx.Client(partner, out int job);
 			NsFx.Wip(c, job, 0, 80, "Sales Credit Note", "2030-02-01");
 			NsFx.Wip(c, job, 2, 999, "Receipt", "2030-02-01");
-			int budget = NsFx.Id("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
+			int budget = Db.Insert("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
 			var bd = Details(budget, partner, "Job");
 			var dt = NsFx.Grid("ID", "Code", "Name", "JobID", "JobCode", "JobName");
 			bd.FetchBudgetData(dt);
@@ -293,8 +292,8 @@ namespace VelroZo.Tests
 			Assert.True(v.InsertData(), v.ErrorMsg);
 			v.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM VATRate WHERE Code=@p0", code));
 			Assert.True(v.GetMaxID() >= v.ID);
-			int c = NsFx.Id("INSERT INTO Client(Code, VATID) VALUES(@p0, @p1)", Db.Unique("C"), v.ID);
-			int s = NsFx.Id("INSERT INTO Supplier(Code, VATID) VALUES(@p0, @p1)", Db.Unique("S"), v.ID);
+			int c = Db.Insert("INSERT INTO Client(Code, VATID) VALUES(@p0, @p1)", Db.Unique("C"), v.ID);
+			int s = Db.Insert("INSERT INTO Supplier(Code, VATID) VALUES(@p0, @p1)", Db.Unique("S"), v.ID);
 			Db.Scalar("INSERT INTO DefaultJob(VATID) VALUES(@p0)", v.ID);
 			v.Code = code2; v.Rate = 23;
 			Assert.True(v.UpdateData(), v.ErrorMsg);
@@ -313,10 +312,10 @@ namespace VelroZo.Tests
 			string code = Db.Unique("V");
 			var v = new VATRates { Connection = NsFx.C(), Code = code, ID = NsFx.Vat(code, 5) };
 			Assert.False(v.IsTransactionExist(), v.ErrorMsg);
-			NsFx.Id("INSERT INTO WIP(VATCode, NetAmount) VALUES(@p0, 1)", code);
+			Db.Insert("INSERT INTO WIP(VATCode, NetAmount) VALUES(@p0, 1)", code);
 			Assert.True(v.IsTransactionExist());
 			Assert.StartsWith("Transactions already exist", v.ValidationMessage);
-			NsFx.Id("INSERT INTO NominalAnalysis(Code, DefVATId) VALUES(@p0, @p1)", Db.Unique("N"), v.ID);
+			Db.Insert("INSERT INTO NominalAnalysis(Code, DefVATId) VALUES(@p0, @p1)", Db.Unique("N"), v.ID);
 			Assert.True(v.IsTransactionExist());
 			Assert.Contains("Nominal Ledger", v.ValidationMessage);
 		}
@@ -328,7 +327,7 @@ namespace VelroZo.Tests
 		public void KeepsTheRunningBalances()
 		{
 			int c = NsFx.Client(0, out int job);
-			int wip = NsFx.Id("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount) VALUES(@p0, @p1, 100, 120)", c, job);
+			int wip = Db.Insert("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount) VALUES(@p0, @p1, 100, 120)", c, job);
 			int nom = NsFx.Saved().ID, tran = NsFx.R(100000000, int.MaxValue);
 			int jnl = NsFx.Jnl(nom, tran, 70, 0);
 			NsFx.InTran(cmd =>
@@ -350,10 +349,10 @@ namespace VelroZo.Tests
 		{
 			string type = Db.Unique("T");
 			int staff = NsFx.Staff();
-			NsFx.Id("INSERT INTO WIP(TranType, BatchID, StaffID, YrPrefix) VALUES(@p0, 7, @p1, 31)", type, staff);
-			NsFx.Id("INSERT INTO RecurringWIP(TranType, BatchID, StaffID, YrPrefix) VALUES(@p0, 4, @p1, 31)", type, staff);
-			NsFx.Id("INSERT INTO Journal(TranType, TranID) VALUES(@p0, 12)", type);
-			NsFx.Id("INSERT INTO RecurringJournal(TranType, TranID) VALUES(@p0, 9)", type);
+			Db.Insert("INSERT INTO WIP(TranType, BatchID, StaffID, YrPrefix) VALUES(@p0, 7, @p1, 31)", type, staff);
+			Db.Insert("INSERT INTO RecurringWIP(TranType, BatchID, StaffID, YrPrefix) VALUES(@p0, 4, @p1, 31)", type, staff);
+			Db.Insert("INSERT INTO Journal(TranType, TranID) VALUES(@p0, 12)", type);
+			Db.Insert("INSERT INTO RecurringJournal(TranType, TranID) VALUES(@p0, 9)", type);
 			NsFx.InTran(cmd =>
 			{
 				Assert.Equal(new[] { 7, 7, 0, 4, 4, 12, 9 }, new[] {
@@ -393,8 +392,8 @@ namespace VelroZo.Tests
 		public void ReversesAndSumsClientAndJobBalances()
 		{
 			int c = NsFx.Client(0, out int job), link = NsFx.R(100000000, int.MaxValue);
-			int w = NsFx.Id("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount, LinkedOutlayRefID) VALUES(@p0, @p1, 40, 50, @p2)", c, job, link);
-			NsFx.Id("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount, LinkedOutlayRefID) VALUES(@p0, @p1, 60, 70, @p2)", c, job, link);
+			int w = Db.Insert("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount, LinkedOutlayRefID) VALUES(@p0, @p1, 40, 50, @p2)", c, job, link);
+			Db.Insert("INSERT INTO WIP(ClientID, JobID, NetAmount, GrossAmount, LinkedOutlayRefID) VALUES(@p0, @p1, 60, 70, @p2)", c, job, link);
 			NsFx.InTran(cmd =>
 			{
 				Functions.UpdateClientWIPBalance(cmd, false, link);
@@ -426,13 +425,13 @@ namespace VelroZo.Tests
 		[Fact]
 		public void RebuildsASupplierBalanceAndPostsWipAnalysis()
 		{
-			int s = NsFx.Id("INSERT INTO Supplier(Code, Balance) VALUES(@p0, 999)", Db.Unique("S"));
+			int s = Db.Insert("INSERT INTO Supplier(Code, Balance) VALUES(@p0, 999)", Db.Unique("S"));
 			foreach (var (type, gross, conv, disc) in new[] { ("Purchase Invoice", 120.0, 0.0, 0.0), ("Payment", 0, 95, 5), ("Purchase Credit Note", 10, 0, 0) })
-				NsFx.Id("INSERT INTO Journal(SupplierID, TranType, TranSubType, GrossAmount, ConvGrossAmount1, DiscAmount, Debit, Credit) VALUES(@p0, @p1, 'Master Control', @p2, @p3, @p4, 0, 0)", s, type, gross, conv, disc);
-			int dr = NsFx.Id("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
-			int cr = NsFx.Id("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
+				Db.Insert("INSERT INTO Journal(SupplierID, TranType, TranSubType, GrossAmount, ConvGrossAmount1, DiscAmount, Debit, Credit) VALUES(@p0, @p1, 'Master Control', @p2, @p3, @p4, 0, 0)", s, type, gross, conv, disc);
+			int dr = Db.Insert("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
+			int cr = Db.Insert("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
 			int jnl = NsFx.R(100000000, int.MaxValue);
-			NsFx.Id("INSERT INTO WIP(JournalID, TranType, WIPDRID, WIPCRID, NetAmount) VALUES(@p0, 'Bill', @p1, @p2, 250)", jnl, dr, cr);
+			Db.Insert("INSERT INTO WIP(JournalID, TranType, WIPDRID, WIPCRID, NetAmount) VALUES(@p0, 'Bill', @p1, @p2, 250)", jnl, dr, cr);
 			NsFx.InTran(cmd => Functions.UpdateSupplierBalance(cmd, s));
 			NsFx.InTran(cmd => Assert.True(Functions.UpdateWIPBalance(cmd, jnl, "Bill", false)));
 			Assert.Equal(10, NsFx.Col("Supplier", "Balance", s));
@@ -526,7 +525,7 @@ namespace VelroZo.Tests
 		[Fact]
 		public void SavesInvoicePrefixesAndRefusesAnUnknownOption()
 		{
-			int office = NsFx.Id("INSERT INTO Office(Description) VALUES('Head office')");
+			int office = Db.Insert("INSERT INTO Office(Description) VALUES('Head office')");
 			var s = new clsSettings { Connection = NsFx.C() };
 			var recs = new[] { new InvNoRecord { ID = office, SInvPrefix = "INV", PInvPrefix = "PI", SCrNoPrefix = "CR", PCrNoPrefix = "PC", SStandInv = 100, SProfInv = 200, SStandCr = 300, SProfCr = 400 } };
 			Assert.True(s.InsertDataForInvoice("Office", 1, ref recs), s.ErrorMsg);
@@ -540,7 +539,7 @@ namespace VelroZo.Tests
 		{
 			var s = new clsSettings { Connection = NsFx.C() };
 			var n = NsFx.Saved();
-			int pos = NsFx.Id("INSERT INTO Position(Description) VALUES('Clerk')");
+			int pos = Db.Insert("INSERT INTO Position(Description) VALUES('Clerk')");
 			int c = NsFx.Client(0, out _);
 			string code = NsFx.Str("SELECT Code FROM Client WHERE ID=@p0", c), vat = Db.Unique("V");
 			Assert.Equal(n.AccountCode + "    Desc " + n.AccountCode, s.PopulateDescription("NominalAnalysis", n.ID));
@@ -550,7 +549,7 @@ namespace VelroZo.Tests
 			Assert.Equal(vat + " 20%", s.GetVATCodeRate(NsFx.Vat(vat, 20)));
 			Assert.Equal("", s.GetVATCodeRate(-1));
 			Assert.Equal("", s.PopulateDescription("NoSuchTable", 1));
-			NsFx.Id("INSERT INTO WIP(TranType, NetAmount) VALUES('Time', 1)");
+			Db.Insert("INSERT INTO WIP(TranType, NetAmount) VALUES('Time', 1)");
 			Assert.True(s.IsTransactionExistsInWIP("T"));
 		}
 	}

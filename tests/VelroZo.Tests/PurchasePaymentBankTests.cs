@@ -18,11 +18,10 @@ namespace VelroZo.Tests
 			Db.Scalar("IF NOT EXISTS (SELECT 1 FROM Settings) INSERT INTO Settings (UseCostCentre) VALUES ('No')");
 			Db.Scalar("UPDATE Settings SET UseCostCentre = ISNULL(UseCostCentre, 'No'), PurchLedgCont = ISNULL(PurchLedgCont, @p0), SuspenseCCID = " +
 				"ISNULL(SuspenseCCID, @p1), CostCentreID = ISNULL(CostCentreID, @p1), NominalOutlayCont = ISNULL(NominalOutlayCont, 0), CurrencyID = ISNULL(CurrencyID, 0)",
-				Nominal(), Id("INSERT INTO CostCentre (Code, Description) VALUES ('SUS', 'cc')"));
+				Nominal(), Db.Insert("INSERT INTO CostCentre (Code, Description) VALUES ('SUS', 'cc')"));
 		}
-		public static int Id(string sql, params object[] a) { return Int(sql + " SELECT @@IDENTITY", a); }
 		public static double Num(string sql, params object[] a) { return Convert.ToDouble(Db.Scalar(sql, a) ?? 0.0); }
-		public static int Nominal() { return Id("INSERT INTO NominalAnalysis (Code, Description, Credit, Debit, CurrencyID) VALUES (@p0, @p0, 0, 0, 0)", Db.Unique("N")); }
+		public static int Nominal() { return Db.Insert("INSERT INTO NominalAnalysis (Code, Description, Credit, Debit, CurrencyID) VALUES (@p0, @p0, 0, 0, 0)", Db.Unique("N")); }
 		public static double Cr(int nom) { return Num("SELECT Credit FROM NominalAnalysis WHERE ID = @p0", nom); }
 		public static double Dr(int nom) { return Num("SELECT Debit FROM NominalAnalysis WHERE ID = @p0", nom); }
 		public static double Bal(int sup) { return Num("SELECT Balance FROM Supplier WHERE ID = @p0", sup); }
@@ -30,7 +29,7 @@ namespace VelroZo.Tests
 		public static int Supplier()
 		{
 			string code = Db.Unique("S");
-			return Id("INSERT INTO Supplier (NameID, Code, Balance, CurrencyID) VALUES (@p0, @p1, 0, 0)", Id("INSERT INTO Name (Name) VALUES (@p0)", code), code);
+			return Db.Insert("INSERT INTO Supplier (NameID, Code, Balance, CurrencyID) VALUES (@p0, @p1, 0, 0)", Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", code), code);
 		}
 		public static int Rows(string table, string where, params object[] a) { return Int("SELECT COUNT(*) FROM " + table + " WHERE " + where, a); }
 		public static int J(string where, params object[] a) { return Rows("Journal", where, a); }
@@ -77,15 +76,15 @@ namespace VelroZo.Tests
 		[Fact]
 		public void BankMaster_ClientListAndInUseChecks()
 		{
-			int client = Pb.Id("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
+			int client = Db.Insert("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
 			var b = new BankMaster { Connection = Db.Open(), BankCode = Db.Unique("B"), BankName = "Client", ClientID = client };
 			Assert.True(b.InsertData(), b.ErrorMsg);
 			b.ID = Pb.Int("SELECT ID FROM BankMaster WHERE BankCode = @p0", b.BankCode);
-			Pb.Id("INSERT INTO ClientBankLink (ClientID, BankID) VALUES (@p0, @p1)", client, b.ID);
+			Db.Insert("INSERT INTO ClientBankLink (ClientID, BankID) VALUES (@p0, @p1)", client, b.ID);
 			Assert.Equal(b.ID, Convert.ToInt32(Pb.R(b.FetchGridData()).Single()["BankID"]));
 			Assert.True(b.IsTransactionExists());
 			Db.Scalar("DELETE FROM ClientBankLink WHERE BankID = @p0", b.ID);
-			Pb.Id("INSERT INTO ClientTransfers (FromBankID, ToBankID) VALUES (0, @p0)", b.ID);
+			Db.Insert("INSERT INTO ClientTransfers (FromBankID, ToBankID) VALUES (0, @p0)", b.ID);
 			Assert.True(b.IsTransactionExists());
 		}
 
@@ -149,11 +148,11 @@ namespace VelroZo.Tests
 		[Fact]
 		public void ClientBankReconciliation_ListBalanceAndMark()
 		{
-			int client = Pb.Id("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
-			int bank = Pb.Id("INSERT INTO BankMaster (BankCode, BankName, Balance) VALUES (@p0, @p0, 0)", Db.Unique("B"));
+			int client = Db.Insert("INSERT INTO Client (Code) VALUES (@p0)", Db.Unique("C"));
+			int bank = Db.Insert("INSERT INTO BankMaster (BankCode, BankName, Balance) VALUES (@p0, @p0, 0)", Db.Unique("B"));
 			var day = new DateTime(2024, 6, 10);
-			int rec = Pb.Id("INSERT INTO ClientReceipt (TranDate, ClientID, BankID, RefNo, Amount) VALUES (@p0, @p1, @p2, 'R9', 500)", day, client, bank);
-			Pb.Id("INSERT INTO ClientPayments (TranDate, ClientID, BankID, RefNo, Amount) VALUES (@p0, @p1, @p2, 'P9', 200)", day, client, bank);
+			int rec = Db.Insert("INSERT INTO ClientReceipt (TranDate, ClientID, BankID, RefNo, Amount) VALUES (@p0, @p1, @p2, 'R9', 500)", day, client, bank);
+			Db.Insert("INSERT INTO ClientPayments (TranDate, ClientID, BankID, RefNo, Amount) VALUES (@p0, @p1, @p2, 'P9', 200)", day, client, bank);
 			var c = new ClientBankReconciliation { Connection = Db.Open() };
 			Assert.Equal(2, c.FetchGridData(client, bank, day, "Unreconciled").Rows.Count);
 			Assert.Equal(300, c.NominalAccBalance);
@@ -427,8 +426,8 @@ namespace VelroZo.Tests
 			Assert.Equal(new object[] { sup, bank, 150.0, "C" }, new object[] { p.SupplierID, p.NominalID, p.GrossAmount, p.YearFlag });
 			Assert.Equal(new[] { 40.0, 40, 7 }, new[] { p.GetUnPaidInvoices1(sup, pay), p.GetUnPaidInvoices(sup, pay, 1), p.GetBankCurrency(bank) });
 			Assert.Equal(other.ToString(), Pb.R(p.FetchUnAllocatedPayment(sup)).Single()[0]);
-			int cc = Pb.Id("INSERT INTO CostCentre (Code, Description) VALUES (@p0, 'split')", Db.Unique("C"));
-			Pb.Id("INSERT INTO NominalCCBreakdown (NominalID, CostCentreID, Percentage) VALUES (@p0, @p1, 100)", an, cc);
+			int cc = Db.Insert("INSERT INTO CostCentre (Code, Description) VALUES (@p0, 'split')", Db.Unique("C"));
+			Db.Insert("INSERT INTO NominalCCBreakdown (NominalID, CostCentreID, Percentage) VALUES (@p0, @p1, 100)", an, cc);
 			Assert.True(Pb.Has(p.GetNominalCostCentreSplit(an), cc));
 			Assert.True(Pb.Has(p.FetchInvoiceData(sup), inv.ID));
 			// an edit keeps the supplier balance, writes the payee and takes back the allocation
@@ -498,8 +497,8 @@ namespace VelroZo.Tests
 		public void PurchaseDocuments_LinkedOutlaysRechargeClientJob()
 		{
 			int sup = Pb.Supplier(), ctl, an, vat;
-			int client = Pb.Id("INSERT INTO Client (Code, WIPBalance) VALUES (@p0, 0)", Db.Unique("C"));
-			int job = Pb.Id("INSERT INTO Job (ClientID, Code, Name, WIPBalance) VALUES (@p0, @p1, 'j', 0)", client, Db.Unique("J"));
+			int client = Db.Insert("INSERT INTO Client (Code, WIPBalance) VALUES (@p0, 0)", Db.Unique("C"));
+			int job = Db.Insert("INSERT INTO Job (ClientID, Code, Name, WIPBalance) VALUES (@p0, @p1, 'j', 0)", client, Db.Unique("J"));
 			var p = PurchaseDocumentTests.Invoice(sup, out ctl, out an, out vat);
 			// cost 200 with 30 markup recharges 230
 			Assert.True(p.BeginTransaction() && p.InsertLinkOutlayData(client, job, 0, 0, 0, 0, 200, 120, "recharge", "C", 30), p.ErrorMsg);

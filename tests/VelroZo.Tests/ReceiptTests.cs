@@ -11,20 +11,19 @@ namespace VelroZo.Tests
 	static class RcFx
 	{
 		static readonly Random Rnd = new Random();
-		public static int Id(string sql, params object[] a) => Convert.ToInt32(Db.Scalar(sql + " SELECT @@IDENTITY", a));
 		public static double Num(string sql, params object[] a) => Convert.ToDouble(Db.Scalar(sql, a) ?? 0);
 		public static int Count(string sql, params object[] a) => Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM " + sql, a));
 		public static int TranID() { lock (Rnd) return Rnd.Next(100000000, int.MaxValue); }
 		public static int Client(out int job)
 		{
 			string code = Db.Unique("C");
-			int name = Id("INSERT INTO Name(Name) VALUES(@p0)", "Name " + code);
-			int client = Id("INSERT INTO Client(Code, NameID, FeesBalance) VALUES(@p0, @p1, 0)", code, name);
-			job = Id("INSERT INTO Job(ClientID, Code, Name, FeesBalance, CostCentreID) VALUES(@p0, @p1, 'Audit', 0, 1)", client, Db.Unique("J"));
+			int name = Db.Insert("INSERT INTO Name(Name) VALUES(@p0)", "Name " + code);
+			int client = Db.Insert("INSERT INTO Client(Code, NameID, FeesBalance) VALUES(@p0, @p1, 0)", code, name);
+			job = Db.Insert("INSERT INTO Job(ClientID, Code, Name, FeesBalance, CostCentreID) VALUES(@p0, @p1, 'Audit', 0, 1)", client, Db.Unique("J"));
 			return client;
 		}
 		public static int Nominal(string bank = "No") =>
-			Id("INSERT INTO NominalAnalysis(Code, Description, IsBankAcc, Debit, Credit) VALUES(@p0, @p0, @p1, 0, 0)", Db.Unique("N"), bank);
+			Db.Insert("INSERT INTO NominalAnalysis(Code, Description, IsBankAcc, Debit, Credit) VALUES(@p0, @p0, @p1, 0, 0)", Db.Unique("N"), bank);
 		public static Receipt NewReceipt(int client, int job, int bank, int debtors, string doc, double amount)
 		{
 			return new Receipt
@@ -167,7 +166,7 @@ namespace VelroZo.Tests
 		{
 			int c = RcFx.Client(out int j);
 			var r = RcFx.Post(c, j, out _, out _, 10);
-			int pay = RcFx.Id("INSERT INTO ClientPayments(ClientID, Amount) VALUES(@p0, 10)", c);
+			int pay = Db.Insert("INSERT INTO ClientPayments(ClientID, Amount) VALUES(@p0, 10)", c);
 			Assert.True(r.UpdateClientPaymentWithReceiptID(r.ID, pay), r.ErrorMsg);
 			Assert.True(r.UpdateClientPaymentRefID(r.ID, pay.ToString()), r.ErrorMsg);
 			Assert.Equal(pay.ToString(), Db.Scalar("SELECT CLIENTACCREFID FROM JOURNAL WHERE ID=@p0", r.ID));
@@ -254,7 +253,7 @@ namespace VelroZo.Tests
 		public void PostsADueEntryAndAllocatesItToAnOpenBill()
 		{
 			int c = RcFx.Client(out int j), tid = RcFx.TranID();
-			int bill = RcFx.Id("INSERT INTO WIP(JOURNALID, CLIENTID, JOBID, DOCNO, TRANDATE, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, NETAMOUNT, ALLOCAMOUNT, DISCAMOUNT, BALANCE, YEARFLAG) VALUES(@p0, @p1, @p2, 'B1', @p3, 'Bill', 'Bills Raised', 30, 30, 0, 0, 30, 'C')", RcFx.TranID(), c, j, DateTime.Today.AddDays(-5));
+			int bill = Db.Insert("INSERT INTO WIP(JOURNALID, CLIENTID, JOBID, DOCNO, TRANDATE, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, NETAMOUNT, ALLOCAMOUNT, DISCAMOUNT, BALANCE, YEARFLAG) VALUES(@p0, @p1, @p2, 'B1', @p3, 'Bill', 'Bills Raised', 30, 30, 0, 0, 30, 'C')", RcFx.TranID(), c, j, DateTime.Today.AddDays(-5));
 			string doc = Db.Unique("RR");
 			var r = Template(c, j, tid, doc, "Yes");
 			Assert.True(r.InsertData(), r.ErrorMsg);
@@ -314,7 +313,7 @@ namespace VelroZo.Tests
 	public class LicenceReceiptTests
 	{
 		static int Licence(int c, int j, double net, string status = "Active") =>
-			RcFx.Id("INSERT INTO ProductLicence(ClientID, JobID, FirstEntry, NoOfEntries, EntriesPosted, Frequency, PutOnHold, TotalNet, TotalVATAmount, TotalGrossAmount, TotalVATCode, Licence_Status, Selected) VALUES(@p0, @p1, @p2, 12, 0, 'Yearly', 'No', @p3, @p4, @p5, 'S', @p6, 'Yes')",
+			Db.Insert("INSERT INTO ProductLicence(ClientID, JobID, FirstEntry, NoOfEntries, EntriesPosted, Frequency, PutOnHold, TotalNet, TotalVATAmount, TotalGrossAmount, TotalVATCode, Licence_Status, Selected) VALUES(@p0, @p1, @p2, 12, 0, 'Yearly', 'No', @p3, @p4, @p5, 'S', @p6, 'Yes')",
 				c, j, DateTime.Today, net, net / 5, net * 1.2, status);
 		static RecReceiptFromLicenceManager Poster(int c, int j, int bank, int debtors, double gross) => new RecReceiptFromLicenceManager
 		{
@@ -365,8 +364,8 @@ namespace VelroZo.Tests
 		public void MaintainsClientReceipts()
 		{
 			int c = RcFx.Client(out int j);
-			int type = RcFx.Id("INSERT INTO ReceiptType(Description) VALUES('Cheque')");
-			int bank = RcFx.Id("INSERT INTO BankMaster(BankCode, BankName, Balance) VALUES(@p0, 'Client Bank', 500)", Db.Unique("B"));
+			int type = Db.Insert("INSERT INTO ReceiptType(Description) VALUES('Cheque')");
+			int bank = Db.Insert("INSERT INTO BankMaster(BankCode, BankName, Balance) VALUES(@p0, 'Client Bank', 500)", Db.Unique("B"));
 			Db.Scalar("INSERT INTO ClientBankLink(ClientID, BankID) VALUES(@p0, @p1)", c, bank);
 			var cr = new ClientReceipts { Connection = new SqlConnection(Db.ConnectionString), TranDate = DateTime.Today, ClientID = c,
 				JobID = j, BankID = bank, RefNo = "R1", ReceiptID = type, Note = "Fees", Amount = 25, UserID = 1 };
