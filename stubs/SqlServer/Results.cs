@@ -49,7 +49,7 @@ namespace SqlServerStandIn
                 r.Close();
                 affected = r.RecordsAffected;
             });
-            if (tr.DdlTable != null) { RecordNames(tr); colTypes.Clear(); }
+            if (tr.DdlTable != null) { RecordNames(tr); colTypes.Clear(); identityColumns.Clear(); }
             if (tr.DdlTable != null && tr.Head == "SELECT")
             {
                 CaseInsensitiveColumns(tr.DdlTable);
@@ -221,11 +221,18 @@ namespace SqlServerStandIn
         }
 
         // An INSERT that names the identity column moves the identity on past the highest value, as SQL Server does.
+        // The identity column of each table (null: none), read once like colTypes and forgotten on DDL.
+        readonly Dictionary<string, string> identityColumns = new Dictionary<string, string>();
+
         void Reseed(Translated tr)
         {
-            var rows = Query("SELECT a.attname FROM pg_attribute a WHERE a.attrelid = to_regclass(" + Literal(tr.InsertTable.ToLowerInvariant(), null) + ") AND a.attidentity <> ''");
-            if (rows.Count == 0) return;
-            string col = (string)rows[0][0];
+            string table = tr.InsertTable.ToLowerInvariant();
+            if (!identityColumns.TryGetValue(table, out var col))
+            {
+                var rows = Query("SELECT a.attname FROM pg_attribute a WHERE a.attrelid = to_regclass(" + Literal(table, null) + ") AND a.attidentity <> ''");
+                identityColumns[table] = col = rows.Count > 0 ? (string)rows[0][0] : null;
+            }
+            if (col == null) return;
             if (!tr.InsertColumns.Any(c => c.Equals(col, StringComparison.OrdinalIgnoreCase))) return;
             string tbl = Literal(tr.InsertTable.ToLowerInvariant(), null);
             // A highest value below 1 (an ID 0 row alone) leaves the next identity at 1.
