@@ -247,6 +247,7 @@ namespace VelroZo
 		{
 			string sqlCommText ;
 			bool recExists = false ;	
+			bool boolOwnTran = ! boolInTran;
 
 			SqlDataReader sqlRdr = null;
 			Cursor.Current = Cursors.WaitCursor;
@@ -264,6 +265,7 @@ namespace VelroZo
 					sqlComm = new SqlCommand();
 					sqlComm.Connection = sqlConn;
 					sqlComm.Transaction = sqlTran;
+					boolInTran = true;
 				}
 				// Maps the labels passed in onto the TranType values used below. Both journal
 				// debit labels become "Purchase Journal", and any other value passes through
@@ -307,7 +309,7 @@ namespace VelroZo
 				{
 					if (! InsertAllocationForPayment(DocID, AdjID, SuspenseCostCentre,DiscountCont,DiscountAmount, AllocAmount))
 					{							
-						if (! boolInTran)
+						if (boolOwnTran)
 						{
 							sqlTran.Rollback();
 							sqlComm.Dispose();
@@ -321,7 +323,7 @@ namespace VelroZo
 				{
 					if (! InsertAllocationForJournal(DocID, AdjID, SuspenseCostCentre, VATControlID, AllocAmount, DiscountAmount))
 					{							
-						if (! boolInTran)
+						if (boolOwnTran)
 						{
 							sqlTran.Rollback();
 							sqlComm.Dispose();
@@ -335,7 +337,7 @@ namespace VelroZo
 				{
 					if (! InsertAllocationForCreditNote(DocID, AdjID, SuspenseCostCentre, VATControlID, AllocAmount))
 					{							
-						if (! boolInTran)
+						if (boolOwnTran)
 						{
 							sqlTran.Rollback();
 							sqlComm.Dispose();
@@ -458,7 +460,7 @@ namespace VelroZo
 			
 					sqlComm.Parameters.Clear();
 				}
-				if (! boolInTran)
+				if (boolOwnTran)
 				{
 					sqlTran.Commit();
 					sqlComm.Dispose();
@@ -470,7 +472,7 @@ namespace VelroZo
 			catch (Exception ex)
 			{
 				strErrMsg = ex.ToString();	
-				if (! boolInTran)
+				if (boolOwnTran)
 				{
 					sqlTran.Rollback();
 					// IsClosed is checked because the reader may already have been closed after
@@ -481,6 +483,10 @@ namespace VelroZo
 				}
 				Cursor.Current = Cursors.Default;
 				return false;
+			}
+			finally
+			{
+				if (boolOwnTran) boolInTran = false;
 			}
 		}
 

@@ -452,7 +452,9 @@ namespace VelroZo.Tests
 			var a = new PurchaseAllocation { Connection = Db.Open(), SupplierID = sup };
 			var open = a.FetchSupplierAllocableData(sup, true, false, false);
 			Assert.True(Pb.Has(open, inv.ID) && Pb.Has(open, pay) && Pb.Has(open, cn.ID));
-			Assert.True(a.InsertAllocationForPayment(inv.ID, pay, -1, 0, 0, 60) && a.InsertAllocationForCreditNote(inv.ID, cn.ID, -1, vat, 10), a.ErrorMsg);
+			// InsertAllocationData runs the payment's allocation in a transaction of its own
+			Assert.True(a.InsertAllocationData(inv.ID, "Invoice", inv.TranDate, pay, "Payment", new DateTime(2024, 2, 15), 0, 60, ctl, 0, -1, vat)
+				&& a.InsertAllocationForCreditNote(inv.ID, cn.ID, -1, vat, 10), a.ErrorMsg);
 			Assert.Equal(new[] { 70.0, 60, 10 }, new[] { Pb.Alloc(inv.ID), Pb.Alloc(pay), Pb.Alloc(cn.ID) });
 			Assert.False(Pb.Has(a.FetchSupplierAllocableData(sup, true, false, false), pay));
 			Assert.True(a.DeleteAllocationData(inv.ID, "Purchase Invoice", inv.TranDate, pay, "Payment", new DateTime(2024, 2, 15), 60, -1), a.ErrorMsg);
