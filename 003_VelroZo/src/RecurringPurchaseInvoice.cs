@@ -2247,23 +2247,13 @@ namespace VelroZo
                 Rate = 0;
                 int intLinkRow = 0;
                 int intLinkRowCount = 0;
-                // The last row is found by position. intLinkRow counts every row, including rows
-                // skipped for having no cost, so the remainder goes to the last row in table
-                // order.
                 intLinkRowCount = dtbLinkOutlayData.Rows.Count;
-                double dblRounding = 0;
-                dblRounding = 0;
                 foreach (DataRow dtrLink in dtbLinkOutlayData.Rows)
                 {
                     Rate = 0;
-                    // The last outlay row absorbs the rounding. Its cost is whatever part of
-                    // dblNetAmount the earlier rows have not used, so the costs add up to the
-                    // invoice net. Example with a factor of 1: a net of 100.00 and three rows of
-                    // 33.333 give 33.33, 33.33, then 100.00 - 66.66 = 33.34.
                     if (intLinkRow == intLinkRowCount - 1)
                     {
-                        // A row whose CostNetAmount is NULL or zero posts nothing. When that row
-                        // is the last one, the remainder described above is not posted at all.
+                        // A row whose CostNetAmount is NULL or zero posts nothing.
                         if (dtrLink["CostNetAmount"] != System.DBNull.Value && Convert.ToDouble(dtrLink["CostNetAmount"]) != 0)
                         {
                             // The rate is the debit WIP code's current DefaultMarkupPercent, as
@@ -2274,9 +2264,7 @@ namespace VelroZo
                             double dbllAmt = 0;
                             double dbllVatAmt = 0;
                             double dblCostAmt = 0;
-                            // The remainder is not multiplied by the currency factor. The earlier
-                            // rows subtract their already converted costs from the net.
-                            dblCostAmt = Round(dblNetAmount - dblRounding, 2);
+                            dblCostAmt = Round((Convert.ToDouble(dtrLink["CostNetAmount"]) * dblCurrencyFactor), 2);
                             // Markup is applied on cost. A cost of 200 at 12.5 gives 200 + 25 =
                             // 225. That 225 becomes NetAmount and GrossAmount, and the 25 goes to
                             // MarkupAmount.
@@ -2398,14 +2386,11 @@ namespace VelroZo
                             double dbllAmt = 0;
                             double dbllVatAmt = 0;
                             double dblCostAmt = 0;
-                            // Every row but the last converts its stored cost with the currency
+                            // Every row converts its stored cost with the currency
                             // factor and rounds to 2 places. For example, 80 at a factor of 1.1
                             // gives 88.00.
                             dblCostAmt = Round((Convert.ToDouble(dtrLink["CostNetAmount"]) * dblCurrencyFactor), 2);
                             dbllAmt = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
-                            // Only the cost goes into the running total that the last row
-                            // subtracts from the net; the marked-up amount does not.
-                            dblRounding += dblCostAmt;
                             dbllVatAmt = dbllAmt - dblCostAmt;
                             strSQLComm = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
                             strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";

@@ -348,17 +348,21 @@ namespace VelroZo.Tests
 			var r = new RecurringPurchaseInvoice { Connection = Db.Open(), InvoiceNo = stem, SupplierID = sup, NominalID = ctl, NetAmount = 100,
 				VATAmount = 20, GrossAmount = 120, FirstEntryDate = new DateTime(2024, 1, 1),
 				CurrencyFactor = 1 };
-			Assert.True(r.BeginTransaction() && r.InsertData() && r.InsertNomAnalSplitData(100, 20, 1, "S", 20, an, 0, vat, "n", "No", "rent"), r.ErrorMsg);
+			int job = Db.Insert("INSERT INTO Job (ClientID, Code, WIPBalance) VALUES (0, @p0, 0)", Db.Unique("J"));
+			// of the 60 and 40 splits only the 40 is an outlay recharged to the job
+			Assert.True(r.BeginTransaction() && r.InsertData() && r.InsertNomAnalSplitData(60, 12, 1, "S", 20, an, 0, vat, "n", "No", "rent")
+				&& r.InsertNomAnalSplitData(40, 8, 1, "S", 20, an, 0, vat, "o", "Yes", "rent") && r.InsertLinkOutlayData(0, job, 0, 0, 0, 0, 40, 40, "o", 0), r.ErrorMsg);
 			r.CommitTransaction();
 			var g = new RecurringPurchaseInvoice { Connection = Db.Open(), CurrencyFactor = 1 };
 			Assert.True(g.GenerateRecurringInvoice(r.ID, new DateTime(2024, 2, 1), 2), g.ErrorMsg);
 			Assert.True(g.GenerateRecurringInvoice(r.ID, new DateTime(2024, 3, 1), 3), g.ErrorMsg);
 			// the second posting is numbered stem + 2
 			Assert.Equal(1, Pb.J("DocNo = @p0 AND TranType = 'Purchase Invoice' AND TranSubType = 'Master Control' AND Credit = 120", stem + "2"));
-			Assert.Equal(new[] { 240.0, 200, 2 }, new[] { Pb.Bal(sup), Pb.Dr(an), Pb.Num("SELECT EntriesPosted FROM RecurringJournal WHERE ID = @p0", r.ID) });
+			Assert.Equal(new[] { 240.0, 200, 2, 80 }, new[] { Pb.Bal(sup), Pb.Dr(an), Pb.Num("SELECT EntriesPosted FROM RecurringJournal WHERE ID = @p0", r.ID),
+				Pb.Num("SELECT WIPBalance FROM Job WHERE ID = @p0", job) });
 			var l = new RecurringPurchaseInvoice { Connection = Db.Open(), ID = r.ID };
 			Assert.True(l.FetchData(), l.ErrorMsg);
-			Assert.Single(l.FetchNominalAnalysisData().Rows);
+			Assert.Equal(2, l.FetchNominalAnalysisData().Rows.Count);
 			Assert.True(l.SetLock() && l.ReleaseLock(), l.ErrorMsg);
 			l.RefNo = "HDR";
 			Assert.True(l.UpdateHeaderData(), l.ErrorMsg);
