@@ -1641,11 +1641,8 @@ namespace VelroZo
                 if (bool_First)
                 {
                     // The level is raised once per call, on the first child only, so every child
-                    // of one head gets the same level. iLevelID is a field and is never lowered
-                    // after a branch returns, so a later sibling subtree starts one or more levels
-                    // below where the first subtree started. For example, with a root at level 1
-                    // and two children that each have children, the first grandchildren get 3 and
-                    // the second grandchildren get 4.
+                    // of one head gets the same level. It is lowered again once the children's
+                    // subtrees are walked, so each sibling subtree starts at the same level.
                     iLevelID += 1;
                     bool_First = false;
                 }
@@ -1664,6 +1661,7 @@ namespace VelroZo
                     iID = Convert.ToInt32(dtHierarchy.Rows[i]["ID"].ToString());
                     RecursiveUpdateLevelID(SelectedRecords, iID);
                 }
+                iLevelID -= 1;
             }
         }
         #endregion

@@ -88,10 +88,12 @@ namespace VelroZo.Tests
 			var root = NsFx.Saved();
 			var child = NsFx.Saved(root.ID, 2);
 			var grand = NsFx.Saved(child.ID, 3);
+			var grand2 = NsFx.Saved(NsFx.Saved(root.ID, 2).ID, 3);
 			root.LevelID = 3;
 			Assert.True(root.UpdateData(), root.ErrorMsg);
 			Assert.Equal(4, NsFx.Col("NominalAnalysis", "LevelID", child.ID));
 			Assert.Equal(5, NsFx.Col("NominalAnalysis", "LevelID", grand.ID));
+			Assert.Equal(5, NsFx.Col("NominalAnalysis", "LevelID", grand2.ID));
 		}
 
 		[Fact]
