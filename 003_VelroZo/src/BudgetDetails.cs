@@ -406,12 +406,10 @@ namespace VelroZo
                     }
                     else
                     {
-                        // For a yearly budget the line keeps a single amount. The Balance caption
-                        // is set to the period number, and the year-to-date flag is turned on for
-                        // the caller to read.
+                        // For a yearly budget the Balance caption is set to the period number, and
+                        // the year-to-date flag is turned on for the caller to read.
                         if (BudgetPeriod == "Yearly")
                         {
-                            TotalAmount = SetDoubleValue(dataRows[RowID]["Amount"]);
                             dtblBudget.Columns["Balance"].Caption = dataRows[RowID]["PeriodNo"].ToString();
                             boolIsYearToDate = true;
                         }
@@ -419,10 +417,10 @@ namespace VelroZo
                         // A period number of 0 or less is placed in period 12. For example, a WIP
                         // row with PeriodNo 0 and Amount 500 adds 500 to slot 12.
                         if (PeriodNo <= 0) PeriodNo = 12;
-                        PeriodAmts[PeriodNo] = SetDoubleValue(dataRows[RowID]["Amount"]);
+                        PeriodAmts[PeriodNo] += SetDoubleValue(dataRows[RowID]["Amount"]);
                         // The running total adds each historic row. For example, rows of 100 in
                         // period 1 and 250 in period 2 give a total of 350 in slot 0.
-                        TotalAmount = TotalAmount + PeriodAmts[PeriodNo];
+                        TotalAmount = TotalAmount + SetDoubleValue(dataRows[RowID]["Amount"]);
                         // The column caption is set to the period number each time a period gets
                         // data.
                         dtblBudget.Columns["Amt" + PeriodNo].Caption = PeriodNo.ToString();

@@ -181,12 +181,17 @@ namespace VelroZo.Tests
 			int partner = NsFx.Staff(), c = NsFx.Client(partner, out int job);
 			foreach (var (p, amt) in new[] { (3, 100.0), (4, 50.0) })
 				NsFx.Wip(c, job, p, amt, "Bill", "2030-06-01");
+			NsFx.Wip(c, Db.Insert("INSERT INTO Job(ClientID) VALUES(@p0)", c), 3, 40, "Bill", "2030-06-01");
 			int budget = Db.Insert("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
 			var bd = Details(budget, partner, "Client");
 			var dt = NsFx.Grid("ID", "Code", "Name", "JobID", "JobCode", "JobName");
+			var yearly = Details(budget, partner, "Client");
+			yearly.BudgetPeriod = "Yearly";
+			yearly.FetchBudgetData(dt);
+			Assert.Equal(190.0, dt.Rows.Cast<DataRow>().Single()["Balance"]);
 			bd.FetchBudgetData(dt);
 			DataRow row = dt.Rows.Cast<DataRow>().Single();
-			Assert.Equal(new[] { 150.0, 100, 50 }, new[] { row["Balance"], row["Amt3"], row["Amt4"] }.Select(Convert.ToDouble));
+			Assert.Equal(new[] { 190.0, 140, 50 }, new[] { row["Balance"], row["Amt3"], row["Amt4"] }.Select(Convert.ToDouble));
 			row["Amt3"] = 120.0; row["Balance"] = 170.0;
 			Assert.True(bd.SaveBudgetData(dt), bd.ErrorMsg);
 			Assert.Equal(120, NsFx.Num("SELECT Period3 FROM BudgetDetails WHERE BudgetID=@p0 AND RefID=@p1", budget, c));
