@@ -114,12 +114,13 @@ namespace VelroZo
 				sqlText += "FROM NominalAnalysis N LEFT JOIN NominalBudget A ON ";
 				sqlText += "(N.ID = A.NominalID AND A.PracticeStartDate = @PracticeStartDate ";
 				sqlText += "AND A.PracticeEndDate = @PracticeEndDate AND ";
-				sqlText += "A.PeriodID = @PeriodID AND A.Type = @Type) WHERE N.ID = @ID ";
+				sqlText += "A.PeriodID = @PeriodID AND A.Type = @Type ";
 				// A cost centre of 0 means no cost-centre filter. The @CostCentreID parameter is
 				// added only when the SQL uses it.
 				if(intCCID != 0) {
 					sqlText+= "AND A.CostCentreID = @CostCentreID ";
 				}
+				sqlText += ") WHERE N.ID = @ID ";
 				sqlComm = new SqlCommand(sqlText, sqlConn) ;
 				sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
 				if(intCCID != 0) {
@@ -216,12 +217,12 @@ namespace VelroZo
 		}
 
 		/// <summary>
-		/// Builds one grid row's figures for a single code. Slot 0 is the balance and slots 1..26
-		/// hold one amount per non-year-to-date period, in the order the rows come back. As a side
-		/// effect, each AmtN column caption is set to that period's PeriodID.
+		/// Builds one grid row's figures for a single code. Slot 0 is the balance and slot N holds
+		/// the amount of non-year-to-date period N. As a side effect, each AmtN column caption is
+		/// set to that period's PeriodID.
 		/// SaveBudgetData(DataTable) later reads those captions back as PeriodIDs, so the captions
-		/// and values must stay in step. Example: periods 3 = 5.0 and 4 = 7.0 give [12.0, 5.0, 7.0,
-		/// 0, ...], with Amt1 captioned "3" and Amt2 captioned "4".
+		/// and values must stay in step. Example: periods 3 = 5.0 and 4 = 7.0 give [12.0, 0, 0,
+		/// 5.0, 7.0, 0, ...], with Amt3 captioned "3" and Amt4 captioned "4".
 		/// </summary>
 		private double[] FetchBudgetData(int NominalID, DataTable dtblBudget) {
 			double[] dblRetVal = new double[27];
@@ -258,8 +259,7 @@ namespace VelroZo
 			try {
 				myConn.Open();
 				myReader = myCmd.ExecuteReader();
-				// The slot index starts at 1 because slot 0 is reserved for the balance. The index
-				// advances for year-to-date rows too, so such a row leaves an empty slot.
+				// Slot 0 is reserved for the balance; each period goes in the slot of its PeriodID.
 				int i = 1;
 				double dblBalance = 0;
 				while (myReader.Read()) {
@@ -273,11 +273,11 @@ namespace VelroZo
 						boolIsYearToDate = true;
 					}
 					else {
+						i = SetIntegerValue(myReader["PeriodID"]);
 						dblRetVal[i] = SetDoubleValue(myReader["Amount"]);
 						dblBalance += dblRetVal[i];
 						dtblBudget.Columns["Amt" + i].Caption = myReader["PeriodID"].ToString();
 					}
-					i += 1;
 				}
 				dblRetVal[0] = dblBalance;
 				myReader.Close();
@@ -428,11 +428,11 @@ namespace VelroZo
 						boolIsYearToDate = true;
 					}
 					else {
+						i = SetIntegerValue(myReader["PeriodID"]);
 						dblRetVal[i] = SetDoubleValue(myReader["Amount"]);
 						dblRetVal[0] += dblRetVal[i];
 						dtblComparative.Columns["Amt" + i].Caption = myReader["PeriodID"].ToString();
 					}
-					i += 1;
 				}
 				myReader.Close();
 				myConn.Close();

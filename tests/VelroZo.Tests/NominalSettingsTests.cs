@@ -243,6 +243,9 @@ namespace VelroZo.Tests
 			var none = Nb(nom, 0, year, 6);
 			Assert.False(none.FetchBudgetData());
 			Assert.Equal("Budget Data not Found", none.ErrorMsg);
+			var other = Nb(nom, cc, year, 6);
+			Assert.False(other.FetchBudgetData());
+			Assert.Equal("Budget Data not Found", other.ErrorMsg);
 			var head = Nb(NsFx.Saved().ID, cc, year);
 			Assert.False(head.SaveBudgetData());
 			Assert.Equal("Nominal Analysis Code not Found", head.ErrorMsg);
@@ -251,19 +254,23 @@ namespace VelroZo.Tests
 		[Fact]
 		public void BuildsAndSavesTheBudgetGrid()
 		{
-			int nom = Detail(), cc = NsFx.R(100000, int.MaxValue), year = NsFx.R(2200, 2900);
+			int nom = Detail(), nom2 = Detail(), cc = NsFx.R(100000, int.MaxValue), year = NsFx.R(2200, 2900);
 			var nb = Nb(nom, cc, year);
 			nb.Amount = 40;
 			Assert.True(nb.SaveBudgetData(), nb.ErrorMsg);
+			var nb2 = Nb(nom2, cc, year, 6);
+			nb2.Amount = 70;
+			Assert.True(nb2.SaveBudgetData(), nb2.ErrorMsg);
 			var dt = NsFx.Grid("NominalID", "Code", "Description");
 			var g = Nb(0, cc, year);
 			g.FetchBudgetData(dt);
 			DataRow row = dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom);
-			Assert.Equal(40.0, row["Amt1"]);
-			Assert.Equal("5", dt.Columns["Amt1"].Caption);
-			row["Amt1"] = 65.0;
+			Assert.Equal(40.0, row["Amt5"]);
+			Assert.Equal("5", dt.Columns["Amt5"].Caption);
+			row["Amt5"] = 65.0;
 			Assert.True(g.SaveBudgetData(dt), g.ErrorMsg);
 			Assert.Equal(65, NsFx.Num("SELECT Amount FROM NominalBudget WHERE NominalID=@p0 AND CostCentreID=@p1 AND PeriodID=5", nom, cc));
+			Assert.Equal(70, NsFx.Num("SELECT Amount FROM NominalBudget WHERE NominalID=@p0 AND CostCentreID=@p1 AND PeriodID=6", nom2, cc));
 		}
 
 		[Fact]
