@@ -303,7 +303,7 @@ namespace VelroZo
 				sqlText += "FROM NominalAnalysis N LEFT JOIN NominalBudget A ON ";
 				sqlText += "(N.ID = A.NominalID AND PracticeStartDate = @PracticeStartDate ";
 				sqlText += "AND PracticeEndDate = @PracticeEndDate AND ";
-				sqlText += "A.PeriodID = @PeriodID AND A.Type = @Type) WHERE N.ID = @ID AND A.CostCentreID = @CostCentreID ";
+				sqlText += "A.PeriodID = @PeriodID AND A.Type = @Type AND A.CostCentreID = @CostCentreID) WHERE N.ID = @ID ";
 				sqlComm = new SqlCommand(sqlText, sqlConn) ;
 				sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
 				sqlComm.Parameters.Add(new SqlParameter("@CostCentreID", SqlDbType.Int));
@@ -708,10 +708,12 @@ namespace VelroZo
 				sqlComm.ExecuteNonQuery();
 				sqlComm.Parameters.Clear();
 				sqlText = "INSERT INTO NominalBudget (CostCentreID, Type, PracticeStartDate, PracticeEndDate, ";
-				sqlText += "PeriodID, NominalID, IsYearToDate, Amount, CreatedBy, CreatedOn) ";
+				sqlText += "PeriodID, NominalID, CompYearID, IsYearToDate, Amount, CreatedBy, CreatedOn) ";
 				sqlText += "VALUES (@CostCentreID, @Type, @PracticeStartDate, @PracticeEndDate, @PeriodID,";
-				sqlText += "@NominalID, @IsYearToDate, @Amount, @CreatedBy, @CreatedOn) ";
+				sqlText += "@NominalID, @CompYearID, @IsYearToDate, @Amount, @CreatedBy, @CreatedOn) ";
 				sqlComm.CommandText = sqlText;
+				sqlComm.Parameters.Add(new SqlParameter("@CompYearID", SqlDbType.Int));
+				sqlComm.Parameters["@CompYearID"].Value = intCompYearID;
 				sqlComm.Parameters.Add(new SqlParameter("@CostCentreID", SqlDbType.Int));
 				sqlComm.Parameters.Add(new SqlParameter("@Type", SqlDbType.VarChar));
 				sqlComm.Parameters.Add(new SqlParameter("@PracticeStartDate", SqlDbType.DateTime));

@@ -283,6 +283,9 @@ namespace VelroZo.Tests
 			var f = Nb(nom, cc, year);
 			Assert.True(f.FetchComparativeData(), f.ErrorMsg);
 			Assert.Equal(30, f.Amount);
+			var none = Nb(nom, cc, year, 6);
+			Assert.False(none.FetchComparativeData());
+			Assert.Equal("Comparative Data not Found", none.ErrorMsg);
 			var dt = NsFx.Grid("NominalID", "Code", "Description");
 			var g = Nb(0, cc, year);
 			g.FetchComparativeData(dt);
@@ -293,6 +296,10 @@ namespace VelroZo.Tests
 			Assert.Equal(500, NsFx.Col("NominalAnalysis", "Comparative", nom));
 			Nb(0, cc, year).FetchComparativeData(dt);
 			Assert.Equal(500.0, dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom)["Balance"]);
+			Assert.True(one.SaveComparativeData(), one.ErrorMsg);
+			Assert.Equal(530, NsFx.Col("NominalAnalysis", "Comparative", nom));
+			Nb(0, cc, year).FetchComparativeData(dt);
+			Assert.Equal(30.0, dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom)["Amt5"]);
 		}
 	}
 
