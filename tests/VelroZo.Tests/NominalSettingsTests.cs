@@ -88,10 +88,12 @@ namespace VelroZo.Tests
 			var root = NsFx.Saved();
 			var child = NsFx.Saved(root.ID, 2);
 			var grand = NsFx.Saved(child.ID, 3);
+			var grand2 = NsFx.Saved(NsFx.Saved(root.ID, 2).ID, 3);
 			root.LevelID = 3;
 			Assert.True(root.UpdateData(), root.ErrorMsg);
 			Assert.Equal(4, NsFx.Col("NominalAnalysis", "LevelID", child.ID));
 			Assert.Equal(5, NsFx.Col("NominalAnalysis", "LevelID", grand.ID));
+			Assert.Equal(5, NsFx.Col("NominalAnalysis", "LevelID", grand2.ID));
 		}
 
 		[Fact]
@@ -179,12 +181,17 @@ namespace VelroZo.Tests
 			int partner = NsFx.Staff(), c = NsFx.Client(partner, out int job);
 			foreach (var (p, amt) in new[] { (3, 100.0), (4, 50.0) })
 				NsFx.Wip(c, job, p, amt, "Bill", "2030-06-01");
+			NsFx.Wip(c, Db.Insert("INSERT INTO Job(ClientID) VALUES(@p0)", c), 3, 40, "Bill", "2030-06-01");
 			int budget = Db.Insert("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
 			var bd = Details(budget, partner, "Client");
 			var dt = NsFx.Grid("ID", "Code", "Name", "JobID", "JobCode", "JobName");
+			var yearly = Details(budget, partner, "Client");
+			yearly.BudgetPeriod = "Yearly";
+			yearly.FetchBudgetData(dt);
+			Assert.Equal(190.0, dt.Rows.Cast<DataRow>().Single()["Balance"]);
 			bd.FetchBudgetData(dt);
 			DataRow row = dt.Rows.Cast<DataRow>().Single();
-			Assert.Equal(new[] { 150.0, 100, 50 }, new[] { row["Balance"], row["Amt3"], row["Amt4"] }.Select(Convert.ToDouble));
+			Assert.Equal(new[] { 190.0, 140, 50 }, new[] { row["Balance"], row["Amt3"], row["Amt4"] }.Select(Convert.ToDouble));
 			row["Amt3"] = 120.0; row["Balance"] = 170.0;
 			Assert.True(bd.SaveBudgetData(dt), bd.ErrorMsg);
 			Assert.Equal(120, NsFx.Num("SELECT Period3 FROM BudgetDetails WHERE BudgetID=@p0 AND RefID=@p1", budget, c));
@@ -236,6 +243,9 @@ namespace VelroZo.Tests
 			var none = Nb(nom, 0, year, 6);
 			Assert.False(none.FetchBudgetData());
 			Assert.Equal("Budget Data not Found", none.ErrorMsg);
+			var other = Nb(nom, cc, year, 6);
+			Assert.False(other.FetchBudgetData());
+			Assert.Equal("Budget Data not Found", other.ErrorMsg);
 			var head = Nb(NsFx.Saved().ID, cc, year);
 			Assert.False(head.SaveBudgetData());
 			Assert.Equal("Nominal Analysis Code not Found", head.ErrorMsg);
@@ -244,19 +254,23 @@ namespace VelroZo.Tests
 		[Fact]
 		public void BuildsAndSavesTheBudgetGrid()
 		{
-			int nom = Detail(), cc = NsFx.R(100000, int.MaxValue), year = NsFx.R(2200, 2900);
+			int nom = Detail(), nom2 = Detail(), cc = NsFx.R(100000, int.MaxValue), year = NsFx.R(2200, 2900);
 			var nb = Nb(nom, cc, year);
 			nb.Amount = 40;
 			Assert.True(nb.SaveBudgetData(), nb.ErrorMsg);
+			var nb2 = Nb(nom2, cc, year, 6);
+			nb2.Amount = 70;
+			Assert.True(nb2.SaveBudgetData(), nb2.ErrorMsg);
 			var dt = NsFx.Grid("NominalID", "Code", "Description");
 			var g = Nb(0, cc, year);
 			g.FetchBudgetData(dt);
 			DataRow row = dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom);
-			Assert.Equal(40.0, row["Amt1"]);
-			Assert.Equal("5", dt.Columns["Amt1"].Caption);
-			row["Amt1"] = 65.0;
+			Assert.Equal(40.0, row["Amt5"]);
+			Assert.Equal("5", dt.Columns["Amt5"].Caption);
+			row["Amt5"] = 65.0;
 			Assert.True(g.SaveBudgetData(dt), g.ErrorMsg);
 			Assert.Equal(65, NsFx.Num("SELECT Amount FROM NominalBudget WHERE NominalID=@p0 AND CostCentreID=@p1 AND PeriodID=5", nom, cc));
+			Assert.Equal(70, NsFx.Num("SELECT Amount FROM NominalBudget WHERE NominalID=@p0 AND CostCentreID=@p1 AND PeriodID=6", nom2, cc));
 		}
 
 		[Fact]
@@ -269,6 +283,9 @@ namespace VelroZo.Tests
 			var f = Nb(nom, cc, year);
 			Assert.True(f.FetchComparativeData(), f.ErrorMsg);
 			Assert.Equal(30, f.Amount);
+			var none = Nb(nom, cc, year, 6);
+			Assert.False(none.FetchComparativeData());
+			Assert.Equal("Comparative Data not Found", none.ErrorMsg);
 			var dt = NsFx.Grid("NominalID", "Code", "Description");
 			var g = Nb(0, cc, year);
 			g.FetchComparativeData(dt);
@@ -279,6 +296,10 @@ namespace VelroZo.Tests
 			Assert.Equal(500, NsFx.Col("NominalAnalysis", "Comparative", nom));
 			Nb(0, cc, year).FetchComparativeData(dt);
 			Assert.Equal(500.0, dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom)["Balance"]);
+			Assert.True(one.SaveComparativeData(), one.ErrorMsg);
+			Assert.Equal(530, NsFx.Col("NominalAnalysis", "Comparative", nom));
+			Nb(0, cc, year).FetchComparativeData(dt);
+			Assert.Equal(30.0, dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom)["Amt5"]);
 		}
 	}
 
