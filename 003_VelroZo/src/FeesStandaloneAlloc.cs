@@ -1630,8 +1630,8 @@ namespace VelroZo
 
         /// <summary>
         /// Removes the allocation between a document and an adjustment. Only when the pair exists
-        /// does it subtract AllocAmount from both WIP rows and both Journal rows. Unlike
-        /// InsertAllocationData it applies no receipt sign flip and does not touch control lines.
+        /// does it subtract AllocAmount from both WIP rows, both Journal rows and their control
+        /// lines. Unlike InsertAllocationData it applies no receipt sign flip.
         /// </summary>
         public bool DeleteAllocationData(int intDocWipID, int intAdjWipID, int DocID, string DocTranType, System.DateTime DocTranDate, int AdjID, string AdjTranType, System.DateTime AdjTranDate, double AllocAmount)
         {
@@ -1733,6 +1733,11 @@ namespace VelroZo
                     sqlComm.ExecuteNonQuery();
 
                     sqlComm.Parameters.Clear();
+                    MasterTran = GetMasterTranID(sqlComm, DocID);
+                    if(DocTranType == "Fees Journal")
+                        ProrataFeesJournal(sqlComm, MasterTran, -AllocAmount);
+                    else
+                        UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, DocID, intClientID, intJobID, DocTranType), -AllocAmount, DocTranType);
 
                     sqlComm.Parameters.Clear();
                     strSQL = "UPDATE Journal SET AllocAmount = AllocAmount - @AllocAmount ";
@@ -1750,6 +1755,11 @@ namespace VelroZo
                     sqlComm.ExecuteNonQuery();
 
                     sqlComm.Parameters.Clear();
+                    MasterTran = GetMasterTranID(sqlComm, AdjID);
+                    if(AdjTranType == "Fees Journal")
+                        ProrataFeesJournal(sqlComm, MasterTran, -AllocAmount);
+                    else
+                        UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, AdjID, intClientID, intJobID, AdjTranType), -AllocAmount, AdjTranType);
 
                     sqlComm.Parameters.Clear();
                     strSQL = "UPDATE WIP SET AllocAmount = AllocAmount - @AllocAmount ";

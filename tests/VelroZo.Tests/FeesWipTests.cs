@@ -352,6 +352,8 @@ namespace VelroZo.Tests
 			int client = R.Client(), job = R.Job(client);
 			int billJ = R.Jnl(client, job, "Sales Invoice", 120), rcptJ = R.Jnl(client, job, "Receipt", -50);
 			int billW = R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ), rcptW = R.Wip(client, job, "Receipt", "", -50, 0, rcptJ);
+			Db.Scalar("INSERT INTO Journal (TranID, TranType, TranSubType, CostCentreID) SELECT TranID, TranType, 'Control', 0 FROM Journal WHERE ID IN (@p0, @p1)", billJ, rcptJ);
+			string controls = "SELECT SUM(ABS(AllocAmount)) FROM Journal WHERE TranSubType='Control' AND TranID IN (SELECT TranID FROM Journal WHERE ID IN (@p0, @p1))";
 			var f = new FeesStandaloneAlloc { Connection = Db.Open(), ClientID = client, JobID = job, UserID = 1, EnhancedLinkedClientFunction = "No" };
 			DataTable docs = f.FetchAllocableData(client, client, job, "", false);
 			Assert.Equal(new[] { 120.0, 50.0 }, docs.Rows.Cast<DataRow>().Select(r => (double)r["UnAllocAmount"]));
@@ -361,12 +363,14 @@ namespace VelroZo.Tests
 			Assert.Equal(50, R.Num("SELECT Amount FROM Allocation WHERE DocID=@p0 AND AdjID=@p1", billJ, rcptJ));
 			Assert.Equal(50, R.Get("WIP.AllocAmount", billW));
 			Assert.Equal(50, R.Get("Journal.AllocAmount", billJ));
+			Assert.Equal(100, R.Num(controls, billJ, rcptJ));
 			Assert.Equal(70.0, f.FetchAllocableData(client, client, job, "", false).Rows.Cast<DataRow>().Single()["UnAllocAmount"]);
 			Assert.Equal(2, f.ClearAllocatedData(client, client, job).Rows.Count);
 
 			Assert.True(f.DeleteAllocationData(billW, rcptW, billJ, "Bill", DateTime.Today, rcptJ, "Receipt", DateTime.Today, 50), f.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM Allocation WHERE DocID=@p0 AND AdjID=@p1", billJ, rcptJ));
 			Assert.Equal(0, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(0, R.Num(controls, billJ, rcptJ));
 			Assert.True(f.InsertAllocationData(billW, rcptW, billJ, "Bill", DateTime.Today, rcptJ, "Receipt", DateTime.Today, 20), f.ErrorMsg);
 			Assert.True(f.DeleteAllocData(), f.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM Allocation WHERE ClientID=@p0", client));
