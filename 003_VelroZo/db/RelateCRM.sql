@@ -1526,7 +1526,6 @@ CREATE TABLE Journal (
     IgnoreWIP varchar(255) NULL,
     InterestCalc varchar(255) NULL,
     JobID int NULL,
-    JournalID int NULL,
     LastChangedBy int NULL,
     LastChangedOn datetime NULL,
     LeadStaffID int NULL,

@@ -364,10 +364,10 @@ namespace VelroZo
                     dblSumDebit = SetDoubleValue(dtrTemp["JGross"].ToString()) - SetDoubleValue(dtrTemp["WGross"].ToString());
                     dblSumCredit = SetDoubleValue(dtrTemp["JGross1"].ToString()) - SetDoubleValue(dtrTemp["WGross1"].ToString());
                 }
-                dblSumNet = Round(dblSumNet, 2);
-                dblSumVAT = Round(dblSumVAT, 2);
-                dblSumDebit = Round(dblSumDebit, 2);
-                dblSumCredit = Round(dblSumCredit, 2);
+                dblSumNet = Round(dblSumNet, 4);
+                dblSumVAT = Round(dblSumVAT, 4);
+                dblSumDebit = Round(dblSumDebit, 4);
+                dblSumCredit = Round(dblSumCredit, 4);
                 dtrTemp.Close();
 
                 // Update Bill Raised Entry of WIP Table if problem exists

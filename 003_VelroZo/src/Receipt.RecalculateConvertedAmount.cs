@@ -425,10 +425,10 @@ namespace VelroZo
                     dblConvAmt = SetDoubleValue(dtrDataReader["JGross"].ToString()) - SetDoubleValue(dtrDataReader["WGross"].ToString());
                     dblConvAmt1 = SetDoubleValue(dtrDataReader["JGross1"].ToString()) - SetDoubleValue(dtrDataReader["WGross1"].ToString());
                 }
-                dblConvNetAmt = Round(dblConvNetAmt, 2);
-                dblConvVATAmt = Round(dblConvVATAmt, 2);
-                dblConvAmt = Round(dblConvAmt, 2);
-                dblConvAmt1 = Round(dblConvAmt1, 2);
+                dblConvNetAmt = Round(dblConvNetAmt, 4);
+                dblConvVATAmt = Round(dblConvVATAmt, 4);
+                dblConvAmt = Round(dblConvAmt, 4);
+                dblConvAmt1 = Round(dblConvAmt1, 4);
                 dtrDataReader.Close();
 
                 // A net or VAT gap alone does not trigger this update. Only the two gross gaps are

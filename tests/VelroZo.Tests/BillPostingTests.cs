@@ -105,13 +105,14 @@ namespace VelroZo.Tests
 			Assert.True(b.UpdateWIP(b.ID, client, job, "WIP Billed", 5, 0), b.ErrorMsg);
 			Assert.True(b.InsertRecoveryProfitability(b.ID, 3, "Profit", b.TranDate, b.PeriodNo, client, job, code, 7, 0, 0), b.ErrorMsg);
 			b.UpdateBillNumberinWIP();
-			b.CurrencyFactor = 1.5;
+			b.CurrencyFactor = 1.23456;
 			b.RecalculateConvertedAmount();
 			b.EndTransaction();
 			Assert.Equal(6, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Sales Invoice'", b.TranID));
 			Assert.Equal(100, R.Num("SELECT SUM(Credit) FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", b.TranID));
 			Assert.Equal(120, R.Num("SELECT Debit FROM Journal WHERE TranID=@p0 AND TranSubType='Control'", b.TranID));
-			Assert.Equal(180, R.Get("Journal.ConvDebit", b.ID));
+			Assert.Equal(148.15, R.Get("Journal.ConvDebit", b.ID));
+			Assert.Equal(148.15, R.Num("SELECT ConvGrossAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Bills Raised'", b.ID));
 			Assert.Equal(b.DocNo, Db.Scalar("SELECT DocNo FROM WIP WHERE ID=@p0", time));
 			Assert.Equal(45, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='WIP Billed'", b.ID));
 			Assert.Equal(7, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Profit' AND StaffID=3", b.ID));

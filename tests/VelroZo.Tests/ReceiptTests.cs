@@ -36,11 +36,11 @@ namespace VelroZo.Tests
 			};
 		}
 		// Posts a client receipt as the receipt screen does: journal, WIP and the fee balances.
-		public static Receipt Post(int client, int job, out int bank, out int debtors, double amount = 100, double disc = 0, int discountID = 0)
+		public static Receipt Post(int client, int job, out int bank, out int debtors, double amount = 100, double disc = 0, int discountID = 0, double factor = 1)
 		{
 			bank = Nominal("Yes"); debtors = Nominal();
 			var r = NewReceipt(client, job, bank, debtors, Db.Unique("L"), amount);
-			r.DiscAmount = disc; r.DiscountID = discountID;
+			r.DiscAmount = disc; r.DiscountID = discountID; r.CurrencyFactor = factor;
 			r.BeginTransaction();
 			Assert.True(r.InsertData(), r.ErrorMsg);
 			Assert.True(r.InsertWIPData(1), r.ErrorMsg);
@@ -58,8 +58,9 @@ namespace VelroZo.Tests
 		public void PostsAClientReceiptToJournalWipAndBalances()
 		{
 			int c = RcFx.Client(out int j);
-			var r = RcFx.Post(c, j, out int bank, out int debtors, 100);
+			var r = RcFx.Post(c, j, out int bank, out int debtors, 100, factor: 1.23456);
 			Assert.Equal(100, RcFx.Num("SELECT DEBIT FROM JOURNAL WHERE ID=@p0 AND TRANSUBTYPE='Master Control'", r.ID));
+			Assert.Equal(123.46, RcFx.Num("SELECT CONVGROSSAMOUNT FROM WIP WHERE JOURNALID=@p0 AND TRANTYPE='Receipt'", r.ID));
 			Assert.Equal(100, RcFx.Num("SELECT CREDIT FROM JOURNAL WHERE DOCNO=@p0 AND TRANSUBTYPE='Analysis'", r.DocNo));
 			Assert.Equal(100, RcFx.Num("SELECT NETAMOUNT FROM WIP WHERE JOURNALID=@p0 AND TRANTYPE='Receipt'", r.ID));
 			Assert.Equal(-100, RcFx.Num("SELECT FeesBalance FROM Client WHERE ID=@p0", c));
