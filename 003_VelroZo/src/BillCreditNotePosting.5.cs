@@ -132,8 +132,8 @@ namespace VelroZo
                 if (JobDataTable == null) return;
                 if (JobDataTable.Rows.Count == 0) return;
 
-                // For each row, the WIP allocated amount is updated from the old and new amounts,
-                // and the allocation is then rewritten as a delete followed by an insert. The
+                // For each row, the WIP and journal allocated amounts are updated from the old and new
+                // amounts, and the allocation is then rewritten as a delete followed by an insert. The
                 // insert must come after the delete, or the row would end up duplicated.
                 foreach (DataRow drow in JobDataTable.Rows)
                 {
@@ -142,6 +142,7 @@ namespace VelroZo
                     UpdateWIPAllocAmount(objSQlComm, (Convert.ToDouble(drow["DISCOUNT"]) + Convert.ToDouble(drow["THISALLOC"]))
                         , (Convert.ToDouble(drow["OLDDISCOUNT"]) + Convert.ToDouble(drow["OLDTHISALLOC"])),
                         Convert.ToDouble(drow["DISCOUNT"]), Convert.ToDouble(drow["OLDDISCOUNT"]), Convert.ToInt32(drow["ID"]));
+                    UpdateJournalAllocAmount(Convert.ToInt32(drow["JOURNALID"]), Convert.ToDouble(drow["DISCOUNT"]) + Convert.ToDouble(drow["THISALLOC"]), Convert.ToDouble(drow["OLDDISCOUNT"]) + Convert.ToDouble(drow["OLDTHISALLOC"]));
 
                     DeleteFromAllocation(objSQlComm, Convert.ToInt32(drow["JOURNALID"]), intID, Convert.ToInt32(drow["CLIENTID"]), Convert.ToInt32(drow["JOBID"]));
 

@@ -205,6 +205,7 @@ namespace VelroZo.Tests
 			Assert.Equal(-60, R.Num("SELECT GrossAmount FROM WIP WHERE JournalID=@p0 AND TranType='Sales Credit Note'", c.ID));
 			Assert.Equal(60, R.Num("SELECT Amount FROM Allocation WHERE DocID=@p0 AND AdjID=@p1", billJ, c.ID));
 			Assert.Equal(60, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(60, R.Get("Journal.AllocAmount", billJ));
 			Assert.Equal(-60, R.Get("Client.FeesBalance", client));
 
 			Assert.True(c.ApproveBill(7, "Approve", false));
@@ -226,6 +227,7 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT ID FROM Allocation WHERE AdjID=@p0", c.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM WIP WHERE JournalID=@p0 AND TranType='Sales Credit Note'", c.ID));
 			Assert.Equal(0, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(0, R.Get("Journal.AllocAmount", billJ));
 			Assert.Equal(0, R.Get("Client.FeesBalance", client));
 			Assert.Equal(0, R.Get("NominalAnalysis.Credit", c.SalesControlID));
 		}
