@@ -119,7 +119,7 @@ namespace VelroZo
                 // to double throws FormatException, which the SqlException handler does not catch.
                 strSQLComm = "Select Sum(ConvDebit) as TotalDebit, Sum(ConvCredit) as TotalCredit ";
                 strSQLComm += "From Journal Where TranType='Sales Credit Note' and TranID=@TranID ";
-                strSQLComm += "and TranSubType<>'Master Control'";
+                strSQLComm += "and TranSubType<>'Control'";
 
                 objSQLComm.Parameters.Clear();
                 objSQLComm.Parameters.Add(new SqlParameter("@TranID", System.Data.SqlDbType.Int));
@@ -137,8 +137,8 @@ namespace VelroZo
 
                 // Converted totals are compared only after every row has been rounded to two
                 // places, so a difference here is rounding drift from the currency factor, not a
-                // posting error. Master Control rows are left out of this sum because they are
-                // balanced separately below.
+                // posting error. Control rows are left out of this sum because they are matched to
+                // the Master Control separately below.
                 if (dblTotalDebit != dblTotalCredit)
                 {
                     // The variance is credit minus debit, so adding it to a debit brings the two

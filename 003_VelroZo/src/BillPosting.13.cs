@@ -263,7 +263,7 @@ namespace VelroZo
                 // Recheck Total Debit and Total Credit of all entries of Journal Table
                 strSQL = "Select Sum(ConvDebit) as TotalDebit, Sum(ConvCredit) as TotalCredit ";
                 strSQL = strSQL + "From Journal Where TranType='Sales Invoice' and TranID=@TranID ";
-                strSQL = strSQL + "and TranSubType<>'Master Control'";
+                strSQL = strSQL + "and TranSubType<>'Control'";
                 cmd.Parameters.Clear();
                 cmd.Parameters.Add(new SqlParameter("@TranID", SqlDbType.Int));
                 cmd.Parameters["@TranID"].Value = intTranID;

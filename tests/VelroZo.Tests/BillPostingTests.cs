@@ -128,6 +128,7 @@ namespace VelroZo.Tests
 			b.NetAmount = 90; b.VATAmount = 0;
 			b.BeginTransaction();
 			Assert.True(b.InsertBill("Edit", false), b.ErrorMsg);
+			b.RecalculateConvertedAmount();
 			b.UpdateBillNumber(" " + b.DocNo + " ");
 			b.WriteOffAmount = 10; b.WIPCreditID = code; b.RelateUser = true;
 			Assert.True(b.InsertWriteOffData(), b.ErrorMsg);
@@ -135,6 +136,7 @@ namespace VelroZo.Tests
 			b.EndTransaction();
 			Assert.Equal(3, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Sales Invoice'", b.TranID));
 			Assert.Equal(90, R.Get("Journal.Debit", b.ID));
+			Assert.Equal(0, R.Num("SELECT ConvDebit FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", b.TranID));
 			Assert.Equal("", Db.Scalar("SELECT DocNo FROM WIP WHERE ID=@p0", time));
 			Assert.Equal(10, R.Num("SELECT NetAmount FROM WIP WHERE ID=@p0 AND TranType='Write-Off'", b.WriteOffID));
 			Assert.Equal(10, R.Num("SELECT NetAmount FROM WIP WHERE BatchID=@p0 AND TranType='Write-Off Alloc'", b.BatchID));
@@ -249,6 +251,7 @@ namespace VelroZo.Tests
 			c.EndTransaction();
 			Assert.Equal(-20, R.Num("SELECT Amount FROM WIPAllocation WHERE WIPID=@p0 AND AdjID=@p1 AND AdjTranType='Sales Cr. Note'", time, c.ID));
 			Assert.Equal(120, R.Get("Journal.ConvCredit", c.ID));
+			Assert.Equal(100, R.Num("SELECT ConvDebit FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", c.TranID));
 			Assert.True(c.IsDeleteable(c.ID));
 
 			// Rebuild: allocations and fee balances are recounted from the WIP rows.
