@@ -228,7 +228,6 @@ namespace VelroZo
                 }
 
                 dt.Dispose();
-                UpdateAllocationBalances(Comm, intID, intClientID);
 
             }
             catch (SqlException ex)

@@ -536,8 +536,8 @@ namespace VelroZo.Tests
 			Assert.Equal(0, R.Get("Journal.AnalysisID", f.ID));
 			Assert.Equal(120, R.Num("SELECT Debit FROM Journal WHERE TranID=@p0 AND TranSubType='Control'", tran));
 
-			// Allocated totals go back onto the bill's master and control lines; the journal's own
-			// DiscAmount stays out of the control line's figures.
+			// Allocated totals go back onto the bill's master and control lines, once; the journal's
+			// own DiscAmount stays out of the control line's figures.
 			int billJ = R.Jnl(client, job, "Sales Invoice", 150);
 			int ctl = Db.Insert("INSERT INTO Journal (TranID, TranType, TranSubType, CostCentreID, GrossAmount) SELECT TranID, 'Sales Invoice', 'Control', 0, 150 FROM Journal WHERE ID=@p0", billJ);
 			Db.Scalar("UPDATE WIP SET AllocAmount=30 WHERE ID=@p0", R.Wip(client, job, "Bill", "Bills Raised", 150, 0, billJ));
@@ -551,7 +551,7 @@ namespace VelroZo.Tests
 			f.BeginTransaction();
 			f.UpdateJournalAllocAmt();
 			f.EndTransaction();
-			Assert.Equal(60, R.Get("Journal.AllocAmount", ctl));
+			Assert.Equal(30, R.Get("Journal.AllocAmount", ctl));
 			Assert.Equal(0, R.Get("Journal.DiscAmount", ctl));
 
 			var other = new FeesJournal { Connection = Db.Open(), UserID = 2, ID = f.ID, ClientID = client };
