@@ -105,13 +105,14 @@ namespace VelroZo.Tests
 			Assert.True(b.UpdateWIP(b.ID, client, job, "WIP Billed", 5, 0), b.ErrorMsg);
 			Assert.True(b.InsertRecoveryProfitability(b.ID, 3, "Profit", b.TranDate, b.PeriodNo, client, job, code, 7, 0, 0), b.ErrorMsg);
 			b.UpdateBillNumberinWIP();
-			b.CurrencyFactor = 1.5;
+			b.CurrencyFactor = 1.23456;
 			b.RecalculateConvertedAmount();
 			b.EndTransaction();
 			Assert.Equal(6, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Sales Invoice'", b.TranID));
 			Assert.Equal(100, R.Num("SELECT SUM(Credit) FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", b.TranID));
 			Assert.Equal(120, R.Num("SELECT Debit FROM Journal WHERE TranID=@p0 AND TranSubType='Control'", b.TranID));
-			Assert.Equal(180, R.Get("Journal.ConvDebit", b.ID));
+			Assert.Equal(148.15, R.Get("Journal.ConvDebit", b.ID));
+			Assert.Equal(148.15, R.Num("SELECT ConvGrossAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Bills Raised'", b.ID));
 			Assert.Equal(b.DocNo, Db.Scalar("SELECT DocNo FROM WIP WHERE ID=@p0", time));
 			Assert.Equal(45, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='WIP Billed'", b.ID));
 			Assert.Equal(7, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Profit' AND StaffID=3", b.ID));
@@ -127,6 +128,7 @@ namespace VelroZo.Tests
 			b.NetAmount = 90; b.VATAmount = 0;
 			b.BeginTransaction();
 			Assert.True(b.InsertBill("Edit", false), b.ErrorMsg);
+			b.RecalculateConvertedAmount();
 			b.UpdateBillNumber(" " + b.DocNo + " ");
 			b.WriteOffAmount = 10; b.WIPCreditID = code; b.RelateUser = true;
 			Assert.True(b.InsertWriteOffData(), b.ErrorMsg);
@@ -134,6 +136,7 @@ namespace VelroZo.Tests
 			b.EndTransaction();
 			Assert.Equal(3, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0 AND TranType='Sales Invoice'", b.TranID));
 			Assert.Equal(90, R.Get("Journal.Debit", b.ID));
+			Assert.Equal(0, R.Num("SELECT ConvDebit FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", b.TranID));
 			Assert.Equal("", Db.Scalar("SELECT DocNo FROM WIP WHERE ID=@p0", time));
 			Assert.Equal(10, R.Num("SELECT NetAmount FROM WIP WHERE ID=@p0 AND TranType='Write-Off'", b.WriteOffID));
 			Assert.Equal(10, R.Num("SELECT NetAmount FROM WIP WHERE BatchID=@p0 AND TranType='Write-Off Alloc'", b.BatchID));
@@ -204,6 +207,7 @@ namespace VelroZo.Tests
 			Assert.Equal(-60, R.Num("SELECT GrossAmount FROM WIP WHERE JournalID=@p0 AND TranType='Sales Credit Note'", c.ID));
 			Assert.Equal(60, R.Num("SELECT Amount FROM Allocation WHERE DocID=@p0 AND AdjID=@p1", billJ, c.ID));
 			Assert.Equal(60, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(60, R.Get("Journal.AllocAmount", billJ));
 			Assert.Equal(-60, R.Get("Client.FeesBalance", client));
 
 			Assert.True(c.ApproveBill(7, "Approve", false));
@@ -225,6 +229,7 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT ID FROM Allocation WHERE AdjID=@p0", c.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM WIP WHERE JournalID=@p0 AND TranType='Sales Credit Note'", c.ID));
 			Assert.Equal(0, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(0, R.Get("Journal.AllocAmount", billJ));
 			Assert.Equal(0, R.Get("Client.FeesBalance", client));
 			Assert.Equal(0, R.Get("NominalAnalysis.Credit", c.SalesControlID));
 		}
@@ -246,6 +251,7 @@ namespace VelroZo.Tests
 			c.EndTransaction();
 			Assert.Equal(-20, R.Num("SELECT Amount FROM WIPAllocation WHERE WIPID=@p0 AND AdjID=@p1 AND AdjTranType='Sales Cr. Note'", time, c.ID));
 			Assert.Equal(120, R.Get("Journal.ConvCredit", c.ID));
+			Assert.Equal(100, R.Num("SELECT ConvDebit FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis'", c.TranID));
 			Assert.True(c.IsDeleteable(c.ID));
 
 			// Rebuild: allocations and fee balances are recounted from the WIP rows.
