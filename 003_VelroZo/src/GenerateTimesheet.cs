@@ -4088,7 +4088,7 @@ namespace VelroZo
         {
             bool blnResult = false;
 
-            string strSQL = "SELECT COUNT(ID) AS RECCOUNT FROM ";
+            string strSQL = "SELECT COUNT(*) AS RECCOUNT FROM ";
             strSQL += "PeriodsDate WHERE IsLocked = 'Yes' AND  ";
             strSQL += "PeriodFromDate <= @FromDate AND PeriodToDate >= @ToDate";
             SqlConnection Conn = new SqlConnection(sqlConn.ConnectionString);
@@ -4150,17 +4150,17 @@ namespace VelroZo
 
             if (AccessType == "All Staff in my Department")
             {
-                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND DEPTID = (SELECT DEPTID FROM STAFF WHERE MANAGERID = @MANAGERID)";
+                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND DEPTID = (SELECT DEPTID FROM STAFF WHERE ID = @MANAGERID)";
             }
 
             if (AccessType == "All Staff where I am the Partner")
             {
-                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND MANAGERID = @MANAGERID";
+                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND PARTNERID = @MANAGERID";
             }
 
             if (AccessType == "All Staff in my Office")
             {
-                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND OFFICEID = (SELECT OFFICEID FROM STAFF WHERE MANAGERID = @MANAGERID)";
+                strStaffSQL = "SELECT ID FROM STAFF WHERE ID = @STAFFID AND OFFICEID = (SELECT OFFICEID FROM STAFF WHERE ID = @MANAGERID)";
             }
 
             SqlCommand objCommand = new SqlCommand(strStaffSQL, Connection);

@@ -486,12 +486,15 @@ namespace VelroZo
             sqlDel.Connection = Connection;
             sqlDel.Transaction = sqlTran;
 
-            // Balances are reversed only for intID, not for each ID in the list.
-            if (GetPass() == "Yes")
+            foreach (string strID in strIDs)
             {
-                Functions.UpdateClientWIPBalance(sqlDel, intID, true, true);
-                Functions.UpdateJobWIPBalance(sqlDel, intID, true, true);
-                Functions.UpdateWIPAnalBalance(sqlDel, intID, true, true);
+                int intLineID;
+                if (int.TryParse(strID, out intLineID) && GetPass(intLineID) == "Yes")
+                {
+                    Functions.UpdateClientWIPBalance(sqlDel, intLineID, true, true);
+                    Functions.UpdateJobWIPBalance(sqlDel, intLineID, true, true);
+                    Functions.UpdateWIPAnalBalance(sqlDel, intLineID, true, true);
+                }
             }
 
             sqlDel.Parameters.Clear();

@@ -877,7 +877,7 @@ namespace VelroZo
 		{
 			bool blnFoundDates = false;
 			SqlDataReader dr = null;
-			string strSQL = "SELECT COUNT(ID) AS RECCOUNT FROM ";
+			string strSQL = "SELECT COUNT(*) AS RECCOUNT FROM ";
 			strSQL += "PeriodsDate WHERE IsLocked = 'Yes' AND  ";
 			strSQL += "PeriodFromDate <= @FromDate AND PeriodToDate >= @ToDate";
 

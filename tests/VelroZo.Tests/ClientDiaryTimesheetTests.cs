@@ -333,6 +333,13 @@ namespace VelroZo.Tests
             Assert.True(t.DeleteData(t.ID), t.ErrorMsg);
             Assert.Equal(0.0, Convert.ToDouble(Get("Client", "WIPBalance", c.ID)));
             Assert.Null(Get("WIP", "ID", t.ID));
+            var t2 = Entry(staff, c.ID, 3, new DateTime(2026, 1, 13), 1);
+            var t3 = Entry(staff, c.ID, 3, new DateTime(2026, 1, 14), 1);
+            t2.Passed = t3.Passed = "Yes";
+            Assert.True(t2.UpdatePass(t2.ID, true) && t3.UpdatePass(t3.ID, true), t2.ErrorMsg + t3.ErrorMsg);
+            t2.strMultyLineID = t2.ID + "," + t3.ID;
+            Assert.True(t2.DeleteMultyData(), t2.ErrorMsg);
+            Assert.Equal(0.0, Convert.ToDouble(Get("Client", "WIPBalance", c.ID)));
         }
 
         [Fact]
@@ -398,6 +405,12 @@ namespace VelroZo.Tests
             Assert.Equal(7, t.GetMaxBatch(staff, 2026));
             Assert.Equal(2026, t.GetMaxYear(staff));
             Assert.Equal(c.Code, t.GetCode("Client", "ID", c.ID.ToString()).Trim());
+            DateTime locked = new DateTime(1890, 1, 15), open = new DateTime(1890, 2, 15);
+            Db.Scalar("INSERT INTO PeriodsDate (IsLocked, PeriodFromDate, PeriodToDate) VALUES ('Yes', @p0, @p0), ('No', @p1, @p1)", locked, open);
+            var g = new GenerateTimesheet { Connection = Conn() };
+            Assert.True(t.IsDateinLockedPeriod(locked, "Add", false));
+            Assert.True(g.IsDateinLockedPeriod(locked, "Add", false));
+            Assert.False(t.IsDateinLockedPeriod(open, "Add", false) || g.IsDateinLockedPeriod(open, "Add", false));
         }
 
         // Rules: an allocated entry keeps its amounts; a cap limits the surcharged rate; a job discount comes before the client's.
@@ -458,10 +471,16 @@ namespace VelroZo.Tests
         public void StaffAccessFollowsTheManager()
         {
             int boss = NewStaff(), staff = NewStaff(boss), other = NewStaff();
+            NewStaff(boss);
+            Db.Scalar("UPDATE Staff SET DeptID = @p0, OfficeID = @p0 WHERE ID IN (@p0, @p1)", boss, staff);
+            Db.Scalar("UPDATE Staff SET PartnerID = @p0 WHERE ID = @p1", boss, other);
             var g = new GenerateTimesheet { Connection = Conn() };
             Assert.True(g.CheckStaffAccess(staff, staff, "All Staff where I am the Manager"));
             Assert.True(g.CheckStaffAccess(staff, boss, "All Staff where I am the Manager"));
             Assert.False(g.CheckStaffAccess(other, boss, "All Staff where I am the Manager"));
+            Assert.True(g.CheckStaffAccess(other, boss, "All Staff where I am the Partner"));
+            Assert.True(g.CheckStaffAccess(staff, boss, "All Staff in my Department"));
+            Assert.True(g.CheckStaffAccess(staff, boss, "All Staff in my Office"));
         }
 
         [Fact]
