@@ -1333,6 +1333,7 @@ namespace VelroZo
 				objReader = objCommand.ExecuteReader();
 				if (objReader.Read())
 				{
+					intID = Convert.ToInt32(objReader["ID"]);
 					// StandAlones is read here trimmed and read again untrimmed at the end of the
 					// row, so the untrimmed value is the one kept.
 					strStandAlone= Convert.ToString(objReader["StandAlones"]).Trim();

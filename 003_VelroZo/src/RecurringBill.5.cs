@@ -91,11 +91,13 @@ namespace VelroZo
 				if(strDraftBilling == "Yes" && strAutoNumDraftBills != "Yes") 
 				{
 					InvoiceGen objInv = new InvoiceGen();
-					objInv.Connection = this.Connection;
+					// On a connection of its own, as GenerateDraftBillNumber reopens its connection.
+					objInv.Connection = new SqlConnection(this.Connection.ConnectionString);
 					if(objInv.GenerateDraftBillNumber())
 					{
 						strInvNO = objInv.InvoiceNumber;
 					}
+					objInv.Connection.Close();
 				}
 
 

@@ -205,8 +205,9 @@ namespace VelroZo
             mstrSql = "Select J.ID, J.TranID,J.DocNO,J.RefNO,J.TranDate,J.TranType,J.ProformaBill,J.IgnoreWIP,";
             mstrSql = mstrSql + "J.TranSubType, J.ClientID,J.JobID,J.NominalID,J.AnalysisID,NA.Description,";
             mstrSql = mstrSql + "J.NetAmount,J.VATAmount,J.GrossAmount, J.VATCode,J.VATRate,J.Narration,J.HeaderNarration,";
-            mstrSql = mstrSql + "CL.Name ClientName,JB.Name As JobName From RecurringJournal J ";
+            mstrSql = mstrSql + "NM.Name ClientName,JB.Name As JobName From RecurringJournal J ";
             mstrSql = mstrSql + "Left Outer Join Client CL ON J.ClientID = CL.ID ";
+            mstrSql = mstrSql + "Left Outer Join Name NM ON NM.ID = CL.NameID ";
             mstrSql = mstrSql + "LEFT OUter Join Job JB ON J.JobID = JB.ID ";
             mstrSql = mstrSql + "LEFT OUter Join NominalAnalysis NA ON (NA.ID = J.AnalysisID) ";
             // The caller passes types joined by "','", for example "Sales Invoice','Sales Credit

@@ -903,9 +903,6 @@ namespace VelroZo
             bool boolInTransaction = false;
             Cursor.Current = Cursors.WaitCursor;
             this.ClientID = ClientID;
-            // GetLastYearData reads the JobID property to decide whether to filter by job, so the
-            // property must hold the job before that call.
-            JobID = PrevYearJobID;
 
             try
             {
@@ -1410,6 +1407,7 @@ namespace VelroZo
                     sqlRdr.Close();
                     // The lines created next are attached to the new header's identity.
                     WorkScheduleID = intWorkScheduleID;
+                    this.JobID = intJobID;
                     CreatePlanFromLastYearData(PlanType, IncInWIPPercent, IncInFeesPercent,
                         intClientID, intPrevYearJobID, StartDate, intDepartmentID,
                         intPartnerID, intManagerID);
@@ -1487,9 +1485,7 @@ namespace VelroZo
                 // are excluded. CalculateActual reads only those rows.
                 strSQL += "WHERE W.ClientID = @ClientID AND W.Passed = 'Yes' AND ";
                 strSQL += "W.TranType = 'TIME' AND YearFlag <> 'C' ";
-                // The job filter and its GROUP BY column depend on the JobID property. The value
-                // bound is intGenJobID, so the two must agree for the filter to be meaningful.
-                if (JobID > 0)
+                if (intGenJobID > 0)
                 {
                     strSQL += "AND W.JobID = @JobID ";
                 }
@@ -1498,7 +1494,7 @@ namespace VelroZo
                     strSQL += "AND W.StaffID = S.ID ";
                 }
                 strSQL += "GROUP BY W.ClientID ";
-                if (JobID > 0)
+                if (intGenJobID > 0)
                 {
                     strSQL += ", W.JobID ";
                 }
@@ -1522,7 +1518,7 @@ namespace VelroZo
                 sqlComm.CommandText = strSQL;
                 sqlComm.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
                 sqlComm.Parameters["@ClientID"].Value = intGenClientID;
-                if (JobID > 0)
+                if (intGenJobID > 0)
                 {
                     sqlComm.Parameters.Add(new SqlParameter("@JobID", SqlDbType.Int));
                     sqlComm.Parameters["@JobID"].Value = intGenJobID;

@@ -296,10 +296,18 @@ namespace VelroZo.Tests
 			Assert.Equal(350.0, Convert.ToDouble(Db.Scalar("SELECT ActWIPValue FROM WorkScheduleDtl WHERE ID=@p0", line.WorkScheduleDtlID)));
 			Assert.Single(calc.FetchGridData().Rows);
 			Db.Scalar("UPDATE Staff SET GradeID=1 WHERE ID=@p0", staff);
-			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 12, 600, 'Yes', 'L')", client, job.ID, staff);
-			var plan = new WorkScheduleDetail { Connection = Db.Open(), WorkScheduleID = ws.WorkScheduleID, UserID = 1 };
-			Assert.True(plan.CreatePlanFromLastYearData("Staff", 0, 0, client, job.ID, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
+			int prev = JobTests.NewJob(client, Db.Unique("Q")).ID;
+			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 12, 600, 'Yes', 'L'), (@p0, @p3, @p2, 'Time', 5, 250, 'Yes', 'L')", client, prev, staff, job.ID);
+			var plan = new WorkScheduleDetail { Connection = Db.Open(), WorkScheduleID = ws.WorkScheduleID, JobID = job.ID, UserID = 1 };
+			Assert.True(plan.CreatePlanFromLastYearData("Staff", 0, 0, client, prev, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
 			Assert.Equal(12.0, Convert.ToDouble(Db.Scalar("SELECT PlanTotUnits FROM WorkScheduleDtl WHERE WorkScheduleID=@p0 AND StaffID=@p1", ws.WorkScheduleID, staff)));
+			string taskJob = "SELECT T.JobID FROM Task T, WorkScheduleDtl D WHERE T.PlanID = D.ID AND D.WorkScheduleID = @p0";
+			Assert.Equal(job.ID, Db.Scalar(taskJob, ws.WorkScheduleID));
+			// A plan for the client with no job, from the previous year's job alone.
+			plan.CreateScheduleForClient("Staff", 0, 0, client, 0, new DateTime(2026, 1, 1), 0, 0, 0, prev);
+			int sched = Convert.ToInt32(Db.Scalar("SELECT ID FROM WorkSchedule WHERE ClientID=@p0 AND JobID=0", client));
+			Assert.Equal(12.0, Convert.ToDouble(Db.Scalar("SELECT PlanTotUnits FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", sched)));
+			Assert.Equal(0, Db.Scalar(taskJob, sched));
 
 			Assert.True(ws.SetLock(), ws.ErrorMsg);
 			Assert.False(new WorkSchedule { Connection = Db.Open(), WorkScheduleID = ws.WorkScheduleID, UserID = 2 }.SetLock());
@@ -402,9 +410,8 @@ namespace VelroZo.Tests
 			Assert.Equal(new DateTime(2025, 2, 28), p.GetNextPaymentDate("Monthly", new DateTime(2025, 1, 31), new DateTime(2025, 1, 31)));
 			Assert.Equal(new DateTime(2025, 3, 31), p.GetNextPaymentDate("Monthly", new DateTime(2025, 2, 28), new DateTime(2025, 1, 31)));
 			Assert.Equal(new DateTime(2025, 3, 16), p.GetNextPaymentDate("Fortnightly", new DateTime(2025, 3, 1), new DateTime(2025, 3, 1)));
-			p.ID = r.ID;
-			Assert.True(p.DeleteProduct(), p.ErrorMsg);
-			Assert.Null(Db.Scalar("SELECT ID FROM ProductLicence WHERE ID=@p0", r.ID));
+			Assert.True(r.DeleteProduct(), r.ErrorMsg);
+			Assert.Null(Db.Scalar("SELECT ID FROM ProductLicence WHERE ClientID=@p0", client));
 		}
 
 		[Fact]
@@ -430,15 +437,16 @@ namespace VelroZo.Tests
 		[Fact]
 		public void RecurringBillTemplateAndInvoice()
 		{
-			var job = JobTests.NewJob(JobTests.NewRef(), Db.Unique("B"));
-			int tran = JobTests.NewRef();
 			string doc = Db.Unique("RB");
+			var job = JobTests.NewJob(Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1)", doc, Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", doc)), Db.Unique("B"));
+			int tran = JobTests.NewRef();
 			var rb = new RecurringBill { Connection = Db.Open(), TranID = tran, ClientID = job.ClientID, JobID = job.ID, DocNO = doc, RefNO = "R1", TranDate = new DateTime(2025, 1, 31), NetAmount = 100, GrossAmount = 100, Frequency = "Monthly", PutOnHold = "No", NoOfEntries = 12, FirstEntry = new DateTime(2025, 1, 31), HeaderNarration = "Fees", AmountBasis = "Fixed", UserID = 1, CreatedOn = DateTime.Today };
 			rb.BeginTransaction();
 			rb.InsertData("Add");
 			Assert.True(rb.InsertRecurringWIP(job.ID, 0, 0, 100), rb.ErrorMsg);
 			rb.EndTransaction();
 			Assert.Equal("", rb.ErrorMsg);
+			Assert.Equal(doc, new RecurringBill { Connection = Db.Open() }.FetchGridData("Sales Invoice").Select("DOCNO = '" + doc + "'").Single()["ClientName"]);
 			var r = new RecurringBill { Connection = Db.Open(), TranID = tran };
 			Assert.True(r.FetchData(), r.ErrorMsg);
 			Assert.Equal(100, r.NetAmount);
@@ -448,6 +456,7 @@ namespace VelroZo.Tests
 			Assert.Equal(100.0, Convert.ToDouble(Db.Scalar("SELECT ConvNetAmount FROM Journal WHERE DocNo=@p0 AND TranSubType='Master Control'", doc + "0001")));
 			gen.DraftBilling = "Yes";
 			Assert.True(gen.GenerateRecurringInvoice(rb.ID, new DateTime(2025, 3, 31), 3, 4, 1), gen.ErrorMsg);
+			Assert.Equal("", gen.ErrorMsg);
 			Assert.StartsWith("DRAFT/", Db.Scalar("SELECT MAX(DocNo) FROM Journal WHERE ClientID=@p0 AND CurrentStatus='Drafted'", job.ClientID).ToString());
 			Assert.True(rb.SetLock(), rb.ErrorMsg);
 			Assert.False(new RecurringBill { Connection = Db.Open(), ID = rb.ID, LastChangedBy = 2 }.SetLock());
