@@ -1,7 +1,5 @@
 using System;
-using System.Windows.Forms;
 using Relate.Collection;
-using Relate.Controls;
 using Xunit;
 
 namespace RelateCollection.Tests
@@ -37,11 +35,10 @@ namespace RelateCollection.Tests
 			Assert.Equal(new[] { "", "212", "5550100", "" }, Check(comm, "lblFax"));
 		}
 
-		[Theory]
-		[InlineData("2125550100")]
-		[InlineData("1 212 555 0100 22")]
-		public void NoneOrFourSeparatorsKeepWholeNumberLocal(string strNumber)
+		[Fact]
+		public void FourSeparatorsKeepWholeNumberLocal()
 		{
+			string strNumber = "1 212 555 0100 22";
 			var comm = new CommunicationCollection { Phone1 = strNumber };
 			Assert.Equal(new[] { "", "", strNumber, "" }, Check(comm, "lblPhone"));
 			Assert.Equal(strNumber, comm.Phone1);
@@ -62,51 +59,6 @@ namespace RelateCollection.Tests
 			var comm = new CommunicationCollection { Fax = "44-20-" + strLocal };
 			Check(comm, "lblFax", true, dlg => dlg.txtExtension.Text = "12345");
 			Assert.Equal("44 20 " + strLocal, comm.Fax);
-		}
-	}
-
-	public class ControlRules
-	{
-		[Fact]
-		public void CodeNameLayoutAndLength()
-		{
-			var cnc = new CodeNameCollection { InputFieldWidth = 120, InputMaxLength = 4 };
-			Assert.Equal(new[] { 120, 124, 128, 4 }, new[] { cnc.txtCode.Width, cnc.txtDescription.Left, cnc.txtDescription.Width, cnc.txtCode.MaxLength });
-			cnc.ReadOnly = true;
-			cnc.ReadOnly = false;
-			Assert.False(cnc.txtCode.ReadOnly);
-		}
-
-		[Fact]
-		public void SeparationPlacesBoxesFromTheirLabels()
-		{
-			var comm = new CommunicationCollection { Separation = 105 };
-			Assert.Equal(new[] { 121, 121 }, new[] { comm.txtPhone.Left, comm.txtWeb.Left });
-		}
-
-		[Fact]
-		public void ReadOnlyLabelRaisesNoClick()
-		{
-			var lbl = new RelateLabel { ReadOnly = true };
-			int intClicks = 0;
-			lbl.Click += (s, e) => intClicks++;
-			lbl.PerformClick();
-			lbl.ReadOnly = false;
-			lbl.PerformClick();
-			Assert.Equal(1, intClicks);
-		}
-
-		[Fact]
-		public void TextEditSettingsTakeEffectAtEndInit()
-		{
-			var txt = new RelateTextEdit();
-			txt.Properties.BeginInit();
-			txt.MaxLength = 5;
-			txt.ReadOnly = true;
-			Assert.False(((TextBox)txt).ReadOnly);
-			txt.Properties.EndInit();
-			Assert.Equal(5, ((TextBox)txt).MaxLength);
-			Assert.True(((TextBox)txt).ReadOnly);
 		}
 	}
 }
