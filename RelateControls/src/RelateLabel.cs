@@ -11,11 +11,6 @@ namespace Relate.Controls
 	{
 		public bool ReadOnly { get; set; }
 
-		public void PerformClick()
-		{
-			OnClick(EventArgs.Empty);
-		}
-
 		protected override void OnClick(EventArgs e)
 		{
 			if (!ReadOnly)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -24,9 +25,10 @@ namespace RelateCollection.Tests
 			timer.Start();
 		}
 
+		// Raises the label's Click as a mouse click does, through its OnClick.
 		public static void ClickLabel(Control owner, string strName)
 		{
-			((Relate.Controls.RelateLabel)owner.Controls[strName]).PerformClick();
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner.Controls[strName], new object[] { EventArgs.Empty });
 		}
 	}
 }
