@@ -786,8 +786,6 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 Cursor.Current = Cursors.Default;
-                // The error goes to the private strErrMsg, not to ErrorMsg, so callers cannot see
-                // it through the property. The connection is closed on failure.
                 strErrMsg = ex.Message;
                 Connection.Close();
                 cmd.Dispose();

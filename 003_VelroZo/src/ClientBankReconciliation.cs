@@ -64,7 +64,7 @@ namespace VelroZo
         /// ReconcileDate, "Transfer From" uses Reconciled1 and ReconcileDate1, and "Transfer To"
         /// uses Reconciled2 and ReconcileDate2. Passing DateTime.MinValue as ReconciledDate clears
         /// the date. The row is matched on both RefNo and ID. Returns false on any exception and
-        /// does not set ErrorMsg.
+        /// sets ErrorMsg.
         /// </summary>
         public bool UpdateData(string TranType, string TranSubType, int ID, int TranID, string RefNo, string Reconciled, DateTime ReconciledDate)
         {

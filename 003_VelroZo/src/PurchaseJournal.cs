@@ -1952,8 +1952,7 @@ namespace VelroZo
         /// <summary>
         /// Deletes the whole journal in its own transaction. It reverses the balances and
         /// allocations first, then removes every row of the TranID. Setting boolInTran makes the
-        /// helper methods reuse this transaction, and the flag is still true when the method
-        /// returns.
+        /// helper methods reuse this transaction.
         /// </summary>
         public bool DeleteData()
         {

@@ -44,8 +44,6 @@ INSERT INTO Communication (ClientID, CommType, CallTypeID, StatusID, FollowupDat
   FROM Client C INNER JOIN Name N ON N.ID = C.NameID WHERE N.Name = 'AMRun Client Ltd';
 INSERT INTO Quote (ClientID, QuoteDate, Amount) SELECT C.ID, CONVERT(datetime, '{DAY}'), 1200 FROM Client C INNER JOIN Name N ON N.ID = C.NameID WHERE N.Name = 'AMRun Client Ltd';
 
--- The product's own classes write 0 for "no partner/manager"; rows that other programs left NULL get 0 too,
--- as the alert pass reads these ids with Convert.ToInt32.
 -- The shared database may hold other programs' rows: NULL partner/manager/staff/client ids get the 0 that the
 -- product's own classes write, ids of rows deleted since point at the ID 0 placeholder rows that a RelateCRM
 -- database keeps, as the alert pass reads these ids with Convert.ToInt32 through its joins.

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RelateCollection.Tests
 {
-	// One test per job of the issue, driven through the controls as a hosting form uses them.
+	// Each test drives the controls as a hosting form uses them.
 	public class JobTests
 	{
 		[Fact]

@@ -406,7 +406,7 @@ namespace VelroZo.Tests
 		}
 	}
 
-	// The registration check stays in force: these tests start from an unregistered product.
+	// These tests start from an unregistered product.
 	[Collection("Registration")]
 	public class RegistrationTests
 	{
@@ -466,7 +466,7 @@ namespace VelroZo.Tests
 			Assert.Equal("No", Db.Scalar("SELECT DemoData FROM Registration"));
 			var r = Reg();
 			r.FetchData();
-			Unregister(); // other jobs read Registration's module flags
+			Unregister(); // other tests read Registration's module flags
 			Assert.True(r.RegistrationExpired);
 		}
 	}
