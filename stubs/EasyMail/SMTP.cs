@@ -42,7 +42,7 @@ namespace Quiksoft.EasyMail.SMTP
         public SMTPConnectionException(string strMessage, Exception objInner) : base(strMessage, objInner) { }
     }
 
-    public enum RecipientType { To = 0, CC = 1, BCC = 2 }
+    public enum RecipientType { To = 0, CC = 1 }
 
     public class Address
     {
@@ -78,8 +78,6 @@ namespace Quiksoft.EasyMail.SMTP
         private SMTPServer objConnected;
 
         public SMTPServerCollection SMTPServers { get; } = new SMTPServerCollection();
-
-        public bool Connected { get { return objConnected != null; } }
 
         /// <summary>Tries each server in turn and keeps the first that greets with 220.</summary>
         public void Connect()
@@ -127,7 +125,6 @@ namespace Quiksoft.EasyMail.SMTP
                 {
                     System.Net.Mail.MailAddress objAddress = new System.Net.Mail.MailAddress(objRecipient.Email, objRecipient.Name);
                     if (objRecipient.Type == RecipientType.CC) objMail.CC.Add(objAddress);
-                    else if (objRecipient.Type == RecipientType.BCC) objMail.Bcc.Add(objAddress);
                     else objMail.To.Add(objAddress);
                 }
                 objMail.Subject = objMessage.Subject;
