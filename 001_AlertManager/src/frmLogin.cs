@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
 using AlertManager;
+using RelateCommon.Functions;
 
 namespace RelateControls
 {
@@ -45,10 +46,15 @@ namespace RelateControls
         public Panel pnlSelectDB;
         public CheckBox chkRelateLogin;
         public AccountPeriodComboBox cmbAccountPeriod;
+        private Label lblServer;
         private TextBox txtServer;
+        private Label lblDatabase;
         private TextBox txtDatabase;
+        private Label lblUserName;
         private TextBox txtUserName;
+        private Label lblPassword;
         private TextBox txtPassword;
+        private Label lblPeriod;
         private Button btnOGOK;
         private Button btnCancel;
         private SqlConnection objConnection;
@@ -56,39 +62,101 @@ namespace RelateControls
 
         public frmLogin()
         {
-            Text = "Login";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(320, 210);
-            MaximizeBox = false;
-            MinimizeBox = false;
-
-            pnlSelectDB = new Panel { Location = new Point(8, 8), Size = new Size(304, 110) };
-            txtServer = AddField(pnlSelectDB, "Server", 0);
-            txtDatabase = AddField(pnlSelectDB, "Database", 1);
-            txtUserName = AddField(pnlSelectDB, "User Name", 2);
-            txtPassword = AddField(pnlSelectDB, "Password", 3);
-            txtPassword.UseSystemPasswordChar = true;
-
-            chkRelateLogin = new CheckBox { Text = "Windows Authentication", Location = new Point(8, 122), Size = new Size(200, 20) };
-            cmbAccountPeriod = new AccountPeriodComboBox { Location = new Point(96, 146), Size = new Size(216, 21) };
-            Label lblPeriod = new Label { Text = "Account Period", Location = new Point(8, 149), Size = new Size(88, 16) };
-
-            btnOGOK = new Button { Text = "&OK", Location = new Point(156, 178), Size = new Size(75, 25) };
-            btnOGOK.Click += btnOGOK_Click;
-            btnCancel = new Button { Text = "&Cancel", Location = new Point(237, 178), Size = new Size(75, 25), DialogResult = DialogResult.Cancel };
-
-            Controls.AddRange(new Control[] { pnlSelectDB, chkRelateLogin, lblPeriod, cmbAccountPeriod, btnOGOK, btnCancel });
-            AcceptButton = btnOGOK;
-            CancelButton = btnCancel;
+            InitializeComponent();
         }
 
-        private static TextBox AddField(Panel pnl, string strCaption, int intRow)
+        private void InitializeComponent()
         {
-            pnl.Controls.Add(new Label { Text = strCaption, Location = new Point(0, 4 + intRow * 26), Size = new Size(88, 16) });
-            TextBox txt = new TextBox { Location = new Point(88, intRow * 26), Size = new Size(216, 20) };
-            pnl.Controls.Add(txt);
-            return txt;
+            this.pnlSelectDB = new Panel();
+            this.lblServer = new Label();
+            this.txtServer = new TextBox();
+            this.lblDatabase = new Label();
+            this.txtDatabase = new TextBox();
+            this.lblUserName = new Label();
+            this.txtUserName = new TextBox();
+            this.lblPassword = new Label();
+            this.txtPassword = new TextBox();
+            this.chkRelateLogin = new CheckBox();
+            this.cmbAccountPeriod = new AccountPeriodComboBox();
+            this.lblPeriod = new Label();
+            this.btnOGOK = new Button();
+            this.btnCancel = new Button();
+            this.pnlSelectDB.SuspendLayout();
+            this.SuspendLayout();
+
+            this.pnlSelectDB.Location = new Point(8, 8);
+            this.pnlSelectDB.Size = new Size(304, 110);
+            this.pnlSelectDB.Controls.Add(this.lblServer);
+            this.pnlSelectDB.Controls.Add(this.txtServer);
+            this.pnlSelectDB.Controls.Add(this.lblDatabase);
+            this.pnlSelectDB.Controls.Add(this.txtDatabase);
+            this.pnlSelectDB.Controls.Add(this.lblUserName);
+            this.pnlSelectDB.Controls.Add(this.txtUserName);
+            this.pnlSelectDB.Controls.Add(this.lblPassword);
+            this.pnlSelectDB.Controls.Add(this.txtPassword);
+
+            this.lblServer.Text = "Server";
+            this.lblServer.Location = new Point(0, 4);
+            this.lblServer.Size = new Size(88, 16);
+            this.txtServer.Location = new Point(88, 0);
+            this.txtServer.Size = new Size(216, 20);
+
+            this.lblDatabase.Text = "Database";
+            this.lblDatabase.Location = new Point(0, 30);
+            this.lblDatabase.Size = new Size(88, 16);
+            this.txtDatabase.Location = new Point(88, 26);
+            this.txtDatabase.Size = new Size(216, 20);
+
+            this.lblUserName.Text = "User Name";
+            this.lblUserName.Location = new Point(0, 56);
+            this.lblUserName.Size = new Size(88, 16);
+            this.txtUserName.Location = new Point(88, 52);
+            this.txtUserName.Size = new Size(216, 20);
+
+            this.lblPassword.Text = "Password";
+            this.lblPassword.Location = new Point(0, 82);
+            this.lblPassword.Size = new Size(88, 16);
+            this.txtPassword.Location = new Point(88, 78);
+            this.txtPassword.Size = new Size(216, 20);
+            this.txtPassword.UseSystemPasswordChar = true;
+
+            this.chkRelateLogin.Text = "Windows Authentication";
+            this.chkRelateLogin.Location = new Point(8, 122);
+            this.chkRelateLogin.Size = new Size(200, 20);
+
+            this.cmbAccountPeriod.Location = new Point(96, 146);
+            this.cmbAccountPeriod.Size = new Size(216, 21);
+
+            this.lblPeriod.Text = "Account Period";
+            this.lblPeriod.Location = new Point(8, 149);
+            this.lblPeriod.Size = new Size(88, 16);
+
+            this.btnOGOK.Text = "&OK";
+            this.btnOGOK.Location = new Point(156, 178);
+            this.btnOGOK.Size = new Size(75, 25);
+            this.btnOGOK.Click += new EventHandler(this.btnOGOK_Click);
+
+            this.btnCancel.Text = "&Cancel";
+            this.btnCancel.Location = new Point(237, 178);
+            this.btnCancel.Size = new Size(75, 25);
+            this.btnCancel.DialogResult = DialogResult.Cancel;
+
+            this.Text = "Login";
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.ClientSize = new Size(320, 210);
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Controls.Add(this.pnlSelectDB);
+            this.Controls.Add(this.chkRelateLogin);
+            this.Controls.Add(this.lblPeriod);
+            this.Controls.Add(this.cmbAccountPeriod);
+            this.Controls.Add(this.btnOGOK);
+            this.Controls.Add(this.btnCancel);
+            this.AcceptButton = this.btnOGOK;
+            this.CancelButton = this.btnCancel;
+            this.pnlSelectDB.ResumeLayout(false);
+            this.ResumeLayout(false);
         }
 
         private string BuildConnectionString()
@@ -113,13 +181,15 @@ namespace RelateControls
         /// </summary>
         public bool OpenConnection(string strProviderName, string strDataSource, string strInitialCatalog, string strIntegratedSecurity, string strUserID, string strPassword)
         {
-            strProvider = strProviderName ?? "";
-            txtServer.Text = strDataSource ?? "";
-            txtDatabase.Text = strInitialCatalog ?? "";
-            string strSecurity = (strIntegratedSecurity ?? "").Trim().ToLower();
+            strProvider = strProviderName;
+            txtServer.Text = strDataSource;
+            txtDatabase.Text = strInitialCatalog;
+            string strSecurity = "";
+            if (strIntegratedSecurity != null)
+                strSecurity = strIntegratedSecurity.Trim().ToLower();
             chkRelateLogin.Checked = strSecurity == "true" || strSecurity == "yes" || strSecurity == "sspi";
-            txtUserName.Text = strUserID ?? "";
-            txtPassword.Text = strPassword ?? "";
+            txtUserName.Text = strUserID;
+            txtPassword.Text = strPassword;
             try
             {
                 if (objConnection != null) objConnection.Close();

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {
@@ -14,12 +15,18 @@ namespace AlertManager
         public const int intSenderStaffID = 0;
 
         private VelroZo.MailSettings objMailSettings = new VelroZo.MailSettings();
+        private Label lbl_AccountName;
         private TextBox txt_AccountName;
+        private Label lbl_EMail;
         private TextBox txt_EMail;
+        private Label lbl_SMTPServer;
         private TextBox txt_SMTPServer;
+        private Label lbl_SMTPPort;
         private NumericUpDown nud_SMTPPort;
         private CheckBox chk_Authenticate;
+        private Label lbl_SMTPUserName;
         private TextBox txt_SMTPUserName;
+        private Label lbl_SMTPPassword;
         private TextBox txt_SMTPPassword;
         private CheckBox chk_SSL;
         private Button btn_OK;
@@ -27,46 +34,121 @@ namespace AlertManager
 
         public frm_DefaultMailSettings()
         {
-            Text = "Default Mail Settings";
-            Name = "frm_DefaultMailSettings";
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterScreen;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            ClientSize = new Size(360, 268);
-
-            txt_AccountName = AddText("Sender Name", 0);
-            txt_EMail = AddText("Sender E-Mail", 1);
-            txt_SMTPServer = AddText("SMTP Server", 2);
-            Controls.Add(new Label { Text = "SMTP Port", Location = new Point(10, 13 + 3 * 28), Size = new Size(110, 16) });
-            nud_SMTPPort = new NumericUpDown { Location = new Point(120, 10 + 3 * 28), Size = new Size(80, 20), Minimum = 1, Maximum = 65535, Value = 25 };
-            Controls.Add(nud_SMTPPort);
-            chk_Authenticate = new CheckBox { Text = "Server needs authentication", Location = new Point(120, 10 + 4 * 28), Size = new Size(220, 20) };
-            chk_Authenticate.CheckedChanged += (s, e) => { txt_SMTPUserName.Enabled = txt_SMTPPassword.Enabled = chk_Authenticate.Checked; };
-            Controls.Add(chk_Authenticate);
-            txt_SMTPUserName = AddText("User Name", 5);
-            txt_SMTPPassword = AddText("Password", 6);
-            txt_SMTPPassword.UseSystemPasswordChar = true;
-            chk_SSL = new CheckBox { Text = "Use SSL", Location = new Point(120, 10 + 7 * 28), Size = new Size(120, 20) };
-            Controls.Add(chk_SSL);
-
-            btn_OK = new Button { Text = "&OK", Location = new Point(190, 236), Size = new Size(75, 25) };
-            btn_OK.Click += btn_OK_Click;
-            btn_Cancel = new Button { Text = "&Cancel", Location = new Point(275, 236), Size = new Size(75, 25), DialogResult = DialogResult.Cancel };
-            Controls.Add(btn_OK);
-            Controls.Add(btn_Cancel);
-            AcceptButton = btn_OK;
-            CancelButton = btn_Cancel;
-            Load += frm_DefaultMailSettings_Load;
+            InitializeComponent();
         }
 
-        private TextBox AddText(string strCaption, int intRow)
+        private void InitializeComponent()
         {
-            Controls.Add(new Label { Text = strCaption, Location = new Point(10, 13 + intRow * 28), Size = new Size(110, 16) });
-            TextBox txt = new TextBox { Location = new Point(120, 10 + intRow * 28), Size = new Size(230, 20) };
-            Controls.Add(txt);
-            return txt;
+            this.lbl_AccountName = new Label();
+            this.txt_AccountName = new TextBox();
+            this.lbl_EMail = new Label();
+            this.txt_EMail = new TextBox();
+            this.lbl_SMTPServer = new Label();
+            this.txt_SMTPServer = new TextBox();
+            this.lbl_SMTPPort = new Label();
+            this.nud_SMTPPort = new NumericUpDown();
+            this.chk_Authenticate = new CheckBox();
+            this.lbl_SMTPUserName = new Label();
+            this.txt_SMTPUserName = new TextBox();
+            this.lbl_SMTPPassword = new Label();
+            this.txt_SMTPPassword = new TextBox();
+            this.chk_SSL = new CheckBox();
+            this.btn_OK = new Button();
+            this.btn_Cancel = new Button();
+            this.SuspendLayout();
+
+            this.lbl_AccountName.Text = "Sender Name";
+            this.lbl_AccountName.Location = new Point(10, 13);
+            this.lbl_AccountName.Size = new Size(110, 16);
+            this.txt_AccountName.Location = new Point(120, 10);
+            this.txt_AccountName.Size = new Size(230, 20);
+
+            this.lbl_EMail.Text = "Sender E-Mail";
+            this.lbl_EMail.Location = new Point(10, 41);
+            this.lbl_EMail.Size = new Size(110, 16);
+            this.txt_EMail.Location = new Point(120, 38);
+            this.txt_EMail.Size = new Size(230, 20);
+
+            this.lbl_SMTPServer.Text = "SMTP Server";
+            this.lbl_SMTPServer.Location = new Point(10, 69);
+            this.lbl_SMTPServer.Size = new Size(110, 16);
+            this.txt_SMTPServer.Location = new Point(120, 66);
+            this.txt_SMTPServer.Size = new Size(230, 20);
+
+            this.lbl_SMTPPort.Text = "SMTP Port";
+            this.lbl_SMTPPort.Location = new Point(10, 97);
+            this.lbl_SMTPPort.Size = new Size(110, 16);
+            this.nud_SMTPPort.Location = new Point(120, 94);
+            this.nud_SMTPPort.Size = new Size(80, 20);
+            this.nud_SMTPPort.Minimum = 1;
+            this.nud_SMTPPort.Maximum = 65535;
+            this.nud_SMTPPort.Value = 25;
+
+            this.chk_Authenticate.Text = "Server needs authentication";
+            this.chk_Authenticate.Location = new Point(120, 122);
+            this.chk_Authenticate.Size = new Size(220, 20);
+            this.chk_Authenticate.CheckedChanged += new EventHandler(this.chk_Authenticate_CheckedChanged);
+
+            this.lbl_SMTPUserName.Text = "User Name";
+            this.lbl_SMTPUserName.Location = new Point(10, 153);
+            this.lbl_SMTPUserName.Size = new Size(110, 16);
+            this.txt_SMTPUserName.Location = new Point(120, 150);
+            this.txt_SMTPUserName.Size = new Size(230, 20);
+
+            this.lbl_SMTPPassword.Text = "Password";
+            this.lbl_SMTPPassword.Location = new Point(10, 181);
+            this.lbl_SMTPPassword.Size = new Size(110, 16);
+            this.txt_SMTPPassword.Location = new Point(120, 178);
+            this.txt_SMTPPassword.Size = new Size(230, 20);
+            this.txt_SMTPPassword.UseSystemPasswordChar = true;
+
+            this.chk_SSL.Text = "Use SSL";
+            this.chk_SSL.Location = new Point(120, 206);
+            this.chk_SSL.Size = new Size(120, 20);
+
+            this.btn_OK.Text = "&OK";
+            this.btn_OK.Location = new Point(190, 236);
+            this.btn_OK.Size = new Size(75, 25);
+            this.btn_OK.Click += new EventHandler(this.btn_OK_Click);
+
+            this.btn_Cancel.Text = "&Cancel";
+            this.btn_Cancel.Location = new Point(275, 236);
+            this.btn_Cancel.Size = new Size(75, 25);
+            this.btn_Cancel.DialogResult = DialogResult.Cancel;
+
+            this.Text = "Default Mail Settings";
+            this.Name = "frm_DefaultMailSettings";
+            this.FormBorderStyle = FormBorderStyle.FixedDialog;
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.ShowInTaskbar = false;
+            this.ClientSize = new Size(360, 268);
+            this.Controls.Add(this.lbl_AccountName);
+            this.Controls.Add(this.txt_AccountName);
+            this.Controls.Add(this.lbl_EMail);
+            this.Controls.Add(this.txt_EMail);
+            this.Controls.Add(this.lbl_SMTPServer);
+            this.Controls.Add(this.txt_SMTPServer);
+            this.Controls.Add(this.lbl_SMTPPort);
+            this.Controls.Add(this.nud_SMTPPort);
+            this.Controls.Add(this.chk_Authenticate);
+            this.Controls.Add(this.lbl_SMTPUserName);
+            this.Controls.Add(this.txt_SMTPUserName);
+            this.Controls.Add(this.lbl_SMTPPassword);
+            this.Controls.Add(this.txt_SMTPPassword);
+            this.Controls.Add(this.chk_SSL);
+            this.Controls.Add(this.btn_OK);
+            this.Controls.Add(this.btn_Cancel);
+            this.AcceptButton = this.btn_OK;
+            this.CancelButton = this.btn_Cancel;
+            this.Load += new EventHandler(this.frm_DefaultMailSettings_Load);
+            this.ResumeLayout(false);
+        }
+
+        private void chk_Authenticate_CheckedChanged(object sender, EventArgs e)
+        {
+            txt_SMTPUserName.Enabled = txt_SMTPPassword.Enabled = chk_Authenticate.Checked;
         }
 
         private void frm_DefaultMailSettings_Load(object sender, EventArgs e)
