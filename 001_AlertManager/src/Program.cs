@@ -4,6 +4,7 @@ using System.Threading;
 using System.IO;
 using DevExpress.Skins;
 using DevExpress.LookAndFeel;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

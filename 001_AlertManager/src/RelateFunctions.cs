@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Reflection;
 using System.Xml.Linq;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

@@ -1,6 +1,3 @@
-// frmAlertManagerDlg names this class RelateCommon.Functions.RelateVariables and the other files
-// name it RelateVariables: the alias makes both names reach the one class.
-global using RelateVariables = RelateCommon.Functions.RelateVariables;
 using System;
 using System.Data.SqlClient;
 using System.Xml.Linq;

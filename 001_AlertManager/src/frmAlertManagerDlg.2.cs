@@ -11,6 +11,7 @@ using System.Web;
 using System.Windows.Forms;
 using System.Xml.XPath;
 using System.Net.Mail;
+using RelateCommon.Functions;
 
 
 

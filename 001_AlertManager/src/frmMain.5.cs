@@ -3,6 +3,7 @@ using System.Data.SqlClient;
 using System.Reflection;
 using System.Windows.Forms;
 using RelateControls;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

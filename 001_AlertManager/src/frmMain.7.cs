@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using VelroZo;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using Quiksoft.EasyMail.SMTP;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

@@ -9,6 +9,7 @@ using Microsoft.Win32;
 using System.Net;
 using System.Text;
 using Quiksoft.EasyMail.Parse;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {

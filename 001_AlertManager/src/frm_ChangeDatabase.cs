@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Data.SqlClient;
+using RelateCommon.Functions;
 
 namespace AlertManager
 {
