@@ -559,10 +559,33 @@ namespace VelroZo
 					string strUpdate = objCommand.CommandText;
 					objCommand.CommandText = "SELECT * FROM Registration";
 					objReader = objCommand.ExecuteReader();
-					bool boolRow = objReader.Read();
-					foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(strUpdate, @"(\w+) ?= ?@(\w+)"))
-						if (!objCommand.Parameters.Contains("@" + m.Groups[2].Value))
-							objCommand.Parameters.AddWithValue("@" + m.Groups[2].Value, boolRow ? objReader[m.Groups[1].Value] : DBNull.Value);
+					objReader.Read();
+					AddVarCharParameter(objCommand, "@DemoData", objReader["DemoData"].ToString());
+					AddDateParameter(objCommand, "@FirstLoggedOn", SetDateTimeValue(objReader["FirstLoggedOn"]));
+					AddVarCharParameter(objCommand, "@ShowWarning", objReader["ShowWarning"].ToString());
+					AddVarCharParameter(objCommand, "@Contact", objReader["Contact"].ToString());
+					AddVarCharParameter(objCommand, "@Billing", objReader["Billing"].ToString());
+					AddVarCharParameter(objCommand, "@Project", objReader["Project"].ToString());
+					AddVarCharParameter(objCommand, "@Marketing", objReader["Marketing"].ToString());
+					AddVarCharParameter(objCommand, "@Financial", objReader["Financial"].ToString());
+					AddVarCharParameter(objCommand, "@Purchase", objReader["Purchase"].ToString());
+					AddVarCharParameter(objCommand, "@MultiCurrency", objReader["MultiCurrency"].ToString());
+					AddVarCharParameter(objCommand, "@ClientAcc", objReader["ClientAcc"].ToString());
+					AddVarCharParameter(objCommand, "@DocManagement", objReader["DocManagement"].ToString());
+					AddVarCharParameter(objCommand, "@DeadLineManagement", objReader["DeadLineManagement"].ToString());
+					AddVarCharParameter(objCommand, "@FundManagement", objReader["FundManagement"].ToString());
+					AddIntParameter(objCommand, "@ContactUser", SetIntegerValue(objReader["ContactUser"]));
+					AddIntParameter(objCommand, "@BillingUser", SetIntegerValue(objReader["BillingUser"]));
+					AddIntParameter(objCommand, "@ProjectUser", SetIntegerValue(objReader["ProjectUser"]));
+					AddIntParameter(objCommand, "@MarketingUser", SetIntegerValue(objReader["MarketingUser"]));
+					AddIntParameter(objCommand, "@FinancialUser", SetIntegerValue(objReader["FinancialUser"]));
+					AddIntParameter(objCommand, "@PurchaseUser", SetIntegerValue(objReader["PurchaseUser"]));
+					AddIntParameter(objCommand, "@MultiCurrencyUser", SetIntegerValue(objReader["MultiCurrencyUser"]));
+					AddIntParameter(objCommand, "@ClientAccUser", SetIntegerValue(objReader["ClientAccUser"]));
+					AddIntParameter(objCommand, "@DocManagementUser", SetIntegerValue(objReader["DocManagementUser"]));
+					AddIntParameter(objCommand, "@DeadLineManagementUser", SetIntegerValue(objReader["DeadLineManagementUser"]));
+					AddIntParameter(objCommand, "@FundManagementUser", SetIntegerValue(objReader["FundManagementUser"]));
+					AddVarCharParameter(objCommand, "@RegnType", objReader["RegnType"].ToString());
 					objReader.Close();
 					objCommand.CommandText = strUpdate;
 					objCommand.ExecuteNonQuery();
