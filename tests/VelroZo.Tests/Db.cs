@@ -1,7 +1,7 @@
 using System;
 using System.Data.SqlClient;
 
-// The jobs share rows of one database (Settings, TOKEN counters): run them one at a time.
+// The tests share rows of one database (Settings, TOKEN counters): run them one at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VelroZo.Tests
@@ -10,7 +10,7 @@ namespace VelroZo.Tests
 	public static class Db
 	{
 		public const string ConnectionString =
-			"data source=127.0.0.1;initial catalog=RelateCRM;user id=sa;password=sa;persist security info=False";
+			"data source=127.0.0.1;initial catalog=RelateCRM;user id=relate;password=relate;persist security info=True";
 
 		public static SqlConnection Open()
 		{
