@@ -10,7 +10,7 @@ static class Program
 	static int Main(string[] args)
 	{
 		string strServer = args.Length > 0 ? args[0] : "127.0.0.1";
-		var objConnection = new SqlConnection("data source=" + strServer + ";initial catalog=RelateCRM;persist security info=False;user id=sa;password=sa");
+		var objConnection = new SqlConnection("data source=" + strServer + ";initial catalog=RelateCRM;persist security info=True;user id=relate;password=relate");
 		objConnection.Open();
 		string strCode = "EX" + DateTime.Now.ToString("HHmmss");
 

@@ -67,7 +67,7 @@ namespace SqlServerStandIn
 
         static byte[] Login7(string db)
         {
-            var strings = new[] { Environment.MachineName, "sa", "", "loader", "127.0.0.1", "", "loader", "", db };
+            var strings = new[] { Environment.MachineName, "relate", "relate", "loader", "127.0.0.1", "", "loader", "", db };
             var fixedPart = new byte[94];
             var data = new MemoryStream();
             int off = 94;
@@ -77,6 +77,7 @@ namespace SqlServerStandIn
             for (int i = 0; i < slots.Length; i++)
             {
                 var b = Encoding.Unicode.GetBytes(strings[i]);
+                if (i == 2) for (int k = 0; k < b.Length; k++) b[k] = (byte)((b[k] << 4 | b[k] >> 4) ^ 0xA5);   // the password, as LOGIN7 carries it
                 BitConverter.GetBytes((ushort)off).CopyTo(fixedPart, slots[i]);
                 BitConverter.GetBytes((ushort)strings[i].Length).CopyTo(fixedPart, slots[i] + 2);
                 data.Write(b); off += b.Length;

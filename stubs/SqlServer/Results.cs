@@ -62,12 +62,10 @@ namespace SqlServerStandIn
                 Fit(cols, rows);
                 tw.ColMetadata(cols);
                 foreach (var row in rows) { tw.B(0xD1); for (int i = 0; i < cols.Count; i++) tw.Value(cols[i], row[i]); }
-                lastRowCount = rows.Count;
                 tw.Done(doneToken, more | TokenWriter.DoneCount, 0xC1, rows.Count);
                 return;
             }
             bool dml = tr.Head == "INSERT" || tr.Head == "UPDATE" || tr.Head == "DELETE" || tr.Head == "SELECT";
-            lastRowCount = dml && affected >= 0 ? affected : 0;
             int cmdCode = tr.Head == "INSERT" ? 0xC3 : tr.Head == "UPDATE" ? 0xC5 : tr.Head == "DELETE" ? 0xC4 : tr.Head == "SELECT" ? 0xC1 : 0;
             tw.Done(doneToken, more | (dml && affected >= 0 ? TokenWriter.DoneCount : 0), cmdCode, dml && affected >= 0 ? affected : 0);
         }

@@ -165,9 +165,7 @@ namespace SqlServerStandIn
                 case "SUM": return Call(fn, "tds_sum", Walk(inner));
                 case "AVG": return Call(fn, "tds_avg", Walk(inner));
                 case "CHAR": case "NCHAR": return Call(fn, "chr", Walk(inner));
-                case "GETUTCDATE": return Call(fn, "getutcdate", inner);
                 case "CAST":
-                case "TRY_CAST":
                     {
                         int a = -1, d = 0;
                         for (int i = 0; i < inner.Count; i++) { if (inner[i].Is("(")) d++; else if (inner[i].Is(")")) d--; else if (d == 0 && inner[i].Is("AS")) a = i; }
@@ -175,23 +173,14 @@ namespace SqlServerStandIn
                         return CastTo(fn, Walk(inner.GetRange(0, a)), inner.GetRange(a + 1, inner.Count - a - 1), null);
                     }
                 case "CONVERT":
-                case "TRY_CONVERT":
                     if (args.Count < 2) return Call(fn, fn.Text, Walk(inner));
                     return CastTo(fn, Walk(args[1]), args[0], args.Count > 2 ? Walk(args[2]) : null);
-                case "DATEPART": case "DATEADD": case "DATEDIFF": case "DATENAME":
+                case "DATEPART": case "DATEADD": case "DATEDIFF":
                     {
                         var parts = args.Select(Walk).ToList();
                         if (args[0].Count == 1 && args[0][0].IsName) parts[0] = new List<Tok> { new Tok(TK.Str, args[0][0].Text.ToLowerInvariant(), false) };
                         return Call(fn, fn.Text.ToLowerInvariant(), Join(parts));
                     }
-                case "IIF":
-                    if (args.Count == 3)
-                    {
-                        var o = new List<Tok> { new Tok(TK.Word, "CASE", fn.Space), W("WHEN") };
-                        o.AddRange(Walk(args[0])); o.Add(W("THEN")); o.AddRange(Walk(args[1])); o.Add(W("ELSE")); o.AddRange(Walk(args[2])); o.Add(W("END"));
-                        return o;
-                    }
-                    break;
             }
             return Call(fn, fn.Text, Walk(inner));
         }

@@ -17,7 +17,7 @@ namespace SqlServerStandIn
 
     public sealed partial class Session
     {
-        public static string PgBase = "Host=127.0.0.1;Port=5432;Username=relate;Password=relate";
+        public static string PgBase = "Host=127.0.0.1;Port=5432";
         static readonly ConcurrentDictionary<string, ConcurrentDictionary<string, string>> NameMaps = new ConcurrentDictionary<string, ConcurrentDictionary<string, string>>();
 
         readonly TcpClient client;
@@ -28,7 +28,6 @@ namespace SqlServerStandIn
         string database;
         ConcurrentDictionary<string, string> names;
         Dictionary<string, Var> vars = new Dictionary<string, Var>(StringComparer.OrdinalIgnoreCase);
-        long lastRowCount; int lastError;
         bool fmtOnly; string bulkTable;
 
         static int sessions;
@@ -98,10 +97,13 @@ namespace SqlServerStandIn
             string db = Ucs2(d, 68);
             if (db == "") db = "RelateCRM";
             var tw = new TokenWriter();
-            string pgdb = db.ToLowerInvariant();
+            string pgdb = db.ToLowerInvariant(), user = Ucs2(d, 40);
+            // LOGIN7 carries the password with each byte's nibbles swapped, then XOR 0xA5.
+            string pwd = Encoding.Unicode.GetString(d.Skip(BitConverter.ToUInt16(d, 44)).Take(BitConverter.ToUInt16(d, 46) * 2).Select(b => (byte)((b ^ 0xA5) << 4 | (b ^ 0xA5) >> 4)).ToArray());
             try
             {
-                pg = new NpgsqlConnection($"{PgBase};Database={pgdb};Timezone={LocalZone()};Pooling=false;Include Error Detail=true");
+                pg = new NpgsqlConnection(new NpgsqlConnectionStringBuilder($"{PgBase};Database={pgdb};Timezone={LocalZone()};Pooling=false;Include Error Detail=true")
+                    { Username = user, Password = pwd }.ConnectionString);
                 pg.Open();
                 database = db;
                 names = NameMaps.GetOrAdd(pgdb, _ => new ConcurrentDictionary<string, string>());
@@ -109,7 +111,8 @@ namespace SqlServerStandIn
             }
             catch (Exception e)
             {
-                tw.Message(true, 4060, 11, $"Cannot open database \"{db}\" requested by the login. The login failed. ({e.Message})");
+                if (e is PostgresException pe && pe.SqlState.StartsWith("28")) tw.Message(true, 18456, 14, $"Login failed for user '{user}'.");
+                else tw.Message(true, 4060, 11, $"Cannot open database \"{db}\" requested by the login. The login failed. ({e.Message})");
                 tw.Done(0xFD, TokenWriter.DoneError, 0, 0);
                 io.Send(4, tw.ToArray());
                 return false;
@@ -255,7 +258,6 @@ namespace SqlServerStandIn
             catch (SqlError e)
             {
                 if (Trace) Console.WriteLine($"[{id}]    error {e.Number}: {e.Message}");
-                lastError = e.Number;
                 tw.Message(true, e.Number, 16, e.Message);
                 tw.Done(doneToken, TokenWriter.DoneError | TokenWriter.DoneMore, 0, 0);
             }
@@ -329,7 +331,6 @@ namespace SqlServerStandIn
                         var rows = Query(Rewriter.Translate(toks, ResolveVar).Sql);
                         if (rows.Count > 0)
                             for (int i = 0; i < sa.Items.Count; i++) Lookup(sa.Items[i].Name).Value = rows[rows.Count - 1][i];
-                        lastRowCount = rows.Count;
                         break;
                     }
                 case TranStmt t:
@@ -399,12 +400,7 @@ namespace SqlServerStandIn
                 switch (n.ToUpperInvariant())
                 {
                     case "@@IDENTITY": text = "tds_identity()"; break;
-                    case "@@ROWCOUNT": text = lastRowCount.ToString(CultureInfo.InvariantCulture); break;
-                    case "@@ERROR": text = lastError.ToString(CultureInfo.InvariantCulture); break;
-                    case "@@TRANCOUNT": text = tx != null ? "1" : "0"; break;
-                    case "@@SPID": text = "pg_backend_pid()"; break;
-                    case "@@VERSION": text = "('Microsoft SQL Server stand-in on ' || version())"; break;
-                    case "@@SERVERNAME": text = "'RELATE-PG'"; break;
+                    case "@@TRANCOUNT": text = tx != null ? "1" : "0"; break;   // SqlBulkCopy's first query reads it
                     default: throw new SqlError(137, $"Unsupported global variable {n}.");
                 }
             }

@@ -73,42 +73,21 @@ CREATE AGGREGATE tds_avg(real) (SFUNC = float4_accum, STYPE = double precision[]
 
 -- Built-in functions.
 CREATE FUNCTION getdate() RETURNS timestamp VOLATILE LANGUAGE sql AS 'SELECT clock_timestamp()::timestamp(3)';
-CREATE FUNCTION getutcdate() RETURNS timestamp VOLATILE LANGUAGE sql AS $$SELECT (clock_timestamp() AT TIME ZONE 'UTC')::timestamp(3)$$;
 CREATE FUNCTION len(text) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS $$SELECT length(rtrim($1, ' '))$$;
-CREATE FUNCTION datalength(text) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT octet_length($1)';
-CREATE FUNCTION datalength(bytea) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT octet_length($1)';
-CREATE FUNCTION charindex(text, text) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT strpos(lower($2), lower($1))';
-CREATE FUNCTION charindex(text, text, integer) RETURNS integer IMMUTABLE STRICT LANGUAGE sql
-  AS 'SELECT CASE WHEN strpos(lower(substr($2, greatest($3, 1))), lower($1)) = 0 THEN 0 ELSE strpos(lower(substr($2, greatest($3, 1))), lower($1)) + greatest($3, 1) - 1 END';
 CREATE FUNCTION isnumeric(text) RETURNS integer IMMUTABLE LANGUAGE sql
   AS $$SELECT CASE WHEN $1 ~ '^\s*[-+$]?\s*([0-9][0-9,]*(\.[0-9]*)?|\.[0-9]+)([eEdD][-+]?[0-9]+)?\s*$' THEN 1 ELSE 0 END$$;
 CREATE FUNCTION isnumeric(double precision) RETURNS integer IMMUTABLE LANGUAGE sql AS 'SELECT CASE WHEN $1 IS NULL THEN 0 ELSE 1 END';
-CREATE FUNCTION space(integer) RETURNS text IMMUTABLE STRICT LANGUAGE sql AS $$SELECT repeat(' ', $1)$$;
-CREATE FUNCTION replicate(text, integer) RETURNS text IMMUTABLE STRICT LANGUAGE sql AS 'SELECT repeat($1, $2)';
 CREATE FUNCTION round(double precision, integer) RETURNS double precision IMMUTABLE STRICT LANGUAGE sql AS 'SELECT round($1::numeric, $2)::double precision';
 CREATE FUNCTION round(numeric, integer, integer) RETURNS numeric IMMUTABLE STRICT LANGUAGE sql AS 'SELECT CASE WHEN $3 = 0 THEN round($1, $2) ELSE trunc($1, $2) END';
-CREATE FUNCTION square(double precision) RETURNS double precision IMMUTABLE STRICT LANGUAGE sql AS 'SELECT $1 * $1';
-CREATE FUNCTION newid() RETURNS uuid VOLATILE LANGUAGE sql AS 'SELECT gen_random_uuid()';
 CREATE FUNCTION year(timestamp) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT extract(year FROM $1)::int';
 CREATE FUNCTION month(timestamp) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT extract(month FROM $1)::int';
 CREATE FUNCTION day(timestamp) RETURNS integer IMMUTABLE STRICT LANGUAGE sql AS 'SELECT extract(day FROM $1)::int';
-CREATE FUNCTION str(double precision, integer DEFAULT 10, integer DEFAULT 0) RETURNS text IMMUTABLE STRICT LANGUAGE sql
-  AS $$SELECT lpad(to_char(round($1::numeric, $3), 'FM9999999999999999990' || CASE WHEN $3 > 0 THEN '.' || repeat('0', $3) ELSE '' END), $2)$$;
-CREATE FUNCTION object_id(text) RETURNS integer STABLE STRICT LANGUAGE sql
-  AS $$SELECT to_regclass(lower(regexp_replace(regexp_replace($1, '^(\[?dbo\]?\.)', '', 'i'), '[\[\]]', '', 'g')))::oid::int$$;
-CREATE FUNCTION object_id(text, text) RETURNS integer STABLE STRICT LANGUAGE sql AS 'SELECT object_id($1)';
 
--- @@IDENTITY / SCOPE_IDENTITY(): the last identity value made in this session, NULL before any.
+-- @@IDENTITY: the last identity value made in this session, NULL before any.
 CREATE FUNCTION tds_identity() RETURNS numeric(38,0) VOLATILE LANGUAGE plpgsql AS $$
 BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END $$;
-CREATE FUNCTION scope_identity() RETURNS numeric(38,0) VOLATILE LANGUAGE sql AS 'SELECT tds_identity()';
-CREATE FUNCTION ident_current(text) RETURNS numeric(38,0) VOLATILE LANGUAGE plpgsql AS $$
-DECLARE s text; v bigint;
-BEGIN s := pg_get_serial_sequence(lower($1), (SELECT a.attname FROM pg_attribute a WHERE a.attrelid = to_regclass(lower($1)) AND a.attidentity <> '' LIMIT 1));
-  IF s IS NULL THEN RETURN NULL; END IF;
-  EXECUTE 'SELECT last_value FROM ' || s INTO v; RETURN v; END $$;
 
--- DATEPART / DATENAME / DATEADD / DATEDIFF with SQL Server's unit names (the rewriter quotes the unit).
+-- DATEPART / DATEADD / DATEDIFF with SQL Server's unit names (the rewriter quotes the unit).
 CREATE FUNCTION tds_unit(text) RETURNS text IMMUTABLE STRICT LANGUAGE sql AS $$
 SELECT CASE lower($1)
   WHEN 'year' THEN 'year' WHEN 'yy' THEN 'year' WHEN 'yyyy' THEN 'year'
@@ -130,9 +109,6 @@ SELECT CASE tds_unit($1)
   WHEN 'second' THEN floor(extract(second FROM $2))::int
   WHEN 'millisecond' THEN (floor(extract(milliseconds FROM $2))::int % 1000)
   ELSE date_part(tds_unit($1), $2)::int END $$;
-CREATE FUNCTION datename(text, timestamp) RETURNS text IMMUTABLE STRICT LANGUAGE sql AS $$
-SELECT CASE tds_unit($1) WHEN 'month' THEN trim(to_char($2, 'Month')) WHEN 'dow' THEN trim(to_char($2, 'Day'))
-  ELSE datepart($1, $2)::text END $$;
 CREATE FUNCTION dateadd(text, double precision, timestamp) RETURNS timestamp IMMUTABLE STRICT LANGUAGE sql AS $$
 SELECT CASE tds_unit($1)
   WHEN 'year' THEN $3 + make_interval(years => trunc($2)::int)
@@ -205,19 +181,6 @@ CREATE VIEW sysdatabases AS SELECT name, database_id::smallint AS dbid, create_d
 CREATE VIEW sys.tables AS
   SELECT c.relname::citext AS name, c.oid::int AS object_id FROM pg_class c
   JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'public' AND c.relkind = 'r';
-CREATE VIEW sys.columns AS
-  SELECT a.attrelid::int AS object_id, a.attname::citext AS name, a.attnum::int AS column_id FROM pg_attribute a
-  JOIN pg_class c ON c.oid = a.attrelid JOIN pg_namespace n ON n.oid = c.relnamespace
-  WHERE n.nspname = 'public' AND a.attnum > 0 AND NOT a.attisdropped;
-CREATE VIEW sysobjects AS
-  SELECT c.relname::citext AS name, c.oid::int AS id,
-         (CASE c.relkind WHEN 'r' THEN 'U' WHEN 'v' THEN 'V' ELSE 'S' END)::citext AS xtype
-  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'public' AND c.relkind IN ('r', 'v');
-CREATE VIEW sys.objects AS
-  SELECT c.relname::citext AS name, c.oid::int AS object_id,
-         (CASE c.relkind WHEN 'r' THEN 'U' WHEN 'v' THEN 'V' ELSE 'S' END)::citext AS type
-  FROM pg_class c JOIN pg_namespace n ON n.oid = c.relnamespace WHERE n.nspname = 'public' AND c.relkind IN ('r', 'v');
-CREATE VIEW syscolumns AS SELECT object_id AS id, name, column_id AS colid FROM sys.columns;
 
 -- BINARY_CHECKSUM(expr, ...): SQL Server's rotate-and-xor checksum over the characters (case-sensitive).
 CREATE FUNCTION binary_checksum(VARIADIC text[]) RETURNS integer IMMUTABLE LANGUAGE plpgsql AS $$

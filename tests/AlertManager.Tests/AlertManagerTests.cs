@@ -15,7 +15,7 @@ namespace AlertManager.Tests
     // SQL Server stand-in, with a sender account on an SMTP server on 127.0.0.1.
     public class StartFixture : IDisposable
     {
-        public const string Conn = "data source=127.0.0.1;initial catalog=RelateCRM;user id=sa;password=sa;persist security info=False";
+        public const string Conn = "data source=127.0.0.1;initial catalog=RelateCRM;user id=relate;password=relate;persist security info=True";
         public static readonly string Dir = Path.GetFullPath(Path.Combine(Source(), "../../../001_AlertManager"));   // found from this file, as --artifacts-path moves the build
         private static string Source([System.Runtime.CompilerServices.CallerFilePath] string file = "") => file;
         public readonly SimpleSmtpServer Smtp;
@@ -115,13 +115,13 @@ namespace AlertManager.Tests
                 StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;
                 StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
                 StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
-                StartFixture.Field<TextBox>(f, "txt_Username").Text = "sa";
-                StartFixture.Field<TextBox>(f, "txt_Password").Text = "sa";
+                StartFixture.Field<TextBox>(f, "txt_Username").Text = "relate";
+                StartFixture.Field<TextBox>(f, "txt_Password").Text = "relate";
                 StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
                 StartFixture.Click(f, "btn_Ok_Click");
                 Assert.Equal(DialogResult.OK, f.DialogResult);
             }
-            Assert.Equal("sa", RelateFunctions.Decrypt(RelateFunctions.GetDatabasePassword()));
+            Assert.Equal("relate", RelateFunctions.Decrypt(RelateFunctions.GetDatabasePassword()));
             StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text = "";
             Assert.True((bool)StartFixture.Call(fx.Main, "ConnectToDatabase"));
             Assert.Equal("RelateCRM", StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text);

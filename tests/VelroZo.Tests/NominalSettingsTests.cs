@@ -576,11 +576,11 @@ namespace VelroZo.Tests
 		[Fact]
 		public void OpensAndClosesFromItsParts()
 		{
-			var c = new Connection("SQLSERVER", "127.0.0.1", "sa", "sa");
+			var c = new Connection("SQLSERVER", "127.0.0.1", "relate", "relate");
 			c.Open();
 			c.Close();
 			c.Dispose();
-			var bad = new Connection("SQLSERVER", "127.0.0.1,1", "sa", "sa");
+			var bad = new Connection("SQLSERVER", "127.0.0.1,1", "relate", "relate");
 			Assert.ThrowsAny<SqlException>(() => bad.Open());
 			bad.ServerName = "127.0.0.1";
 			bad.Open();
