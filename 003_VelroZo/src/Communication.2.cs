@@ -65,7 +65,7 @@ namespace VelroZo
                     strTaskTable = " UNION Select T.ID, T.StaffID, T.ClientID, T.JobID,  0 as CampaignID, 0 as CampaignValue,T.StartDateTime as SDate,T.SupplierID, '' as MessageID, ";
                     strTaskTable = strTaskTable + "'' as Direction, T.TaskPriority as Priority, 'N' as HasAttachment, T.TaskType as CommType, ";
                     strTaskTable = strTaskTable + "Completed1 = CASE WHEN T.TaskStatus = 'Completed' THEN 'Yes' ELSE 'No' END, ";
-                    strTaskTable = strTaskTable + "'Y' as ReadFlag1, '' as ToAddress1, T.DraftActual Status, ";
+                    strTaskTable = strTaskTable + "'' as ToAddress1, T.DraftActual Status, 'Y' as ReadFlag1, ";
                     if (!(arrColumns.IndexOf("CommType1") < 0))
                     {
                         strTaskTable = strTaskTable + "T.TaskType as CommType1, ";

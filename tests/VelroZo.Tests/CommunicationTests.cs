@@ -194,11 +194,13 @@ namespace VelroZo.Tests
 			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Spring')");
 			int call = add.InsertData();
 			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
-			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
 			var t = g.FetchGridData("Client", f.Client, f.Staff, true, false, false);
 			Assert.True(CmFx.Has(t, call) && CmFx.Has(t, task), g.ErrorMsg);
+			DataRow tr = t.Select("CommType = 'Task'").Single();
+			Assert.Equal("Y Actual", tr["ReadFlag1"] + " " + tr["Status"]);
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
 			g.arrColumns.Remove("StartDate");
 			Assert.True(CmFx.Has(g.FetchGridData("All Communications", 0, f.Staff, false, add.CampaignID, false), call), g.ErrorMsg);
