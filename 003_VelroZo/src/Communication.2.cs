@@ -66,6 +66,7 @@ namespace VelroZo
                     strTaskTable = strTaskTable + "'' as Direction, T.TaskPriority as Priority, 'N' as HasAttachment, T.TaskType as CommType, ";
                     strTaskTable = strTaskTable + "Completed1 = CASE WHEN T.TaskStatus = 'Completed' THEN 'Yes' ELSE 'No' END, ";
                     strTaskTable = strTaskTable + "'' as ToAddress1, T.DraftActual Status, 'Y' as ReadFlag1, ";
+                    if (strIDType == "Staff") strTaskTable = strTaskTable + "T.FolderID, ";
                     if (!(arrColumns.IndexOf("CommType1") < 0))
                     {
                         strTaskTable = strTaskTable + "T.TaskType as CommType1, ";
@@ -258,7 +259,9 @@ namespace VelroZo
                         strAlsoTable = strAlsoTable + " Left Join Department D on S.DeptID = D.ID ";
                     }
                     // Tasks have no notes and no link owner, so Notes is blank and CLID is 0 here.
-                    strTaskTable = strTaskTable + "'' As Notes,0 as CLID,T.FolderID, ";
+                    // The Staff SELECT has FolderID after ReadFlag1 and no CLID.
+                    strTaskTable = strTaskTable + "'' As Notes, ";
+                    if (strIDType != "Staff") strTaskTable = strTaskTable + "0 as CLID,T.FolderID, ";
 
                     // Each piece ends in ", ". Trimming and then cutting one character removes the
                     // final comma before FROM.
@@ -554,8 +557,27 @@ namespace VelroZo
                         strWhere += " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) ";
 
                     // Order By is appended into strWhere, so nothing may be added to strWhere
-                    // after this point.
-                    if (!(arrColumns.IndexOf("StartDate") < 0))
+                    // after this point. With tasks unioned in, it ends the task half instead.
+                    if (strSQLQry.Length > 0)
+                    {
+                        strSQLQry = strSQLQry + " Where T.StaffID = @SelectionID";
+                        if (strTaskAccessRight.Length > 0) strSQLQry = strSQLQry + " AND " + strTaskAccessRight;
+                        if (strCommStatus.Trim().Length > 0)
+                        {
+                            if (strCommStatus != "All")
+                            {
+                                if (strCommStatus == "Not Completed")
+                                    strSQLQry += " AND (T.TaskStatus != 'Completed' or T.TaskStatus is null) ";
+                                else
+                                    strSQLQry = strSQLQry + " AND T.TaskStatus = @CommStatus ";
+                            }
+                        }
+                        if (!(arrColumns.IndexOf("StartDate") < 0))
+                        {
+                            strSQLQry += " Order By C.StartDate Desc ";
+                        }
+                    }
+                    else if (!(arrColumns.IndexOf("StartDate") < 0))
                     {
                         strWhere += " Order By C.StartDate Desc ";
                     }

@@ -195,12 +195,16 @@ namespace VelroZo.Tests
 			int call = add.InsertData();
 			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
 			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, PlanID) VALUES(0, 0, 'Task', 'Not theirs', 0)");
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
 			var t = g.FetchGridData("Client", f.Client, f.Staff, true, false, false);
 			Assert.True(CmFx.Has(t, call) && CmFx.Has(t, task), g.ErrorMsg);
 			DataRow tr = t.Select("CommType = 'Task'").Single();
 			Assert.Equal("Y Actual", tr["ReadFlag1"] + " " + tr["Status"]);
+			t = g.FetchGridData("Staff", f.Staff, f.Staff, true, false, false);
+			Assert.True(CmFx.Has(t, call), g.ErrorMsg);
+			Assert.Equal(task, Convert.ToInt32(t.Select("CommType = 'Task'").Single()["ID"]));
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
 			g.arrColumns.Remove("StartDate");
 			Assert.True(CmFx.Has(g.FetchGridData("All Communications", 0, f.Staff, false, add.CampaignID, false), call), g.ErrorMsg);
