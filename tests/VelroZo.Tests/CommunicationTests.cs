@@ -193,6 +193,8 @@ namespace VelroZo.Tests
 			var add = f.New("Phone");
 			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Spring')");
 			int call = add.InsertData();
+			add.StartDate = DateTime.Now.AddDays(1);
+			int later = add.InsertData();
 			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
 			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
 			Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, PlanID) VALUES(0, 0, 'Task', 'Not theirs', 0)");
@@ -206,8 +208,9 @@ namespace VelroZo.Tests
 			Assert.True(CmFx.Has(t, call), g.ErrorMsg);
 			Assert.Equal(task, Convert.ToInt32(t.Select("CommType = 'Task'").Single()["ID"]));
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
+			Assert.Equal(later, Convert.ToInt32(g.FetchGridData("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
+			Assert.Equal(later, Convert.ToInt32(g.FetchBodyText("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
 			g.arrColumns.Remove("StartDate");
-			Assert.True(CmFx.Has(g.FetchGridData("All Communications", 0, f.Staff, false, add.CampaignID, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false, false), call), g.ErrorMsg);
 		}
