@@ -192,6 +192,7 @@ namespace VelroZo.Tests
 			var f = new CmFx(Db.Insert("INSERT INTO Department(Description) VALUES('Support')"));
 			var add = f.New("Phone");
 			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Spring')");
+			add.CommStatusID = Db.Insert("INSERT INTO CommStatus(Description) VALUES('Open')");
 			int call = add.InsertData();
 			add.StartDate = DateTime.Now.AddDays(1);
 			int later = add.InsertData();
@@ -210,6 +211,8 @@ namespace VelroZo.Tests
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
 			Assert.Equal(later, Convert.ToInt32(g.FetchGridData("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
 			Assert.Equal(later, Convert.ToInt32(g.FetchBodyText("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
+			g.arrColumns.Add("JobName");
+			Assert.True(CmFx.Has(g.FetchGridDataForClientIssue("Client", f.Client, f.Staff, false, f.Staff, f.Client), call), g.ErrorMsg);
 			g.arrColumns.Remove("StartDate");
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false, false), call), g.ErrorMsg);
