@@ -935,7 +935,7 @@ CREATE TABLE Communication (
     AddToKB varchar(255) NULL,
     Amount float NULL,
     ArchiveFlag varchar(255) NULL,
-    AssignToHistory varchar(4000) NULL,
+    AssignToHistory varchar(4000) NULL DEFAULT 'No',
     AssignToID int NULL,
     AssignToIsNew varchar(255) NULL,
     AssignToReadFlag varchar(255) NULL,

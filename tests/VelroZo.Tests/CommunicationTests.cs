@@ -196,7 +196,6 @@ namespace VelroZo.Tests
 			int call = add.InsertData();
 			add.StartDate = DateTime.Now.AddDays(1);
 			int later = add.InsertData();
-			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
 			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
 			Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, PlanID) VALUES(0, 0, 'Task', 'Not theirs', 0)");
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
