@@ -22,6 +22,8 @@ namespace VelroZo
 
 			try
 			{
+				if (objConnection.State == System.Data.ConnectionState.Open) objConnection.Close();
+				objConnection.Open();
 				objCommand = new SqlCommand(strSQL, objConnection );
 				AddIntParameter(objCommand,"@CommID",intCommID );
 				AddCharParameter(objCommand,"@LinkType",strLinkType);
@@ -63,8 +65,7 @@ namespace VelroZo
 			try
 			{
 				// The shared connection is closed and reopened so the query starts on a connection
-				// in a known open state. Note that IsFromMailMarge does not do this, so it relies
-				// on the connection already being open.
+				// in a known open state.
 				if (objConnection.State == System.Data.ConnectionState.Open) objConnection.Close();
 				objConnection.Open();
 				

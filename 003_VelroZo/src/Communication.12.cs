@@ -463,8 +463,7 @@ namespace VelroZo
 		}
 
 		/// <summary>
-		/// Returns 1 when no CommType row is described as 'Private' or the query fails. It uses
-		/// objConnection in whatever state it is in and does not open it.
+		/// Returns 1 when no CommType row is described as 'Private' or the query fails.
 		/// </summary>
 		public int GetPrivateCallTypeID()
 		{
@@ -474,6 +473,9 @@ namespace VelroZo
 
 			try
 			{
+				if(objConnection.State == ConnectionState.Open)
+					objConnection.Close();
+				objConnection.Open();
 				objCommand = new SqlCommand(strSQL,objConnection);
 				objReader = objCommand.ExecuteReader();
 				if(objReader.Read())
@@ -536,6 +538,9 @@ namespace VelroZo
 
 				try
 				{
+					if(objConnection.State == ConnectionState.Open)
+						objConnection.Close();
+					objConnection.Open();
 					objCommand = new SqlCommand(strSQL,objConnection);
 					AddCharParameter(objCommand,"@MessageID",strMessageID);
 					AddCharParameter(objCommand,"@Direction",strDir);

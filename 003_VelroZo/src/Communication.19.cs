@@ -335,6 +335,9 @@ namespace VelroZo
             string strRes = "";
             try
             {
+                if (objConnection.State == ConnectionState.Open) objConnection.Close();
+                objConnection.Open();
+                objCommand = new SqlCommand();
                 objCommand.Connection = objConnection;
                 // A column name cannot be passed as a parameter, so it is bracket-quoted, with any
                 // "]" doubled, before being placed into the SQL.

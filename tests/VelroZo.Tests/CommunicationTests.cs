@@ -78,7 +78,9 @@ namespace VelroZo.Tests
 			var f = new CmFx();
 			var first = f.New();
 			first.MessageID = Db.Unique("<m") + "@x>";
-			Assert.True(first.InsertData() > 0, first.ErrorMsg);
+			int id = first.InsertData();
+			Assert.True(id > 0, first.ErrorMsg);
+			Assert.Equal(id, new Communication { Connection = new SqlConnection(Db.ConnectionString) }.GetID(first.MessageID, f.Staff, "In"));
 			var again = f.New();
 			again.MessageID = first.MessageID;
 			Assert.Equal(0, again.InsertData());
@@ -106,11 +108,11 @@ namespace VelroZo.Tests
 			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'a@x.test')", id, f.Client);
 			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'b@x.test')", id, f.Client + 1);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id };
-			Assert.Equal("a@x.test", c.FetchMailMergeAddressID(id, f.Client, "Client", Db.ConnectionString));
-			Assert.True(c.FetchDataMailMerge("Client/Prospects/Contacts", f.Client), c.ErrorMsg);
 			Assert.True(c.DeleteData("Client", f.Client), c.ErrorMsg);
 			Assert.Equal(1, RcFx.Count("CommunicationDtl WHERE CommID=@p0", id));
 			Assert.NotNull(CmFx.Col("ID", id));
+			Assert.Equal("b@x.test", c.FetchMailMergeAddressID(id, f.Client + 1, "Client", Db.ConnectionString));
+			Assert.True(c.FetchDataMailMerge("Client/Prospects/Contacts", f.Client + 1), c.ErrorMsg);
 		}
 	}
 
@@ -137,6 +139,7 @@ namespace VelroZo.Tests
 			Assert.True(new Communication { Connection = c.Connection, ID = id }.UpdateHistory("Yes"));
 			Assert.Equal("Yes", CmFx.Col("History", id));
 			Assert.Equal("Yes", CmFx.Col("AssignToHistory", id));
+			Assert.True(new Communication { Connection = new SqlConnection(Db.ConnectionString) }.CheckStatus("AssignToHistory", id));
 		}
 
 		[Fact]
@@ -249,6 +252,8 @@ namespace VelroZo.Tests
 			var f = new CmFx();
 			int sig = Db.Insert("INSERT INTO MailSignature(StaffID, SignatureTextHTML, IsDefault) VALUES(@p0, '<b>Regards</b>', 'Yes')", f.Staff);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			Db.Scalar("IF NOT EXISTS (SELECT ID FROM CommType WHERE Description='Private') INSERT INTO CommType(Description) VALUES('Call'), ('Private')");
+			Assert.Equal(Db.Scalar("SELECT ID FROM CommType WHERE Description='Private'"), c.GetPrivateCallTypeID());
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff));
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff, true));
 			Assert.Equal("<b>Regards</b>", c.GetSignature(sig));
