@@ -3317,11 +3317,33 @@ namespace VelroZo
             return dtbl;
         }
         /// <summary>
-        /// Always returns 0 and does not query the database.
+        /// Returns the ID of the country with this name, or 0 when the country is unknown.
         /// </summary>
         public int ValidateCountry(string strCountryName)
         {
-            return 0;
+            int intCountryID = 0;
+            SqlCommand objSQlComm = null;
+            try
+            {
+                objSQlComm = new SqlCommand("SELECT ID FROM COUNTRY WHERE Description = @Description", sqlConn);
+                if (sqlConn.State == System.Data.ConnectionState.Open)
+                    sqlConn.Close();
+                sqlConn.Open();
+                objSQlComm.Parameters.Add(new SqlParameter("@Description", System.Data.SqlDbType.Char));
+                objSQlComm.Parameters["@Description"].Value = strCountryName;
+                object objID = objSQlComm.ExecuteScalar();
+                if (objID != null) intCountryID = Convert.ToInt32(objID);
+            }
+            catch (SqlException e)
+            {
+                ErrorMsg = e.Message.ToString();
+            }
+            finally
+            {
+                sqlConn.Close();
+                objSQlComm.Dispose();
+            }
+            return intCountryID;
         }
         /// <summary>
         /// Counts the records in strObjectTableName that use intAddrID in AddrID1 or AddrID2, and

@@ -66,6 +66,7 @@ namespace VelroZo.Tests
 			Assert.Equal(county, city.Rows[0]["CountyName"].ToString().Trim());
 			Assert.Equal(cid, Convert.ToInt32(a.ValidateCounty(county).Rows[0]["CountyID"]));
 			Assert.Equal(0, Convert.ToInt32(a.ValidateCity("nowhere" + county).Rows[0]["CountyID"]));
+			Assert.Equal(Db.Insert("INSERT INTO Country (Description) VALUES (@p0)", county + "land"), a.ValidateCountry(county + "land"));
 		}
 
 		[Fact]
