@@ -2288,6 +2288,10 @@ CREATE TABLE STAFFMANDATORY (
     ID int IDENTITY(1,1) PRIMARY KEY
 );
 
+CREATE TABLE StaffOtherInfo (
+    StaffID int NULL
+);
+
 CREATE TABLE StaffOtherInfoDef (
     ID int IDENTITY(1,1) PRIMARY KEY,
     AccessGroupID varchar(255) NULL,
@@ -2442,6 +2446,10 @@ CREATE TABLE SupplierType (
     Description varchar(4000) NULL,
     LastChangedBy int NULL,
     LastChangedOn datetime NULL
+);
+
+CREATE TABLE SuppOtherInfo (
+    SupplierID int NULL
 );
 
 CREATE TABLE SuppOtherInfoDef (

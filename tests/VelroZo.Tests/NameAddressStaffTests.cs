@@ -439,6 +439,13 @@ namespace VelroZo.Tests
 			d.ReleaseLock();
 			Assert.True(d.DeleteData(), d.ErrorMsg);
 			Assert.Throws<System.Data.SqlClient.SqlException>(() => Db.Scalar("SELECT " + field + " FROM ClientOtherInfo"));
+			foreach (string who in new[] { "Staff", "Supp" })
+			{
+				var s = new OtherInfo { Connection = Db.Open(), OtherInfoFor = who == "Supp" ? "Supplier" : who, FieldDesc = desc, FieldType = "Text", FieldSize = 40, UserID = 1 };
+				Assert.True(s.InsertData(), s.ErrorMsg);
+				s.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM " + who + "OtherInfoDef WHERE FieldDesc=@p0", desc));
+				Assert.True(s.DeleteData(), s.ErrorMsg);
+			}
 		}
 
 		[Fact]
