@@ -935,7 +935,7 @@ CREATE TABLE Communication (
     AddToKB varchar(255) NULL,
     Amount float NULL,
     ArchiveFlag varchar(255) NULL,
-    AssignToHistory varchar(4000) NULL,
+    AssignToHistory varchar(4000) NULL DEFAULT 'No',
     AssignToID int NULL,
     AssignToIsNew varchar(255) NULL,
     AssignToReadFlag varchar(255) NULL,
@@ -2287,6 +2287,10 @@ CREATE TABLE STAFFMANDATORY (
     ID int IDENTITY(1,1) PRIMARY KEY
 );
 
+CREATE TABLE StaffOtherInfo (
+    StaffID int NULL
+);
+
 CREATE TABLE StaffOtherInfoDef (
     ID int IDENTITY(1,1) PRIMARY KEY,
     AccessGroupID varchar(255) NULL,
@@ -2441,6 +2445,10 @@ CREATE TABLE SupplierType (
     Description varchar(4000) NULL,
     LastChangedBy int NULL,
     LastChangedOn datetime NULL
+);
+
+CREATE TABLE SuppOtherInfo (
+    SupplierID int NULL
 );
 
 CREATE TABLE SuppOtherInfoDef (

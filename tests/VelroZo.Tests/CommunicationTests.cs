@@ -78,7 +78,9 @@ namespace VelroZo.Tests
 			var f = new CmFx();
 			var first = f.New();
 			first.MessageID = Db.Unique("<m") + "@x>";
-			Assert.True(first.InsertData() > 0, first.ErrorMsg);
+			int id = first.InsertData();
+			Assert.True(id > 0, first.ErrorMsg);
+			Assert.Equal(id, new Communication { Connection = new SqlConnection(Db.ConnectionString) }.GetID(first.MessageID, f.Staff, "In"));
 			var again = f.New();
 			again.MessageID = first.MessageID;
 			Assert.Equal(0, again.InsertData());
@@ -106,11 +108,11 @@ namespace VelroZo.Tests
 			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'a@x.test')", id, f.Client);
 			Db.Scalar("INSERT INTO CommunicationDtl(CommID, LinkType, LinkID, EMail) VALUES(@p0, 'Client/Prospects/Contacts', @p1, 'b@x.test')", id, f.Client + 1);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = id };
-			Assert.Equal("a@x.test", c.FetchMailMergeAddressID(id, f.Client, "Client", Db.ConnectionString));
-			Assert.True(c.FetchDataMailMerge("Client/Prospects/Contacts", f.Client), c.ErrorMsg);
 			Assert.True(c.DeleteData("Client", f.Client), c.ErrorMsg);
 			Assert.Equal(1, RcFx.Count("CommunicationDtl WHERE CommID=@p0", id));
 			Assert.NotNull(CmFx.Col("ID", id));
+			Assert.Equal("b@x.test", c.FetchMailMergeAddressID(id, f.Client + 1, "Client", Db.ConnectionString));
+			Assert.True(c.FetchDataMailMerge("Client/Prospects/Contacts", f.Client + 1), c.ErrorMsg);
 		}
 	}
 
@@ -137,6 +139,7 @@ namespace VelroZo.Tests
 			Assert.True(new Communication { Connection = c.Connection, ID = id }.UpdateHistory("Yes"));
 			Assert.Equal("Yes", CmFx.Col("History", id));
 			Assert.Equal("Yes", CmFx.Col("AssignToHistory", id));
+			Assert.True(new Communication { Connection = new SqlConnection(Db.ConnectionString) }.CheckStatus("AssignToHistory", id));
 		}
 
 		[Fact]
@@ -192,16 +195,27 @@ namespace VelroZo.Tests
 			var f = new CmFx(Db.Insert("INSERT INTO Department(Description) VALUES('Support')"));
 			var add = f.New("Phone");
 			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Spring')");
+			add.CommStatusID = Db.Insert("INSERT INTO CommStatus(Description) VALUES('Open')");
 			int call = add.InsertData();
-			Assert.True(add.UpdateHistory("No"), add.ErrorMsg);
-			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			add.StartDate = DateTime.Now.AddDays(1);
+			int later = add.InsertData();
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, PlanID) VALUES(0, 0, 'Task', 'Not theirs', 0)");
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "Completed" });
 			var t = g.FetchGridData("Client", f.Client, f.Staff, true, false, false);
 			Assert.True(CmFx.Has(t, call) && CmFx.Has(t, task), g.ErrorMsg);
+			DataRow tr = t.Select("CommType = 'Task'").Single();
+			Assert.Equal("Y Actual", tr["ReadFlag1"] + " " + tr["Status"]);
+			t = g.FetchGridData("Staff", f.Staff, f.Staff, true, false, false);
+			Assert.True(CmFx.Has(t, call), g.ErrorMsg);
+			Assert.Equal(task, Convert.ToInt32(t.Select("CommType = 'Task'").Single()["ID"]));
 			Assert.True(CmFx.Has(g.FetchGridDataX("Staff", f.Staff, f.Staff, true, f.Staff, false, 30), call), g.ErrorMsg);
+			Assert.Equal(later, Convert.ToInt32(g.FetchGridData("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
+			Assert.Equal(later, Convert.ToInt32(g.FetchBodyText("Campaign", 0, f.Staff, false, add.CampaignID, false).Rows[0]["ID"]));
+			g.arrColumns.Add("JobName");
+			Assert.True(CmFx.Has(g.FetchGridDataForClientIssue("Client", f.Client, f.Staff, false, f.Staff, f.Client), call), g.ErrorMsg);
 			g.arrColumns.Remove("StartDate");
-			Assert.True(CmFx.Has(g.FetchGridData("All Communications", 0, f.Staff, false, add.CampaignID, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false), call), g.ErrorMsg);
 			Assert.True(CmFx.Has(g.FetchBodyText("Staff", f.Staff, f.Staff, false, false), call), g.ErrorMsg);
 		}
@@ -238,6 +252,8 @@ namespace VelroZo.Tests
 			var f = new CmFx();
 			int sig = Db.Insert("INSERT INTO MailSignature(StaffID, SignatureTextHTML, IsDefault) VALUES(@p0, '<b>Regards</b>', 'Yes')", f.Staff);
 			var c = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			Db.Scalar("IF NOT EXISTS (SELECT ID FROM CommType WHERE Description='Private') INSERT INTO CommType(Description) VALUES('Call'), ('Private')");
+			Assert.Equal(Db.Scalar("SELECT ID FROM CommType WHERE Description='Private'"), c.GetPrivateCallTypeID());
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff));
 			Assert.Equal("<b>Regards</b>", c.GetDefaultSignature(f.Staff, true));
 			Assert.Equal("<b>Regards</b>", c.GetSignature(sig));

@@ -66,6 +66,7 @@ namespace VelroZo.Tests
 			Assert.Equal(county, city.Rows[0]["CountyName"].ToString().Trim());
 			Assert.Equal(cid, Convert.ToInt32(a.ValidateCounty(county).Rows[0]["CountyID"]));
 			Assert.Equal(0, Convert.ToInt32(a.ValidateCity("nowhere" + county).Rows[0]["CountyID"]));
+			Assert.Equal(Db.Insert("INSERT INTO Country (Description) VALUES (@p0)", county + "land"), a.ValidateCountry(county + "land"));
 		}
 
 		[Fact]
@@ -438,6 +439,13 @@ namespace VelroZo.Tests
 			d.ReleaseLock();
 			Assert.True(d.DeleteData(), d.ErrorMsg);
 			Assert.Throws<System.Data.SqlClient.SqlException>(() => Db.Scalar("SELECT " + field + " FROM ClientOtherInfo"));
+			foreach (string who in new[] { "Staff", "Supp" })
+			{
+				var s = new OtherInfo { Connection = Db.Open(), OtherInfoFor = who == "Supp" ? "Supplier" : who, FieldDesc = desc, FieldType = "Text", FieldSize = 40, UserID = 1 };
+				Assert.True(s.InsertData(), s.ErrorMsg);
+				s.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM " + who + "OtherInfoDef WHERE FieldDesc=@p0", desc));
+				Assert.True(s.DeleteData(), s.ErrorMsg);
+			}
 		}
 
 		[Fact]
