@@ -2245,251 +2245,133 @@ namespace VelroZo
                     intBatNo = Functions.GetMaxBatchNumber(sqlComm, "Expense", Convert.ToInt32(dtrLink["StaffID"]), GenerationDate.Year) + 1;
                 }
                 Rate = 0;
-                int intLinkRow = 0;
-                int intLinkRowCount = 0;
-                intLinkRowCount = dtbLinkOutlayData.Rows.Count;
                 foreach (DataRow dtrLink in dtbLinkOutlayData.Rows)
                 {
                     Rate = 0;
-                    if (intLinkRow == intLinkRowCount - 1)
+                    // A row whose CostNetAmount is NULL or zero posts nothing.
+                    if (dtrLink["CostNetAmount"] != System.DBNull.Value && Convert.ToDouble(dtrLink["CostNetAmount"]) != 0)
                     {
-                        // A row whose CostNetAmount is NULL or zero posts nothing.
-                        if (dtrLink["CostNetAmount"] != System.DBNull.Value && Convert.ToDouble(dtrLink["CostNetAmount"]) != 0)
-                        {
-                            // The rate is the debit WIP code's current DefaultMarkupPercent, as
-                            // returned by FetchLinkedOutlayData. The MarkupPercent stored on the
-                            // recurring outlay is not used. A NULL rate means no markup.
-                            if (!(dtrLink["DefaultMarkupPercent"] == System.DBNull.Value))
-                                Rate = Convert.ToDouble(dtrLink["DefaultMarkupPercent"].ToString());
-                            double dbllAmt = 0;
-                            double dbllVatAmt = 0;
-                            double dblCostAmt = 0;
-                            dblCostAmt = Round((Convert.ToDouble(dtrLink["CostNetAmount"]) * dblCurrencyFactor), 2);
-                            // Markup is applied on cost. A cost of 200 at 12.5 gives 200 + 25 =
-                            // 225. That 225 becomes NetAmount and GrossAmount, and the 25 goes to
-                            // MarkupAmount.
-                            dbllAmt = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
-                            dbllVatAmt = dbllAmt - dblCostAmt;
-                            strSQLComm = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
-                            strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
-                            strSQLComm += "TranDate, ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
-                            strSQLComm += "NetAmount, GrossAmount, VATCode, VATRate, VATAmount, Passed, HeaderPassed, ";
-                            strSQLComm += "ExpenseType, LinkedOutlayRefID, CreatedBy, CreatedOn,CostNetAmount,CostGrossAmount,CostVATAmount,MarkupPercent,MarkupAmount) ";
-                            strSQLComm += "VALUES (@TranType, @TranSubType, @BatchID, @BatchNo, @YrPrefix, @StaffID, ";
-                            strSQLComm += "@PostDate, @RefNo, @BatchTotal, @CheckTotal, @ChequeNo, @Narration, ";
-                            strSQLComm += "@TranDate, @ClientID, @JobID, @CostCentreID, @WIPDrID, @WIPCrID, @Units, @Rate, ";
-                            strSQLComm += "@NetAmount, @GrossAmount, @VATCode, @VATRate, @VATAmount, @Passed,@HeaderPassed, ";
-                            strSQLComm += "@ExpenseType, @LinkedOutlayRefID, @CreatedBy, @CreatedOn,@CostNetAmount,@CostGrossAmount,@CostVATAmount,@MarkupPercent,@MarkupAmount) ";
+                        // The rate is the debit WIP code's current DefaultMarkupPercent, as
+                        // returned by FetchLinkedOutlayData. The MarkupPercent stored on the
+                        // recurring outlay is not used. A NULL rate means no markup.
+                        if (!(dtrLink["DefaultMarkupPercent"] == System.DBNull.Value))
+                            Rate = Convert.ToDouble(dtrLink["DefaultMarkupPercent"].ToString());
+                        double dbllAmt = 0;
+                        double dbllVatAmt = 0;
+                        double dblCostAmt = 0;
+                        // Every row converts its stored cost with the currency factor and rounds to 2
+                        // places. For example, 80 at a factor of 1.1 gives 88.00.
+                        dblCostAmt = Round((Convert.ToDouble(dtrLink["CostNetAmount"]) * dblCurrencyFactor), 2);
+                        // Markup is applied on cost. A cost of 200 at 12.5 gives 200 + 25 =
+                        // 225. That 225 becomes NetAmount and GrossAmount, and the 25 goes to
+                        // MarkupAmount.
+                        dbllAmt = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
+                        dbllVatAmt = dbllAmt - dblCostAmt;
+                        strSQLComm = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
+                        strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
+                        strSQLComm += "TranDate, ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
+                        strSQLComm += "NetAmount, GrossAmount, VATCode, VATRate, VATAmount, Passed, HeaderPassed, ";
+                        strSQLComm += "ExpenseType, LinkedOutlayRefID, CreatedBy, CreatedOn,CostNetAmount,CostGrossAmount,CostVATAmount,MarkupPercent,MarkupAmount) ";
+                        strSQLComm += "VALUES (@TranType, @TranSubType, @BatchID, @BatchNo, @YrPrefix, @StaffID, ";
+                        strSQLComm += "@PostDate, @RefNo, @BatchTotal, @CheckTotal, @ChequeNo, @Narration, ";
+                        strSQLComm += "@TranDate, @ClientID, @JobID, @CostCentreID, @WIPDrID, @WIPCrID, @Units, @Rate, ";
+                        strSQLComm += "@NetAmount, @GrossAmount, @VATCode, @VATRate, @VATAmount, @Passed,@HeaderPassed, ";
+                        strSQLComm += "@ExpenseType, @LinkedOutlayRefID, @CreatedBy, @CreatedOn,@CostNetAmount,@CostGrossAmount,@CostVATAmount,@MarkupPercent,@MarkupAmount) ";
 
-                            sqlComm.CommandText = strSQLComm;
-                            sqlComm.Parameters.Clear();
-                            sqlComm.Parameters.Add(new SqlParameter("@TranType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@TranSubType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@YrPrefix", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@StaffID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@PostDate", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@RefNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchTotal", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CheckTotal", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@ChequeNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@Narration", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@TranDate", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@JobID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostCentreID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@WIPDrID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@WIPCrID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@Units", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@Rate", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@NetAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@GrossAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATCode", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATRate", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@Passed", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@HeaderPassed", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@ExpenseType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@LinkedOutlayRefID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@CreatedBy", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@CreatedOn", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostGrossAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostNetAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostVATAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@MarkupPercent", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@MarkupAmount", SqlDbType.Float));
+                        sqlComm.CommandText = strSQLComm;
+                        sqlComm.Parameters.Clear();
+                        sqlComm.Parameters.Add(new SqlParameter("@TranType", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@TranSubType", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@BatchID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@BatchNo", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@YrPrefix", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@StaffID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@PostDate", SqlDbType.DateTime));
+                        sqlComm.Parameters.Add(new SqlParameter("@RefNo", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@BatchTotal", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@CheckTotal", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@ChequeNo", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@Narration", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@TranDate", SqlDbType.DateTime));
+                        sqlComm.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@JobID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@CostCentreID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@WIPDrID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@WIPCrID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@Units", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@Rate", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@NetAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@GrossAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@VATCode", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@VATRate", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@VATAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@Passed", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@HeaderPassed", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@ExpenseType", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@LinkedOutlayRefID", SqlDbType.Int));
+                        sqlComm.Parameters.Add(new SqlParameter("@CreatedBy", SqlDbType.VarChar));
+                        sqlComm.Parameters.Add(new SqlParameter("@CreatedOn", SqlDbType.DateTime));
+                        sqlComm.Parameters.Add(new SqlParameter("@CostGrossAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@CostNetAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@CostVATAmount", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@MarkupPercent", SqlDbType.Float));
+                        sqlComm.Parameters.Add(new SqlParameter("@MarkupAmount", SqlDbType.Float));
 
-                            sqlComm.Parameters["@TranType"].Value = "Expense";
-                            sqlComm.Parameters["@TranSubType"].Value = "Linked";
-                            sqlComm.Parameters["@BatchID"].Value = intBatNo;
-                            sqlComm.Parameters["@BatchNo"].Value = "Linked Outlay Batch No. " + intBatNo.ToString();
-                            sqlComm.Parameters["@YrPrefix"].Value = GenerationDate.Year;
-                            sqlComm.Parameters["@StaffID"].Value = Convert.ToInt32(dtrLink["StaffID"]);
-                            sqlComm.Parameters["@PostDate"].Value = GenerationDate;
-                            sqlComm.Parameters["@RefNo"].Value = strRefNo;
-                            // BatchTotal and CheckTotal carry the whole invoice net + VAT on every
-                            // outlay row, not the row's own amount.
-                            sqlComm.Parameters["@BatchTotal"].Value = dblNetAmount + dblVATAmount;
-                            sqlComm.Parameters["@CheckTotal"].Value = dblNetAmount + dblVATAmount;
-                            sqlComm.Parameters["@ChequeNo"].Value = "";
-                            sqlComm.Parameters["@Narration"].Value = Convert.ToString(dtrLink["Notes"]).Trim();
-                            sqlComm.Parameters["@TranDate"].Value = GenerationDate;
-                            sqlComm.Parameters["@ClientID"].Value = Convert.ToInt32(dtrLink["ClientID"]);
-                            sqlComm.Parameters["@JobID"].Value = Convert.ToInt32(dtrLink["JobID"]);
-                            sqlComm.Parameters["@CostCentreID"].Value = Convert.ToInt32(dtrLink["CostCentreID"]);
-                            sqlComm.Parameters["@WIPDrID"].Value = Convert.ToInt32(dtrLink["WIPID"]);
-                            sqlComm.Parameters["@WIPCrID"].Value = Convert.ToInt32(dtrLink["WIPOutLayContID"]);
-                            sqlComm.Parameters["@Units"].Value = 0;
-                            sqlComm.Parameters["@Rate"].Value = 0;
-                            sqlComm.Parameters["@NetAmount"].Value = dbllAmt;
-                            sqlComm.Parameters["@GrossAmount"].Value = dbllAmt;
-                            sqlComm.Parameters["@VatCode"].Value = "";
-                            sqlComm.Parameters["@VATRate"].Value = 0;
-                            sqlComm.Parameters["@VATAmount"].Value = 0;
-                            sqlComm.Parameters["@Passed"].Value = "Yes";
-                            sqlComm.Parameters["@HeaderPassed"].Value = "Yes";
-                            if (Convert.ToInt32(dtrLink["StaffID"]) > 0)
-                                sqlComm.Parameters["@ExpenseType"].Value = "Direct";
-                            else
-                                sqlComm.Parameters["@ExpenseType"].Value = "Indirect";
-                            // Posted WIP rows point at the Journal Master Control row inserted
-                            // above (intJTranID). RecurringWIP rows point instead at the
-                            // RecurringJournal master row's ID.
-                            sqlComm.Parameters["@LinkedOutlayRefID"].Value = intJTranID;
-                            sqlComm.Parameters["@CreatedBy"].Value = intUserID;
-                            sqlComm.Parameters["@CreatedOn"].Value = System.DateTime.Today;
-                            sqlComm.Parameters["@CostGrossAmount"].Value = dblCostAmt;
-                            sqlComm.Parameters["@CostNetAmount"].Value = dblCostAmt;
-                            sqlComm.Parameters["@CostVATAmount"].Value = 0;
-                            sqlComm.Parameters["@MarkupPercent"].Value = Rate;
-                            sqlComm.Parameters["@MarkupAmount"].Value = dbllVatAmt;
-                            sqlComm.ExecuteNonQuery();
-                                                        
-                            // Client and job WIP balances grow by the marked-up amount, not by the
-                            // cost.
-                            Functions.UpdateClientWIPBalance(sqlComm, Convert.ToInt32(dtrLink["ClientID"]), dbllAmt);
-                            Functions.UpdateJobWIPBalance(sqlComm, Convert.ToInt32(dtrLink["JobID"]), dbllAmt);
-                            // The debit WIP code and the outlay control receive the same amount,
-                            // in opposite argument positions of UpdateWIPAnalBalance.
-                            Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPID"]), 0, dbllAmt);
-                            Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPOutLayContID"]), dbllAmt, 0);
-                        }
-                        
+                        sqlComm.Parameters["@TranType"].Value = "Expense";
+                        sqlComm.Parameters["@TranSubType"].Value = "Linked";
+                        sqlComm.Parameters["@BatchID"].Value = intBatNo;
+                        sqlComm.Parameters["@BatchNo"].Value = "Linked Outlay Batch No. " + intBatNo.ToString();
+                        sqlComm.Parameters["@YrPrefix"].Value = GenerationDate.Year;
+                        sqlComm.Parameters["@StaffID"].Value = Convert.ToInt32(dtrLink["StaffID"]);
+                        sqlComm.Parameters["@PostDate"].Value = GenerationDate;
+                        sqlComm.Parameters["@RefNo"].Value = strRefNo;
+                        // BatchTotal and CheckTotal carry the whole invoice net + VAT on every
+                        // outlay row, not the row's own amount.
+                        sqlComm.Parameters["@BatchTotal"].Value = dblNetAmount + dblVATAmount;
+                        sqlComm.Parameters["@CheckTotal"].Value = dblNetAmount + dblVATAmount;
+                        sqlComm.Parameters["@ChequeNo"].Value = "";
+                        sqlComm.Parameters["@Narration"].Value = Convert.ToString(dtrLink["Notes"]).Trim();
+                        sqlComm.Parameters["@TranDate"].Value = GenerationDate;
+                        sqlComm.Parameters["@ClientID"].Value = Convert.ToInt32(dtrLink["ClientID"]);
+                        sqlComm.Parameters["@JobID"].Value = Convert.ToInt32(dtrLink["JobID"]);
+                        sqlComm.Parameters["@CostCentreID"].Value = Convert.ToInt32(dtrLink["CostCentreID"]);
+                        sqlComm.Parameters["@WIPDrID"].Value = Convert.ToInt32(dtrLink["WIPID"]);
+                        sqlComm.Parameters["@WIPCrID"].Value = Convert.ToInt32(dtrLink["WIPOutLayContID"]);
+                        sqlComm.Parameters["@Units"].Value = 0;
+                        sqlComm.Parameters["@Rate"].Value = 0;
+                        sqlComm.Parameters["@NetAmount"].Value = dbllAmt;
+                        sqlComm.Parameters["@GrossAmount"].Value = dbllAmt;
+                        sqlComm.Parameters["@VatCode"].Value = "";
+                        sqlComm.Parameters["@VATRate"].Value = 0;
+                        sqlComm.Parameters["@VATAmount"].Value = 0;
+                        sqlComm.Parameters["@Passed"].Value = "Yes";
+                        sqlComm.Parameters["@HeaderPassed"].Value = "Yes";
+                        if (Convert.ToInt32(dtrLink["StaffID"]) > 0)
+                            sqlComm.Parameters["@ExpenseType"].Value = "Direct";
+                        else
+                            sqlComm.Parameters["@ExpenseType"].Value = "Indirect";
+                        // Posted WIP rows point at the Journal Master Control row inserted
+                        // above (intJTranID). RecurringWIP rows point instead at the
+                        // RecurringJournal master row's ID.
+                        sqlComm.Parameters["@LinkedOutlayRefID"].Value = intJTranID;
+                        sqlComm.Parameters["@CreatedBy"].Value = intUserID;
+                        sqlComm.Parameters["@CreatedOn"].Value = System.DateTime.Today;
+                        sqlComm.Parameters["@CostGrossAmount"].Value = dblCostAmt;
+                        sqlComm.Parameters["@CostNetAmount"].Value = dblCostAmt;
+                        sqlComm.Parameters["@CostVATAmount"].Value = 0;
+                        sqlComm.Parameters["@MarkupPercent"].Value = Rate;
+                        sqlComm.Parameters["@MarkupAmount"].Value = dbllVatAmt;
+                        sqlComm.ExecuteNonQuery();
+                                                    
+                        // Client and job WIP balances grow by the marked-up amount, not by the
+                        // cost.
+                        Functions.UpdateClientWIPBalance(sqlComm, Convert.ToInt32(dtrLink["ClientID"]), dbllAmt);
+                        Functions.UpdateJobWIPBalance(sqlComm, Convert.ToInt32(dtrLink["JobID"]), dbllAmt);
+                        // The debit WIP code and the outlay control receive the same amount,
+                        // in opposite argument positions of UpdateWIPAnalBalance.
+                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPID"]), 0, dbllAmt);
+                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPOutLayContID"]), dbllAmt, 0);
                     }
-                    else
-                    {
-                        if (dtrLink["CostNetAmount"] != System.DBNull.Value && Convert.ToDouble(dtrLink["CostNetAmount"]) != 0)
-                        {
-                            if (!(dtrLink["DefaultMarkupPercent"] == System.DBNull.Value))
-                                Rate = Convert.ToDouble(dtrLink["DefaultMarkupPercent"].ToString());
-                            double dbllAmt = 0;
-                            double dbllVatAmt = 0;
-                            double dblCostAmt = 0;
-                            // Every row converts its stored cost with the currency
-                            // factor and rounds to 2 places. For example, 80 at a factor of 1.1
-                            // gives 88.00.
-                            dblCostAmt = Round((Convert.ToDouble(dtrLink["CostNetAmount"]) * dblCurrencyFactor), 2);
-                            dbllAmt = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
-                            dbllVatAmt = dbllAmt - dblCostAmt;
-                            strSQLComm = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
-                            strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
-                            strSQLComm += "TranDate, ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
-                            strSQLComm += "NetAmount, GrossAmount, VATCode, VATRate, VATAmount, Passed, HeaderPassed, ";
-                            strSQLComm += "ExpenseType, LinkedOutlayRefID, CreatedBy, CreatedOn,CostNetAmount,CostGrossAmount,CostVATAmount,MarkupPercent,MarkupAmount) ";
-                            strSQLComm += "VALUES (@TranType, @TranSubType, @BatchID, @BatchNo, @YrPrefix, @StaffID, ";
-                            strSQLComm += "@PostDate, @RefNo, @BatchTotal, @CheckTotal, @ChequeNo, @Narration, ";
-                            strSQLComm += "@TranDate, @ClientID, @JobID, @CostCentreID, @WIPDrID, @WIPCrID, @Units, @Rate, ";
-                            strSQLComm += "@NetAmount, @GrossAmount, @VATCode, @VATRate, @VATAmount, @Passed,@HeaderPassed, ";
-                            strSQLComm += "@ExpenseType, @LinkedOutlayRefID, @CreatedBy, @CreatedOn,@CostNetAmount,@CostGrossAmount,@CostVATAmount,@MarkupPercent,@MarkupAmount) ";
-
-                            sqlComm.CommandText = strSQLComm;
-                            sqlComm.Parameters.Clear();
-                            sqlComm.Parameters.Add(new SqlParameter("@TranType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@TranSubType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@YrPrefix", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@StaffID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@PostDate", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@RefNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@BatchTotal", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CheckTotal", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@ChequeNo", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@Narration", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@TranDate", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@JobID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostCentreID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@WIPDrID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@WIPCrID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@Units", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@Rate", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@NetAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@GrossAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATCode", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATRate", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@VATAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@Passed", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@HeaderPassed", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@ExpenseType", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@LinkedOutlayRefID", SqlDbType.Int));
-                            sqlComm.Parameters.Add(new SqlParameter("@CreatedBy", SqlDbType.VarChar));
-                            sqlComm.Parameters.Add(new SqlParameter("@CreatedOn", SqlDbType.DateTime));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostGrossAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostNetAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@CostVATAmount", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@MarkupPercent", SqlDbType.Float));
-                            sqlComm.Parameters.Add(new SqlParameter("@MarkupAmount", SqlDbType.Float));
-
-                            sqlComm.Parameters["@TranType"].Value = "Expense";
-                            sqlComm.Parameters["@TranSubType"].Value = "Linked";
-                            sqlComm.Parameters["@BatchID"].Value = intBatNo;
-                            sqlComm.Parameters["@BatchNo"].Value = "Linked Outlay Batch No. " + intBatNo.ToString();
-                            sqlComm.Parameters["@YrPrefix"].Value = GenerationDate.Year;
-                            sqlComm.Parameters["@StaffID"].Value = Convert.ToInt32(dtrLink["StaffID"]);
-                            sqlComm.Parameters["@PostDate"].Value = GenerationDate;
-                            sqlComm.Parameters["@RefNo"].Value = strRefNo;
-                            sqlComm.Parameters["@BatchTotal"].Value = dblNetAmount + dblVATAmount;
-                            sqlComm.Parameters["@CheckTotal"].Value = dblNetAmount + dblVATAmount;
-                            sqlComm.Parameters["@ChequeNo"].Value = "";
-                            sqlComm.Parameters["@Narration"].Value = Convert.ToString(dtrLink["Notes"]).Trim();
-                            sqlComm.Parameters["@TranDate"].Value = GenerationDate;
-                            sqlComm.Parameters["@ClientID"].Value = Convert.ToInt32(dtrLink["ClientID"]);
-                            sqlComm.Parameters["@JobID"].Value = Convert.ToInt32(dtrLink["JobID"]);
-                            sqlComm.Parameters["@CostCentreID"].Value = Convert.ToInt32(dtrLink["CostCentreID"]);
-                            sqlComm.Parameters["@WIPDrID"].Value = Convert.ToInt32(dtrLink["WIPID"]);
-                            sqlComm.Parameters["@WIPCrID"].Value = Convert.ToInt32(dtrLink["WIPOutLayContID"]);
-                            sqlComm.Parameters["@Units"].Value = 0;
-                            sqlComm.Parameters["@Rate"].Value = 0;
-                            sqlComm.Parameters["@NetAmount"].Value = dbllAmt;
-                            sqlComm.Parameters["@GrossAmount"].Value = dbllAmt;
-                            sqlComm.Parameters["@VatCode"].Value = "";
-                            sqlComm.Parameters["@VATRate"].Value = 0;
-                            sqlComm.Parameters["@VATAmount"].Value = 0;
-                            sqlComm.Parameters["@Passed"].Value = "Yes";
-                            sqlComm.Parameters["@HeaderPassed"].Value = "Yes";
-                            if (Convert.ToInt32(dtrLink["StaffID"]) > 0)
-                                sqlComm.Parameters["@ExpenseType"].Value = "Direct";
-                            else
-                                sqlComm.Parameters["@ExpenseType"].Value = "Indirect";
-                            sqlComm.Parameters["@LinkedOutlayRefID"].Value = intJTranID;
-                            sqlComm.Parameters["@CreatedBy"].Value = intUserID;
-                            sqlComm.Parameters["@CreatedOn"].Value = System.DateTime.Today;
-                            sqlComm.Parameters["@CostGrossAmount"].Value = dblCostAmt;
-                            sqlComm.Parameters["@CostNetAmount"].Value = dblCostAmt;
-                            sqlComm.Parameters["@CostVATAmount"].Value = 0;
-                            sqlComm.Parameters["@MarkupPercent"].Value = Rate;
-                            sqlComm.Parameters["@MarkupAmount"].Value = dbllVatAmt;
-                            sqlComm.ExecuteNonQuery();
-                                                        
-                            Functions.UpdateClientWIPBalance(sqlComm, Convert.ToInt32(dtrLink["ClientID"]), dbllAmt);
-                            Functions.UpdateJobWIPBalance(sqlComm, Convert.ToInt32(dtrLink["JobID"]), dbllAmt);
-                            Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPID"]), 0, dbllAmt);
-                            Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPOutLayContID"]), dbllAmt, 0);
-                        }
-                    }
-                    intLinkRow += 1;
                 }
 
                 sqlComm.Parameters.Clear();
