@@ -671,8 +671,8 @@ namespace VelroZo
                 strFilter += " (C.ID in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strFilter += " (C.ID not in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause.
-            if (strIDType == "Campaign" && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
+            // The Order By ends the statement, so it follows the campaign clause (Supplier adds its own above).
+            if (strIDType != "All Communications" && strIDType != "Supplier" && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
 
             // Removes the trailing comma left by the last column added, "D.Description as
             // Department, ".

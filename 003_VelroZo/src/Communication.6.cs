@@ -516,8 +516,8 @@ namespace VelroZo
                 strClauseWhere = strClauseWhere + " (C.ID in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strClauseWhere = strClauseWhere + " (C.ID not in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause.
-            if (strIDType == "Campaign" && arrColumns.IndexOf("StartDate") >= 0) strClauseWhere += " Order By C.StartDate Desc ";
+            // The Order By ends the statement, so it follows the campaign clause (Supplier adds its own above).
+            if (strIDType != "All Communications" && strIDType != "Supplier" && arrColumns.IndexOf("StartDate") >= 0) strClauseWhere += " Order By C.StartDate Desc ";
 
             // The campaign condition appended just above must stay the last condition of
             // strClauseWhere, because it follows the "and"-terminated fragments. The UNION text,
