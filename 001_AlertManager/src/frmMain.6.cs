@@ -17,8 +17,7 @@ namespace AlertManager
             RelateFunctions.WriteToLogFile("Transfer All Started");
             // The timer is switched off so that no tick can start a second pass while this one
             // runs. Application.DoEvents below pumps messages, so timer ticks would otherwise be
-            // handled mid-pass. It is switched back on only at the end of the successful branch.
-            // When the SMTP connection fails, it stays off.
+            // handled mid-pass. It is switched back on at the end of either branch.
             RemTimer.Enabled = false;
             string lsError = "";
             string lsUserLike = "";
@@ -29,6 +28,7 @@ namespace AlertManager
                 RelateFunctions.WriteToLogFile("Connect to SMTP server failed");
                 frm_DefaultMailSettings frmMailSettings = new frm_DefaultMailSettings();
                 frmMailSettings.ShowDialog();
+                RemTimer.Enabled = true;
             }
             else
             {

@@ -141,7 +141,6 @@ namespace AlertManager
             // 
             // cmb_Authentication
             // 
-            this.cmb_Authentication.ItemHeight = 13;
             this.cmb_Authentication.Items.AddRange(new object[] {
             "Windows Authentication",
             "SQL Server Authentication"});
@@ -163,7 +162,6 @@ namespace AlertManager
             // 
             // cmb_Database
             // 
-            this.cmb_Database.ItemHeight = 13;
             this.cmb_Database.Location = new System.Drawing.Point(258, 39);
             this.cmb_Database.Name = "cmb_Database";
             this.cmb_Database.Size = new System.Drawing.Size(180, 21);
@@ -171,7 +169,6 @@ namespace AlertManager
             // 
             // cmb_Protocol
             // 
-            this.cmb_Protocol.ItemHeight = 13;
             this.cmb_Protocol.Items.AddRange(new object[] {
             "Named Pipes",
             "TCP/IP"});

@@ -81,7 +81,7 @@ namespace AlertManager
             this.nud_SMTPPort.Location = new Point(120, 94);
             this.nud_SMTPPort.Size = new Size(80, 20);
             this.nud_SMTPPort.Minimum = 1;
-            this.nud_SMTPPort.Maximum = 65535;
+            this.nud_SMTPPort.Maximum = short.MaxValue;   // VelroZo's MailSettings keeps the port as a short
             this.nud_SMTPPort.Value = 25;
 
             this.chk_Authenticate.Text = "Server needs authentication";

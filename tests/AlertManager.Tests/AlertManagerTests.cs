@@ -1,7 +1,9 @@
 using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
@@ -125,6 +127,50 @@ namespace AlertManager.Tests
             StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text = "";
             Assert.True((bool)StartFixture.Call(fx.Main, "ConnectToDatabase"));
             Assert.Equal("RelateCRM", StartFixture.Field<TextBox>(fx.Main, "txt_Database").Text);
+        }
+
+        [Fact]
+        public void MailSettingsDialog_AfterAFailedConnect_SavesThePort_AndThePassesGoOn()
+        {
+            object port = StartFixture.Sql("SELECT SMTPPort FROM MailSettings WHERE StaffID = 0");
+            StartFixture.Sql("UPDATE MailSettings SET SMTPPort = 1 WHERE StaffID = 0");   // no server answers
+            Timer user = new Timer { Interval = 200 };
+            user.Tick += (s, e) =>
+            {
+                user.Stop();
+                Form f = Application.OpenForms.OfType<frm_DefaultMailSettings>().First();
+                NumericUpDown nud = StartFixture.Field<NumericUpDown>(f, "nud_SMTPPort");
+                nud.Value = nud.Maximum;   // the highest port the dialog offers is kept
+                StartFixture.Click(f, "btn_OK_Click");
+                Assert.Equal(nud.Maximum, Convert.ToDecimal(StartFixture.Sql("SELECT SMTPPort FROM MailSettings WHERE StaffID = 0")));
+                nud.Value = Convert.ToDecimal(port);
+                StartFixture.Click(f, "btn_OK_Click");
+            };
+            user.Start();
+            StartFixture.Call(fx.Main, "TransferAll");
+            user.Dispose();
+            Assert.Equal(port, StartFixture.Sql("SELECT SMTPPort FROM MailSettings WHERE StaffID = 0"));
+            Assert.True(StartFixture.Field<Timer>(fx.Main, "RemTimer").Enabled);
+        }
+
+        [Fact]
+        public void ChangeDatabase_ListsDrawTheirChoices()
+        {
+            using (frm_ChangeDatabase f = new frm_ChangeDatabase("", ""))
+                foreach (string name in new[] { "cmb_Authentication", "cmb_Protocol" })
+                {
+                    ComboBox cmb = StartFixture.Field<ComboBox>(f, name);   // HandleDrawItem is how Mono draws one row of the open list
+                    using (Bitmap b = new Bitmap(cmb.Width, cmb.ItemHeight))
+                    {
+                        using (Graphics g = Graphics.FromImage(b))
+                            cmb.GetType().GetMethod("HandleDrawItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cmb, new object[] { new DrawItemEventArgs(g, cmb.Font, new Rectangle(0, 0, b.Width, b.Height), 1, DrawItemState.None) });
+                        int ink = 0;
+                        for (int x = 0; x < b.Width; x++)
+                            for (int y = 0; y < b.Height; y++)
+                                if (b.GetPixel(x, y).GetBrightness() < 0.5) ink++;
+                        Assert.True(ink > 0, name);
+                    }
+                }
         }
 
         [Fact]
