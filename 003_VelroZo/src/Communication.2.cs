@@ -66,7 +66,7 @@ namespace VelroZo
                     strTaskTable = strTaskTable + "'' as Direction, T.TaskPriority as Priority, 'N' as HasAttachment, T.TaskType as CommType, ";
                     strTaskTable = strTaskTable + "Completed1 = CASE WHEN T.TaskStatus = 'Completed' THEN 'Yes' ELSE 'No' END, ";
                     strTaskTable = strTaskTable + "'' as ToAddress1, T.DraftActual Status, 'Y' as ReadFlag1, ";
-                    if (strIDType == "Staff") strTaskTable = strTaskTable + "T.FolderID, ";
+                    if (strIDType == "Staff" || strIDType == "All Communications") strTaskTable = strTaskTable + "T.FolderID, ";
                     if (!(arrColumns.IndexOf("CommType1") < 0))
                     {
                         strTaskTable = strTaskTable + "T.TaskType as CommType1, ";
@@ -259,9 +259,10 @@ namespace VelroZo
                         strAlsoTable = strAlsoTable + " Left Join Department D on S.DeptID = D.ID ";
                     }
                     // Tasks have no notes and no link owner, so Notes is blank and CLID is 0 here.
-                    // The Staff SELECT has FolderID after ReadFlag1 and no CLID.
+                    // The Staff and All Communications SELECTs have FolderID after ReadFlag1 and no
+                    // CLID; only Client, Job and Supplier end with CLID and FolderID.
                     strTaskTable = strTaskTable + "'' As Notes, ";
-                    if (strIDType != "Staff") strTaskTable = strTaskTable + "0 as CLID,T.FolderID, ";
+                    if (strIDType == "Client" || strIDType == "Job" || strIDType == "Supplier") strTaskTable = strTaskTable + "0 as CLID,T.FolderID, ";
 
                     // Each piece ends in ", ". Trimming and then cutting one character removes the
                     // final comma before FROM.

@@ -221,6 +221,25 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ListsAllCommunicationsAndTheHistoryWithTasks()
+		{
+			var f = new CmFx();
+			int mail = f.Add(), filed = f.Add();
+			Assert.True(new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = filed }.UpdateHistory("Yes"));
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Call back', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			Func<DataTable, string, int, bool> has = (t, type, id) => t.Select("CommType = '" + type + "'").Any(r => Convert.ToInt32(r["ID"]) == id);
+			var all = g.FetchGridData("All Communications", 0, f.Staff, true, false, false);
+			Assert.True(has(all, "E-Mail", mail) && has(all, "Task", task), g.ErrorMsg);
+			Assert.False(has(all, "E-Mail", filed));
+			g.History = true;
+			var history = g.FetchGridData("Communications History", 0, f.Staff, true, false, false);
+			Assert.True(has(history, "E-Mail", filed), g.ErrorMsg);
+			Assert.False(has(history, "E-Mail", mail));
+		}
+
+		[Fact]
 		public void ListsTheAddressBook()
 		{
 			var f = new CmFx();
