@@ -723,7 +723,7 @@ namespace VelroZo
             // 'Completed' test here also drops rows with no status, because a comparison with null
             // is not true. No "and" is appended, because the type clause that follows starts with
             // one.
-            if (intClientIID > 0) { strWhereFilter += " CS.Description <> 'Completed' and C.ClientID=" + intClientIID; }
+            if (intClientIID > 0) { strWhereFilter += (strIDType == "Staff" ? " and" : "") + " CS.Description <> 'Completed' and C.ClientID=" + intClientIID; }
 
             if (strCommTypeWhere.Trim().Length > 0)
             {

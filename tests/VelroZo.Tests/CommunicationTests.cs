@@ -227,6 +227,24 @@ namespace VelroZo.Tests
 			var set = new Communication { Connection = new SqlConnection(Db.ConnectionString) }.FetchEMailAddresses();
 			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == f.Mail);
 		}
+
+		[Fact]
+		public void NarrowsAStaffMembersClientIssuesToOneClient()
+		{
+			var f = new CmFx(Db.Insert("INSERT INTO Department(Description) VALUES('Support')"));
+			int status = Db.Insert("INSERT INTO CommStatus(Description) VALUES('Open')"), job2;
+			var add = f.New("Phone");
+			add.CommStatusID = status;
+			int mine = add.InsertData();
+			add.ClientID = RcFx.Client(out job2); add.JobID = job2;
+			int other = add.InsertData();
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			var t = g.FetchGridDataForClientIssue("Staff", f.Staff, f.Staff, false, f.Staff, 0);
+			Assert.True(CmFx.Has(t, mine) && CmFx.Has(t, other), g.ErrorMsg);
+			t = g.FetchGridDataForClientIssue("Staff", f.Staff, f.Staff, false, f.Staff, f.Client);
+			Assert.True(CmFx.Has(t, mine), g.ErrorMsg);
+			Assert.False(CmFx.Has(t, other), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
