@@ -359,13 +359,9 @@ namespace VelroZo
                     // to them. For assigned items, the assignee's history flag decides the list
                     // rather than the owner's flag.
                     if (boolHistory)
-                        strFilter = strFilter + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) ";
+                        strFilter = strFilter + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) and ";
                     else
-                        strFilter = strFilter + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) ";
-                   if (this.arrColumns.IndexOf("StartDate") >= 0)            //FOR PERSONAL INBOX ORDER BY STARTDATE DESC
-                   {
-                       strFilter += " Order By C.StartDate Desc ";
-                   }
+                        strFilter = strFilter + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
                 }
 
                 if (strIDType == "Client")
@@ -374,7 +370,7 @@ namespace VelroZo
                     // through C.ClientID directly. The link-type test sits in the ON clause so
                     // that unlinked communications are not dropped by the Left Join. A
                     // communication with several matching detail rows can appear once per row.
-                    strFilter += " (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) ";
+                    strFilter += " (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) and ";
                     // CLID prefers the linked ID. For example, LinkID 0 with ClientID 42 gives
                     // CLID 42.
                     strCLID = ",CLID = CASE WHEN CDtl.LinkID <> 0 THEN CDtl.LinkID ELSE C.ClientID END";
@@ -429,18 +425,11 @@ namespace VelroZo
                             strUnion += " Order By C.StartDate Desc ";
                         }
                     }
-                    else
-                    {
-                        if (this.arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strFilter += " Order By C.StartDate Desc ";
-                        }
-                    }
                 }
 
                 if (strIDType == "Job")
                 {
-                    strFilter += " (CDtl.LinkID = @SelectionID or C.JobID = @SelectionID or CDtl.JobID = @SelectionID) ";
+                    strFilter += " (CDtl.LinkID = @SelectionID or C.JobID = @SelectionID or CDtl.JobID = @SelectionID) and ";
                     strCLID = ",CLID = CASE WHEN CDtl.LinkID <> 0 THEN CDtl.LinkID ELSE C.JobID END";
                     // Besides job links, client links that carry this JobID also count toward the
                     // job.
@@ -492,19 +481,12 @@ namespace VelroZo
                             strUnion += " Order By C.StartDate Desc ";
                         }
                     }
-                    else
-                    {
-                        if (this.arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strFilter += " Order By C.StartDate Desc ";
-                        }
-                    }
                 }
             
 
                 if (strIDType == "Supplier")
                 {
-                    strFilter += " (CDtl.LinkID = @SelectionID or C.SupplierID = @SelectionID) ";
+                    strFilter += " (CDtl.LinkID = @SelectionID or C.SupplierID = @SelectionID) and ";
                     strCLID = ",CLID = CASE WHEN CDtl.LinkID <> 0 THEN CDtl.LinkID ELSE C.SupplierID END";
                     // Only supplier and supplier-contact links are joined, so other link types
                     // leave CDtl null.
@@ -553,13 +535,6 @@ namespace VelroZo
                         if (this.arrColumns.IndexOf("StartDate") >= 0)
                         {
                             strUnion += " Order By C.StartDate Desc ";
-                        }
-                    }
-                    else
-                    {
-                        if (this.arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strFilter += " Order By C.StartDate Desc ";
                         }
                     }
                 }
@@ -671,8 +646,8 @@ namespace VelroZo
                 strFilter += " (C.ID in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strFilter += " (C.ID not in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause (Supplier adds its own above).
-            if (strIDType != "All Communications" && strIDType != "Supplier" && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
+            // The Order By ends the statement, so it follows the campaign clause.
+            if (strIDType != "All Communications" && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
 
             // Removes the trailing comma left by the last column added, "D.Description as
             // Department, ".

@@ -227,6 +227,21 @@ namespace VelroZo.Tests
 			var set = new Communication { Connection = new SqlConnection(Db.ConnectionString) }.FetchEMailAddresses();
 			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == f.Mail);
 		}
+
+		[Fact]
+		public void ListsTheCampaignMailOfAClientAndOfAStaffMember()
+		{
+			var f = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Autumn')");
+			int mail = add.InsertData(), other = f.Add();
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchGridData("Client", f.Client, f.Staff, false, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
+			t = g.FetchGridData("Staff", f.Staff, f.Staff, false, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
