@@ -646,8 +646,9 @@ namespace VelroZo
                 strFilter += " (C.ID in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strFilter += " (C.ID not in (Select Distinct CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause.
-            if (strIDType != "All Communications" && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
+            // The Order By ends the statement, so it follows the campaign clause, or the task half
+            // of the UNION when there is one (Client, Job and Supplier order that half themselves).
+            if (strIDType != "All Communications" && strUnion.Length == 0 && this.arrColumns.IndexOf("StartDate") >= 0) strFilter += " Order By C.StartDate Desc ";
 
             // Removes the trailing comma left by the last column added, "D.Description as
             // Department, ".

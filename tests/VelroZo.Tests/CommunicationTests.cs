@@ -274,7 +274,7 @@ namespace VelroZo.Tests
 			int mail = add.InsertData(), other = f.Add();
 			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
 			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
-			var t = g.FetchGridData("Client", f.Client, f.Staff, false, add.CampaignID, false);
+			var t = g.FetchGridData("Client", f.Client, f.Staff, true, add.CampaignID, false);
 			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
 			t = g.FetchGridData("Staff", f.Staff, f.Staff, false, add.CampaignID, false);
 			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
