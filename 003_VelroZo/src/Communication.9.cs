@@ -195,7 +195,7 @@ namespace VelroZo
 			        // The task counts as completed ("Yes") only for the status 'Completed'; any
 			        // other status gives "No".
 			        strTask += "Completed1 = CASE WHEN T.TaskStatus = 'Completed' THEN 'Yes' ELSE 'No' END, ";
-			        strTask += "'Y' as ReadFlag1, '' as ToAddress1, T.DraftActual Status, ";
+			        strTask += "'' as ToAddress1, T.DraftActual Status, 'Y' as ReadFlag1, ";
                     if (arrColumns.IndexOf("CommType1") >= 0)
                     {
                         strTask += "T.TaskType as CommType1, ";
@@ -311,7 +311,6 @@ namespace VelroZo
 				        strTask += "SA.Name as AssignToStaff, ";
 				        strJoinClause += " Left Join Staff SA on T.AssignToID = SA.ID ";
 			        }
-			        strTask += "'' as Department, ";
 			        if (arrColumns.IndexOf("SupplierName") >= 0)
 			        {
 				        strTask += "NSP.Name as SupplierName, ";
@@ -335,9 +334,7 @@ namespace VelroZo
 				        strTask += "D.Description as Department, ";
 				        strJoinClause += " Left Join Department D on S.DeptID = D.ID ";
 			        }
-			        // This always ends the task list with a comma, so the cut below always removes
-			        // a comma. Example: "..., 0 as CLID," becomes "..., 0 as CLID".
-			        strTask += "0 as CLID, ";
+			        else strTask += "'' as Department, ";
 
                     strTask = strTask.Trim();
                     strTask = strTask.Substring(0, strTask.Length - 1);//To remove the last ,
@@ -345,6 +342,7 @@ namespace VelroZo
                         if (strCommProcess != "") strCommProcess = "(" + strCommProcess + ")";
 
                     strTask = strTask + " From Task T " + strJoinClause;
+                    if (strCommProcess.Length > 0) strTask = strTask + " Where " + strCommProcess;
                     // strJoinClause is reused for the communication query below. Clearing it here
                     // keeps the task joins, which point at T, out of that query.
                     strJoinClause = "";
@@ -400,11 +398,6 @@ namespace VelroZo
                         }
                         else
                         strWhereClause = strWhereClause + " ((C.History <> 'Yes' or C.History is null) or (C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and (CS.Description <> 'Completed' or CS.Description is null) and (D.Description ='Support' ) ";
-                    }
-
-                    if (arrColumns.IndexOf("StartDate") >= 0)
-                    {
-                        strWhereClause = strWhereClause + " Order By C.StartDate Desc ";
                     }
                 }
             }
@@ -588,7 +581,9 @@ namespace VelroZo
             // The task select is appended only after the trailing "and" check, so that check sees
             // the end of the communication part alone.
             if (strTask.Length > 0)
-                strSQL += strTask;
+                strSQL += " " + strTask;
+            if (strIDType == "Staff" && arrColumns.IndexOf("StartDate") >= 0)
+                strSQL += " Order By StartDate Desc ";
 
             try
             {

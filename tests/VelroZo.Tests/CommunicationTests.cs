@@ -227,6 +227,22 @@ namespace VelroZo.Tests
 			var set = new Communication { Connection = new SqlConnection(Db.ConnectionString) }.FetchEMailAddresses();
 			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == f.Mail);
 		}
+
+		[Fact]
+		public void ListsTheSupportDeskWithItsTasksUnderTheTaskAccessRight()
+		{
+			var f = new CmFx(Db.Insert("INSERT INTO Department(Description) VALUES('Support')"));
+			int mail = f.Add("E-Mail");
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now.AddDays(1));
+			Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, PlanID) VALUES(0, 0, 'Task', 'Not theirs', 0)");
+			Db.Scalar("INSERT INTO AccessRight(AccessGroupID, AccessType, SectionName, OptionName, FunctionName, Ticked) VALUES(@p0, 'Special', 'Data Selection', 'DiaryData', 'Just My Events/Tasks/Meetings', 'Yes')", f.Staff);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "StaffName" });
+			var t = g.FetchGridDataSupport("Staff", f.Staff, f.Staff, true, f.Staff);
+			Assert.True(CmFx.Has(t, mail), g.ErrorMsg);
+			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
+		}
 	}
 
 	public class CommunicationLookupTests
