@@ -259,15 +259,12 @@ namespace VelroZo
                 if (strIDType == "Staff")
                 {
                     if (boolHistory)
-                        strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) ";
+                        strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) and ";
                     else
-                        strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) ";
-               
-                    if(arrColumns.IndexOf("StartDate")>=0)
-                        strClauseWhere+=" Order By C.StartDate Desc ";
+                        strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
                 } 
                 if (strIDType == "Client") {
-                    strClauseWhere +=" (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) ";
+                    strClauseWhere +=" (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) and ";
                     // Despite its name, strWhereTask holds a join. It is a left join on
                     // CommunicationDtl limited to client link types, so a communication matches
                     // either through a detail row or through its own ClientID.
@@ -321,26 +318,11 @@ namespace VelroZo
                                     strBaseTask1SQL = strBaseTask1SQL + " AND T.TaskStatus = @CommStatus ";
                             }
                         }
-                        // Here the Order By goes at the very end of the statement, after the UNION
-                        // part.
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strBaseTask1SQL += " Order By C.StartDate Desc ";
-                        }
-                    }
-                    else 
-                    {
-                        // With no task union, the ordering is added to the communication clause
-                        // instead.
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strClauseWhere += " Order By C.StartDate Desc ";
-                        }
                     }
                 }
                 if (strIDType == "Job")
                 {
-                    strClauseWhere = strClauseWhere + " (CDtl.LinkID = @SelectionID or C.JobID = @SelectionID or CDtl.JobID = @SelectionID) ";
+                    strClauseWhere = strClauseWhere + " (CDtl.LinkID = @SelectionID or C.JobID = @SelectionID or CDtl.JobID = @SelectionID) and ";
                     // For a job, client-linked detail rows also count when their JobID is the
                     // selected job.
                     strWhereTask = " Left Join CommunicationDtl CDtl on C.ID = CDtl.CommID and ((CDtl.LinkType = 'Job' or CDtl.LinkType = 'Job Contact') or ((CDtl.LinkType = 'Client/Prospects/Contacts' or CDtl.LinkType = 'Client Contact') and CDtl.JobID = "+intSelectionID.ToString()+"))";
@@ -387,23 +369,11 @@ namespace VelroZo
                                     strBaseTask1SQL = strBaseTask1SQL + " AND T.TaskStatus = @CommStatus ";
                             }
                         }
-
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strBaseTask1SQL += " Order By C.StartDate Desc ";
-                        }
-                    }
-                    else 
-                    {
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strClauseWhere += " Order By C.StartDate Desc ";
-                        }
                     }
                 }
                 if (strIDType == "Supplier")
                 {
-                    strClauseWhere = strClauseWhere + " (CDtl.LinkID = @SelectionID or C.SupplierID = @SelectionID) ";
+                    strClauseWhere = strClauseWhere + " (CDtl.LinkID = @SelectionID or C.SupplierID = @SelectionID) and ";
                     // Only supplier and supplier-contact detail rows are joined, so links of other
                     // types do not match the supplier ID.
                     strWhereTask = " Left Join CommunicationDtl CDtl on C.ID = CDtl.CommID and (CDtl.LinkType = 'Supplier' or CDtl.LinkType = 'Supplier Contact') ";
@@ -448,18 +418,6 @@ namespace VelroZo
                                 if (strCommStatus != "Not Completed")
                                     strBaseTask1SQL = strBaseTask1SQL + " AND T.TaskStatus = @CommStatus ";
                             }
-                        }
-
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strBaseTask1SQL += " Order By C.StartDate Desc ";
-                        }
-                    }
-                    else 
-                    {
-                        if (arrColumns.IndexOf("StartDate") >= 0)
-                        {
-                            strClauseWhere += " Order By C.StartDate Desc ";
                         }
                     }
                 }
@@ -516,8 +474,9 @@ namespace VelroZo
                 strClauseWhere = strClauseWhere + " (C.ID in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strClauseWhere = strClauseWhere + " (C.ID not in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause (Supplier adds its own above).
-            if (strIDType != "All Communications" && strIDType != "Supplier" && arrColumns.IndexOf("StartDate") >= 0) strClauseWhere += " Order By C.StartDate Desc ";
+            // The Order By ends the statement, so it follows the campaign clause, or the task half
+            // of the UNION when there is one.
+            if (strIDType != "All Communications" && strBaseTask1SQL.Length == 0 && arrColumns.IndexOf("StartDate") >= 0) strClauseWhere += " Order By C.StartDate Desc ";
 
             // The campaign condition appended just above must stay the last condition of
             // strClauseWhere, because it follows the "and"-terminated fragments. The UNION text,
@@ -548,7 +507,9 @@ namespace VelroZo
                 // UNION needs both selects to return the same number of compatible columns (ID,
                 // BodyText, SDate). A column added to one select must be added to the other.
                 if (strBaseTask1SQL.Length > 0)
-                    strSQL = strSQL + strBaseTask1SQL;
+                    strSQL = strSQL + " " + strBaseTask1SQL;
+                if (strBaseTask1SQL.Length > 0 && strIDType != "All Communications" && arrColumns.IndexOf("StartDate") >= 0)
+                    strSQL += " Order By SDate Desc ";
             }
 
 

@@ -295,6 +295,26 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
 		}
+
+		[Fact]
+		public void GivesTheCampaignBodyTextOfAClientAStaffMemberAndAJob()
+		{
+			var f = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Winter')");
+			int mail = add.InsertData(), other = f.Add();
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchBodyText("Client", f.Client, f.Staff, true, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, task) && !CmFx.Has(t, other), g.ErrorMsg);
+			t = g.FetchBodyText("Staff", f.Staff, f.Staff, false, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
+			t = g.FetchBodyText("Job", f.Job, f.Staff, false, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
+			t = g.FetchBodyText("Campaign", 0, f.Staff, true, add.CampaignID, false);
+			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, task), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
