@@ -76,7 +76,7 @@ namespace VelroZo
                     strUnion = " UNION Select T.ID, T.StaffID, T.ClientID, T.JobID,  0 as CampaignID, 0 as CampaignValue,T.StartDateTime as SDate,T.SupplierID, '' as MessageID, ";
                     strUnion += "'' as Direction, T.TaskPriority as Priority, 'N' as HasAttachment, T.TaskType as CommType, ";
                     strUnion += "Completed1 = CASE WHEN T.TaskStatus = 'Completed' THEN 'Yes' ELSE 'No' END, ";
-                    strUnion += "'Y' as ReadFlag1, '' as ToAddress1, T.DraftActual Status, ";
+                    strUnion += "'' as ToAddress1, T.DraftActual Status, 'Y' as ReadFlag1, ";
 
                     if (this.arrColumns.IndexOf("CommType1") >= 0)
                     { strUnion += "T.TaskType as CommType1, "; }
@@ -156,7 +156,7 @@ namespace VelroZo
                     { 
                         strUnion += "D.Description as Department, "; strTemp4 += " Left Join Department D on S.DeptID = D.ID ";
                     } 
-                    strUnion += "0 as CLID, ";
+                    if (strIDType == "Client" || strIDType == "Job" || strIDType == "Supplier") strUnion += "0 as CLID, ";
                       
                    
                     // Trim then drop one character to remove the trailing comma. For example "...,
@@ -362,6 +362,7 @@ namespace VelroZo
                         strFilter = strFilter + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) and ";
                     else
                         strFilter = strFilter + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
+                    if (strUnion.Length > 0) strUnion = strUnion + " Where T.StaffID = @SelectionID";
                 }
 
                 if (strIDType == "Client")

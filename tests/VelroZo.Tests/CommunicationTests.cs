@@ -295,6 +295,26 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
 		}
+
+		[Fact]
+		public void ListsACampaignWithTheTasksOfItsStaffMember()
+		{
+			CmFx f = new CmFx(), o = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Winter')");
+			int mail = add.InsertData(), other = f.Add();
+			string task = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Call back', 'Open', 'Actual', @p2, 0)";
+			int mine = Db.Insert(task, f.Staff, f.Client, DateTime.Now), theirs = Db.Insert(task, o.Staff, o.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			Func<DataTable, string, int, bool> has = (t, type, id) => t.Select("CommType = '" + type + "'").Any(r => Convert.ToInt32(r["ID"]) == id);
+			var staff = g.FetchGridData("Staff", f.Staff, f.Staff, true, add.CampaignID, false);
+			Assert.True(has(staff, "E-Mail", mail) && !has(staff, "E-Mail", other) && has(staff, "Task", mine), g.ErrorMsg);
+			Assert.False(has(staff, "Task", theirs));
+			Assert.Equal("Y", staff.Select("CommType = 'Task'").Single()["ReadFlag1"]);
+			var camp = g.FetchGridData("Campaign", 0, f.Staff, true, add.CampaignID, false);
+			Assert.True(has(camp, "E-Mail", mail) && has(camp, "Task", mine) && has(camp, "Task", theirs), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
