@@ -315,6 +315,56 @@ namespace VelroZo.Tests
 			t = g.FetchBodyText("Campaign", 0, f.Staff, true, add.CampaignID, false);
 			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, task), g.ErrorMsg);
 		}
+
+		[Fact]
+		public void ListsACampaignWithTheTasksOfItsStaffMember()
+		{
+			CmFx f = new CmFx(), o = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Winter')");
+			int mail = add.InsertData(), other = f.Add();
+			string task = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Call back', 'Open', 'Actual', @p2, 0)";
+			int mine = Db.Insert(task, f.Staff, f.Client, DateTime.Now), theirs = Db.Insert(task, o.Staff, o.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			Func<DataTable, string, int, bool> has = (t, type, id) => t.Select("CommType = '" + type + "'").Any(r => Convert.ToInt32(r["ID"]) == id);
+			var staff = g.FetchGridData("Staff", f.Staff, f.Staff, true, add.CampaignID, false);
+			Assert.True(has(staff, "E-Mail", mail) && !has(staff, "E-Mail", other) && has(staff, "Task", mine), g.ErrorMsg);
+			Assert.False(has(staff, "Task", theirs));
+			Assert.Equal("Y", staff.Select("CommType = 'Task'").Single()["ReadFlag1"]);
+			var camp = g.FetchGridData("Campaign", 0, f.Staff, true, add.CampaignID, false);
+			Assert.True(has(camp, "E-Mail", mail) && has(camp, "Task", mine) && has(camp, "Task", theirs), g.ErrorMsg);
+		}
+
+		[Fact]
+		public void GivesAStaffMembersBodyTextWithTheirOwnTasks()
+		{
+			CmFx f = new CmFx(), f2 = new CmFx();
+			int mail = f.Add();
+			string sql = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)";
+			int task = Db.Insert(sql, f.Staff, f.Client, DateTime.Now.AddDays(-1));
+			Db.Insert(sql, f2.Staff, f2.Client, DateTime.Now.AddDays(2));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchBodyText("Staff", f.Staff, f.Staff, true, false);
+			Assert.True(CmFx.Has(t, mail), g.ErrorMsg);
+			Assert.Equal(new[] { mail, task }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+		}
+
+		[Fact]
+		public void GivesAllCommunicationsAndTheHistoryAsBodyText()
+		{
+			var f = new CmFx();
+			int mail = f.Add(), filed = f.Add();
+			Assert.True(new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = filed }.UpdateHistory("Yes"));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchBodyText("All Communications", 0, f.Staff, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, filed), g.ErrorMsg);
+			g.History = true;
+			t = g.FetchBodyText("Communications History", 0, f.Staff, false);
+			Assert.True(CmFx.Has(t, filed) && !CmFx.Has(t, mail), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
