@@ -99,7 +99,7 @@ namespace VelroZo
 		    		strTaskSelect = strTaskSelect.Trim();
 		    		// The select list ends in ", " and after Trim the trailing comma is dropped.
 		    		// For example "...as SDate," becomes "...as SDate". The leading "UNION" lets
-		    		// strSelect be appended straight after the Communication query.
+		    		// strSelect be appended after the Communication query and a space.
 		    		strTaskSelect = strTaskSelect.Substring(0,strTaskSelect.Length-1);
 		    		strTaskParameter = GetTaskAccessRightSQL(intLogonUserID);
 		    		// Parentheses keep any OR inside the task access rule from binding to the
@@ -223,7 +223,20 @@ namespace VelroZo
     					strWhere=strWhere+" ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = "+intSelectionID.ToString()+"  and C.AssignToHistory='Yes')) ";
     				else 
     					strWhere += " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = "+intSelectionID.ToString()+" and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) ";
-    				if(arrColumns.IndexOf("StartDate") >= 0)
+    				// With tasks unioned in, the task half takes this staff member's own tasks and
+    				// ends the statement with the Order By, which names the result column SDate.
+    				if(strSelect.Length > 0)
+    				{
+    					strSelect = strSelect + " Where T.StaffID = @SelectionID";
+    					if(strTaskParameter.Length> 0) strSelect = strSelect + " AND " + strTaskParameter;
+    					if(strCommStatus.Trim().Length > 0 && strCommStatus != "All")
+    					{
+    						if(strCommStatus == "Not Completed") strSelect += " AND (T.TaskStatus != 'Completed' or T.TaskStatus is null) ";
+    						else strSelect = strSelect +" AND T.TaskStatus = @CommStatus ";
+    					}
+    					if(arrColumns.IndexOf("StartDate") >= 0) strSelect += " Order By SDate Desc ";
+    				}
+    				else if(arrColumns.IndexOf("StartDate") >= 0)
     				{
     					strWhere += " Order By C.StartDate Desc ";
     				}
@@ -457,8 +470,8 @@ namespace VelroZo
     		{
 	    		if(strSelect.Length > 0 )
 	    		{
-	    				// Appends the "UNION Select ..." task part built earlier.
-	    				strSQL = strSQL + strSelect;
+	    				// Appends the "UNION Select ..." task part built earlier, after a space.
+	    				strSQL = strSQL + " " + strSelect;
 	    		}
     		}
      		

@@ -295,6 +295,21 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
 		}
+
+		[Fact]
+		public void GivesAStaffMembersBodyTextWithTheirOwnTasks()
+		{
+			CmFx f = new CmFx(), f2 = new CmFx();
+			int mail = f.Add();
+			string sql = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)";
+			int task = Db.Insert(sql, f.Staff, f.Client, DateTime.Now.AddDays(-1));
+			Db.Insert(sql, f2.Staff, f2.Client, DateTime.Now.AddDays(2));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchBodyText("Staff", f.Staff, f.Staff, true, false);
+			Assert.True(CmFx.Has(t, mail), g.ErrorMsg);
+			Assert.Equal(new[] { mail, task }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+		}
 	}
 
 	public class CommunicationLookupTests
