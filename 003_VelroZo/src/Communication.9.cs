@@ -105,10 +105,6 @@ namespace VelroZo
                 strJoinClause += "Left Join CommStatus CS on C.StatusID = CS.ID";
 
             strSQL = strComm + "  From Communication C " + strJoinClause;
-            if (arrColumns.IndexOf("StartDate")>=0)
-            {
-                strWhereClause = strWhereClause + " Order By C.StartDate Desc ";
-            }
             
             strSQL = strSQL + strAccessRightSQL + " Where " + strWhereClause;
            
@@ -123,6 +119,8 @@ namespace VelroZo
             // C.Direction = @Direction ".
             if (strSQL.Substring(intStr - 3, 3) == "and")
                 strSQL = strSQL.Substring(0, strSQL.Length - 3);
+            // The Order By follows the cut, so a trailing "and" is not left before it.
+            if (arrColumns.IndexOf("StartDate")>=0) strSQL += " Order By C.StartDate Desc ";
 
             try
             {

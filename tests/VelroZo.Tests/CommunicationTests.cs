@@ -295,6 +295,21 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
 		}
+
+		[Fact]
+		public void GivesAllCommunicationsAndTheHistoryAsBodyText()
+		{
+			var f = new CmFx();
+			int mail = f.Add(), filed = f.Add();
+			Assert.True(new Communication { Connection = new SqlConnection(Db.ConnectionString), ID = filed }.UpdateHistory("Yes"));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			var t = g.FetchBodyText("All Communications", 0, f.Staff, false);
+			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, filed), g.ErrorMsg);
+			g.History = true;
+			t = g.FetchBodyText("Communications History", 0, f.Staff, false);
+			Assert.True(CmFx.Has(t, filed) && !CmFx.Has(t, mail), g.ErrorMsg);
+		}
 	}
 
 	public class CommunicationLookupTests
