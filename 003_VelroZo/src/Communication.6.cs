@@ -474,9 +474,6 @@ namespace VelroZo
                 strClauseWhere = strClauseWhere + " (C.ID in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
             else
                 strClauseWhere = strClauseWhere + " (C.ID not in (Select  CommID from CommunicationDtl) and (C.CampaignID=@CampID)and (C.CampaignID<> 0)) ";
-            // The Order By ends the statement, so it follows the campaign clause, or the task half
-            // of the UNION when there is one.
-            if (strIDType != "All Communications" && strBaseTask1SQL.Length == 0 && arrColumns.IndexOf("StartDate") >= 0) strClauseWhere += " Order By C.StartDate Desc ";
 
             // The campaign condition appended just above must stay the last condition of
             // strClauseWhere, because it follows the "and"-terminated fragments. The UNION text,
@@ -508,7 +505,9 @@ namespace VelroZo
                 // BodyText, SDate). A column added to one select must be added to the other.
                 if (strBaseTask1SQL.Length > 0)
                     strSQL = strSQL + " " + strBaseTask1SQL;
-                if (strBaseTask1SQL.Length > 0 && strIDType != "All Communications" && arrColumns.IndexOf("StartDate") >= 0)
+                // One Order By ends the statement, after the campaign clause or the task half of
+                // the UNION; SDate names the result column of either.
+                if (strIDType != "All Communications" && arrColumns.IndexOf("StartDate") >= 0)
                     strSQL += " Order By SDate Desc ";
             }
 
