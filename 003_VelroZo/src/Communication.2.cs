@@ -628,7 +628,7 @@ namespace VelroZo
                     }
                     if (!(arrColumns.IndexOf("StartDate") < 0))
                     {
-                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By C.StartDate Desc ";
+                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By T.StartDateTime Desc ";
                     }
 
                     // When tasks are unioned in, the Order By must go on the task half, because it
@@ -692,7 +692,7 @@ namespace VelroZo
                     }
                     if (!(arrColumns.IndexOf("StartDate") < 0))
                     {
-                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By C.StartDate Desc ";
+                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By T.StartDateTime Desc ";
                     }
 
                     if (strSQLQry.Length > 0)
@@ -746,7 +746,7 @@ namespace VelroZo
                     }
                     if (!(arrColumns.IndexOf("StartDate") < 0))
                     {
-                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By C.StartDate Desc ";
+                        if (strTaskQuery.Length > 0) strTaskQuery += " Order By T.StartDateTime Desc ";
                     }
 
                     if (strSQLQry.Length > 0)
