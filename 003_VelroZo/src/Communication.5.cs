@@ -273,7 +273,7 @@ namespace VelroZo
 	    			}
 	    			if(arrColumns.IndexOf("StartDate") >= 0)
     				{
-		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By C.StartDate Desc ";
+		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By T.StartDateTime Desc ";
     				}
     				if(strSelect.Length > 0 )
     				{
@@ -329,7 +329,7 @@ namespace VelroZo
 	    			}
 	    			if(arrColumns.IndexOf("StartDate") >= 0)
     				{
-		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By C.StartDate Desc ";
+		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By T.StartDateTime Desc ";
     				}
     				if(strSelect.Length > 0 )
     				{
@@ -380,7 +380,7 @@ namespace VelroZo
 	    			}
 	    			if(arrColumns.IndexOf("StartDate") >= 0)
     				{
-		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By C.StartDate Desc ";
+		    			if(strTaskWhere.Length > 0) strTaskWhere += " Order By T.StartDateTime Desc ";
     				}
     				if(strSelect.Length > 0 )
     				{
