@@ -400,7 +400,7 @@ namespace VelroZo
 
                     if (this.arrColumns.IndexOf("StartDate") >= 0)
                     {
-                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By C.StartDate Desc "; 
+                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By T.StartDateTime Desc "; 
                     }
 
                     if (strUnion.Length > 0)
@@ -456,7 +456,7 @@ namespace VelroZo
 
                     if (this.arrColumns.IndexOf("StartDate") >= 0)
                     {
-                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By C.StartDate Desc "; 
+                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By T.StartDateTime Desc "; 
                     }
 
 
@@ -513,7 +513,7 @@ namespace VelroZo
                                            
                     if (this.arrColumns.IndexOf("StartDate") >= 0)
                     {
-                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By C.StartDate Desc ";
+                        if (strTaskSQL.Length > 0) strTaskSQL += " Order By T.StartDateTime Desc ";
                     }
 
                     if (strUnion.Length > 0)
