@@ -88,8 +88,7 @@ namespace VelroZo
                 }
 
                 //add join on staff table
-                if (arrColumns.IndexOf("Department") <= 0)
-                    strBaseTask2SQL += " Left Join Staff S on T.StaffID = S.ID ";
+                strBaseTask2SQL += " Left Join Staff S on T.StaffID = S.ID ";
 
                 if (arrColumns.IndexOf("Department") >= 0)
                     strBaseTask2SQL += " Left Join Department D on S.DeptID = D.ID ";
@@ -296,7 +295,7 @@ namespace VelroZo
                     if (arrColumns.IndexOf("StartDate") >= 0)
                     {
                         if (strTaskUnionSQL.Length > 0)
-                            strTaskUnionSQL += " Order By C.StartDate Desc ";
+                            strTaskUnionSQL += " Order By T.StartDateTime Desc ";
                     }
 
                     // Union mode: the task half gets its own WHERE, because the UNION text is
@@ -350,7 +349,7 @@ namespace VelroZo
                     if (arrColumns.IndexOf("StartDate") >= 0)
                     {
                         if (strTaskUnionSQL.Length > 0)
-                            strTaskUnionSQL += " Order By C.StartDate Desc ";
+                            strTaskUnionSQL += " Order By T.StartDateTime Desc ";
                     }
                     if (strBaseTask1SQL.Length > 0) 
                     {
@@ -400,7 +399,7 @@ namespace VelroZo
                     if (arrColumns.IndexOf("StartDate") >= 0)
                     {
                         if (strTaskUnionSQL.Length > 0)
-                            strTaskUnionSQL += " Order By C.StartDate Desc ";
+                            strTaskUnionSQL += " Order By T.StartDateTime Desc ";
                     }
                     if (strBaseTask1SQL.Length > 0) 
                     {

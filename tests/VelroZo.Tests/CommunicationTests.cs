@@ -365,6 +365,21 @@ namespace VelroZo.Tests
 			t = g.FetchBodyText("Communications History", 0, f.Staff, false);
 			Assert.True(CmFx.Has(t, filed) && !CmFx.Has(t, mail), g.ErrorMsg);
 		}
+
+		[Fact]
+		public void GivesTheCampaignBodyTextWithTasksAndTheDepartmentColumn()
+		{
+			var f = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Winter')");
+			int mail = add.InsertData();
+			string sql = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)";
+			int older = Db.Insert(sql, f.Staff, f.Client, DateTime.Now.AddDays(-1)), newer = Db.Insert(sql, f.Staff, f.Client, DateTime.Now.AddDays(1));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "ClientName", "StaffName", "Department" });
+			var t = g.FetchBodyText("Client", f.Client, f.Staff, true, add.CampaignID, false);
+			Assert.Equal(new[] { newer, mail, older }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+		}
 	}
 
 	public class CommunicationLookupTests
