@@ -367,6 +367,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ListsAndGivesTheTasksOfAClientAJobAndASupplierNewestFirst()
+		{
+			var f = new CmFx();
+			int supplier = Db.Insert("INSERT INTO Supplier(Code) VALUES(@p0)", Db.Unique("S")), camp = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Winter')");
+			string sql = "INSERT INTO Task(StaffID, ClientID, JobID, SupplierID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, @p2, @p3, 'Task', 'Follow up', 'Open', 'Actual', @p4, 0)";
+			int older = Db.Insert(sql, f.Staff, f.Client, f.Job, supplier, DateTime.Now.AddDays(-1)), newer = Db.Insert(sql, f.Staff, f.Client, f.Job, supplier, DateTime.Now.AddDays(1));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "Task", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "ClientName", "StaffName", "CommType1", "JobName" });
+			foreach (var (scope, id) in new[] { ("Client", f.Client), ("Job", f.Job), ("Supplier", supplier) })
+				foreach (var t in new[] { g.FetchGridData(scope, id, f.Staff, false, false, false), g.FetchBodyText(scope, id, f.Staff, false, false), g.FetchGridData(scope, id, f.Staff, false, camp, false), g.FetchBodyText(scope, id, f.Staff, false, camp, false) })
+					Assert.Equal(new[] { newer, older }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+		}
+
+		[Fact]
 		public void GivesTheCampaignBodyTextWithTasksAndTheDepartmentColumn()
 		{
 			var f = new CmFx();
