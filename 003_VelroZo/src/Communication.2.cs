@@ -473,6 +473,7 @@ namespace VelroZo
                 strTaskTable = strTaskTable.Trim();
                 strTaskTable = strTaskTable.Substring(0, strTaskTable.Length - 1);
                 strTaskAccessRight = GetTaskAccessRightSQL(intLogonUserID);
+                if (strTaskAccessRight != "") strTaskAccessRight = "(" + strTaskAccessRight + ")";
 
                 // The query ends in a WHERE clause so that the Client, Job and Supplier branches
                 // can append " AND ..." conditions.

@@ -268,6 +268,7 @@ namespace VelroZo
                     strUnion = strUnion.Trim();
                     strUnion = strUnion.Substring(0, strUnion.Length - 1);
                     strTaskFilter = GetTaskAccessRightSQL(intLogonUserID);
+                    if (strTaskFilter != "") strTaskFilter = "(" + strTaskFilter + ")";
 
                     strTaskSQL = strUnion + " From Task T " + strTemp4 + " WHERE T.TaskType = @CommType";
                     // strUnion is cleared so that only strTaskSQL is chosen at the end.

@@ -147,6 +147,7 @@ namespace VelroZo
 	    		strTaskSelect = strTaskSelect.Trim();
 	    		strTaskSelect = strTaskSelect.Substring(0,strTaskSelect.Length-1);
 	    		strTaskParameter = GetTaskAccessRightSQL(intLogonUserID);
+	    		if(strTaskParameter !="") strTaskParameter = "("+strTaskParameter+")";
     			strTaskWhere =strTaskSelect + " From Task T " + strLeftJoin + " WHERE T.TaskType = @CommType";
 	    		strParameter = "";
 	    		strTaskSelect = "";

@@ -162,6 +162,7 @@ namespace VelroZo
                 strTaskUnionSQL = strTaskUnionSQL.Substring(0, strTaskUnionSQL.Length - 1);
 
                 strTaskAccessRightSQL = GetTaskAccessRightSQL(intLogonUserID);
+                if (strTaskAccessRightSQL != "") strTaskAccessRightSQL = "(" + strTaskAccessRightSQL + ")";
                 // The selected type filters task rows here. Later ID and status filters are
                 // appended with " AND ", so this WHERE must come first.
                 strTaskUnionSQL = strTaskUnionSQL + " From Task T " + strBaseTask4SQL + " WHERE T.TaskType = @CommType";

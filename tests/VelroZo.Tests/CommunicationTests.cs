@@ -381,6 +381,22 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ListsAndGivesOnlyTheClientsTasksUnderAnOrTaskAccessRight()
+		{
+			CmFx f = new CmFx(), o = new CmFx();
+			Db.Scalar("INSERT INTO AccessRight(AccessGroupID, AccessType, SectionName, OptionName, FunctionName, Ticked) VALUES(@p0, 'Special', 'Data Selection', 'DiaryData', 'Just My Events/Tasks/Meetings', 'Yes')", f.Staff);
+			string sql = "INSERT INTO Task(StaffID, AssignToID, ClientID, JobID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, @p2, @p3, 'Task', 'Follow up', 'Open', 'Actual', @p4, 0)";
+			int older = Db.Insert(sql, f.Staff, 0, f.Client, f.Job, DateTime.Now.AddDays(-1)), newer = Db.Insert(sql, f.Staff, 0, f.Client, f.Job, DateTime.Now);
+			Db.Insert(sql, o.Staff, f.Staff, o.Client, o.Job, DateTime.Now.AddDays(1));
+			Db.Insert(sql, o.Staff, 0, f.Client, f.Job, DateTime.Now.AddDays(1));
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "Task", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate", "ClientName", "StaffName", "CommType1", "JobName" });
+			foreach (var (scope, id) in new[] { ("Client", f.Client), ("Job", f.Job) })
+				foreach (var t in new[] { g.FetchGridData(scope, id, f.Staff, false, false, false), g.FetchBodyText(scope, id, f.Staff, false, false), g.FetchGridData(scope, id, f.Staff, false, 0, false), g.FetchBodyText(scope, id, f.Staff, false, 0, false) })
+					Assert.Equal(new[] { newer, older }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
+		}
+
+		[Fact]
 		public void GivesTheCampaignBodyTextWithTasksAndTheDepartmentColumn()
 		{
 			var f = new CmFx();
