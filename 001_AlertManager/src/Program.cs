@@ -31,7 +31,7 @@ namespace AlertManager
             {
                 configFile = Path.Combine(configPath, fileConfig);
             }
-            else if (args.Length >= 2)
+            else if (args.Length >= 1)
             {
                 string first = args[0];
                 if (first == "setpath")
