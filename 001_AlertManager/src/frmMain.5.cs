@@ -528,19 +528,21 @@ namespace AlertManager
                 }
                 else
                 {
-                    // The dialog's result is not checked. GetData keeps calling itself after each
-                    // dialog until ConnectToDatabase succeeds.
+                    // OK in the dialog stores the settings entered and GetData tries again with
+                    // them. A cancelled dialog ends the attempts.
                     objfrmChangeDatabase = new frm_ChangeDatabase();
-                    objfrmChangeDatabase.ShowDialog();
+                    if (objfrmChangeDatabase.ShowDialog() != DialogResult.OK)
+                        return false;
                     return GetData();
                 }
 			}
 			catch
 			{
                 // Any exception during open or settings load also leads to the database dialog and
-                // another attempt.
+                // another attempt, unless the dialog is cancelled.
                 objfrmChangeDatabase = new frm_ChangeDatabase();
-                objfrmChangeDatabase.ShowDialog();
+                if (objfrmChangeDatabase.ShowDialog() != DialogResult.OK)
+                    return false;
                 return GetData();
             }
 
