@@ -11,6 +11,7 @@ namespace Relate.Collection
 		private System.ComponentModel.IContainer components;
 
 		private bool boolReadOnly = false;
+		private int? intPhoneDlgOkLeft;
 		/// <summary>
 		/// These defaults are only stored. The designer positions stay in place until one of the
 		/// layout setters runs.
@@ -603,10 +604,17 @@ namespace Relate.Collection
 			this.PhoneDlg.txtOther2.ReadOnly = this.boolReadOnly;
 			// In read-only mode OK takes Cancel's place and Cancel is hidden, leaving one button
 			// to close the dialog.
+			if (this.intPhoneDlgOkLeft == null)
+				this.intPhoneDlgOkLeft = this.PhoneDlg.btnOk.Left;
 			if (this.boolReadOnly)
 			{
 				this.PhoneDlg.btnOk.Left = this.PhoneDlg.btnCancel.Left;
 				this.PhoneDlg.btnCancel.Visible = false;
+			}
+			else
+			{
+				this.PhoneDlg.btnOk.Left = this.intPhoneDlgOkLeft.Value;
+				this.PhoneDlg.btnCancel.Visible = true;
 			}
 			this.PhoneDlg.ShowDialog();
 			// Values are copied back only on OK. The setters for fields shown on the panel also
