@@ -511,6 +511,7 @@ namespace VelroZo
 			double curDebitAmount = 0, curCreditAmount = 0;
 			try
 			{
+				objTransaction = null;
 				// Only an Open connection is closed here. Open then throws if the state is
 				// anything else.
 				if (objConnection.State == ConnectionState.Open) objConnection.Close();
@@ -716,10 +717,10 @@ namespace VelroZo
 			{
 				strErrMsg = e.ToString();
 				strErrType = "System";
-				// If Open or BeginTransaction threw, objTransaction still holds null or a previous
-				// transaction, so this rollback can itself throw.
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				// If Open or BeginTransaction threw, objTransaction is still null and there is
+				// nothing to roll back.
+				if (objTransaction != null) objTransaction.Rollback();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		
