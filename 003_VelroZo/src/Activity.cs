@@ -435,7 +435,7 @@ namespace VelroZo
                     while (dr.Read())
                     {
                         // MAX returns a single row, so this assignment runs once.
-                        intMaxID = Convert.ToInt32(dr["CNT"].ToString()) ;
+                        if (dr["CNT"] != DBNull.Value) intMaxID = Convert.ToInt32(dr["CNT"].ToString()) ;
                     }
 
                     dr.Close();
