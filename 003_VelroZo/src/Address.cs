@@ -42,8 +42,8 @@ namespace VelroZo
         private SqlConnection sqlConn = null;
         private SqlCommand objSQlComm = null;
         /// <summary>
-        /// Set by each write method. A failure before BeginTransaction leaves this holding the
-        /// previous call's transaction.
+        /// Set by each write method. InsertData and UpdateData clear it first. In the others, a
+        /// failure before BeginTransaction leaves this holding the previous call's transaction.
         /// </summary>
         private SqlTransaction sqlTran;
         private string strErrMsg;
@@ -762,6 +762,7 @@ namespace VelroZo
 			System.Data.SqlClient.SqlDataReader objSqlDr=null;
 			try
 			{
+				sqlTran = null;
 				// RefID is a random number from 1 to 99,999,998. GetID later looks a row up by
 				// this value. Random uses a clock-based seed, so calls made very close together
 				// can produce the same RefID.
@@ -824,9 +825,11 @@ namespace VelroZo
 			{
 				ErrorMsg = e.Message.ToString();
 				// The rollback needs sqlTran. If the failure came from Open or BeginTransaction,
-				// sqlTran belongs to an earlier call or is null.
-				sqlTran.Rollback();
-				objSQlComm.Dispose();
+				// sqlTran is still null and there is nothing to roll back.
+				if (sqlTran != null)
+					sqlTran.Rollback();
+				if (objSQlComm != null)
+					objSQlComm.Dispose();
 				sqlConn.Close();
 				return false;
 			}
@@ -1509,6 +1512,10 @@ namespace VelroZo
                     strSql += "inner join Name N on C.NameID=N.ID ";
                     strSql += "Where C.Email1 <> '' ";
                     strSql += "union ";
+                    strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email2, 'Ind' as Type, 'Client' as Source, C.ID FROM Client C ";
+                    strSql += "inner join Name N on C.NameID=N.ID ";
+                    strSql += "Where C.Email2 <> '' ";
+                    strSql += "union ";
                     strSql += "SELECT DISTINCT CN.Name +' (' +J.Name+') ' as Name, CN.Name +' (' +J.Name+') ' as FileAs, ";
                     strSql += "J.Email2, 'Ind' as Type, 'Job' as Source, J.ID FROM Job J ";
                     strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
@@ -2017,6 +2024,7 @@ namespace VelroZo
 		/// </summary>
 		public bool UpdateData()
 		{
+			sqlTran = null;
 			if (!ValidateData()) 
 			{
 				return false;
@@ -2067,9 +2075,11 @@ namespace VelroZo
 			catch(SqlException e)
 			{
 				ErrorMsg = e.Message.ToString();
-				sqlTran.Rollback();
+				if (sqlTran != null)
+					sqlTran.Rollback();
 				sqlConn.Close();
-				objSQlComm.Dispose();
+				if (objSQlComm != null)
+					objSQlComm.Dispose();
 				return false;
 			}
 
@@ -3118,8 +3128,9 @@ namespace VelroZo
         }
         /// <summary>
         /// Counts the rows in strTableName that reference this address. It uses AddrID1 to AddrID3,
-        /// or only AddrID1 and AddrID2 for Staff. The deletable checks use it to tell "only the
-        /// record being edited" (count 1) from "shared with others" (count above 1).
+        /// AddrID1 to AddrID6 for Client, or only AddrID1 and AddrID2 for Staff. The deletable
+        /// checks use it to tell "only the record being edited" (count 1) from "shared with
+        /// others" (count above 1).
         /// </summary>
         private int GetAddressCount(string strTableName)
         {
@@ -3130,6 +3141,7 @@ namespace VelroZo
             // Staff has no AddrID3 in these queries, so the third slot is only added for the other
             // tables.
             if (strTableName != "Staff") strSql += "or AddrID3 = @AddressKey";
+            if (strTableName == "Client") strSql += " or AddrID4 = @AddressKey or AddrID5 = @AddressKey or AddrID6 = @AddressKey";
             try
             {
                 objSQlComm = new SqlCommand(strSql, sqlConn);
