@@ -315,7 +315,10 @@ namespace VelroZo {
                     ParentID = Convert.ToInt32(DBReader["ID"].ToString());
                 }
                 DBReader.Close();
-            } catch { }
+            } catch { } finally {
+                if (DBConn != null) DBConn.Dispose();
+                if (DBCmd != null) DBCmd.Dispose();
+            }
             return ParentID;
         }
         private int GetOptionID() {
@@ -342,7 +345,10 @@ namespace VelroZo {
                     OptionID = Convert.ToInt32(DBReader["OptionID"].ToString());
                 }
                 DBReader.Close();
-            } catch { }
+            } catch { } finally {
+                if (DBConn != null) DBConn.Dispose();
+                if (DBCmd != null) DBCmd.Dispose();
+            }
             return OptionID;
         }
 
