@@ -247,8 +247,8 @@ namespace VelroZo
 			catch(SqlException ex)
 			{
 				ErrorMsg = ex.Message;
-				sqlTran.Rollback();
-				sqlComm.Dispose();
+				if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+				if (sqlComm != null) sqlComm.Dispose();
 				sqlConn.Close();
 				return false;
 			}
