@@ -226,9 +226,9 @@ namespace VelroZo
 				strErrMsg = err.ToString();
 				// Rolling back also undoes the TranID taken from the counter and any balance
 				// changes already made in this call.
-				sqlTran.Rollback();
+				if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 				if (sqlReader != null) sqlReader.Close();
-				sqlComm.Dispose();
+				if (sqlComm != null) sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
 				return false;
@@ -400,8 +400,8 @@ namespace VelroZo
 			catch (Exception err)
 			{
 				strErrMsg = err.ToString();
-				sqlTran.Rollback();
-				sqlComm.Dispose();
+				if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+				if (sqlComm != null) sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
 				return false;
@@ -484,6 +484,7 @@ namespace VelroZo
                     // The listed Amount is ConvCredit only when the destination account's currency
                     // and the practice currency are both known (above 0) and differ. Otherwise it
                     // is the practice-currency Credit.
+                    iToCurrId = 0;
                     try
                     {
                         iToCurrId = Convert.ToInt32(sqlReader["ToCurrencyID"]);
@@ -506,7 +507,7 @@ namespace VelroZo
 						{
 							Convert.ToInt32(sqlReader["ID"]),
 							Convert.ToInt32(sqlReader["TranID"]),
-							Convert.ToDateTime(sqlReader["TranDate"]),
+							sqlReader["TranDate"] is DBNull ? (object)DBNull.Value : Convert.ToDateTime(sqlReader["TranDate"]),
 							Convert.ToString(sqlReader["RefNo"]),
                             Convert.ToString(sqlReader["FromBankCode"])+ "    " +Convert.ToString(sqlReader["FromBankDesc"]),
                             Convert.ToString(sqlReader["ToBankCode"])+ "    " +Convert.ToString(sqlReader["ToBankDesc"]),
@@ -577,7 +578,7 @@ namespace VelroZo
 					
 					intID					= Convert.ToInt32(sqlReader["ID"]);
 					intTranID				= Convert.ToInt32(sqlReader["TranID"]);
-					dtTranDate				= Convert.ToDateTime(sqlReader["TranDate"]);
+					dtTranDate				= sqlReader["TranDate"] is DBNull ? Convert.ToDateTime(null) : Convert.ToDateTime(sqlReader["TranDate"]);
 					intPeriodNo				= Convert.ToInt32(sqlReader["PeriodNo"]);
                     if (Convert.ToString(sqlReader["YearFlag"]) == "C")
                     {
