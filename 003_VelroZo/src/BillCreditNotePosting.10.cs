@@ -84,6 +84,7 @@ namespace VelroZo
                     reader.Close();
                 if (cmdTest != null)
                     cmdTest.Dispose();
+                throw;
             }
         }
 
@@ -349,11 +350,11 @@ namespace VelroZo
                     // The document number is written only at SignOff and only when
                     // boolUpdateCrNoteNo is set.
                     if (strApprovalLevel == "SignOff" && boolUpdateCrNoteNo)
-                        cmdSQL.CommandText = "UPDATE JOURNAL SET DocNo=@DocNo,CurrentStatus=@CurrentStatus,";
+                        cmdSQL.CommandText = "UPDATE JOURNAL SET DocNo=@DocNo,CurrentStatus=@CurrentStatus,LastChangedBy=@LASTCHANGEDBY,LastChangedOn=@LASTCHANGEDON,";
                     else
-                        cmdSQL.CommandText = "UPDATE JOURNAL SET CurrentStatus=@CurrentStatus,";
+                        cmdSQL.CommandText = "UPDATE JOURNAL SET CurrentStatus=@CurrentStatus,LastChangedBy=@LASTCHANGEDBY,LastChangedOn=@LASTCHANGEDON,";
                     
-                    // The comma after CurrentStatus needs one of Review, Approve or SignOff to
+                    // The trailing comma of the SET list needs one of Review, Approve or SignOff to
                     // supply the rest of the SET list.
                     if (strApprovalLevel == "Review")
                         cmdSQL.CommandText += "ReviewedByID=@ReviewedByID,ReviewDate=@ReviewDate ";
