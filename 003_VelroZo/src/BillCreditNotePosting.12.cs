@@ -233,6 +233,7 @@ namespace VelroZo
                 objSQLComm.CommandText = strSQLComm;
                 SQLReader = objSQLComm.ExecuteReader();
 
+                dblDebit = 0; dblCredit = 0; dblNetAmount = 0; dblVATAmount = 0;
                 while (SQLReader.Read())
                 {
                     if (SQLReader["TotalDebit"] != System.DBNull.Value)
@@ -361,8 +362,8 @@ namespace VelroZo
         /// <summary>
         /// Rebuilds allocated and discount totals for one parent client, client and job from the
         /// Allocation table. It clears the WIP figures, rolls them up into Journal, recomputes WIP
-        /// from Allocation, and then rolls them into Journal again. Every exception is swallowed,
-        /// so a failure part-way can leave the figures zeroed.
+        /// from Allocation, and then rolls them into Journal again. Any exception is stored in
+        /// ErrorMsg, and a failure part-way can leave the figures zeroed.
         /// </summary>
         private void RecalculateJournalAllocAmount(SqlCommand objSQlComm, int intPCID, int intCID, int intJID)
         {
@@ -541,7 +542,10 @@ namespace VelroZo
                 objSQlComm.ExecuteNonQuery();
 
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ErrorMsg = ex.ToString();
+            }
         }
 
         /// <summary>
