@@ -51,6 +51,12 @@ namespace VelroZo
 			sqlCommand.CommandText = sqlString;
 			sqlCommand.ExecuteNonQuery();
 
+			// Merges the two sides into one row per journal, so the updates below apply its total.
+			sqlString = "SELECT ID, MAX(TranType) AS TranType, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount, SUM(ConvDiscount) AS ConvDiscount INTO #AllocSum FROM " + strAllocWIP + " GROUP BY ID, ClientID, JobID; ";
+			sqlString += "DELETE FROM " + strAllocWIP + "; INSERT INTO " + strAllocWIP + " SELECT ID, TranType, ClientID, JobID, Amount, Discount, ConvDiscount FROM #AllocSum; DROP TABLE #AllocSum";
+			sqlCommand.CommandText = sqlString;
+			sqlCommand.ExecuteNonQuery();
+
             // On a bill-type row with non-negative gross, the allocated amount includes the
             // discount. For example, Amount 90 with Discount 10 gives AllocAmount 100 and
             // AllocDisc 10.
@@ -158,7 +164,7 @@ namespace VelroZo
 
 			//Now update the weighted fees
             strAllocJRN = "";
-            strAllocJRN = "Temp_Journal1" + intClientID.ToString();
+            strAllocJRN = "Temp_Journal1_" + intClientID.ToString();
             try
             {
                 sqlString = "DROP TABLE " + strAllocJRN;
@@ -283,7 +289,7 @@ namespace VelroZo
             if (cnSave.State == System.Data.ConnectionState.Closed) cnSave.Open();
 
             string sqlString = "";
-            string strAllocJRN = "Temp_JRNAlloc" + intJournalID.ToString();
+            string strAllocJRN = "Temp_LJRNAlloc" + intJournalID.ToString();
 
             try
             {
@@ -329,7 +335,7 @@ namespace VelroZo
 
             //Now update the weighted fees
             strAllocJRN = "";
-            strAllocJRN = "Temp_Journal1" + intJournalID.ToString();
+            strAllocJRN = "Temp_LJournal1_" + intJournalID.ToString();
             try
             {
                 sqlString = "DROP TABLE " + strAllocJRN;
@@ -356,7 +362,7 @@ namespace VelroZo
             sqlCommand.CommandText = sqlString;
             sqlCommand.ExecuteNonQuery();
 
-            string strJournal1 = "Temp_Journal" + intJournalID.ToString();
+            string strJournal1 = "Temp_LJournal_" + intJournalID.ToString();
             try
             {
                 sqlString = "DROP TABLE " + strJournal1;
