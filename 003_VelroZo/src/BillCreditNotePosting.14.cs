@@ -118,7 +118,7 @@ namespace VelroZo
 			// The value is rounded half away from zero on its absolute size: 2.345 at 2 digits
 			// gives 234.5, then 235, then 2.35, and -2.345 gives -2.35. The string round trip
 			// above trims binary noise before rounding.
-			double dblRes = Math.Sign(dblTemp)*Math.Abs(Math.Floor(dblTemp+0.5));
+			double dblRes = Math.Sign(dblTemp)*Math.Floor(Math.Abs(dblTemp)+0.5);
 			double dblRes2 =(dblRes/(Math.Pow(10,intDigit)));
 			return dblRes2;
 		}
@@ -494,6 +494,8 @@ namespace VelroZo
     				myReader.Close();
     				myCommand.Dispose();
     				myCommand = null;
+    				cnn.Close();
+    				cnn.Dispose();
 
     				if (i>0) return true;
 
@@ -504,6 +506,8 @@ namespace VelroZo
     				ErrorMsg=ex.ToString();
 				myCommand.Dispose();
 				myCommand = null;
+				cnn.Close();
+				cnn.Dispose();
 				return false;
 
     			}
