@@ -300,18 +300,19 @@ namespace VelroZo
                  // ID is refreshed only in Add mode; in Edit mode it keeps its earlier value.
                  if (strAddEditMode == "Add")
                  {
-                     // The SELECT takes no parameters, so the insert parameters are cleared before
-                     // reusing the command.
+                     // The SELECT takes only the TRANID parameter, so the insert parameters are
+                     // cleared before reusing the command.
                      SQLCmd.Parameters.Clear();
                      //Finally Retrieve the ID
                      int intID = 0;
                      strSQL = "";
-                     // Takes the highest ID among all master control rows of this type as the new
-                     // row's ID. It runs on the same transaction, so the row inserted above is
+                     // Takes the highest ID among this bill's master control rows of this type as
+                     // the new row's ID. It runs on the same transaction, so the row inserted above is
                      // visible.
                      strSQL = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
-                     strSQL += "TRANTYPE = 'Sales Credit Note' AND TRANSUBTYPE='Master Control'";
+                     strSQL += "TRANTYPE = 'Sales Credit Note' AND TRANSUBTYPE='Master Control' AND TRANID = @TRANID";
                      SQLCmd.CommandText = strSQL;
+                     SQLCmd.Parameters.Add(new System.Data.SqlClient.SqlParameter("@TRANID", System.Data.SqlDbType.Int)).Value = TranID;
                      System.Data.SqlClient.SqlDataReader ODRJournal = null;
                      ODRJournal = SQLCmd.ExecuteReader();
 
