@@ -171,11 +171,11 @@ namespace VelroZo
 				
 				myCommand.ExecuteNonQuery();
 				int VATRefID=0;
-				// The id of the VAT line just written is read back as the highest id among all
-				// Sales Credit Note VAT rows. The insert above guarantees at least one such row
-				// inside this transaction.
+				// The id of the VAT line just written is read back as the highest id among the
+				// Sales Credit Note VAT rows of this TRANID. The insert above guarantees at least
+				// one such row inside this transaction.
 				myCommand.CommandText="SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE "
-					+ "TRANTYPE = 'Sales Credit Note' AND TRANSUBTYPE='VAT'";
+					+ "TRANTYPE = 'Sales Credit Note' AND TRANSUBTYPE='VAT' AND TRANID = @TRANID";
 				SqlDataReader anyReader = null;
 				anyReader =myCommand.ExecuteReader();
 				while(anyReader.Read())
@@ -219,7 +219,7 @@ namespace VelroZo
 				myCommand.Parameters["@VATRATE"].Value =VATRate;
 				myCommand.Parameters["@NETAMOUNT"].Value =NET;
 				myCommand.Parameters["@GROSSAMOUNT"].Value =NET + VATAmt;
-				myCommand.Parameters["@BALANCE"].Value =NET + VATAmount;
+				myCommand.Parameters["@BALANCE"].Value =NET + VATAmt;
 				myCommand.Parameters["@YEARFLAG"].Value =YearFlag;
 				myCommand.Parameters["@CurrentStatus"].Value=CurrentStatus;
 				myCommand.Parameters["@DraftedByID"].Value=DraftedByID;
