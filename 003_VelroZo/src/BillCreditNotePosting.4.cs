@@ -267,7 +267,8 @@ namespace VelroZo
             catch (SqlException SQLexc)
             {
                 ErrorMsg = SQLexc.ToString();
-                SqlDR.Close();
+                if (SqlDR != null)
+                    SqlDR.Close();
                 cmd.Dispose();
                 Connection.Close();
             }
@@ -464,7 +465,8 @@ namespace VelroZo
             catch (SqlException SQLexc)
             {
                 ErrorMsg = SQLexc.ToString();
-                SqlDR.Close();
+                if (SqlDR != null)
+                    SqlDR.Close();
                 cmd.Dispose();
                 Connection.Close();
                 return (0);
@@ -498,8 +500,6 @@ namespace VelroZo
                 cmd.Parameters["@ID"].Value = VATID;
                 SqlDR = cmd.ExecuteReader();
 
-                VATID = 0;
-
                 while (SqlDR.Read())
                 {
                     VATCode = SqlDR["CODE"].ToString().Trim();
@@ -514,7 +514,8 @@ namespace VelroZo
             catch (SqlException SQLexc)
             {
                 ErrorMsg = SQLexc.ToString();
-                SqlDR.Close();
+                if (SqlDR != null)
+                    SqlDR.Close();
                 cmd.Dispose();
                 Connection.Close();
             }
@@ -578,7 +579,8 @@ namespace VelroZo
                 catch (SqlException SQLexc)
                 {
                     ErrorMsg = SQLexc.ToString();
-                    SqlDR.Close();
+                    if (SqlDR != null)
+                        SqlDR.Close();
                     cmd.Dispose();
                     Connection.Close();
                     return (false);
@@ -790,7 +792,7 @@ namespace VelroZo
                 foreach (DataRow dtrAlloc in dtAllocation.Rows)
                 {
                     string strQry = "UPDATE WIP SET AllocAmount = (AllocAmount-@AllocAmt), ";
-                    strQry = strQry + "Balance = (GrossAmount-AllocAmount),";
+                    strQry = strQry + "Balance = (GrossAmount-(AllocAmount-@AllocAmt)),";
                     strQry = strQry + "AllocDisc = (AllocDisc-@Discount) Where JournalID = @ID ";
                     strQry = strQry + "AND ClientID = @ClientID AND JobID = @JobID AND ";
                     strQry = strQry + "TranSubType = 'Bills Raised' ";
