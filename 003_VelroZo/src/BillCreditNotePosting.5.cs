@@ -144,10 +144,18 @@ namespace VelroZo
                         Convert.ToDouble(drow["DISCOUNT"]), Convert.ToDouble(drow["OLDDISCOUNT"]), Convert.ToInt32(drow["ID"]));
                     UpdateJournalAllocAmount(Convert.ToInt32(drow["JOURNALID"]), Convert.ToDouble(drow["DISCOUNT"]) + Convert.ToDouble(drow["THISALLOC"]), Convert.ToDouble(drow["OLDDISCOUNT"]) + Convert.ToDouble(drow["OLDTHISALLOC"]));
 
-                    DeleteFromAllocation(objSQlComm, Convert.ToInt32(drow["JOURNALID"]), intID, Convert.ToInt32(drow["CLIENTID"]), Convert.ToInt32(drow["JOBID"]));
+                    if (!DeleteFromAllocation(objSQlComm, Convert.ToInt32(drow["JOURNALID"]), intID, Convert.ToInt32(drow["CLIENTID"]), Convert.ToInt32(drow["JOBID"])))
+                    {
+                        MessageBox.Show(ErrorMsg);
+                        return;
+                    }
 
-                    InsertToAllocation(objSQlComm, Convert.ToInt32(drow["JOURNALID"]), drow["TRANTYPE"].ToString(), Convert.ToDateTime(drow["TRANDATE"]),
-                       Convert.ToDouble(drow["THISALLOC"]), Convert.ToDouble(drow["DISCOUNT"]), Convert.ToInt32(drow["CLIENTID"]), Convert.ToInt32(drow["JOBID"]));
+                    if (!InsertToAllocation(objSQlComm, Convert.ToInt32(drow["JOURNALID"]), drow["TRANTYPE"].ToString(), Convert.ToDateTime(drow["TRANDATE"]),
+                       Convert.ToDouble(drow["THISALLOC"]), Convert.ToDouble(drow["DISCOUNT"]), Convert.ToInt32(drow["CLIENTID"]), Convert.ToInt32(drow["JOBID"])))
+                    {
+                        MessageBox.Show(ErrorMsg);
+                        return;
+                    }
                 }
             
 			}
