@@ -95,10 +95,10 @@ namespace VelroZo
                 double dbldisc = 0;
                 while (thisReader1.Read())
                 {
-                    // Blank or null values keep the amount from the previous row rather than
-                    // resetting to zero, so a blank on a later row reuses the earlier figure.
-                    if (thisReader1["THISALLOC"].ToString() != "") dblAllocAmt = Convert.ToDouble(thisReader1["THISALLOC"]);
-                    if (thisReader1["DISCOUNT"].ToString() != "") dbldisc = Convert.ToDouble(thisReader1["DISCOUNT"]);
+                    // Blank or null values count as zero, so a blank on a later row does not
+                    // reuse the earlier figure.
+                    dblAllocAmt = thisReader1["THISALLOC"].ToString() != "" ? Convert.ToDouble(thisReader1["THISALLOC"]) : 0;
+                    dbldisc = thisReader1["DISCOUNT"].ToString() != "" ? Convert.ToDouble(thisReader1["DISCOUNT"]) : 0;
                     // Allocation reversal is the amount plus discount, and the discount is also
                     // taken off DISCAMOUNT. An allocation of 90 with discount 10 lowers
                     // ALLOCAMOUNT by 100 and DISCAMOUNT by 10.
@@ -575,7 +575,7 @@ namespace VelroZo
                         // Shares are rounded to two decimals, which is why the final line takes
                         // the remainder instead of its own rounded share.
                         dblAllocAmt = Round(dblGrossAmount * dblPropRatio, 2);
-                        if (dblAllocAmt > dblGrossAmount) dblAllocAmt = this.dblGrossAmount;
+                        if (dblAllocAmt > dblGrossAmount) dblAllocAmt = dblGrossAmount;
                         thisRow["AllocAmount"] = dblAllocAmt;
                         dt1.Rows.Add(thisRow);
                         intCount++;
