@@ -117,7 +117,7 @@ namespace VelroZo
                         // build up. The last line absorbs them.
                         dblAmt = this.Round(dblErrAmt * dblPerAlloc, 2);
                         if (dblAmt > dblErrAmt)
-                            dblAmt = dblGrossAmount;
+                            dblAmt = dblErrAmt;
 
                         dRow["AllocAmount"] = dblAmt;
                         dtbl1.Rows.Add(dRow);
@@ -285,7 +285,8 @@ namespace VelroZo
             catch (SqlException)
             {
                 objCommand.Dispose();
-                dtrR.Close();
+                if (dtrR != null)
+                    dtrR.Close();
                 return false;
             }
         }
