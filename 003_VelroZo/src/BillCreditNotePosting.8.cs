@@ -447,6 +447,8 @@ namespace VelroZo
 				{
 					strQuery = "DELETE FROM WIP WHERE TRANSUBTYPE=@TRANSUBTYPE AND JOURNALID=@JOURNALID AND CLIENTID=@CLIENTID AND JOBID=@JOBID AND NETAMOUNT=@AMOUNT";
 					oInsertCommand.CommandText = strQuery;
+					if (!oInsertCommand.Parameters.Contains("@AMOUNT"))
+						oInsertCommand.Parameters.Add( new SqlParameter("@AMOUNT", SqlDbType.Decimal));
 					oInsertCommand.Parameters["@AMOUNT"].Value = 0;
 					oInsertCommand.ExecuteNonQuery();	
 				}	
