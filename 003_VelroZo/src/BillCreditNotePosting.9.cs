@@ -444,6 +444,8 @@ namespace VelroZo
 				// none is found.
 				if (intCount > 0)
 				{
+					cnTemp.Close();
+					cnTemp.Dispose();
 					return true;
 				}
 
@@ -816,8 +818,9 @@ namespace VelroZo
 				}
 				catch
 				{
-					SQLReader.Close();
+					if (SQLReader != null) SQLReader.Close();
 					SQLCmd.Dispose();
+					throw;
 				}
 			}
 		}
@@ -860,8 +863,9 @@ namespace VelroZo
 				}
 				catch
 				{
-					SQLReader.Close();
+					if (SQLReader != null) SQLReader.Close();
 					SQLCmd.Dispose();
+					throw;
 				}
 			}
 		}
@@ -906,8 +910,9 @@ namespace VelroZo
 				}
 				catch
 				{
-					SQLReader.Close();
+					if (SQLReader != null) SQLReader.Close();
 					SQLCmd.Dispose();
+					throw;
 				}
 			}
 		}
@@ -952,8 +957,9 @@ namespace VelroZo
 				}
 				catch
 				{
-					SQLReader.Close();
+					if (SQLReader != null) SQLReader.Close();
 					SQLCmd.Dispose();
+					throw;
 				}
 			}
 		}
@@ -1031,8 +1037,9 @@ namespace VelroZo
 				}
 				catch
 				{
-					SQLReader.Close();
+					if (SQLReader != null) SQLReader.Close();
 					SQLCmd.Dispose();
+					throw;
 				}
 			}
 		}
