@@ -194,9 +194,9 @@ namespace VelroZo
                 }
                 else
                 {
-                    // This empty table has no OriginalDate column, unlike the "My" path and the
-                    // filled table. A grid that reads OriginalDate would have to handle its
-                    // absence when the "All" filter is used with no stage chosen.
+                    // This empty table has the same columns as the "My" path, including
+                    // OriginalDate, so the grid binds the same way when the "All" filter is
+                    // used with no stage chosen.
                     table = new DataTable();
                     table.Columns.Add("ID", Type.GetType("System.Int32"));
                     table.Columns.Add("TRANID", Type.GetType("System.Int32"));
@@ -244,6 +244,7 @@ namespace VelroZo
                     table.Columns.Add("ManagerID", Type.GetType("System.Int32"));
                     table.Columns.Add("LeadStaffID", Type.GetType("System.Int32"));
                     table.Columns.Add("ColorCode", Type.GetType("System.String"));
+                    table.Columns.Add("OriginalDate", Type.GetType("System.DateTime"));
                     adapter.Dispose();
                     adapter = null;
                     Cursor.Current = Cursors.Default;
