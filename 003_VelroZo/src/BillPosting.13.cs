@@ -272,8 +272,8 @@ namespace VelroZo
                 dtrTemp = cmd.ExecuteReader();
                 while (dtrTemp.Read())
                 {
-                    dblJDebitTotal = Convert.ToDouble(dtrTemp["TotalDebit"].ToString());
-                    dblJCreditTotal = Convert.ToDouble(dtrTemp["TotalCredit"].ToString());
+                    dblJDebitTotal = SetDoubleValue(dtrTemp["TotalDebit"].ToString());
+                    dblJCreditTotal = SetDoubleValue(dtrTemp["TotalCredit"].ToString());
                 }
                 dtrTemp.Close();
                 // Update Journal Entry Having TranSubType='Analysis' Having Max ID if Debit and Credit are not equal
