@@ -366,9 +366,12 @@ namespace VelroZo
                 objSQLComm.Parameters["@CLIENTID"].Value = mClientId;
                 objSQLComm.Parameters["@JOBID"].Value = mJobID;
 
-                // WIPDRID is always 0 here. WIPCRID becomes WIPBilledCont only for the "WIP
-                // Billed" subtype, matching the second row that InsertWIP writes.
+                // WIPDRID is 0 here except for the "Accrued WIP" subtype, which takes mWIPDrID.
+                // WIPCRID becomes WIPBilledCont only for the "WIP Billed" subtype, matching the
+                // second row that InsertWIP writes.
                 objSQLComm.Parameters["@WIPDRID"].Value = 0;
+                if (mTranSubType == "Accrued WIP")
+                    objSQLComm.Parameters["@WIPDRID"].Value = mWIPDrID;
                 objSQLComm.Parameters["@WIPCRID"].Value = 0;
                 if (mTranSubType == "WIP Billed")
                 {
@@ -436,6 +439,8 @@ namespace VelroZo
                 // "Bills Raised" row is found below.
                 DateTime dtTranDate = Convert.ToDateTime(null);
                 string strSQL = "SELECT COUNT(*) AS CNT FROM WIP WHERE TRANTYPE='Bill' AND TRANSUBTYPE=@TRANSUBTYPE AND JOURNALID=@JOURNALID AND CLIENTID=@CLIENTID AND JOBID=@JOBID";
+                if (TRANSUBTYPE == "Accrued WIP")
+                    strSQL += " AND WIPDRID=@WIPDRID";
                 objSQLComm = new SqlCommand(strSQL, this.Connection);
                 objSQLComm.Transaction = this.SQLTran;
                 objSQLComm.Parameters.Add(new SqlParameter("@JOURNALID", System.Data.SqlDbType.Int));
@@ -446,6 +451,8 @@ namespace VelroZo
                 objSQLComm.Parameters["@TRANSUBTYPE"].Value = TRANSUBTYPE;
                 objSQLComm.Parameters["@CLIENTID"].Value = CLIENTID;
                 objSQLComm.Parameters["@JOBID"].Value = JOBID;
+                if (TRANSUBTYPE == "Accrued WIP")
+                    objSQLComm.Parameters.Add(new SqlParameter("@WIPDRID", System.Data.SqlDbType.Int)).Value = WIPDRID;
 
                 SqlDataReader objSQLReader = objSQLComm.ExecuteReader();
                 int CNT = 0;
@@ -522,6 +529,9 @@ namespace VelroZo
                 {
                     strSQL = "DELETE FROM WIP WHERE TRANSUBTYPE=@TRANSUBTYPE AND JOURNALID=@JOURNALID AND CLIENTID=@CLIENTID AND JOBID=@JOBID AND NETAMOUNT=@AMOUNT";
                     objSQLComm.CommandText = strSQL;
+                    if (!objSQLComm.Parameters.Contains("@AMOUNT"))
+                        objSQLComm.Parameters.Add(new SqlParameter("@AMOUNT", System.Data.SqlDbType.Decimal));
+                    objSQLComm.Parameters["@TRANSUBTYPE"].Value = TRANSUBTYPE;
                     objSQLComm.Parameters["@AMOUNT"].Value = 0;
                     objSQLComm.ExecuteNonQuery();
                 }
