@@ -632,6 +632,7 @@ namespace VelroZo
 			{
 				SqlCommand cmdlocal = null;
 				SqlDataReader drlocal = null;
+				SqlConnection conlocal = null;
 				try
 				{
 					string strSQL;
@@ -639,7 +640,7 @@ namespace VelroZo
 					strSQL += "TranSubType='Bills Raised' And JournalID = @JournalID";
 					// The read goes through a second connection built from Connection's connection
 					// string and opened here, not through Connection itself.
-					SqlConnection conlocal = new SqlConnection(Connection.ConnectionString);
+					conlocal = new SqlConnection(Connection.ConnectionString);
 					if ( conlocal.State == System.Data.ConnectionState.Closed )
 					{
 						conlocal.Open();
@@ -673,12 +674,17 @@ namespace VelroZo
 					drlocal.Close();
 					cmdlocal.Dispose();
 					cmdlocal = null;
+					conlocal.Close();
 				}
 				catch
 				{
-					drlocal.Close();
-					cmdlocal.Dispose();
+					if (drlocal != null)
+						drlocal.Close();
+					if (cmdlocal != null)
+						cmdlocal.Dispose();
 					cmdlocal = null;
+					if (conlocal != null)
+						conlocal.Close();
 				}
 			}
 
