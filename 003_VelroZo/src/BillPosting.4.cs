@@ -140,9 +140,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();              
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();              
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -204,9 +205,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -266,9 +268,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -324,9 +327,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -478,9 +482,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -540,9 +545,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -597,9 +603,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
@@ -654,9 +661,10 @@ namespace VelroZo{
             }
             catch
             {
-                reader.Close();
-                cmdSQL.Dispose();
+                if (reader != null) reader.Close();
+                if (cmdSQL != null) cmdSQL.Dispose();
                 cmdSQL = null;
+                throw;
             }
         }
 
