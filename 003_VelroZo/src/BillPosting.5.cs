@@ -337,8 +337,9 @@ namespace VelroZo
                     int i = 0;
                     strSQL = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
                     strSQL += "TRANTYPE = 'Sales Invoice' AND TRANSUBTYPE='Master Control'";
+                    strSQL += " AND TRANID = @TRANID AND CLIENTID = @CLIENTID AND DocNO = @DocNO";
                     // The same command is reused for the query. The insert parameters stay
-                    // attached but are not referenced by this SQL.
+                    // attached, and @TRANID, @CLIENTID and @DocNO narrow the match to this bill.
                     cmd.CommandText = strSQL;
                     SqlDataReader dr = null;
                     dr = cmd.ExecuteReader();
