@@ -66,8 +66,7 @@ namespace VelroZo
                             DefAnalysisID = int.Parse(dtrJournal["ANALYSISID"].ToString());
                         // An analysis ID of zero on the Master Control row marks the bill as split
                         // across several analysis codes. The VAT rows below depend on this flag,
-                        // so the Master Control row must be read before them for the flag to take
-                        // effect.
+                        // and it is applied again after all rows are read, whatever their order.
                         boolIsSplitted = (DefAnalysisID == 0);
                         DocNo = dtrJournal["DocNo"].ToString();
                         REFNO = dtrJournal["REFNO"].ToString();
@@ -203,6 +202,12 @@ namespace VelroZo
                     IgnoreWIP = dtrJournal["IGNOREWIP"].ToString();
                 }
                 dtrJournal.Close();
+                if (boolIsSplitted)
+                {
+                    VATID = 0;
+                    VATCode = "";
+                    VATRate = 0;
+                }
 
                 //check if it is a linked client.
                 strQuery = "";
@@ -229,10 +234,8 @@ namespace VelroZo
                 if (strClientLink != "")
                     strClientLink = strClientLink.Substring(0, strClientLink.Length - 1).Trim();
 
-                // boolIsLink is only ever set to true here and never cleared in this method. A
-                // value from an earlier load therefore stays when no links are found.
-                if(intCnt > 0)
-                    boolIsLink=true;
+                // boolIsLink is set from the links found for this load.
+                boolIsLink = (intCnt > 0);
 
                 dtrJournal.Close();
                 cmd.Dispose();
@@ -536,7 +539,6 @@ namespace VelroZo
                 cmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                 cmd.Parameters["@ID"].Value = VATID;
                 dtrJournal = cmd.ExecuteReader();
-                VATID = 0;
                 while (dtrJournal.Read())
                 {
                     VATCode = dtrJournal["CODE"].ToString().Trim();
@@ -847,6 +849,7 @@ namespace VelroZo
                         i = int.Parse(dtrDocNo["TCNT"].ToString());
                 }
                 dtrDocNo.Close();
+                objCon.Close();
 
                 if (i <= 0)
                 {
@@ -862,6 +865,7 @@ namespace VelroZo
             catch (SqlException sqle)
             {
                 ErrorMsg = sqle.ToString();
+                objCon.Dispose();
                 cmd.Dispose();
                 cmd = null;
                 return false;
@@ -906,6 +910,7 @@ namespace VelroZo
                         i = int.Parse(dtrDocNo["TCNT"].ToString());
                 }
                 dtrDocNo.Close();
+                objCon.Close();
 
                 if (i <= 0)
                 {
@@ -921,6 +926,7 @@ namespace VelroZo
             catch (SqlException sqle)
             {
                 ErrorMsg = sqle.ToString();
+                objCon.Dispose();
                 cmd.Dispose();
                 cmd = null;
                 return false;
@@ -934,6 +940,7 @@ namespace VelroZo
         public bool IsAdjusted()
         {
             SqlCommand cmd = null;
+            SqlConnection objCon = null;
             try
             {
                 int i = 0;
@@ -942,7 +949,6 @@ namespace VelroZo
                 strQuery = "SELECT COUNT(ID) AS TCNT FROM JOURNAL WHERE ALLOCAMOUNT<>0 AND ID=@JOURNALID";
 
                 SqlDataReader dtrDocNo = null;
-                SqlConnection objCon;
                 objCon = new SqlConnection(Connection.ConnectionString);
                 if (objCon.State == ConnectionState.Closed)
                 {
@@ -962,6 +968,7 @@ namespace VelroZo
                         i = int.Parse(dtrDocNo["TCNT"].ToString());
                 }
                 dtrDocNo.Close();
+                objCon.Close();
                 cmd.Dispose();
                 cmd = null;
 
@@ -974,6 +981,8 @@ namespace VelroZo
             catch (SqlException sqle)
             {
                 ErrorMsg = sqle.ToString();
+                if (objCon != null)
+                    objCon.Dispose();
                 cmd.Dispose();
                 cmd = null;
                 return false;
@@ -988,6 +997,7 @@ namespace VelroZo
         public bool IsBillPaid()
         {
             SqlCommand cmd = null;
+            SqlConnection objCon = null;
             try
             {
                 int i = 0;
@@ -996,7 +1006,6 @@ namespace VelroZo
                 strQuery = "select count(DocID) as TCNT from Journal J, Allocation A Where A.DocID=J.ID and A.AdjTranType='Receipt' and J.AllocAmount<>0 and J.ID=@JOURNALID";
 
                 SqlDataReader dtrDocNo = null;
-                SqlConnection objCon;
                 objCon = new SqlConnection(Connection.ConnectionString);
                 if (objCon.State == ConnectionState.Closed)
                 {
@@ -1016,6 +1025,7 @@ namespace VelroZo
                         i = int.Parse(dtrDocNo["TCNT"].ToString());
                 }
                 dtrDocNo.Close();
+                objCon.Close();
                 cmd.Dispose();
                 cmd = null;
 
@@ -1028,6 +1038,8 @@ namespace VelroZo
             catch (SqlException sqle)
             {
                 ErrorMsg = sqle.ToString();
+                if (objCon != null)
+                    objCon.Dispose();
                 cmd.Dispose();
                 cmd = null;
                 return false;
