@@ -53,6 +53,10 @@ namespace VelroZo
                 objCmd = null;
                 return false;
             }
+            finally
+            {
+                MyData.Close();
+            }
         }
 
         /// <summary>
@@ -99,6 +103,10 @@ namespace VelroZo
                 MyCmd.Dispose();
                 MyCmd = null;
                 return false;
+            }
+            finally
+            {
+                MyConnection.Close();
             }
         }
 
@@ -672,6 +680,10 @@ namespace VelroZo
                 ErrorMsg = myerror.ToString();
                 objCmd.Dispose();
                 return false;
+            }
+            finally
+            {
+                MyData.Close();
             }
         }
     }
