@@ -63,7 +63,7 @@ namespace VelroZo
                 objCommand.Parameters.Add(new SqlParameter("@RefNo", SqlDbType.VarChar));
                 objCommand.Parameters["@RefNo"].Value = strREFNO;
                 objCommand.Parameters.Add(new SqlParameter("@ParentClientID", SqlDbType.Int));
-                objCommand.Parameters["@ParentClientID"].Value = intClientID;
+                objCommand.Parameters["@ParentClientID"].Value = intParentClientID;
                 objCommand.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
                 objCommand.Parameters["@ClientID"].Value = intClientID;
                 objCommand.Parameters.Add(new SqlParameter("@JobID", SqlDbType.Int));
