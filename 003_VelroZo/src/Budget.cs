@@ -229,7 +229,7 @@ namespace VelroZo
             {
                 ErrorMsg = sqlEx.Message.ToString();
                 sqlConn.Close();
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 return false;
             }
             finally
@@ -324,8 +324,8 @@ namespace VelroZo
             catch (SqlException sqlEx)
             {
                 ErrorMsg = sqlEx.Message;
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+                if (sqlComm != null) sqlComm.Dispose();
                 this.sqlConn.Close();
 
                 return false;
@@ -376,8 +376,8 @@ namespace VelroZo
             catch (SqlException sqlEx)
             {
                 ErrorMsg = sqlEx.Message.ToString();
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+                if (sqlComm != null) sqlComm.Dispose();
                 this.sqlConn.Close();
                 return false;
             }
@@ -424,9 +424,9 @@ namespace VelroZo
             {
 
                 strErrMsg = sqlEx.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
                 this.sqlConn.Close();
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 return false;
 
             }
