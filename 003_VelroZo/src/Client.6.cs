@@ -217,8 +217,8 @@ namespace VelroZo
                 // rolled back and false is returned. Callers should read ErrorMsg when this
                 // returns false.
                 ErrorMsg = e.Message.ToString();
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+                if (sqlComm != null) sqlComm.Dispose();
                 sqlConn.Close();
                 return false;
             }
