@@ -696,8 +696,9 @@ namespace VelroZo
 
             while (oReader.Read())
             {
-                // A NULL PartnerID reads as an empty string, which Convert.ToInt32 cannot parse.
-                intPartnerID = Convert.ToInt32(oReader["PartnerID"].ToString());
+                // A NULL PartnerID reads as an empty string, which Convert.ToInt32 cannot parse, so it is skipped.
+                if (oReader["PartnerID"] != DBNull.Value)
+                    intPartnerID = Convert.ToInt32(oReader["PartnerID"].ToString());
             }
             oReader.Close();
             sqlComm.Connection.Close();
@@ -774,7 +775,8 @@ namespace VelroZo
 
             while (oReader.Read())
             {
-                intPartnerID = Convert.ToInt32(oReader["PartnerID"].ToString());
+                if (oReader["PartnerID"] != DBNull.Value)
+                    intPartnerID = Convert.ToInt32(oReader["PartnerID"].ToString());
             }
             oReader.Close();
             sqlComm.Connection.Close();
