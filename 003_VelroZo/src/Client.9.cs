@@ -13,6 +13,7 @@ namespace VelroZo
 			string strProc = "select YearEnd,YearEndDDMM,ARDate,ARDateDDMM,IncorporationDate,TradingStartDate from Client Where ID=@ID";
 			try
 			{
+				oReader = null;
 				sqlComm = new SqlCommand(strProc, Connection);
 				// The shared connection is opened only if it is closed, so an already open
 				// connection is reused.
@@ -59,7 +60,7 @@ namespace VelroZo
 				// unread properties as they were.
 				MessageBox.Show(e.ToString());
 			}
-			oReader.Close();
+			if(oReader != null) oReader.Close();
 			sqlConn.Close();
 			sqlComm.Dispose();
 		}
@@ -644,7 +645,7 @@ namespace VelroZo
 				strSQL				+= "Left Join Contact CON on C.ID = CON.RefID and CON.Type<>'Job' ";
 				strSQL				+= "Left Join NAME CN ON CN.ID = CON.NAMEID ";
 				strSQL				+= "Left Join ADDRESS CA ON CA.ID = CON.ADDRID1 ";
-				strSQL				+= strSQLCondition;
+				strSQL				+= (strSQLCondition != "") ? strSQLCondition : " Where C.ID <>0 ";
 				boolTakeSubcontactSQL = true;
 			}
 			else strSQL			+= " Where C.ID <>0 ";
