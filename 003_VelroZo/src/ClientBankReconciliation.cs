@@ -1036,6 +1036,8 @@ namespace VelroZo
                 SqlDataAdapter da = new SqlDataAdapter(strSQL, con);
                 da.SelectCommand.Parameters.Add(new SqlParameter("@DocNo", SqlDbType.VarChar));
                 da.SelectCommand.Parameters["@DocNo"].Value = strDocNo;
+                da.SelectCommand.Parameters.Add(new SqlParameter("@TranDate", SqlDbType.DateTime));
+                da.SelectCommand.Parameters["@TranDate"].Value = System.Data.SqlTypes.SqlDateTime.MaxValue;
                 da.Fill(ds);
                 da.Dispose();
                 int i = ds.Tables[0].Rows.Count;
