@@ -395,7 +395,7 @@ namespace VelroZo
             {
                 ErrorMsg = SQLErr.Message.ToString();
                 sqlConn.Close();
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 return false;
             }
             finally
@@ -469,16 +469,16 @@ namespace VelroZo
 
             catch (SqlException SQLErr)
             {
-                // Only SqlException is caught. If the error happens before BeginTransaction,
-                // sqlTran may be null or stale, and Rollback can throw.
+                // Only SqlException is caught. The transaction is rolled back only when it is
+                // still active.
                 ErrorMsg = SQLErr.Message;
 
                 //////////If error occurs during the process///////////
                 //////////Roll Back the transaction////////////
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 
                 ///////////Dispose the objects///////////////
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 //Close the Database Connection
                 sqlConn.Close();
                 return false;
@@ -551,10 +551,10 @@ namespace VelroZo
 
                 ////////If error occurs during the process////////
                 ////////Roll Back the transaction////////
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 
                 //////////Dispose the objects//////////
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 ////////Close the Database Connection////////
                 sqlConn.Close();
                 return false;
@@ -595,9 +595,9 @@ namespace VelroZo
             catch (Exception errMsg)
             {
                 strErrMsg = errMsg.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
                 sqlConn.Close();
-                sqlComm.Dispose();
+                if (sqlComm != null) sqlComm.Dispose();
                 return false;
             }
         }
