@@ -475,9 +475,8 @@ namespace VelroZo
 				strErrMsg = err.ToString();
 				strErrType = "System";
 				// If objCommand is still null when the exception happens (for example, when
-				// opening the connection fails on the first call), this Dispose throws from inside
-				// the catch block.
-				objCommand.Dispose();
+				// opening the connection fails on the first call), there is nothing to dispose.
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -508,7 +507,7 @@ namespace VelroZo
 			{
 				strErrMsg = err.ToString();
 				strErrType = "System";
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -543,7 +542,7 @@ namespace VelroZo
 			{
 				strErrMsg = err.ToString();
 				strErrType = "System";
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -581,7 +580,7 @@ namespace VelroZo
 			{
 				strErrMsg = err.ToString();
 				strErrType = "System";
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -743,8 +742,8 @@ namespace VelroZo
 					// If the insert throws, the transaction is rolled back and the method returns
 					// 0, the same value returned for a duplicate. strErrType is what tells the two
 					// cases apart: "System" here, "Validation" below.
-					objTransaction.Rollback();
-					objCommand.Dispose();		    
+					if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+					if (objCommand != null) objCommand.Dispose();
 					return 0;
 				}
 			}
