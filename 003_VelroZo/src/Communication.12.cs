@@ -154,8 +154,10 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
@@ -195,8 +197,10 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
@@ -237,8 +241,10 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
@@ -281,8 +287,10 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
@@ -355,8 +363,10 @@ namespace VelroZo
 				strErrMsg = del.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
@@ -416,8 +426,10 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 
 				return false;
 			}
