@@ -112,8 +112,8 @@ namespace VelroZo
 			{
                 strErrMsg = err.ToString();
 				strErrType = "System";
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}        
         }
@@ -172,8 +172,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -210,8 +210,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -368,7 +368,7 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objCommand.Dispose();
+                if (objCommand != null) objCommand.Dispose();
                 intTotalCommCount = 0;
             }
 
@@ -404,8 +404,8 @@ namespace VelroZo
 			{
                 strErrMsg = err.ToString();
 				strErrType = "System";
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -480,8 +480,8 @@ namespace VelroZo
 			{
                 strErrMsg = err.ToString();
 				strErrType = "System";
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
         }
@@ -540,8 +540,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -595,8 +595,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -787,7 +787,7 @@ namespace VelroZo
                     {
                         //@ in the middle of string or @ will not be at start or end 
                         //find left part of address
-                        for (int d = intPosOfAt - 1; d > 0; d--)
+                        for (int d = intPosOfAt - 1; d >= 0; d--)
                         {//loop back from @ to find any special chars
                             strAddressOnly = strEmailAddress.Substring(d, intPosOfAt - d);
                             intEndAddressOnly = strAddressOnly.IndexOfAny(charArray);
@@ -941,8 +941,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -1129,8 +1129,8 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
@@ -1189,7 +1189,7 @@ namespace VelroZo
                         // entry.
                         strErrMsg = err.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
