@@ -129,6 +129,7 @@ namespace VelroZo
                                 intPos = 0;
                                 while (objReader.Read())
                                 {
+                                    if (objReader["ClientID"] == DBNull.Value) continue;
                                     intClientID = System.Convert.ToInt32(objReader["ClientID"].ToString());
                                     intJobID = System.Convert.ToInt32(objReader["REFID"].ToString());
                                     strContact = objReader["Name"].ToString().Trim();
@@ -385,7 +386,7 @@ namespace VelroZo
                     {
                         strErrMsg = ex.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
@@ -500,6 +501,7 @@ namespace VelroZo
                                 intPos = 0;
                                 while (objReader.Read())
                                 {
+                                    if (objReader["ClientID"] == DBNull.Value) continue;
                                     intClientID = System.Convert.ToInt32(objReader["ClientID"].ToString());
                                     intJobID = System.Convert.ToInt32(objReader["REFID"].ToString());
                                     strContact = objReader["Name"].ToString().Trim();
@@ -866,7 +868,7 @@ namespace VelroZo
                     {
                         strErrMsg = ex.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
