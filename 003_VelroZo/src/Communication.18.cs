@@ -340,7 +340,7 @@ namespace VelroZo
 					+ "	FROM Job J "
 					  +" inner join Client Cl on J.ClientID = Cl.ID"
 					  +" inner join Name CN on Cl.NameID = CN.ID"
-					  + "	Where J.Email1 <> '' and J.Email1 <> Cl.Email1 and J.Email1 <> Cl.Email2 "
+					  + "	Where J.Email1 <> '' and J.Email1 <> ISNULL(Cl.Email1,'') and J.Email1 <> ISNULL(Cl.Email2,'') "
 					+ " union "
 					+ "	SELECT DISTINCT N.Title as Title,N.Name, C.Email1,C.ID,'Supplier' as TableName,' ' as AssociatedWith,' ' as Type "
 					+ "	FROM Supplier C "
@@ -388,7 +388,7 @@ namespace VelroZo
 					+ "	FROM Job J "
 					  +" inner join Client Cl on J.ClientID = Cl.ID"
 					  +" inner join Name CN on Cl.NameID = CN.ID"
-					  + "	Where J.Email2 <> '' and J.Email2 <> Cl.Email1 and J.Email2 <> Cl.Email2 "
+					  + "	Where J.Email2 <> '' and J.Email2 <> ISNULL(Cl.Email1,'') and J.Email2 <> ISNULL(Cl.Email2,'') "
 					+ " union "
 					+ "	SELECT DISTINCT N.Title as Title,N.Name, C.Email2,C.ID,'Supplier' as TableName,' ' as AssociatedWith,' ' as Type "
 					+ "	FROM Supplier C "
@@ -492,7 +492,8 @@ namespace VelroZo
 			{
 				strErrMsg= ex.ToString();
 				strErrType="System";
-				objCommand.Dispose();
+				if(objCommand != null)
+					objCommand.Dispose();
 				return false;		
 			}
 		}
@@ -752,8 +753,10 @@ namespace VelroZo
 				// partial change remains, and false is returned.
 				strErrMsg= ex.ToString();
 				strErrType="System";
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if(objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if(objCommand != null)
+					objCommand.Dispose();
 				return false;		
 			}
 		}
