@@ -183,11 +183,11 @@ namespace VelroZo
               {
                   strErrMsg = errMsg.ToString();
                   strErrType = "System";
-                  // Rollback runs on the transaction from this call. If Open or BeginTransaction
-                  // threw, objTransaction may be unset or still refer to an earlier transaction,
-                  // and Rollback can throw out of the catch.
-                  objTransaction.Rollback();
-                  objCommand.Dispose();
+                  // Rollback runs only on a transaction that is still live. If Open or
+                  // BeginTransaction threw, objTransaction may be unset or refer to an earlier,
+                  // finished transaction, and is then skipped.
+                  if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                  if (objCommand != null) objCommand.Dispose();
                   return false;
               }
        }
@@ -250,8 +250,8 @@ namespace VelroZo
             {
                 strErrMsg = errMsg.ToString();
                 strErrType = "System";
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null) objTransaction.Rollback();
+                if (objCommand != null) objCommand.Dispose();
                 return false;
             }
         }
