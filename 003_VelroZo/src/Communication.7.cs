@@ -142,6 +142,8 @@ namespace VelroZo
 			
 			if (strStaff.Trim().Length >0)
 			{
+				if (strIDType != "Staff")
+					strStaff = strStaff.Trim().Substring(3);
 				strWhere = strWhere + strStaff;
 				// strStaff is cleared once merged so that line 338 does not add it a second time
 				// after the joins.
@@ -507,6 +509,8 @@ namespace VelroZo
 
 			if (strStaff.Trim().Length >0)
 			{
+				if (strIDType != "Staff")
+					strStaff = strStaff.Trim().Substring(3);
 				strWhere = strWhere + strStaff;
 				strStaff = "";
 			}
