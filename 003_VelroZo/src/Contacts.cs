@@ -1601,10 +1601,8 @@ namespace VelroZo
 						sqlReader = sqlComm.ExecuteReader();
 						while (sqlReader.Read())
 						{
-							// A null Contact2ID here gives an empty string to Convert.ToInt32,
-							// which throws a FormatException. That is not a SqlException, so the
-							// catch below does not handle it.
-							if (System.Convert.ToInt32(sqlReader["Contact2ID"].ToString()) > 0)
+							// A null Contact2ID is skipped, so intTemp stays 0 for it.
+							if (sqlReader["Contact2ID"] != System.DBNull.Value && System.Convert.ToInt32(sqlReader["Contact2ID"].ToString()) > 0)
 							{
 								intTemp = System.Convert.ToInt32(sqlReader["Contact2ID"].ToString());
 							}
@@ -1642,7 +1640,7 @@ namespace VelroZo
                     intContactID = 0;
                     while (sqlReader.Read())
                     {
-                        if (System.Convert.ToInt32(sqlReader["Contact2ID"].ToString()) > 0)
+                        if (sqlReader["Contact2ID"] != System.DBNull.Value && System.Convert.ToInt32(sqlReader["Contact2ID"].ToString()) > 0)
                         {
                             boolClient1IDExists = true;
                             intContactID = System.Convert.ToInt32(sqlReader["Contact2ID"].ToString());
@@ -1794,9 +1792,8 @@ namespace VelroZo
             bool boolDelAddr3Deleteable = IsAddressDeletable("Contact", AddrID3);
             bool boolDelNameDeletable = IsNameDeletable("Contact", NameID);
             // The contact row is always deleted. The four flags decide only whether the linked
-            // name and addresses go with it, and the result of DeleteContact is not passed back.
-            DeleteContact(boolDelNameDeletable, boolDelAddr1Deleteable, boolDelAddr2Deleteable, boolDelAddr3Deleteable);
-            return true;
+            // name and addresses go with it, and the result of DeleteContact is passed back.
+            return DeleteContact(boolDelNameDeletable, boolDelAddr1Deleteable, boolDelAddr2Deleteable, boolDelAddr3Deleteable);
         }
     private bool DeleteContact(bool DelNameID, bool DelAddrID1, bool DelAddrID2, bool DelAddrID3)
     {
@@ -1945,6 +1942,7 @@ namespace VelroZo
 				{
 					if (sqlReader.Read())
 						retval = System.Convert.ToInt32(sqlReader["AddrID1"].ToString());
+					sqlReader.Close();
 				}
 			}
 			catch (SqlException SQLexc)
