@@ -45,11 +45,20 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            rsLocate = cm.ExecuteReader();
-            if (rsLocate.Read())
+            try
             {
+                rsLocate = cm.ExecuteReader();
+                if (rsLocate.Read())
+                {
 
-                strID = rsLocate["FldName"].ToString();
+                    strID = rsLocate["FldName"].ToString();
+                }
+            }
+            finally
+            {
+                if (rsLocate != null)
+                    rsLocate.Close();
+                cn.Close();
             }
             return strID;
 
@@ -87,11 +96,18 @@ namespace VelroZo
                 cn.Close();
 
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from companytypes";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from companytypes";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
 
             return true;
         }
@@ -108,11 +124,18 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from companystatus";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from companystatus";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
 
             return true;
         }
@@ -181,12 +204,20 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            strSQL = "select * from companies";
-            cmdInsert.CommandText = strSQL;
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                strSQL = "select * from companies";
+                cmdInsert.CommandText = strSQL;
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmdInsert.Dispose();
+                cn.Close();
+            }
             return true;
         }
 
@@ -202,11 +233,18 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from towns";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from towns";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return true;
         }
 
@@ -222,11 +260,18 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from counties";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from counties";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return true;
         }
 
@@ -242,11 +287,18 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from countries";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from countries";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return true;
         }
 
@@ -269,12 +321,19 @@ namespace VelroZo
             if (cn.State != ConnectionState.Closed)
                 cn.Close();
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            strSQL = "select * from addresses";
-            cmdInsert.CommandText = strSQL;
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                strSQL = "select * from addresses";
+                cmdInsert.CommandText = strSQL;
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return true;
         }
 
@@ -293,11 +352,20 @@ namespace VelroZo
                 cn.Close();
 
             cn.Open();
-            rsLocate = cm.ExecuteReader();
-
-            if (rsLocate.Read())
+            try
             {
-                result = true;
+                rsLocate = cm.ExecuteReader();
+
+                if (rsLocate.Read())
+                {
+                    result = true;
+                }
+            }
+            finally
+            {
+                if (rsLocate != null)
+                    rsLocate.Close();
+                cn.Close();
             }
             return result;
         }
@@ -318,11 +386,18 @@ namespace VelroZo
                 cn.Close();
 
             cn.Open();
-            cmdInsert.ExecuteNonQuery();
+            try
+            {
+                cmdInsert.ExecuteNonQuery();
 
-            cmdInsert.Parameters.Clear();
-            cmdInsert.CommandText = "select * from otheraddresses";
-            cmdInsert.ExecuteNonQuery();
+                cmdInsert.Parameters.Clear();
+                cmdInsert.CommandText = "select * from otheraddresses";
+                cmdInsert.ExecuteNonQuery();
+            }
+            finally
+            {
+                cn.Close();
+            }
             return true;
         }
 
