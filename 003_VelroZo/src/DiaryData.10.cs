@@ -55,19 +55,19 @@ namespace VelroZo
             {
                 // The finally block also runs after the return below, so the connection is closed
                 // and the objects are disposed on both exit paths.
-                trnSave.Rollback();
+                if (trnSave != null) trnSave.Rollback();
                 ErrorMsg = SQex.Message;
 
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 return false;
             }
             finally
             {
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
             }
 
             return true;
@@ -120,19 +120,19 @@ namespace VelroZo
             }
             catch (SqlException SQex)
             {
-                trnSave.Rollback();
+                if (trnSave != null) trnSave.Rollback();
                 ErrorMsg = SQex.Message;
 
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 return false;
             }
             finally
             {
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
             }
 
             return true;
@@ -199,7 +199,7 @@ namespace VelroZo
                 ErrorMsg = Ex.Message;
 
                 this.Connection.Close();
-                sqlReader.Close();
+                if (sqlReader != null) sqlReader.Close();
                 strThisCommand.Dispose();
             }
         }
@@ -208,9 +208,9 @@ namespace VelroZo
         {
             string strOneID = "";
             string strIDs = "";
-            // This clears the snooze on taskdetail rows whose TaskID and StaffID both appear among
-            // rows with SnoozeStatus 'Yes' and a SnoozeDateTime before the server time.
-            strOneID = "update taskdetail set snoozestatus='No' where taskid in(select taskid from taskdetail where SnoozeStatus='Yes' and SnoozeDateTime<GetDate() ) and staffid in (select StaffID from taskdetail where SnoozeStatus='Yes' and SnoozeDateTime<GetDate() )";
+            // This clears the snooze on taskdetail rows whose TaskID and StaffID pair matches a
+            // row with SnoozeStatus 'Yes' and a SnoozeDateTime before the server time.
+            strOneID = "update taskdetail set snoozestatus='No' where exists (select 1 from taskdetail t2 where t2.taskid = taskdetail.taskid and t2.StaffID = taskdetail.StaffID and t2.SnoozeStatus='Yes' and t2.SnoozeDateTime<GetDate() )";
 
             SqlCommand strThisCommand = new SqlCommand(strOneID, this.Connection);
 
@@ -235,7 +235,7 @@ namespace VelroZo
                 ErrorMsg = Ex.Message;
 
                 this.Connection.Close();
-                sqlReader.Close();
+                if (sqlReader != null) sqlReader.Close();
                 strThisCommand.Dispose();
             }
         }
@@ -271,6 +271,7 @@ namespace VelroZo
                 // Every failure shows the full exception text and returns 0, so callers cannot
                 // tell a failure from a zero result.
                 MessageBox.Show(e.ToString());
+                this.Connection.Close();
                 return 0;
             }
             return Id;
@@ -494,7 +495,7 @@ namespace VelroZo
                 // no match.
                 ErrorMsg = SQex.Message;
 
-                sqlReader.Close();
+                if (sqlReader != null) sqlReader.Close();
                 SQLCom.Dispose();
 
                 return false;
@@ -763,12 +764,12 @@ namespace VelroZo
             {
                 // The finally block also runs after this return, so the cursor is reset and the
                 // connection closed on both exit paths.
-                trnSave.Rollback();
+                if (trnSave != null) trnSave.Rollback();
                 ErrorMsg = SQex.Message;
 
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 Cursor.Current = Cursors.Default;
                 return false;
             }
@@ -776,7 +777,7 @@ namespace VelroZo
             {
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 Cursor.Current = Cursors.Default;
             }
 
@@ -822,12 +823,12 @@ namespace VelroZo
             }
             catch (SqlException SQex)
             {
-                trnSave.Rollback();
+                if (trnSave != null) trnSave.Rollback();
                 ErrorMsg = SQex.Message;
 
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 Cursor.Current = Cursors.Default;
                 return false;
             }
@@ -835,7 +836,7 @@ namespace VelroZo
             {
                 this.Connection.Close();
                 cmdSave.Dispose();
-                trnSave.Dispose();
+                if (trnSave != null) trnSave.Dispose();
                 Cursor.Current = Cursors.Default;
             }
 
