@@ -913,9 +913,9 @@ namespace VelroZo
             j = j + 1;
             Holiday[j] = new RecordHoliday("Late Summer Holiday", "2021/8/30", "United Kingdom");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/25", "United Kingdom");
+            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/27", "United Kingdom");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("Boxing Day", "2021/12/26", "United Kingdom");
+            Holiday[j] = new RecordHoliday("Boxing Day", "2021/12/28", "United Kingdom");
 
 
 
@@ -1151,9 +1151,9 @@ namespace VelroZo
             j = j + 1;
             Holiday[j] = new RecordHoliday("Late Summer Holiday", "2021/8/30", "Northern Ireland");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/25", "Northern Ireland");
+            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/27", "Northern Ireland");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("Boxing Day", "2021/12/26", "Northern Ireland");
+            Holiday[j] = new RecordHoliday("Boxing Day", "2021/12/28", "Northern Ireland");
             j = j + 1;
             Holiday[j] = new RecordHoliday("Battle of the Boyne", "2021/7/12", "Northern Ireland");
             j = j + 1;
@@ -1397,9 +1397,9 @@ namespace VelroZo
             j = j + 1;
             Holiday[j] = new RecordHoliday("October Holiday", "2021/10/25", "Republic of Ireland");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/25", "Republic of Ireland");
+            Holiday[j] = new RecordHoliday("Christmas Day", "2021/12/27", "Republic of Ireland");
             j = j + 1;
-            Holiday[j] = new RecordHoliday("St. Stephen's Day", "2021/12/26", "Republic of Ireland");
+            Holiday[j] = new RecordHoliday("St. Stephen's Day", "2021/12/28", "Republic of Ireland");
 
             j = j + 1;
             Holiday[j] = new RecordHoliday("New Year's Day", "2022/1/03", "Republic of Ireland");
