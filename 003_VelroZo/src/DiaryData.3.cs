@@ -56,9 +56,8 @@ namespace VelroZo
                     NoEndDate = dr["NoEndDate"].ToString();
                     TaskType = dr["TaskType"].ToString().Trim();
                     // These columns must be non-NULL. A NULL column's ToString() gives an empty
-                    // string, and Convert.ToInt32 then throws FormatException. The SqlException
-                    // handler does not catch that, so the cursor and the open reader are left as
-                    // they are.
+                    // string, and Convert.ToInt32 then throws FormatException. That exception
+                    // resets the cursor and closes the connection before it is passed on.
                     StaffID = Convert.ToInt32(dr["StaffID"].ToString());
                     ClientID = Convert.ToInt32(dr["ClientID"].ToString());
                     JobID = Convert.ToInt32(dr["JobID"].ToString());
@@ -145,6 +144,13 @@ namespace VelroZo
                 Connection.Close();
                 cmd.Dispose();
                 return null;
+            }
+            catch (FormatException)
+            {
+                Cursor.Current = Cursors.Default;
+                Connection.Close();
+                cmd.Dispose();
+                throw;
             }
 
 
@@ -272,6 +278,13 @@ namespace VelroZo
                 Connection.Close();
                 cmd.Dispose();
                 return false;
+            }
+            catch (FormatException)
+            {
+                Cursor.Current = Cursors.Default;
+                Connection.Close();
+                cmd.Dispose();
+                throw;
             }
 
 
