@@ -429,7 +429,7 @@ namespace VelroZo
 			if (strIsPYearAsBase == "Yes")
 			{
 				dtPracStart = dtPracticeYearStart;
-				dtPracEnd = dtPracticeYearStart.AddYears(1).AddDays(-1);
+				dtPracEnd = dtPracticeYearStart.AddYears(1).AddSeconds(-1);
 				strSql = "Select TaskDesc, CountryDesc, StartDateTime, EndDateTime, datepart(yyyy, startdatetime) as HYear, datepart(mm, startdatetime) " +
                          "as HMonth, datepart(dd, startdatetime) " +
                          "as Hday from Task Where TaskType = 'PHoliday' and CountryDesc in " +
@@ -472,6 +472,16 @@ namespace VelroZo
 				// then get weekends only, with no public holidays.
 				strErrMsg = SqlErr.Message.ToString();
 				MessageBox.Show(strErrMsg);
+				if (dtblHolidays.Columns.Count == 0)
+				{
+					dtblHolidays.Columns.Add("TaskDesc", typeof(string));
+					dtblHolidays.Columns.Add("CountryDesc", typeof(string));
+					dtblHolidays.Columns.Add("StartDateTime", typeof(DateTime));
+					dtblHolidays.Columns.Add("EndDateTime", typeof(DateTime));
+					dtblHolidays.Columns.Add("HYear", typeof(int));
+					dtblHolidays.Columns.Add("HMonth", typeof(int));
+					dtblHolidays.Columns.Add("Hday", typeof(int));
+				}
 			}
 
             //Add the weekend rows to the table
@@ -602,7 +612,7 @@ namespace VelroZo
             Cursor.Current = Cursors.WaitCursor;
 
 			DateTime dtPracEnd;
-			dtPracEnd = dtPracticeYearStart.AddYears(1).AddDays(-1);
+			dtPracEnd = dtPracticeYearStart.AddYears(1).AddSeconds(-1);
             // A non-positive standard day is replaced with 9 units. This avoids dividing by zero
             // when a weekday has no value of its own.
             if (dblAccountableUnits <= 0)
