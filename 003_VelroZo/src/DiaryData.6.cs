@@ -27,10 +27,10 @@ namespace VelroZo
                                                 double dblAccUnits7)
         {
             Cursor.Current = Cursors.WaitCursor;
-            // The practice year ends one day short of a year after it starts. For example, a start
-            // of 1 Apr 2024 gives an end of 31 Mar 2025, at the same time of day as the start
-            // value.
-            DateTime dtPYearEnd = dtPracticeYearStart.AddYears(1).AddDays(-1);
+            // The practice year ends one second short of a year after it starts. For example, a
+            // start of 1 Apr 2024 gives an end of 31 Mar 2025 23:59:59, so the whole last day is
+            // inside the year.
+            DateTime dtPYearEnd = dtPracticeYearStart.AddYears(1).AddSeconds(-1);
             // A zero or negative default day length would make the per-day division below
             // meaningless, so 9 units per day is used instead.
             if (dblAccountableUnits <= 0) dblAccountableUnits = 9;
@@ -805,10 +805,9 @@ namespace VelroZo
             strSQL = "SELECT T.ID, 'DRIVE' as Source, T.TaskType, T.StartDateTime, T.EndDateTime, T.TaskDesc, T.ClientID, NA2.Name AS ClientName, T.TaskNotes FROM Task T Left Outer Join Client C ON T.ClientID = C.ID Left Join Name NA2 ON  C.NameID = NA2.ID Where (T.StaffID = " + intStfID.ToString();
             strSQL += " or T.AssignToID = " + intStfID.ToString() + ") and (TaskType in ('Meeting', 'Event')) and (TaskStatus = 'Outstanding') and (T.History is null or T.History = 'No') and (T.RefID = 0 )";
             // There are three cases of overlap: the same start, a start before the slot with an
-            // end inside it, or a start inside the slot. An item that starts before the slot and
-            // ends after it matches none of them.
+            // end after the slot's start, or a start inside the slot.
             strSQL += " and ((T.StartDateTime = @StartDateTime1 ) or ";
-            strSQL += " (T.StartDateTime < @StartDateTime2 and T.EndDateTime > @StartDateTime3 and T.EndDateTime <= @EndDateTime1) or ";
+            strSQL += " (T.StartDateTime < @StartDateTime2 and T.EndDateTime > @StartDateTime3) or ";
             strSQL += " (T.StartDateTime > @StartDateTime4 and T.StartDateTime < @EndDateTime2 )) Order By T.StartDateTime Desc";
 
             SqlCommand myCommand = new SqlCommand(strSQL, Connection);
