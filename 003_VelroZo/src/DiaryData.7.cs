@@ -83,7 +83,7 @@ namespace VelroZo
                             "DatePart(minute,T.StartDateTime),DatePart(second,T.StartDateTime) " +
                             "FROM TASK T Left Join Staff S on T.AssignToID = S.ID " +
                             "Left Join CommType CT on T.CallTypeID = CT.ID " +
-                            "WHERE T.AssignToID IN(" + strAccessStaff + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
+                            "WHERE T.AssignToID IN(" + (strAccessStaff.Length > 0 ? strAccessStaff : "NULL") + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
                             "StartDateTime <= @StartDateTime and EndDateTime >= @EndDateTime " +
                             "and (T.ID = T.RefID or T.RefID = 0 or T.RefID is null) order by DatePart(hour,T.StartDateTime) asc,DatePart(minute,T.StartDateTime) asc,DatePart(second,T.StartDateTime) asc, continuingtask desc";
                     }
@@ -106,7 +106,7 @@ namespace VelroZo
                             "DatePart(minute,T.StartDateTime) ,DatePart(second,T.StartDateTime) " +
                             " FROM TASK T Left Join Staff S on T.AssignToID = S.ID " +
                             "Left Join CommType CT on T.CallTypeID = CT.ID " +
-                            "WHERE T.AssignToID IN(" + strAccessStaff + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
+                            "WHERE T.AssignToID IN(" + (strAccessStaff.Length > 0 ? strAccessStaff : "NULL") + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
                             "StartDateTime <= @StartDateTime and EndDateTime >= @EndDateTime and TaskType = @TaskType " +
                             "and (T.ID = T.RefID or T.RefID = 0 or T.RefID is null) order by DatePart(hour,T.StartDateTime) asc,DatePart(minute,T.StartDateTime) asc,DatePart(second,T.StartDateTime) asc, continuingtask desc" ;
                     }
@@ -276,7 +276,7 @@ namespace VelroZo
                             "DatePart(minute,T.StartDateTime),DatePart(second,T.StartDateTime) " +
                             "FROM TASK T Left Join Staff S on T.AssignToID = S.ID " +
                             "Left Join CommType CT on T.CallTypeID = CT.ID " +
-                            "WHERE T.AssignToID IN(" + strAccessStaff + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
+                            "WHERE T.AssignToID IN(" + (strAccessStaff.Length > 0 ? strAccessStaff : "NULL") + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
                             "StartDateTime <= @StartDateTime and EndDateTime >= @EndDateTime " +
                             "and (T.ID = T.RefID or T.RefID = 0 or T.RefID is null) order by DatePart(hour,T.StartDateTime) asc,DatePart(minute,T.StartDateTime) asc,DatePart(second,T.StartDateTime) asc, continuingtask desc";
                     }
@@ -301,7 +301,7 @@ namespace VelroZo
                             "DatePart(minute,T.StartDateTime) ,DatePart(second,T.StartDateTime) " +
                             " FROM TASK T Left Join Staff S on T.AssignToID = S.ID " +
                             "Left Join CommType CT on T.CallTypeID = CT.ID " +
-                            "WHERE T.AssignToID IN(" + strAccessStaff + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
+                            "WHERE T.AssignToID IN(" + (strAccessStaff.Length > 0 ? strAccessStaff : "NULL") + ") and (CT.Description <> 'Private' or CT.Description is null) and " +
                             "StartDateTime <= @StartDateTime and EndDateTime >= @EndDateTime and TaskType = @TaskType " +
                             "and (T.ID = T.RefID or T.RefID = 0 or T.RefID is null) order by DatePart(hour,T.StartDateTime) asc,DatePart(minute,T.StartDateTime) asc,DatePart(second,T.StartDateTime) asc, continuingtask desc";
                     }
