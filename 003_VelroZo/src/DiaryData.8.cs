@@ -167,11 +167,14 @@ namespace VelroZo
              {
                  Command.Parameters["@RemindTime"].Value = RemindTime;
              }
-             // The reminder is re-armed by setting the snooze time to the new reminder time and
-             // clearing the snooze flag.
+             // The reminder is re-armed by setting the snooze time to the new reminder time (NULL
+             // when the reminder is blank) and clearing the snooze flag.
              if (dtOldRemindTime != RemindTime)
              {
-                 Command.Parameters["@SnoozeDateTime"].Value = RemindTime;
+                 if (IsBlankDate(RemindTime))
+                     Command.Parameters["@SnoozeDateTime"].Value = DBNull.Value;
+                 else
+                     Command.Parameters["@SnoozeDateTime"].Value = RemindTime;
                  Command.Parameters["@SnoozeStatus"].Value = "No";
              }
              Command.Parameters["@TaskNotes"].Value = TaskNotes;
