@@ -157,7 +157,7 @@ namespace VelroZo
 				// SnoozeStatus "No".
 				if (dtOldRemindTime != RemindTime)
 				{
-					cmd.Parameters["@SnoozeDateTime"].Value = RemindTime;
+					cmd.Parameters["@SnoozeDateTime"].Value = IsBlankDate(RemindTime) ? (object)System.DBNull.Value : RemindTime;
 					cmd.Parameters["@SnoozeStatus"].Value = "No";
 				}
 				cmd.Parameters["@TaskNotes"].Value = TaskNotes;
