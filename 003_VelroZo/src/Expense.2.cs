@@ -192,10 +192,13 @@ namespace VelroZo
 			{
 				// Rollback also undoes any balance postings already made through objCommand,
 				// because they ran under this transaction.
-				objTrans.Rollback();
+				if(objTrans != null)
+					objTrans.Rollback();
 				this.Connection.Close();
-				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objCommand != null)
+					objCommand.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				strErrMsg = oExp.Message;
 				Cursor.Current = Cursors.Default;
 				return false;
@@ -205,8 +208,10 @@ namespace VelroZo
 				// This runs after the return in both the try and the catch. Calling Close and
 				// Dispose again on already closed or disposed objects has no effect.
 				this.Connection.Close();
-				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objCommand != null)
+					objCommand.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -289,10 +294,12 @@ namespace VelroZo
 			}
 			catch (SqlException oExp)
 			{
-				objTrans.Rollback();
+				if(objTrans != null)
+					objTrans.Rollback();
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 				this.strErrMsg = oExp.Message;
 				return false;
@@ -301,7 +308,8 @@ namespace VelroZo
 			{
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -473,10 +481,12 @@ namespace VelroZo
 			}
 			catch (SqlException oExp)
 			{
-				objTrans.Rollback();
+				if(objTrans != null)
+					objTrans.Rollback();
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;				
 				strErrMsg = oExp.Message;
 				return false;
@@ -485,7 +495,8 @@ namespace VelroZo
 			{
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -580,10 +591,12 @@ namespace VelroZo
 			}
 			catch (SqlException oExp)
 			{
-				objTrans.Rollback();
+				if(objTrans != null)
+					objTrans.Rollback();
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;				
 				strErrMsg = oExp.Message;
 				return false;
@@ -592,7 +605,8 @@ namespace VelroZo
 			{
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 		}
@@ -685,10 +699,12 @@ namespace VelroZo
 			}
 			catch (SqlException oExp)
 			{
-				objTrans.Rollback();
+				if(objTrans != null)
+					objTrans.Rollback();
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;				
 				strErrMsg = oExp.Message;
 				return false;
@@ -697,7 +713,8 @@ namespace VelroZo
 			{
 				this.Connection.Close();
 				objCommand.Dispose();
-				objTrans.Dispose();
+				if(objTrans != null)
+					objTrans.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 		}
