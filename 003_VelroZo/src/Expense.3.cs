@@ -82,10 +82,10 @@ using System.Windows.Forms;
             }
             catch (SqlException ex)
             {
-                trans.Rollback();
+                if (trans != null) trans.Rollback();
                 Connection.Close();
                 cmd.Dispose();
-                trans.Dispose();
+                if (trans != null) trans.Dispose();
                 strErrMsg = ex.Message;
                 return false;
             }
@@ -93,7 +93,7 @@ using System.Windows.Forms;
             {
                 Connection.Close();
                 cmd.Dispose();
-                trans.Dispose();
+                if (trans != null) trans.Dispose();
             }
 
             return true;
