@@ -82,7 +82,10 @@ namespace VelroZo
 			// Fills WipIDs with the entries the delete below will remove. The WHERE clauses here
 			// and in GetBatchExpenseID must stay identical, or balances get reversed for rows that
 			// are not deleted, or the reverse.
+			strErrMsg = "";
 			GetBatchExpenseID (intStaff, intBatch, intYear, ExpType);
+			if (strErrMsg != "")
+				return false;
 
 			string Sql="";
 			if (ExpType == "Direct")
@@ -874,6 +877,7 @@ namespace VelroZo
 			//*****************************************************************
 			//****** Determine if mileage rate to be taken from STAFF or GRADE
 			//*****************************************************************
+			strRateSource = "";
 			if (intStaffID <= 0)
 				return ;
 
