@@ -222,6 +222,10 @@ namespace VelroZo
 			{
 				cmd = new SqlCommand();
 				cmd.Connection = Connection;
+				if (Connection.State == ConnectionState.Closed)
+				{
+					Connection.Open();
+				}
 				if (intWIPID != 0)
 				{
 					strSelect = "SELECT ReviewDate, SurchargeBefore, SurchargeAfter ";
@@ -322,6 +326,10 @@ namespace VelroZo
 			{
 				cmd = new SqlCommand();
 				cmd.Connection = Connection;
+				if (Connection.State == ConnectionState.Closed)
+				{
+					Connection.Open();
+				}
 				if (intWIPID != 0)
 				{
 					strSelect = "SELECT ReviewDate, SurchargeBefore, SurchargeAfter ";
