@@ -12,12 +12,14 @@ namespace VelroZo
 	{   
         public void UpdateJournalAllocAmount(int intClientID)
         {
-            // The connection is opened here and is not closed or disposed before the method
-            // returns. Disposing the command does not close it.
+            // The connection is opened here and is disposed when the method returns.
+            // Disposing the command does not close it.
             SqlConnection Cnn41 = new SqlConnection(this.Connection.ConnectionString);
             SqlCommand Cmd41 = new SqlCommand("", Cnn41);
             Cmd41.Parameters.Clear();
             if (Cnn41.State == ConnectionState.Closed) Cnn41.Open();
+            try
+            {
             //Start UPDATE Temporary Files
 
             //UPDATE WIP table with Allocated Amt and Discount
@@ -167,6 +169,11 @@ namespace VelroZo
 
             //End UPDATE Temporary Files
             Cmd41.Dispose();
+            }
+            finally
+            {
+                Cnn41.Dispose();
+            }
         }
 
         public void UpdateLinkJournalAllocAmount(int intJournalID, int intClientID)
@@ -175,6 +182,8 @@ namespace VelroZo
             SqlCommand Cmd41 = new SqlCommand("", Cnn41);
             Cmd41.Parameters.Clear();
             if (Cnn41.State == ConnectionState.Closed) Cnn41.Open();
+            try
+            {
             //Start UPDATE Temporary Files
 
             //UPDATE WIP table with Allocated Amt and Discount
@@ -304,6 +313,11 @@ namespace VelroZo
 
             //End UPDATE Temporary Files
             Cmd41.Dispose();
+            }
+            finally
+            {
+                Cnn41.Dispose();
+            }
         }
 
 
@@ -313,6 +327,8 @@ namespace VelroZo
             SqlCommand Cmd41 = new SqlCommand("", Cnn41);
             Cmd41.Parameters.Clear();
             if (Cnn41.State == ConnectionState.Closed) Cnn41.Open();
+            try
+            {
             //Start UPDATE Temporary Files
 
             //Create tables for this saction
@@ -410,6 +426,11 @@ namespace VelroZo
             Cmd41.Dispose();
             // Cancel is called after Dispose and runs no command.
             Cmd41.Cancel();
+            }
+            finally
+            {
+                Cnn41.Dispose();
+            }
 
         }
 
@@ -420,6 +441,8 @@ namespace VelroZo
             SqlCommand Cmd41 = new SqlCommand("", Cnn41);
             Cmd41.Parameters.Clear();
             if (Cnn41.State == ConnectionState.Closed) Cnn41.Open();
+            try
+            {
             //Start UPDATE Temporary Files
 
             //Create tables for this saction
@@ -506,6 +529,11 @@ namespace VelroZo
             //End UPDATE Temporary Files
             Cmd41.Dispose();
             Cmd41.Cancel();
+            }
+            finally
+            {
+                Cnn41.Dispose();
+            }
 
         }
 
