@@ -131,6 +131,7 @@ namespace VelroZo
                     myCommand.Parameters["@CREATEDON"].Value = this.CreatedOn;
 
                 }
+                int intNewMasterID = 0;
                 if (strAddEditMode == "Add")
                 {
                     myCommand.Parameters["@TRANID"].Value = this.TranID;
@@ -203,7 +204,9 @@ namespace VelroZo
                     myCommand.Parameters["@InterestCalc"].Value = this.InterestCalc;
                     
 
-                    myCommand.ExecuteNonQuery();
+                    myCommand.CommandText = strSQLQuery + "; SELECT CAST(@@IDENTITY AS INT)";
+                    intNewMasterID = Convert.ToInt32(myCommand.ExecuteScalar());
+                    myCommand.CommandText = strSQLQuery;
                 }
 
 
@@ -322,38 +325,10 @@ namespace VelroZo
 
                 }
 
-                // The new entry's ID is the highest ID among master control rows of this TRANTYPE.
-                // The query runs on the same connection and transaction, so it sees the row
-                // inserted above.
+                // The new entry's ID is the one read back with the master control insert above.
                 if (strAddEditMode == "Add")
                 {
-                    myCommand.Parameters.Clear();
-                    int intMAXCID = 0;
-                    strSQLQuery = "";
-                    if (strFromPosting == "Currency Adjustment")
-                    {
-                        // These TRANTYPE literals must stay identical to the values set for
-                        // @TRANTYPE. Otherwise the lookup can miss the row just inserted.
-                        strSQLQuery = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
-                        strSQLQuery += "TRANTYPE = 'Currency Adjustment' AND TRANSUBTYPE='Master Control'";
-                    }
-                    else
-                    {
-                        strSQLQuery = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
-                        strSQLQuery += "TRANTYPE = 'Fees Journal' AND TRANSUBTYPE='Master Control'";
-                    }
-                    myCommand.CommandText = strSQLQuery;
-                    SqlDataReader myReader = null;
-                    myReader = myCommand.ExecuteReader();
-                    while (myReader.Read())
-                    {
-                        // MAX over no rows would return NULL and int.Parse would throw a
-                        // FormatException, which the catch below does not handle. The master
-                        // control insert above guarantees at least one match.
-                        intMAXCID = int.Parse(myReader["MAXID"].ToString());
-                    }
-                    this.ID = intMAXCID;
-                    myReader.Close();
+                    this.ID = intNewMasterID;
                 }
 
                 AdjustAllocationGridRecords();
