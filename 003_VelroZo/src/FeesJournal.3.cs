@@ -167,11 +167,10 @@ namespace VelroZo
 					cmdInsJournal.Parameters["@CONVGROSSAMOUNT1"].Value = CONVNETAMOUNT + CONVVATAMT;					
 					cmdInsJournal.ExecuteNonQuery();					
 					int intID = 0;
-					// The new VAT row's ID is read back as the highest ID among all 'Fees Journal'
-					// VAT rows. It is then stored as VATREFID on the Analysis row below, which is
+					// The new VAT row's ID is read back as the last identity generated on this
+					// connection. It is then stored as VATREFID on the Analysis row below, which is
 					// how the two rows of one split are linked.
-					string strSqlMax = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
-					strSqlMax += "TRANTYPE = 'Fees Journal' AND TRANSUBTYPE='VAT'";
+					string strSqlMax = "SELECT CAST(@@IDENTITY AS INT) AS MAXID";
 					cmdInsJournal.CommandText = strSqlMax;
 					SqlDataReader readMAX = null;
 					// The reader is on the same command and transaction as the insert, so it sees
