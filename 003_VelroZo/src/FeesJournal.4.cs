@@ -130,7 +130,8 @@ namespace VelroZo
 			catch (SqlException se)
 			{
                 ErrorMsg = se.ToString();
-                ProfitDataReader.Close();
+                if (ProfitDataReader != null)
+                    ProfitDataReader.Close();
                 FetchCommand.Dispose();
                 FetchCommand = null;
                 Connection.Close();
@@ -243,7 +244,8 @@ namespace VelroZo
 			}
 			catch (SqlException se)
 			{
-				ProfitDataReader.Close();
+				if (ProfitDataReader != null)
+					ProfitDataReader.Close();
                 FetchCommand.Dispose();
 				ErrorMsg = se.ToString();
 				return 0;
