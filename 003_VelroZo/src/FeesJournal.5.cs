@@ -193,6 +193,8 @@ namespace VelroZo
 			var tmpDt = new DataTable();
 
 			tmpDt = FetchAllocRecords(objSQlComm, intClient, intJob, intFeesJournalID, IsDraftBill);
+			if (tmpDt == null)
+				return null;
 
 			var dt = new DataTable("TEMPTABLE");
 			dt = tmpDt.Copy();
@@ -464,7 +466,8 @@ namespace VelroZo
 			{
 				Cursor.Current = Cursors.Default;
 				strErrMsg = err.Message;
-				objDataReader.Close();
+				if (objDataReader != null)
+					objDataReader.Close();
 				return null;
 			}
 		}
@@ -518,7 +521,8 @@ namespace VelroZo
 			}
 			catch (SqlException sqlError)
 			{
-				objDataReader.Close();
+				if (objDataReader != null)
+					objDataReader.Close();
 				objSQlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				ErrorMsg = sqlError.ToString();
@@ -562,7 +566,8 @@ namespace VelroZo
 			catch (SqlException)
 			{
 				objSQlComm.Dispose();
-				objDataReader.Close();
+				if (objDataReader != null)
+					objDataReader.Close();
 				return (false);
 			}
 		}
