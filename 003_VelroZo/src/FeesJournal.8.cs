@@ -370,7 +370,7 @@ namespace VelroZo
                 ErrorMsg = Ex.ToString();
                 // The catch handles only SqlException. Any other exception reaches the caller with
                 // the wait cursor still set.
-                objDataReader.Close();
+                if (objDataReader != null) objDataReader.Close();
                 Cursor.Current = Cursors.Default;
             }
         }
@@ -531,9 +531,9 @@ namespace VelroZo
 
                     // These purposes are credits, so they are shown negated. For example, a
                     // Write-Off Bad Debts net of 100 displays as -100. The check uses the raw
-                    // Purpose value, so "OpBal(Cr)NoVAT" is not negated even though it is
-                    // displayed as a credit below.
-                    if (strPurpose == "Op. Bal (Cr.)" || strPurpose == "Write-Off Bad Debts" || strPurpose == "Rounding Credit" || strPurpose == "Op. Bal (Cr.) without VAT")
+                    // Purpose value, so the stored code "OpBal(Cr)NoVAT" is listed as well as
+                    // its display text.
+                    if (strPurpose == "Op. Bal (Cr.)" || strPurpose == "Write-Off Bad Debts" || strPurpose == "Rounding Credit" || strPurpose == "Op. Bal (Cr.) without VAT" || strPurpose == "OpBal(Cr)NoVAT")
                     {
                         dblNetAmount = -dblNetAmount;
                         dblVATAmount = -dblVATAmount;
@@ -591,7 +591,7 @@ namespace VelroZo
             catch (SqlException Ex)
             {
                 ErrorMsg = Ex.ToString();
-                objDataReader.Close();
+                if (objDataReader != null) objDataReader.Close();
                 objSQLCmd.Dispose();
                 Connection.Close();
 
@@ -729,7 +729,7 @@ namespace VelroZo
             catch (SqlException Ex)
             {
                 ErrorMsg = Ex.ToString();
-                objDataReader.Close();
+                if (objDataReader != null) objDataReader.Close();
                 objSQLCmd.Dispose();
                 Connection.Close();
 
