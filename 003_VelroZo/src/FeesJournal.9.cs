@@ -119,6 +119,13 @@ namespace VelroZo
                 System.Windows.Forms.Application.DoEvents();
 				
 				
+                // Every row of a document takes the total of its DocID and AdjID rows for the client
+                // and job, so the UPDATEs below get the full total whichever row they join.
+                strSQL = "UPDATE Temp_CAlloc SET Amount = S.Amount, Discount = S.Discount FROM (SELECT ID, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount FROM Temp_CAlloc GROUP BY ID, ClientID, JobID) S ";
+                strSQL += "WHERE Temp_CAlloc.ID = S.ID AND Temp_CAlloc.ClientID = S.ClientID AND Temp_CAlloc.JobID = S.JobID ";
+                cmd.CommandText = strSQL;
+                cmd.ExecuteNonQuery();
+
                 // On bills and fees journals, the allocated amount includes the discount. Example:
                 // allocations of -100 and 50 with discount 5 give Amount 150 and Discount 5. A
                 // positive bill then gets AllocAmount 155 and AllocDisc 5.
@@ -432,6 +439,8 @@ namespace VelroZo
 
 			
 
+			cnn.Close();
+			cnn.Dispose();
 		}
 
 		/// <summary>
@@ -454,6 +463,8 @@ namespace VelroZo
 
 
 
+			cnn.Close();
+			cnn.Dispose();
 		}
 
         /// <summary>
@@ -475,6 +486,8 @@ namespace VelroZo
 
 
 
+            cnn.Close();
+            cnn.Dispose();
         }
 
         /// <summary>
@@ -491,7 +504,8 @@ namespace VelroZo
             if (cnn.State == System.Data.ConnectionState.Closed)
                 cnn.Open();
 
-
+            try
+            {
             string strSQL = "";
             // The table name carries the client ID, so runs for different clients do not share a
             // work table.
@@ -524,6 +538,13 @@ namespace VelroZo
             cmd.CommandText = strSQL;
             cmd.ExecuteNonQuery();       
 
+
+            // Every row of a document takes the total of its DocID and AdjID rows for the client
+            // and job, so the UPDATEs below get the full total whichever row they join.
+            strSQL = "UPDATE " + strTblName + " SET Amount = S.Amount, Discount = S.Discount, ConvDiscount = S.ConvDiscount FROM (SELECT ID, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount, SUM(ConvDiscount) AS ConvDiscount FROM " + strTblName + " GROUP BY ID, ClientID, JobID) S ";
+            strSQL += "WHERE " + strTblName + ".ID = S.ID AND " + strTblName + ".ClientID = S.ClientID AND " + strTblName + ".JobID = S.JobID ";
+            cmd.CommandText = strSQL;
+            cmd.ExecuteNonQuery();
 
             // Positive bills, fees journals and currency adjustments on 'Bills Raised' lines get
             // amount plus discount. Example: Amount 150 and Discount 5 give AllocAmount 155 and
@@ -573,6 +594,12 @@ namespace VelroZo
             catch { }
 
             cmd.Dispose(); 
+            }
+            finally
+            {
+                cnn.Close();
+                cnn.Dispose();
+            }
 
         }
 
