@@ -107,12 +107,13 @@ namespace VelroZo
 				
 				SqlDataReader myReader = null;
 				myReader = objADSQLComm.ExecuteReader(); 
-				// These hold their value across rows: when a later row has an empty THISALLOC or
-				// DISCOUNT, the previous row's figure is used again rather than zero.
+				// These are reset for each row, so an empty THISALLOC or DISCOUNT counts as zero.
 				double dblThisAlloc = 0;
 				double dblThisDisc = 0;
 				while(myReader.Read())
 				{
+					dblThisAlloc = 0;
+					dblThisDisc = 0;
 					if(myReader["THISALLOC"].ToString() != "")
 						dblThisAlloc = System.Convert.ToDouble(myReader["THISALLOC"]);
 					if(myReader["DISCOUNT"].ToString() != "")
@@ -702,12 +703,15 @@ namespace VelroZo
 				objSQlComm.Dispose();
 				ReverseClientFeesBalance(intclient, dblAmount);
 			}
-			catch
+			catch (Exception exc)
 			{
-				// If the query itself throws, myReader is still null here and Close raises a new
-				// exception out of the catch.
-				myReader.Close();
+				// The error is recorded and passed on to the caller after the reader and command
+				// are released.
+				ErrorMsg = exc.ToString();
+				if (myReader != null)
+					myReader.Close();
 				objSQlComm.Dispose();
+				throw;
 			}
 		}
 
@@ -750,10 +754,13 @@ namespace VelroZo
 				objSQlComm.Dispose();
 				ReverseJobFeesBalance(intjobid, dblAmount);
 			}
-			catch
+			catch (Exception exc)
 			{
-				myReader.Close();
+				ErrorMsg = exc.ToString();
+				if (myReader != null)
+					myReader.Close();
 				objSQlComm.Dispose();
+				throw;
 			}
 		}
 	}
