@@ -658,6 +658,7 @@ namespace VelroZo
             strSQLString = "";
             // Lines are chosen by JOURNALID and TRANTYPE on WIP, not by WIP ID. Every WIP line of
             // that journal and type is posted.
+            objCommand.Parameters.Clear();
             strSQLString = "SELECT WIPDRID, WIPCRID, NETAMOUNT, TRANSUBTYPE FROM WIP " +
             "WHERE TRANTYPE = @TRANTYPE AND JOURNALID=@ID";            
 
@@ -924,6 +925,7 @@ namespace VelroZo
             // Every line sharing the TranID of the given journal row is selected, so passing any
             // one row's ID posts the whole transaction. The period and YearFlag filters apply to
             // that looked-up row only, not to each selected line.
+            objCommand.Parameters.Clear();
             strSQLString = "SELECT NOMINALID, DEBIT, CREDIT FROM JOURNAL " +
             "WHERE TRANTYPE = @TRANTYPE AND TRANID IN (SELECT TRANID FROM JOURNAL WHERE ID = @ID AND PeriodNo <> 9999  and YearFlag<>'L') " +
             "AND TRANSUBTYPE <> 'Control'";
@@ -1092,7 +1094,7 @@ namespace VelroZo
                 strSQLString = "UPDATE WIP SET WIP.AllocAmount = W.AllocAmount + A.Amount ";
             }
 
-            strSQLString = strSQLString + "FROM WIP W, WIPAllocation A WHERE W.ID = A.WIPID AND ";
+            strSQLString = strSQLString + "FROM WIP W, (SELECT WIPID, AdjID, SUM(Amount) Amount FROM WIPAllocation GROUP BY WIPID, AdjID) A WHERE W.ID = A.WIPID AND ";
             // All allocations of the adjustment are applied together in one statement.
             strSQLString = strSQLString + "A.AdjID = @ID ";
             objCommand.CommandText = strSQLString;
