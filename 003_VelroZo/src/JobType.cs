@@ -84,9 +84,9 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 ErrorMsg = ex.Message.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
                 sqlConn.Close();
-                objSQlComm.Dispose();
+                if (objSQlComm != null) objSQlComm.Dispose();
                 return false;
             }
             finally
@@ -136,9 +136,9 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 ErrorMsg = ex.Message.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
                 sqlConn.Close();
-                objSQlComm.Dispose();
+                if (objSQlComm != null) objSQlComm.Dispose();
                 return false;
             }
             finally
@@ -174,9 +174,9 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 ErrorMsg = ex.Message.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
                 sqlConn.Close();
-                objSQlComm.Dispose();
+                if (objSQlComm != null) objSQlComm.Dispose();
                 return false;
             }
             finally
@@ -289,7 +289,8 @@ namespace VelroZo
 
                 dtrData = objSQlComm.ExecuteReader();
 
-                if (dtrData.Read())
+                Boolean blnFound = dtrData.Read();
+                if (blnFound)
                 {
                     Description = dtrData["Description"].ToString();
                     Services = dtrData["Services"].ToString();
@@ -309,7 +310,7 @@ namespace VelroZo
                 objSQlComm.Dispose();
                 sqlConn.Close();
 
-                return true;
+                return blnFound;
             }
             catch (SqlException ex)
             {
