@@ -505,9 +505,9 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();				
+				try { objTransaction.Rollback(); } catch { }
 				// Clean up command object
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -541,9 +541,9 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();				
+				try { objTransaction.Rollback(); } catch { }
 				// Clean up command object
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -594,9 +594,9 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();				
+				try { objTransaction.Rollback(); } catch { }
 				// Clean up command object
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
@@ -623,9 +623,9 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();				
+				try { objTransaction.Rollback(); } catch { }
 				// Clean up command object
-				objCommand.Dispose();
+				if (objCommand != null) objCommand.Dispose();
 				return false;
 			}
 		}
