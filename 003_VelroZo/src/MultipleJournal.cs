@@ -743,8 +743,10 @@ namespace VelroZo
 				strErrType = "System";
                 if (boolInTran == false)
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 }
 				Cursor.Current = Cursors.Default;
@@ -796,7 +798,8 @@ namespace VelroZo
                 ErrorMsg = err.ToString();
                 if (boolInTran == false)
                 {
-                    sqlTran.Rollback();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
@@ -836,8 +839,10 @@ namespace VelroZo
             {
                 strErrMsg = err.ToString();
                 strErrType = "System";
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
+                if (sqlComm != null)
+                    sqlComm.Dispose();
                 return false;
             }
 
