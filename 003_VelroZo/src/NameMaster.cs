@@ -386,8 +386,10 @@ namespace VelroZo
 			catch(SqlException  objsqlException)
 			{
 				ErrorMsg = objsqlException.Message.ToString();
-				sqlTran.Rollback();
-				sqlComm.Dispose();
+				if(sqlTran != null && sqlTran.Connection != null)
+					sqlTran.Rollback();
+				if(sqlComm != null)
+					sqlComm.Dispose();
 				sqlConn.Close();
 				return false;
 			}
@@ -447,8 +449,10 @@ namespace VelroZo
 			catch(SqlException  objsqlException)
 			{
 				ErrorMsg = objsqlException.Message.ToString();
-				sqlTran.Rollback();
-				sqlComm.Dispose();
+				if(sqlTran != null && sqlTran.Connection != null)
+					sqlTran.Rollback();
+				if(sqlComm != null)
+					sqlComm.Dispose();
 				sqlConn.Close();
 				return false;
 			}
@@ -489,8 +493,10 @@ namespace VelroZo
 			catch(SqlException  objsqlException)
 			{
 				ErrorMsg = objsqlException.Message.ToString();
-				sqlTran.Rollback();
-				sqlComm.Dispose();
+				if(sqlTran != null && sqlTran.Connection != null)
+					sqlTran.Rollback();
+				if(sqlComm != null)
+					sqlComm.Dispose();
 				sqlConn.Close();
 				return false;
 			}
