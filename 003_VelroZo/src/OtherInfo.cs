@@ -369,6 +369,7 @@ namespace VelroZo
 			{
 				return false;
 			}
+			strErrMsg = "";
 
 
 			try
@@ -525,17 +526,18 @@ namespace VelroZo
 				}
 				sqlFldDefRdr.Close();
 
-				// Nothing differed from the stored definition, so there is nothing to commit. This
-				// still returns true, because no change is not treated as an error.
+				// Nothing was committed above, either because nothing differed from the stored
+				// definition or because a step failed and set ErrorMsg. No change still returns
+				// true, because no change is not treated as an error.
 				sqlTran.Rollback();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
-				return true;
+				return (ErrorMsg == "");
 			}
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlFldDefRdr.Close();
+				if (sqlFldDefRdr != null) sqlFldDefRdr.Close();
 				sqlTran.Rollback();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
@@ -725,9 +727,11 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null)
+					sqlRdr.Close();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null)
+					dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -826,13 +830,13 @@ namespace VelroZo
 						{
 							if (sqlRdr["DummyField"] != System.DBNull.Value)
 							{
-								// Here Yes/No values are read as the words "Yes" and "No". Any
-								// other stored text leaves the box unticked.
+								// Here Yes/No values are read as the words "Yes" and "No", or as
+								// "Y" and "N". Any other stored text leaves the box unticked.
 								if (sqlRdr["DummyField"].ToString().Trim() == "")
 									blnDummy = false;
 								else if (sqlRdr["DummyField"].ToString().Trim() == "No")
 									blnDummy = false;
-								else if (sqlRdr["DummyField"].ToString().Trim() == "Yes")
+								else if (sqlRdr["DummyField"].ToString().Trim() == "Yes" || sqlRdr["DummyField"].ToString().Trim() == "Y")
 									blnDummy = true;
 							}
 						}
@@ -876,9 +880,9 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null) dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -1007,7 +1011,7 @@ namespace VelroZo
 								else if (drArr[k]["FieldType"].ToString() == "Yes/No")
 								{
 									if (sqlSNORdr[strFieldName] != System.DBNull.Value)
-										dr[strFieldName] = (Convert.ToString(sqlSNORdr[strFieldName]).Trim()=="Y");
+										dr[strFieldName] = (Convert.ToString(sqlSNORdr[strFieldName]).Trim()=="Y" || Convert.ToString(sqlSNORdr[strFieldName]).Trim()=="Yes");
 									else
 										dr[strFieldName] = false;
 								}
@@ -1104,9 +1108,9 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null) dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -1159,7 +1163,8 @@ namespace VelroZo
 			{
 				ErrorMsg = ex.ToString();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null)
+					dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -1219,9 +1224,9 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null) dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -1274,9 +1279,9 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
-				dtGrid.Dispose();
+				if (dtGrid != null) dtGrid.Dispose();
 				Cursor.Current = Cursors.Default;
 				return null;
 			}
@@ -1316,7 +1321,7 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				return "";
@@ -1360,7 +1365,7 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				return "";
@@ -1450,7 +1455,7 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				return false;
@@ -1499,7 +1504,7 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				return dtTab;
@@ -2257,11 +2262,13 @@ namespace VelroZo
 						}
 						sqlComm.ExecuteNonQuery();
 					}
-					catch( SqlException )
+					catch( SqlException sqlEx )
 					{
+						ErrorMsg = sqlEx.Message;
+						sqlComm.Dispose();
 						Connection.Close();
-						Connection.Open();
-						sqlComm.Connection = Connection;
+						Cursor.Current = Cursors.Default;
+						return false;
 					}
 				}
 				else
@@ -2303,11 +2310,13 @@ namespace VelroZo
 						}
 						sqlComm.ExecuteNonQuery();
 					}
-					catch
+					catch(SqlException sqlEx)
 					{
+						ErrorMsg = sqlEx.Message;
+						sqlComm.Dispose();
 						Connection.Close();
-						Connection.Open();
-						sqlComm.Connection = Connection;
+						Cursor.Current = Cursors.Default;
+						return false;
 					}
 				}
 
@@ -2448,6 +2457,10 @@ namespace VelroZo
 					catch( SqlException sqlEx )
 					{
 						ErrorMsg = sqlEx.Message;
+						sqlComm.Dispose();
+						Connection.Close();
+						Cursor.Current = Cursors.Default;
+						return false;
 					}
 				}
 				else
@@ -2511,8 +2524,13 @@ namespace VelroZo
 						sqlComm.Parameters["@ClientID"].Value = mClientID;
 						sqlComm.ExecuteNonQuery();
 					}
-					catch(SqlException)
+					catch(SqlException sqlEx)
 					{
+						ErrorMsg = sqlEx.Message;
+						sqlComm.Dispose();
+						Connection.Close();
+						Cursor.Current = Cursors.Default;
+						return false;
 					}
 				}
 
@@ -2560,6 +2578,7 @@ namespace VelroZo
 				foreach(DataRow DR1 in dtTempTypeTable.Rows)
 				{
 					dRow = DR1;
+					blnRecord = false;
 					if ( dRow["IsChange"].ToString().ToUpper() == "YES" || dRow["IsChange"].ToString()=="")
 					{
 						strField = dRow["Field"].ToString().Trim();
@@ -2570,7 +2589,7 @@ namespace VelroZo
 							{
 								if (DR["Field"].ToString().Trim() == strField)
 								{
-									if (dRow["FieldType"] != DR["FieldType"])
+									if (dRow["FieldType"].ToString() != DR["FieldType"].ToString())
 									{
 										continue;
 									}
@@ -2629,6 +2648,7 @@ namespace VelroZo
 			foreach(DataRow DR1 in dtTypeTable.Rows)
 			{
 				dRow = DR1;
+				blnRecord = false;
 				if ( dRow["IsChange"].ToString().ToUpper() == "YES" || dRow["IsChange"].ToString()=="")
 				{
 					strField = dRow["Field"].ToString().Trim();
@@ -2639,7 +2659,7 @@ namespace VelroZo
 						{
 							if (DR["Field"].ToString().Trim() == strField)
 							{
-								if (dRow["FieldType"] != DR["FieldType"])
+								if (dRow["FieldType"].ToString() != DR["FieldType"].ToString())
 								{
 									continue;
 								}
@@ -2697,6 +2717,7 @@ namespace VelroZo
 						catch(Exception ex)
 						{
 							ErrorMsg = ex.ToString();
+							continue;
 						}
 
 						sqlComm.CommandText = strSql;
@@ -3044,7 +3065,7 @@ namespace VelroZo
 			catch(Exception ex)
 			{
 				ErrorMsg = ex.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 				return sqlRdr;
