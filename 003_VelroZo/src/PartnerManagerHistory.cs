@@ -114,12 +114,13 @@ namespace VelroZo
 			objCmd.Parameters[strParameterName].Value = (dtValue.Year > 1) ? dtValue : Convert.DBNull;
 		}
 		/// <summary>
-		/// Always returns true, even if the row is missing or the query fails. When no row matches,
+		/// Returns false if the row is missing or the query fails. When no row matches,
 		/// every property keeps its previous value. When the row exists but StaffCodeAndName is
 		/// NULL, that property still keeps its old value, because Init does not clear it.
 		/// </summary>
 		public bool FetchData(int intHID)
 		{
+			bool boolFound = false;
 			using(SqlConnection ObjConn = new SqlConnection(ConnectionString))
 			{
 				try
@@ -139,6 +140,7 @@ namespace VelroZo
 					{
 						Init();
 						ID = intHID;
+						boolFound = true;
 						if (objReader["RefID"] != System.DBNull.Value)
 						{
 							try{RefID = Convert.ToInt32(objReader["RefID"]);}catch{}
@@ -167,9 +169,9 @@ namespace VelroZo
 					objCmd.Dispose();
 					ObjConn.Close();
 				}
-				catch{}
+				catch{boolFound = false;}
 			}
-			return true;
+			return boolFound;
 		}	
 		/// <summary>
 		/// Lists all history for one record and staff type, newest ID first. Returns an empty table
