@@ -245,7 +245,7 @@ namespace VelroZo
                 // transaction, the caller closes them. Only SqlException is handled here.
                 if (!boolInTran)
                 {
-                    if (!reader.IsClosed) reader.Close();
+                    if (reader != null && !reader.IsClosed) reader.Close();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
@@ -455,8 +455,9 @@ namespace VelroZo
             catch (Exception error)
             {
                 string strErr = error.Message.ToString();
-                if (!reader.IsClosed) reader.Close();
+                if (reader != null && !reader.IsClosed) reader.Close();
                 sqlComm.Dispose();
+                Cursor.Current = Cursors.Default;
                 return null;
             }
         }
@@ -508,8 +509,9 @@ namespace VelroZo
             catch (Exception error)
             {
                 string strErr = error.Message.ToString();
-                if (!reader.IsClosed) reader.Close();
+                if (reader != null && !reader.IsClosed) reader.Close();
                 sqlComm.Dispose();
+                Cursor.Current = Cursors.Default;
                 return 0;
             }
         }
@@ -554,9 +556,12 @@ namespace VelroZo
                 // row changes. Any failure rolls back everything done so far.
                 if (!ReverseAllocation())
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
-                    sqlConn.Close();
+                    if (!boolInTran)
+                    {
+                        sqlTran.Rollback();
+                        sqlComm.Dispose();
+                        sqlConn.Close();
+                    }
                     Cursor.Current = Cursors.Default;
                     return false;
                 }
@@ -697,12 +702,12 @@ namespace VelroZo
                 strErrMsg = error.ToString();
                 if (!boolInTran)
                 {
-                    if (!reader.IsClosed)
+                    if (reader != null && !reader.IsClosed)
                     {
                         reader.Close();
                     }
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+                    if (sqlComm != null) sqlComm.Dispose();
                     this.Connection.Close();
                 }
                 Cursor.Current = Cursors.Default;
