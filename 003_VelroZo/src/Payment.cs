@@ -545,8 +545,8 @@ namespace VelroZo
                 if (sqlRdr != null && !sqlRdr.IsClosed) sqlRdr.Close();
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+                    if (sqlComm != null) sqlComm.Dispose();
                     this.Connection.Close();
                 }
 
@@ -1049,6 +1049,15 @@ namespace VelroZo
                 sqlConn.Close(); // Closing the Database connection
                 Cursor.Current = Cursors.Default;
                 return null;
+            }
+            catch (Exception)
+            {
+                if (objDataReader != null)
+                    objDataReader.Close(); // Close the reader
+                sqlComm.Dispose();
+                sqlConn.Close(); // Closing the Database connection
+                Cursor.Current = Cursors.Default;
+                throw;
             }
 
         }
