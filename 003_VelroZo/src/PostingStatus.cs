@@ -126,6 +126,8 @@ namespace VelroZo
 				}
 				SqlDataReader dtrSet = null;
 				dtrSet = sqlComm.ExecuteReader();
+				try
+				{
 				while (dtrSet.Read()) 
 				{
 					this.strPostFlag = dtrSet["POSTFLAG"].ToString(); 
@@ -137,7 +139,11 @@ namespace VelroZo
 					this.dtLastChangedOn = Convert.ToDateTime(dtrSet["LASTCHANGEDON"].ToString());
 					ErrMsg = this.strPostFlag;
 				}
-				dtrSet.Close();
+				}
+				finally
+				{
+					dtrSet.Close();
+				}
 
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
@@ -202,10 +208,9 @@ namespace VelroZo
 			string strStatus = "";
 			try
 			{
-				GetStaffPostingStatus(intStaff);
+				strStatus = GetStaffPostingStatus(intStaff);
 				// Must run after the status lookup, which sets intLastChangedByID.
 				this.strLastChangedByName = GetStaffName(this.intLastChangedByID);
-				strStatus = this.strPostFlag;
 				return strStatus;
 			}
 			catch
@@ -269,9 +274,8 @@ namespace VelroZo
 			string strStatus = "";
 			try
 			{
-				GetClientPostingStatus(intClient);
+				strStatus = GetClientPostingStatus(intClient);
 				this.strLastChangedByName = GetStaffName(this.intLastChangedByID);
-				strStatus = this.strPostFlag;
 				return strStatus;
 			}
 			catch
@@ -339,9 +343,8 @@ namespace VelroZo
 			string strStatus = "";
 			try
 			{
-				GetJobPostingStatus(intJob);
+				strStatus = GetJobPostingStatus(intJob);
 				this.strLastChangedByName = GetStaffName(this.intLastChangedByID);
-				strStatus = this.strPostFlag;
 				return strStatus;
 			}
 			catch
