@@ -1131,7 +1131,12 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objCommand.Dispose();
+				if (objReader != null && !objReader.IsClosed)
+					objReader.Close();
+				if (objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if (objCommand != null)
+					objCommand.Dispose();
 				return false;
 			}
 		}
@@ -1259,8 +1264,10 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if (objCommand != null)
+					objCommand.Dispose();
 				return false;
 			}
 		}
@@ -1294,8 +1301,10 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if (objCommand != null)
+					objCommand.Dispose();
 				return false;
 			}
 		}
@@ -1583,8 +1592,10 @@ namespace VelroZo
 			catch(Exception e)
 			{
 				strErrMsg = e.ToString();
-				objTransaction.Rollback();
-				objCommand.Dispose();
+				if (objTransaction != null && objTransaction.Connection != null)
+					objTransaction.Rollback();
+				if (objCommand != null)
+					objCommand.Dispose();
 				return false;
 			}
 		}
@@ -1799,10 +1810,10 @@ namespace VelroZo
 
                     // The next billing date is shown only while fewer entries have been posted
                     // than planned. If nothing has been posted yet, the first entry date is used.
-                    // After that, one frequency step is added to the last entry. Both counts and
-                    // FirstEntry must be non-NULL here, or the conversion throws and ends the
-                    // loop.
-                    if (Convert.ToInt32(row["EntriesPosted"]) < Convert.ToInt32(row["NoOfEntries"]))
+                    // After that, one frequency step is added to the last entry. A row with no
+                    // FirstEntry shows no next date. Both counts must be non-NULL here, or the
+                    // conversion throws and ends the loop.
+                    if (row["FirstEntry"].ToString().Length > 0 && Convert.ToInt32(row["EntriesPosted"]) < Convert.ToInt32(row["NoOfEntries"]))
                     {
                         if (row["LastEntry"].ToString().Length > 0)
                             objCalcLast = GetNextPaymentDate(Convert.ToString(row["Frequency"]), Convert.ToDateTime(row["LastEntry"]), Convert.ToDateTime(row["FirstEntry"]));
