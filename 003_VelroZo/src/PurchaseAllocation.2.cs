@@ -36,6 +36,8 @@ namespace VelroZo
 
             // It is declared outside the try so the catch can close it.
             SqlDataReader sqlDataReader = null;
+            // Set once this call has begun its own transaction, so the catch rolls back only that.
+            bool boolTranStarted = false;
 
             // The wait cursor covers the whole operation, and both exits reset it to the default.
             Cursor.Current = Cursors.WaitCursor;
@@ -60,6 +62,7 @@ namespace VelroZo
                     sqlConn.Open();
                     // Start a local transaction
                     sqlTran = sqlConn.BeginTransaction();
+                    boolTranStarted = true;
                     // Must assign both transaction object and connection to Command object for a pending 
                     // local transaction
                     sqlComm = new SqlCommand();
@@ -948,10 +951,12 @@ namespace VelroZo
                 if (!boolInTran)
                 {
                     // Attempt to rollback the transaction
-                    sqlTran.Rollback();
+                    if (boolTranStarted)
+                        sqlTran.Rollback();
                     if (sqlDataReader != null)
                         sqlDataReader.Close();
-                    sqlComm.Dispose();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 }
                 #endregion
