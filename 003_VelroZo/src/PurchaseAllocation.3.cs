@@ -88,9 +88,9 @@ namespace VelroZo
 				strErrMsg = ex.ToString();	
 				if (! boolInTran)
 				{
-					sqlTran.Rollback();
+					if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 					if (sqlRdr != null) sqlRdr.Close();
-					sqlComm.Dispose();
+					if (sqlComm != null) sqlComm.Dispose();
 					sqlConn.Close();
 				}
 				Cursor.Current = Cursors.Default;
@@ -225,9 +225,9 @@ namespace VelroZo
 				strErrMsg = ex.ToString();	
 				if (! boolInTran)
 				{
-					sqlTran.Rollback();
+					if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 					if (sqlRdr != null) sqlRdr.Close();
-					sqlComm.Dispose();
+					if (sqlComm != null) sqlComm.Dispose();
 					sqlConn.Close();
 				}
 				Cursor.Current = Cursors.Default;
@@ -474,11 +474,11 @@ namespace VelroZo
 				strErrMsg = ex.ToString();	
 				if (boolOwnTran)
 				{
-					sqlTran.Rollback();
+					if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
 					// IsClosed is checked because the reader may already have been closed after
 					// the count query.
 					if (sqlRdr != null && ! sqlRdr.IsClosed) sqlRdr.Close();
-					sqlComm.Dispose();
+					if (sqlComm != null) sqlComm.Dispose();
 					sqlConn.Close();
 				}
 				Cursor.Current = Cursors.Default;
