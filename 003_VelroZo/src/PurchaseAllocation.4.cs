@@ -927,8 +927,10 @@ namespace VelroZo
                     // Rolling back undoes every insert, update and delete made above, including
                     // the suspense rows removed and the Allocation row written. It runs only when
                     // this method owns the transaction.
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 }
                 Cursor.Current = Cursors.Default;
