@@ -258,15 +258,15 @@ namespace VelroZo
                         else
                         {
                             // Each earlier row gets its share of the document total, rounded to
-                            // two places: row amount × AllocAmount ÷ dblInvoiceAmount. A 200 row
-                            // on a 300 document with 90 allocated gets 60.00. The shares use
-                            // AllocAmount and DiscountAmount as passed in, while the running
-                            // remainders start from the figures set above.
-                            dblAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * AllocAmount / dblInvoiceAmount, 2);
+                            // two places: row amount × AllocAmount ÷ dblInvoiceAmount ÷ dblSuppAmt.
+                            // A 200 row on a 300 document with 90 allocated gets 60.00 in the same
+                            // currency. The shares are converted at the same rate as the running
+                            // remainders set above.
+                            dblAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * AllocAmount / dblInvoiceAmount / dblSuppAmt, 2);
                             dblPayAmount = dblPayAmount - dblAmount;
                             // dblConvPayAmount holds this row's discount share, and it is later
                             // written to DiscAmount on the control leg.
-                            dblConvPayAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * DiscountAmount / dblInvoiceAmount, 2);
+                            dblConvPayAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * DiscountAmount / dblInvoiceAmount / dblSuppAmt, 2);
                             dblInvPayAmount = dblInvPayAmount - dblConvPayAmount;
                         }
 
@@ -904,8 +904,14 @@ namespace VelroZo
                 {
                     // The rollback happens only when this method opened the transaction. A
                     // caller's transaction is left for the caller to end.
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                    {
+                        sqlTran.Rollback();
+                    }
+                    if (sqlComm != null)
+                    {
+                        sqlComm.Dispose();
+                    }
                     sqlConn.Close();
                 }
                 Cursor.Current = Cursors.Default;
