@@ -503,9 +503,9 @@ namespace VelroZo {
                 strIsBankAcc = sqlDR["IsBankAcc"].ToString();
                 strTranType = sqlDR["TranType"].ToString();
                 strTranSubType = sqlDR["TranSubType"].ToString();
-                // Convert.ToInt32 throws on DBNull, unlike SetIntegerValue, so a line without a
-                // nominal account stops the whole recalculation.
-                intNominalID = Convert.ToInt32(sqlDR["NominalID"]);
+                // SetIntegerValue gives 0 for DBNull, so a line without a nominal account is
+                // still processed.
+                intNominalID = this.SetIntegerValue(sqlDR["NominalID"]);
 
                 intTranJournalID = Convert.ToInt32(sqlDR["ID"]);
                 intCurrencyID = 0;
@@ -666,8 +666,9 @@ namespace VelroZo {
                 catch (SqlException)
                 {
                     // On failure the message is recorded and the loop moves on. The parameters are
-                    // not cleared on this path, so the next row's Add fails with duplicate names.
+                    // cleared so the next row can add them again.
                     strErrMsg = "Updating Currency Conversion in Journal Table";
+                    sqlSel1.Parameters.Clear();
                 }
             }
             sqlSel1.Dispose();
