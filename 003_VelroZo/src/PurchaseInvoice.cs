@@ -326,7 +326,7 @@ namespace VelroZo
                 if (!boolInTran)
                 {
                     sqlTran.Rollback();
-                    sqlDR.Close();
+                    if (sqlDR != null) sqlDR.Close();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
@@ -823,7 +823,7 @@ namespace VelroZo
                 if (!boolInTran)
                 {
                     sqlTran.Rollback();
-                    sqlDR.Close();
+                    if (sqlDR != null) sqlDR.Close();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
@@ -858,12 +858,6 @@ namespace VelroZo
 
             Cursor.Current = Cursors.WaitCursor;
 
-            // The batch ID is taken once per object and kept, so all outlays recharged from one
-            // invoice share a batch. UpdateData reloads the existing batch ID so edited outlays go
-            // back into it. This call uses the sqlComm already held, so a command must exist from
-            // an earlier call or from BeginTransaction.
-            if (!(intWIPBatchID > 0)) intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
-
             try
             {
                 if (!boolInTran)
@@ -879,6 +873,11 @@ namespace VelroZo
                     sqlComm.Connection = sqlConn;
                     sqlComm.Transaction = sqlTran;
                 }
+
+                // The batch ID is taken once per object and kept, so all outlays recharged from one
+                // invoice share a batch. UpdateData reloads the existing batch ID so edited outlays go
+                // back into it. This call uses the transaction's command prepared above.
+                if (!(intWIPBatchID > 0)) intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
 
                 strSQL = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
                 strSQL += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
@@ -1168,7 +1167,7 @@ namespace VelroZo
             catch (SqlException e)
             {
                 ErrorMsg = e.ToString();
-                sqlDR.Close();
+                if (sqlDR != null) sqlDR.Close();
                 sqlComm.Dispose();
                 sqlConn.Close();
 
@@ -1308,7 +1307,7 @@ namespace VelroZo
             catch (SqlException e)
             {
                 ErrorMsg = e.ToString();
-                sqlDR.Close();
+                if (sqlDR != null) sqlDR.Close();
                 sqlComm.Dispose();
                 sqlConn.Close();
 
@@ -1789,7 +1788,7 @@ namespace VelroZo
             catch (SqlException e)
             {
                 ErrorMsg = e.ToString();
-                sqlDR.Close();
+                if (sqlDR != null) sqlDR.Close();
                 sqlComm.Dispose();
                 sqlConn.Close();
 
@@ -2286,7 +2285,7 @@ namespace VelroZo
                 sqlComm.Parameters.Clear();
 
                 sqlComm.Parameters.Add(new SqlParameter("@Narration", SqlDbType.VarChar));
-                sqlComm.Parameters["@Narration"].Value = this.strNarration;
+                sqlComm.Parameters["@Narration"].Value = strNarration;
 
                 sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                 sqlComm.Parameters["@ID"].Value = intOutlayID;
@@ -3144,16 +3143,14 @@ namespace VelroZo
             {
                 ErrorMsg = e.ToString();
 
+                if (sqlDR != null) sqlDR.Close();
+
                 if (!boolInTran)
                 {
                     sqlTran.Rollback();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
-
-                sqlDR.Close();
-                sqlComm.Dispose();
-                sqlConn.Close();
 
                 Cursor.Current = Cursors.Default;
             }
