@@ -358,10 +358,10 @@ namespace VelroZo
 
 				if (!boolInTran)
 				{
-					sqlTran.Rollback();
 					// If the reader was never created (failure before ExecuteReader), dr is null
-					// here and Close throws out of the catch.
-					dr.Close();
+					// here and there is nothing to close.
+					if (dr != null) dr.Close();
+					sqlTran.Rollback();
 					sqlComm.Dispose();
 					sqlConn.Close();
 				}
@@ -798,8 +798,8 @@ namespace VelroZo
 
 				if (!boolInTran)
 				{
+					if (dr != null) dr.Close();
 					sqlTran.Rollback();
-					dr.Close();
 					sqlComm.Dispose();
 					sqlConn.Close();
 				}
@@ -1049,9 +1049,9 @@ namespace VelroZo
             {
                 this.strErrMsg = e.ToString();
 				// ddt or dr can still be null if the failure came before they were created, and
-				// then these calls throw from within the catch.
-				ddt.Dispose();
-				if (!dr.IsClosed) 
+				// then they are skipped.
+				if (ddt != null) ddt.Dispose();
+				if (dr != null && !dr.IsClosed) 
 				{
 					dr.Close();
 				}
@@ -1059,7 +1059,7 @@ namespace VelroZo
 				if (!boolInTran)
 				{
 					sqlTran.Rollback();
-					dr.Close();
+					if (dr != null) dr.Close();
 					sqlComm.Dispose();
 					sqlConn.Close();
 				}
@@ -1197,7 +1197,7 @@ namespace VelroZo
             {
                 ErrorMsg = e.ToString();
 
-                dr.Close();
+                if (dr != null) dr.Close();
                 sqlComm.Dispose();
                 sqlConn.Close();
 
@@ -1581,7 +1581,19 @@ namespace VelroZo
                     return false;
                 }
 
-                if (!ReverseAllocation())
+                // ReverseAllocation joins the transaction used here instead of opening its own.
+                bool boolSaveInTran = boolInTran;
+                bool boolAllocReversed;
+                boolInTran = true;
+                try
+                {
+                    boolAllocReversed = ReverseAllocation();
+                }
+                finally
+                {
+                    boolInTran = boolSaveInTran;
+                }
+                if (!boolAllocReversed)
                 {
                     // This path rolls back and closes even when the transaction belongs to the
                     // caller.
@@ -2166,10 +2178,10 @@ namespace VelroZo
             catch (System.Data.SqlClient.SqlException e)
             {
                 ErrorMsg = e.ToString();
-                ddt.Dispose();
-                dddt.Dispose();
+                if (ddt != null) ddt.Dispose();
+                if (dddt != null) dddt.Dispose();
 
-				if (!dr.IsClosed) 
+				if (dr != null && !dr.IsClosed) 
 				{
 					dr.Close();
 				}
@@ -2398,11 +2410,11 @@ namespace VelroZo
 					sqlComm.Parameters["@ConvCredit"].Value=Round(NewCredit*dblCurrencyFactor,2);
 					sqlComm.Parameters["@ConvNetAmount"].Value=Round(NewNet*dblCurrencyFactor,2);
 					sqlComm.Parameters["@ConvVATAmount"].Value=Round(NewVAT*dblCurrencyFactor,2);
-					// The converted gross uses the header NetAmount from this object plus the
-					// row's own VAT for every row. ConvGrossAmount1 stores the same sum without
+					// The converted gross uses the row's own NetAmount plus the row's own VAT
+					// for every row. ConvGrossAmount1 stores the same sum without
 					// conversion.
-					sqlComm.Parameters["@ConvGrossAmount"].Value=Round((dblNetAmount+NewVAT)*dblCurrencyFactor,2);
-					sqlComm.Parameters["@ConvGrossAmount1"].Value=Round(dblNetAmount+NewVAT,2);
+					sqlComm.Parameters["@ConvGrossAmount"].Value=Round((NewNet+NewVAT)*dblCurrencyFactor,2);
+					sqlComm.Parameters["@ConvGrossAmount1"].Value=Round(NewNet+NewVAT,2);
 
 					sqlComm.CommandText=strSQL;
 					sqlComm.ExecuteNonQuery();
@@ -2598,6 +2610,8 @@ namespace VelroZo
 			{
 				ErrorMsg = e.ToString();
 				
+				if (dr != null) dr.Close();
+
 				if (!boolInTran)
 				{
 					sqlTran.Rollback();
@@ -2605,10 +2619,6 @@ namespace VelroZo
 					sqlConn.Close();
 				}
 
-				// In the outer-transaction case these calls close the caller's connection as well.
-				dr.Close();
-				sqlComm.Dispose();
-				sqlConn.Close();
 				System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.Default;
 			}
 		}
@@ -2952,7 +2962,8 @@ namespace VelroZo
 				// handles very large amounts.
 				Quotient=Convert.ToInt32(Math.Floor(Ret));
 				Remainder=Ret-Quotient; //Quotient=int, Remainder=double
-				RemainderStr=Remainder.ToString();
+				// Decimal text never uses exponent notation.
+				RemainderStr=Convert.ToDecimal(Remainder).ToString();
 				// A remainder that prints as exactly "0" leaves the result as the whole part
 				// alone. Otherwise the text after the leading "0" is kept.
 				if (RemainderStr!="0")
@@ -2964,6 +2975,8 @@ namespace VelroZo
 					RemainderStr+="000";
 					RemainderStr=RemainderStr.Substring(1,intDigit+1);
 				}
+				else
+					RemainderStr="";
 				// Rebuilds the number as text, whole part followed by the decimal fraction, and
 				// parses it back. This avoids binary noise such as 2.3499999.
 				RetParse=Quotient.ToString()+RemainderStr;
