@@ -669,6 +669,13 @@ namespace VelroZo
                 strSQLCommand += "GROUP BY AdjID, ClientID, JobID Having ClientID = @ClientID ";
                 sqlCom1.CommandText = strSQLCommand;
                 sqlCom1.ExecuteNonQuery();
+
+                // Every row of a document takes the total of its DocID and AdjID rows for the client
+                // and job, so the UPDATEs below get the full total whichever row they join.
+                strSQLCommand = "UPDATE Temp_CAlloc SET Amount = S.Amount, Discount = S.Discount FROM (SELECT ID, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount FROM Temp_CAlloc GROUP BY ID, ClientID, JobID) S ";
+                strSQLCommand += "WHERE Temp_CAlloc.ID = S.ID AND Temp_CAlloc.ClientID = S.ClientID AND Temp_CAlloc.JobID = S.JobID ";
+                sqlCom1.CommandText = strSQLCommand;
+                sqlCom1.ExecuteNonQuery();
                 Application.DoEvents();
 
                 // Amounts were summed as ABS values, so the sign is restored from the WIP row's
