@@ -519,6 +519,43 @@ namespace VelroZo.Tests
 			Assert.Equal(320, R.Get("Client.FeesBalance", client));
 			Assert.Equal(320, R.Get("Job.FeesBalance", job));
 		}
+
+		[Fact]
+		public void RebuildAddsBothSidesOfADocumentsAllocations()
+		{
+			// A debit journal is settled 30 by a receipt (as DocID) and itself settles 20 of a bill (as AdjID).
+			int client = R.Client(), job = R.Job(client), tran, receipt = R.Ref();
+			int billJ = R.Jnl(client, job, "Sales Invoice", 150);
+			int billW = R.Wip(client, job, "Bill", "Bills Raised", 150, 0, billJ);
+			FeesJournal f = Journal(client, job, "Repayments", 100, 0, out tran);
+			Post(f);
+			int fjW = Convert.ToInt32(Db.Scalar("SELECT ID FROM WIP WHERE JournalID=@p0 AND TranType='Fees Journal'", f.ID));
+			string alloc = "INSERT INTO Allocation (DocID, DocTranType, AdjID, AdjTranType, Amount, Discount, ClientID, JobID) VALUES (@p0, @p1, @p2, @p3, @p4, 0, @p5, @p6)";
+			Db.Scalar(alloc, f.ID, "Fees Journal", receipt, "Receipt", 30, client, job);
+			Db.Scalar(alloc, billJ, "Bill", f.ID, "Fees Journal", 20, client, job);
+			f.UpdateWIPAllocAmount(client);
+			Assert.Equal(50, R.Get("WIP.AllocAmount", fjW));
+			Assert.Equal(20, R.Get("WIP.AllocAmount", billW));
+
+			Db.Scalar("UPDATE WIP SET AllocAmount=0 WHERE ID=@p0", fjW);
+			f.BeginTransaction();
+			f.RecalculateJournalAllocAmount(client, client, job);
+			f.EndTransaction();
+			Assert.Equal(50, R.Get("WIP.AllocAmount", fjW));
+			Assert.Equal(50, R.Get("Journal.AllocAmount", f.ID));
+		}
+
+		[Fact]
+		public void ListShowsAStoredCreditOpeningBalanceAsACredit()
+		{
+			int client = R.Client(), job = R.Job(client), tran;
+			FeesJournal f = Journal(client, job, "OpBal(Cr)NoVAT", 100, 0, out tran);
+			Post(f);
+			DataRow row = f.FetchGridData("Fees Journal", "").Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID"]) == f.ID);
+			Assert.Equal("Op. Bal (Cr.) without VAT", row["Purpose"]);
+			Assert.Equal(-100.0, row["NetAmount"]);
+			Assert.Equal(-100.0, row["GrossAmount"]);
+		}
 	
 		[Fact]
 		public void SplitDefaultsAllocatedTotalsAndBillLock()

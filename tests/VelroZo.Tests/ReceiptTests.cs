@@ -117,6 +117,21 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void RebuildAddsBothSidesOfADocumentsAllocations()
+		{
+			// A debit fees journal is settled 30 by a receipt (as DocID) and itself settles 20 of a bill (as AdjID).
+			int c = RcFx.Client(out int j), fj = RcFx.TranID(), rec = RcFx.TranID(), bill = RcFx.TranID();
+			Db.Scalar("INSERT INTO WIP(JOURNALID, PARENTCLIENTID, CLIENTID, JOBID, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, ALLOCAMOUNT, ALLOCDISC) VALUES(@p0, @p1, @p1, @p2, 'Fees Journal', 'Bills Raised', 100, 0, 0)", fj, c, j);
+			Db.Scalar("INSERT INTO ALLOCATION(DOCID, ADJID, CLIENTID, JOBID, AMOUNT, DISCOUNT) VALUES(@p0, @p1, @p2, @p3, 30, 0)", fj, rec, c, j);
+			Db.Scalar("INSERT INTO ALLOCATION(DOCID, ADJID, CLIENTID, JOBID, AMOUNT, DISCOUNT) VALUES(@p0, @p1, @p2, @p3, 20, 0)", bill, fj, c, j);
+			var r = new Receipt { Connection = new SqlConnection(Db.ConnectionString) };
+			r.BeginTransaction();
+			r.RecalculateJournalAllocAmount(c, c, j);
+			r.EndTransaction();
+			Assert.Equal(50, RcFx.Num("SELECT ALLOCAMOUNT FROM WIP WHERE JOURNALID=@p0", fj));
+		}
+
+		[Fact]
 		public void ListsAndLooksUpPostedReceipts()
 		{
 			int c = RcFx.Client(out int j);
