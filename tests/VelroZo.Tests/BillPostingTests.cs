@@ -153,6 +153,7 @@ namespace VelroZo.Tests
 			var g = new BillPosting { Connection = Db.Open() };
 			Assert.Contains(g.FetchGridData("Sales Invoice", "", "").Rows.Cast<DataRow>(), r => Convert.ToInt32(r["ID"]) == b.ID);
 			Assert.Empty(g.FetchDraftGridData("Sales Invoice", false, "", "All", "", "", "", "", 0).Rows);
+			Assert.True(g.FetchDraftGridData("Sales Invoice", false, "", "All", "", "", "", "", 0).Columns.Contains("OriginalDate"));
 			Assert.True(b.UpdateExistingBillStatus());
 			Assert.Equal("Signed Off", Db.Scalar("SELECT CurrentStatus FROM Journal WHERE ID=@p0", b.ID));
 			Assert.Contains(g.FetchDraftGridData("Sales Invoice", false, "", "All", "", "", "", "Yes", 0).Rows.Cast<DataRow>(), r => Convert.ToInt32(r["ID"]) == b.ID);
@@ -166,6 +167,67 @@ namespace VelroZo.Tests
 			Assert.True(l2.SetLock("Time", client), l2.ErrorMsg);
 			Assert.False(l1.SetLock("Time", client));
 			l2.ReleaseLock();
+		}
+
+		[Fact]
+		public void AccruedWipRowPerAnalysisCode()
+		{
+			int client = R.Client(), job = R.Job(client), code1 = R.WipCode(), code2 = R.WipCode();
+			BillPosting b = NewBill(client, job, 100, 0);
+			Post(b, R.Wip(client, job, "Time", "", 100, R.WipCode()), 100);
+			b.BeginTransaction();
+			Assert.True(b.UpdateWIP(b.ID, client, job, "Accrued WIP", -30, code1), b.ErrorMsg);
+			Assert.True(b.UpdateWIP(b.ID, client, job, "Accrued WIP", -20, code2), b.ErrorMsg);
+			Assert.True(b.UpdateWIP(b.ID, client, job, "Accrued WIP", -5, code1), b.ErrorMsg);
+			b.EndTransaction();
+			Assert.Equal(-35, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP' AND WIPDrID=@p1", b.ID, code1));
+			Assert.Equal(-20, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP' AND WIPDrID=@p1", b.ID, code2));
+		}
+
+		[Fact]
+		public void LoadSplitAndLinkedBillsThenPlainBillAndVatCode()
+		{
+			int vat = Db.Insert("INSERT INTO VATRate(Code, Rate, Description) VALUES(@p0, 20, 'Std')", Db.Unique("V"));
+			int linked = R.Client(), plain = R.Client();
+			Db.Scalar("INSERT INTO ClientLink(MasterID, ChildID, LinkType) VALUES(@p0, @p1, 'Linked for Billing')", linked, R.Client());
+			BillPosting s = NewBill(linked, R.Job(linked), 100, 20);
+			s.BeginTransaction();
+			Assert.True(s.InsertBill("Add", true), s.ErrorMsg);
+			Assert.True(s.InsertBillforSplit(100, 0, vat, "", 20, 20, s.DefAnalysisID, "A", 0), s.ErrorMsg);
+			s.EndTransaction();
+			BillPosting p = NewBill(plain, R.Job(plain), 50, 10);
+			p.VATID = vat;
+			p.BeginTransaction();
+			Assert.True(p.InsertBill("Add", false), p.ErrorMsg);
+			p.EndTransaction();
+
+			var read = new BillPosting { Connection = Db.Open(), TranID = s.TranID };
+			Assert.True(read.FetchData(), read.ErrorMsg);
+			Assert.True(read.IsSplitted);
+			Assert.Equal(0, read.VATID);
+			Assert.True(read.IsLink);
+			read.TranID = p.TranID;
+			Assert.True(read.FetchData(), read.ErrorMsg);
+			Assert.False(read.IsLink);
+			Assert.Equal(vat, read.VATID);
+			read.VATRate = 0;
+			read.SetVATCodeRate();
+			Assert.Equal(vat, read.VATID);
+			Assert.Equal(20, read.VATRate);
+		}
+
+		[Fact]
+		public void WriteOffHeaderTakesParentClient()
+		{
+			int parent = R.Client(), client = R.Client(), job = R.Job(client), code = R.WipCode();
+			BillPosting b = NewBill(client, job, 0, 0);
+			b.ParentClientID = parent; b.WriteOffAmount = 10; b.WIPCreditID = code;
+			b.BeginTransaction();
+			Assert.True(b.InsertWriteOffData(), b.ErrorMsg);
+			Assert.True(b.InsertWriteOffAllocData(code, 10, b.BatchID), b.ErrorMsg);
+			b.EndTransaction();
+			Assert.Equal(parent, R.Num("SELECT ParentClientID FROM WIP WHERE ID=@p0", b.WriteOffID));
+			Assert.Equal(parent, R.Num("SELECT ParentClientID FROM WIP WHERE BatchID=@p0 AND TranType='Write-Off Alloc'", b.BatchID));
 		}
 	}
 
