@@ -291,6 +291,7 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT ID FROM Allocation WHERE AdjID=@p0", c.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM WIP WHERE JournalID=@p0 AND TranType='Sales Credit Note'", c.ID));
 			Assert.Equal(0, R.Get("WIP.AllocAmount", billW));
+			Assert.Equal(120, R.Get("WIP.Balance", billW));
 			Assert.Equal(0, R.Get("Journal.AllocAmount", billJ));
 			Assert.Equal(0, R.Get("Client.FeesBalance", client));
 			Assert.Equal(0, R.Get("NominalAnalysis.Credit", c.SalesControlID));
@@ -334,6 +335,46 @@ namespace VelroZo.Tests
 			Assert.True(c.ReleaseLock(), c.ErrorMsg);
 			Assert.True(other.SetLock(), other.ErrorMsg);
 			other.ReleaseLock();
+		}
+
+		[Fact]
+		public void SplitLineAccruedWipAndVatCode()
+		{
+			int client = R.Client(), job = R.Job(client);
+			int billJ = R.Jnl(client, job, "Sales Invoice", 120);
+			R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ);
+			BillCreditNotePosting c = Post(client, job, billJ, 0);
+			c.BeginTransaction();
+			// The split line's VAT (6) differs from the note's VAT (10).
+			Assert.True(c.InsertBillforSplit(30, 0, "", 0, 6, c.AnalysisID, "Split"), c.ErrorMsg);
+			Assert.True(c.UpdateWIP(c.ID, client, job, "Accrued WIP", 15, 0), c.ErrorMsg);
+			c.EndTransaction();
+			Assert.Equal(36, R.Num("SELECT Balance FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis' AND NetAmount=30", c.TranID));
+			Assert.Equal(15, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP'", c.ID));
+
+			int vat = Db.Insert("INSERT INTO VATRate (Code, Rate) VALUES (@p0, 20)", Db.Unique("V"));
+			var v = new BillCreditNotePosting { Connection = Db.Open(), VATID = vat };
+			v.SetVATCodeRate();
+			Assert.Equal(vat, v.VATID);
+			Assert.Equal(20, v.VATRate);
+		}
+
+		[Fact]
+		public void WipAllocationRebuildCountsBothSides()
+		{
+			int client = R.Client(), job = R.Job(client);
+			int billJ = R.Jnl(client, job, "Sales Invoice", 120);
+			R.Wip(client, job, "Bill", "Bills Raised", 120, 0, billJ);
+			BillCreditNotePosting c = Post(client, job, billJ, 40);
+			// A receipt pays 50 of the bill and the credit note is matched with 20 of the receipt.
+			int recJ = R.Jnl(client, job, "Receipt", 100);
+			int recW = R.Wip(client, job, "Receipt", "", 100, 0, recJ);
+			string ins = "INSERT INTO Allocation (DocID, DocTranType, AdjID, AdjTranType, Amount, Discount, ConvDiscount, ClientID, JobID) VALUES (@p0, @p1, @p2, @p3, @p4, 0, 0, @p5, @p6)";
+			Db.Scalar(ins, billJ, "Bill", recJ, "Receipt", 50, client, job);
+			Db.Scalar(ins, recJ, "Receipt", c.ID, "Sales Credit Note", 20, client, job);
+			c.UpdateWIPAllocAmount(client);
+			Assert.Equal(70, R.Get("WIP.AllocAmount", recW));
+			Assert.Equal(-60, R.Num("SELECT AllocAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Bills Raised'", c.ID));
 		}
 	}
 }
