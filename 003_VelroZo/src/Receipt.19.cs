@@ -17,7 +17,7 @@ namespace VelroZo
             string strSQL = "";
             // The table name carries the journal ID, so runs for different journals each get their
             // own work table.
-            String tempTable = "Temp_JRNAlloc" + intJournalID.ToString();
+            String tempTable = "Temp_LJRNAlloc" + intJournalID.ToString();
 
             try
             {
@@ -72,7 +72,7 @@ namespace VelroZo
             string tempTable1 = "";
             // Keyed by client, because the master and control lines for every transaction of this
             // client are rebuilt from here on.
-            tempTable1 = "Temp_Journal1" + intClientID.ToString();
+            tempTable1 = "Temp_Journal1_" + intClientID.ToString();
 
             try
             {
