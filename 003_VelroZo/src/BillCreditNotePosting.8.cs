@@ -246,8 +246,8 @@ namespace VelroZo
 	
 		/// <summary>
 		/// Inserts a credit note WIP line whose net, gross and balance all equal mAmount. VAT and
-		/// allocated amount start at zero, and WIPDRID and WIPCRID are stored as 0 whatever is
-		/// passed.
+		/// allocated amount start at zero. WIPCRID is stored as 0, and WIPDRID too except on an
+		/// Accrued WIP line, which keeps mWIPDrID.
 		/// </summary>
 		public bool InsertWIPForAccrued(int mJournalID, string mDocNo, string mRefNo, int mParentClientID,
 		string mTranSubType, DateTime mTranDate, int mPeriodNo, int mClientId, int mJobID, int mWIPDrID, int mWIPCrID,
@@ -306,6 +306,8 @@ namespace VelroZo
 				oInsertCommand.Parameters["@CLIENTID"].Value = mClientId;
 				oInsertCommand.Parameters["@JOBID"].Value = mJobID;
 				oInsertCommand.Parameters["@WIPDRID"].Value = 0;
+				if (mTranSubType=="Accrued WIP")
+					oInsertCommand.Parameters["@WIPDRID"].Value = mWIPDrID;
 				oInsertCommand.Parameters["@WIPCRID"].Value = 0; 
 				oInsertCommand.Parameters["@NETAMOUNT"].Value = mAmount;
 				oInsertCommand.Parameters["@VATAMOUNT"].Value = 0;
@@ -360,6 +362,8 @@ namespace VelroZo
 			{		
 				string strQuery="";
 				strQuery = "SELECT COUNT(*) AS TCNT FROM WIP WHERE TRANTYPE='Sales Credit Note' AND TRANSUBTYPE=@TRANSUBTYPE AND JOURNALID=@JOURNALID AND CLIENTID=@CLIENTID AND JOBID=@JOBID";
+				if (TRANSUBTYPE=="Accrued WIP")
+					strQuery = strQuery + " AND WIPDRID=@WIPDRID";
 				oInsertCommand = new SqlCommand(strQuery ,this.Connection);          
 				oInsertCommand.Transaction = SQLTran;       
 				oInsertCommand.Parameters.Add( new SqlParameter("@JOURNALID", SqlDbType.Int));
@@ -370,6 +374,8 @@ namespace VelroZo
 				oInsertCommand.Parameters["@TRANSUBTYPE"].Value = TRANSUBTYPE;
 				oInsertCommand.Parameters["@CLIENTID"].Value = CLIENTID;
 				oInsertCommand.Parameters["@JOBID"].Value = JOBID;
+				if (TRANSUBTYPE=="Accrued WIP")
+					oInsertCommand.Parameters.Add( new SqlParameter("@WIPDRID", SqlDbType.Int)).Value = WIPDRID;
 				SqlDataReader dtrd;	
 				dtrd = oInsertCommand.ExecuteReader();
 				int i=0;	
@@ -410,7 +416,7 @@ namespace VelroZo
 					// The new line takes the posting date and period held on this object, not
 					// values read from the WIP table.
 					this.InsertWIPForAccrued(JournalID, strDocNo, strRefNo, intParentID,TRANSUBTYPE, dtTranDate, intPeriodNo,
-						CLIENTID, JOBID, 0, 0, AMT, strProforma);
+						CLIENTID, JOBID, WIPDRID, 0, AMT, strProforma);
 				}
 				else
 				{
