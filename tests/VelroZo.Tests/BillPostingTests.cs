@@ -347,10 +347,12 @@ namespace VelroZo.Tests
 			c.BeginTransaction();
 			// The split line's VAT (6) differs from the note's VAT (10).
 			Assert.True(c.InsertBillforSplit(30, 0, "", 0, 6, c.AnalysisID, "Split"), c.ErrorMsg);
-			Assert.True(c.UpdateWIP(c.ID, client, job, "Accrued WIP", 15, 0), c.ErrorMsg);
+			int code = R.WipCode();
+			Assert.True(c.UpdateWIP(c.ID, client, job, "Accrued WIP", 15, code), c.ErrorMsg);
+			Assert.True(c.UpdateWIP(c.ID, client, job, "Accrued WIP", 5, code), c.ErrorMsg);
 			c.EndTransaction();
 			Assert.Equal(36, R.Num("SELECT Balance FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis' AND NetAmount=30", c.TranID));
-			Assert.Equal(15, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP'", c.ID));
+			Assert.Equal(20, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP' AND WIPDrID=@p1", c.ID, code));
 
 			int vat = Db.Insert("INSERT INTO VATRate (Code, Rate) VALUES (@p0, 20)", Db.Unique("V"));
 			var v = new BillCreditNotePosting { Connection = Db.Open(), VATID = vat };
