@@ -74,7 +74,7 @@ namespace VelroZo
 
             //Update Allocation Amounts
             strTempJournal1 = "";
-            strTempJournal1 = "Temp_Journal1" + intClientID.ToString();
+            strTempJournal1 = "Temp_Journal1_" + intClientID.ToString();
             try
             {
                 strSQL = "DROP TABLE " + strTempJournal1;
@@ -191,7 +191,7 @@ namespace VelroZo
             string strSQL = "";
             // The table names here carry the journal id rather than the client id. This keeps them
             // apart from the per-client tables that UpdateJournalAllocAmount builds.
-            String strTempJournal1 = "Temp_JRNAlloc" + intJournalID.ToString();
+            String strTempJournal1 = "Temp_LJRNAlloc" + intJournalID.ToString();
             try
             {
                 strSQL = "DROP TABLE " + strTempJournal1;
@@ -233,7 +233,7 @@ namespace VelroZo
 
             //Update Allocation Amounts
             strTempJournal1 = "";
-            strTempJournal1 = "Temp_Journal1" + intJournalID.ToString();
+            strTempJournal1 = "Temp_LJournal1_" + intJournalID.ToString();
             try
             {
                 strSQL = "DROP TABLE " + strTempJournal1;
@@ -257,7 +257,7 @@ namespace VelroZo
             Cmd41.CommandText = strSQL;
             Cmd41.ExecuteNonQuery();
 
-            String strTempJournal = "Temp_Journal" + intJournalID.ToString();
+            String strTempJournal = "Temp_LJournal_" + intJournalID.ToString();
             try
             {
                 strSQL = "DROP TABLE " + strTempJournal;
