@@ -189,8 +189,23 @@ namespace VelroZo.Tests
             var d = Task(staff, "Call", new DateTime(2026, 2, 3, 10, 0, 0));
             var f = new DiaryData { Connection = Conn(), ID = d.ID }.FetchData();
             Assert.Equal(d.TaskDesc, f.TaskDesc.Trim());
+            // A row that cannot be loaded leaves the connection free for the next one.
+            var bad = Task(staff, "Call", new DateTime(2026, 2, 3, 11, 0, 0));
+            Db.Scalar("UPDATE Task SET ApprovedBy = NULL WHERE ID = @p0", bad.ID);
+            var g = new DiaryData { Connection = Conn(), ID = bad.ID };
+            Assert.Throws<FormatException>(() => g.FetchData());
+            g.ID = d.ID;
+            Assert.Equal(d.TaskDesc, g.FetchData().TaskDesc.Trim());
             f.TaskDesc = "changed";
             Assert.True(f.UpdateData(f.RemindTime), f.ErrorMsg);
+            // A cleared reminder is saved with no snooze time.
+            DateTime remind = f.RemindTime;
+            f.RemindTime = DateTime.MinValue;
+            Assert.True(f.UpdateData(remind, 1), f.ErrorMsg);
+            Assert.Null(Get("Task", "SnoozeDateTime", d.ID));
+            // A refused login gives false, not an exception.
+            var down = new DiaryData { Connection = new SqlConnection(Db.ConnectionString.Replace("password=relate", "password=wrong")) };
+            Assert.False(down.MakeComplete(d.ID, staff));
             Assert.True(f.MakeComplete(d.ID, staff), f.ErrorMsg);
             Assert.Equal("changed", Get("Task", "TaskDesc", d.ID));
             Assert.Equal("Completed", Get("Task", "TaskStatus", d.ID));
@@ -208,6 +223,9 @@ namespace VelroZo.Tests
             Assert.True(d.InsertRecurrenceData(), d.ErrorMsg);
             Assert.Equal("Yes", Get("Task", "IsRecurrence", d.ID));
             Assert.Equal(3, Convert.ToInt32(Get("Task", "OccurrenceCount", d.ID)));
+            // A reminder set for today is cleared: saved with no snooze time.
+            Assert.True(d.UpdateRecurrenceData(DateTime.Today), d.ErrorMsg);
+            Assert.Null(Get("Task", "SnoozeDateTime", d.ID));
             var f = new DiaryData { Connection = Conn(), TaskType = "Call", StaffID = staff, TaskDesc = "daily", StartDateTime = d.StartDateTime,
                 EndDateTime = d.EndDateTime, TaskRemind = "No", Frequency = "Daily", FromDate = new DateTime(2026, 4, 6), NoOfEntries = 5 };
             Assert.True(f.InsertData(), f.ErrorMsg);
@@ -237,6 +255,13 @@ namespace VelroZo.Tests
             using (var r = v.FetchFiveDayAppointment(staff, 2026, 5, 10, "All", "", staff))
                 Assert.True(r.Read());
             v.Connection.Close();
+            // The combined view (staff 0) of a user with no accessible staff shows the user's own entry.
+            using (var r = v.FetchAppointment(0, 2026, 5, 12, "All", "", staff))
+                Assert.True(r.Read() && r["TASKDESC"].ToString().Trim() == d.TaskDesc);
+            v.Connection.Close();
+            using (var r = v.FetchFiveDayAppointment(0, 2026, 5, 10, "All", "", staff))
+                Assert.True(r.Read());
+            v.Connection.Close();
         }
 
         [Fact]
@@ -251,6 +276,15 @@ namespace VelroZo.Tests
         }
 
         [Fact]
+        public void MeetingOverTheWholeSlotClashesWithIt()
+        {
+            int staff = NewStaff();
+            var d = Task(staff, "Meeting", new DateTime(2026, 6, 2, 9, 0, 0));
+            Db.Scalar("UPDATE Task SET TaskStatus = 'Outstanding', RefID = 0 WHERE ID = @p0", d.ID);
+            Assert.Single(d.FetchOverlappedData(staff, new DateTime(2026, 6, 2, 9, 15, 0), new DateTime(2026, 6, 2, 9, 45, 0)).Rows);
+        }
+
+        [Fact]
         public void ReminderIsDueUntilDismissedAndSnoozeEnds()
         {
             int staff = NewStaff();
@@ -261,6 +295,14 @@ namespace VelroZo.Tests
             Db.Scalar("UPDATE Task SET SnoozeStatus = 'Yes', SnoozeDateTime = @p0 WHERE ID = @p1", DateTime.Now.AddHours(-1), d.ID);
             d.UpdateSnoozeStatus();
             Assert.Equal("No", Get("Task", "SnoozeStatus", d.ID));
+            // Of an entry shared by two staff, only the snooze that is due ends.
+            int other = NewStaff();
+            var e = Task(other, "Call", DateTime.Today);
+            Db.Scalar("INSERT INTO TaskDetail (TaskID, StaffID, SnoozeStatus, SnoozeDateTime) VALUES (@p0, @p1, 'Yes', @p3), (@p2, @p4, 'Yes', @p3), (@p0, @p4, 'Yes', @p5)",
+                d.ID, staff, e.ID, DateTime.Now.AddDays(-1), other, DateTime.Now.AddDays(1));
+            d.UpdateSnoozeStatusForMultiple();
+            Assert.Equal("No", Db.Scalar("SELECT SnoozeStatus FROM TaskDetail WHERE TaskID = @p0 AND StaffID = @p1", d.ID, staff));
+            Assert.Equal("Yes", Db.Scalar("SELECT SnoozeStatus FROM TaskDetail WHERE TaskID = @p0 AND StaffID = @p1", d.ID, other));
         }
 
         [Fact]
@@ -279,12 +321,19 @@ namespace VelroZo.Tests
             Assert.Equal(2.0, (double)d.FetchPlannedLeaveData(staff, 9, "Yes", pys, 1, 1, 1, 1, 1, 1, 1).Rows[0]["DaysPlanned"]);
             Db.Scalar("INSERT INTO WIP (TranType, StaffID, WIPDrID, TranDate, Units, Passed) VALUES ('Time', @p0, @p1, @p2, 14, 'Yes')", staff, code, new DateTime(2026, 7, 13));
             Assert.Equal(2.0, (double)d.FetchActualLeaveData(staff, 9, "Yes", pys, 7, 7, 7, 7, 7, 0, 0).Rows[0]["Units"]);
+            // Leave from the practice year's last day into the next year counts that last day only.
+            var last = new DiaryData { Connection = Conn(), TaskType = "Holiday", StaffID = staff, TaskDesc = "leave", TaskRemind = "No",
+                StartDateTime = new DateTime(2026, 12, 31, 9, 0, 0), EndDateTime = new DateTime(2027, 1, 4, 16, 0, 0) };
+            Assert.True(last.InsertData(), last.ErrorMsg);
+            Assert.Equal(1.0, (double)d.FetchPlannedLeaveData(staff, 9, "Yes", pys, 1, 1, 1, 1, 1, 1, 1).Rows[1]["DaysPlanned"]);
+            Assert.Equal(1.0, (double)d.FetchPlannedLeaveData(staff, 9, "Yes", pys, 1, 1, 1, 1, 1, 1, 1, null).Rows[1]["DaysPlanned"]);
         }
 
         [Fact]
         public void PublicHolidaysAreAddedOnceAtTheWorkingHours()
         {
             Db.Scalar("DELETE FROM Task WHERE TaskType = 'PHoliday' AND TaskDesc = 'Battle of the Boyne' AND StartDateTime >= '2007-07-12' AND StartDateTime < '2007-07-13'");
+            Db.Scalar("DELETE FROM Task WHERE TaskType = 'PHoliday' AND TaskDesc = 'Christmas Day' AND StartDateTime >= '2021-12-27' AND StartDateTime < '2021-12-28'");
             var d = new DiaryData { Connection = Conn() };
             d.CreateHoliday();
             d.InsertPublicHoliday();
@@ -294,6 +343,8 @@ namespace VelroZo.Tests
             DateTime at = Convert.ToDateTime(Db.Scalar("SELECT StartDateTime FROM Task WHERE TaskType = 'PHoliday' AND TaskDesc = 'Battle of the Boyne' AND YEAR(StartDateTime) = 2007"));
             Assert.Equal(hour, at.Hour);
             Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM Task WHERE TaskType = 'PHoliday' AND TaskDesc = 'Battle of the Boyne' AND YEAR(StartDateTime) = 2008")));
+            // Christmas Day 2021 fell on a Saturday: the day off is Monday 27 December.
+            Assert.True(d.IsPublicHolidayExist("Christmas Day", "United Kingdom", new DateTime(2021, 12, 27)));
         }
 
         // Rules: type filters with no owner, by client, and the history split.

@@ -122,6 +122,9 @@ namespace VelroZo.Tests
 			Assert.True(t.ReleaseLock());
 			Assert.True(t.DeleteData(), t.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM JobCategory WHERE ID=@p0", t.ID));
+			Assert.False(r.FetchData(t.ID));
+			var down = new JobType { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("password=relate", "password=wrong")), Description = d };
+			Assert.False(down.InsertData());
 		}
 
 		[Fact]
