@@ -687,11 +687,6 @@ namespace VelroZo
 			
 			Cursor.Current = Cursors.WaitCursor;
 
-			// The batch number is drawn only once per credit note. Calls after the first reuse
-			// intWIPBatchID, so all outlays of one posting fall in the same WIP batch.
-			if (!(intWIPBatchID > 0))	// No WIP Batch ID
-				intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
-			
 			double dblNetAmount=0;
 			double dblMarkupPercent=0;
 			// The markup percent is derived from the amounts. Example: cost 200 with markup 30
@@ -717,6 +712,10 @@ namespace VelroZo
 					sqlComm.Connection = sqlConn;
 					sqlComm.Transaction = sqlTran;
 				}
+				// The batch number is drawn only once per credit note. Calls after the first reuse
+				// intWIPBatchID, so all outlays of one posting fall in the same WIP batch.
+				if (!(intWIPBatchID > 0))	// No WIP Batch ID
+					intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
 				// Insert a WIP Linked Outlay record
 				SqlStr = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
 				SqlStr += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
@@ -1218,7 +1217,7 @@ namespace VelroZo
 			catch (SqlException er)
 			{
 				ErrorMsg = er.ToString();
-				sqlRdr.Close();
+				if (sqlRdr != null) sqlRdr.Close();
 				sqlComm.Dispose();
 				sqlConn.Close();
 				
@@ -2076,13 +2075,11 @@ namespace VelroZo
 				// Update WIP entry
 				string SqlStr;
 
-				// The value written comes from this object's Narration, not from the strNarration
-				// argument.
 				SqlStr = "Update  WIP Set Narration=@Narration where ID=@ID ";
 				sqlComm.CommandText = SqlStr;
 				sqlComm.Parameters.Clear();
 				sqlComm.Parameters.Add(new SqlParameter("@Narration", SqlDbType.VarChar));
-				sqlComm.Parameters["@Narration"].Value = this.strNarration;
+				sqlComm.Parameters["@Narration"].Value = strNarration;
 				sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
 				sqlComm.Parameters["@ID"].Value = intOutlayID;
 				sqlComm.ExecuteNonQuery();			
@@ -2765,15 +2762,13 @@ namespace VelroZo
 			catch (SqlException er)
 			{
 				ErrorMsg = er.ToString();
+				if (sqlRdr != null) sqlRdr.Close();
 				if (!boolInTran)
 				{
 					sqlTran.Rollback();
 					sqlComm.Dispose();
 					sqlConn.Close();
 				}
-				sqlRdr.Close();
-				sqlComm.Dispose();
-				sqlConn.Close();
 				
 				Cursor.Current = Cursors.Default;
 			}
