@@ -2570,11 +2570,10 @@ namespace VelroZo
 				sqlComm.Parameters["@ConvCredit"].Value=Round(dblRecCr*dblCurrencyFactor,2);
 				sqlComm.Parameters["@ConvNetAmount"].Value=Round(dblRecNet*dblCurrencyFactor,2);
 				sqlComm.Parameters["@ConvVATAmount"].Value=Round(dblRecVAT*dblCurrencyFactor,2);
-                // Gross is built from the header NetAmount held on this object plus the line's own
-                // VAT, not from the line's own net. ConvGrossAmount1 holds the same figure before
-                // conversion.
-                sqlComm.Parameters["@ConvGrossAmount"].Value=Round((this.dblNetAmount+dblRecVAT)*dblCurrencyFactor,2);
-                sqlComm.Parameters["@ConvGrossAmount1"].Value=Round((this.dblNetAmount+dblRecVAT),2);
+                // Gross is built from the line's own net plus the line's own VAT. ConvGrossAmount1
+                // holds the same figure before conversion.
+                sqlComm.Parameters["@ConvGrossAmount"].Value=Round((dblRecNet+dblRecVAT)*dblCurrencyFactor,2);
+                sqlComm.Parameters["@ConvGrossAmount1"].Value=Round((dblRecNet+dblRecVAT),2);
 				sqlComm.CommandText=SqlStr;
 				sqlComm.ExecuteNonQuery();
 			}
