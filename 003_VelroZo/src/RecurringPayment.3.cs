@@ -30,12 +30,6 @@ namespace VelroZo
             string strSql;
             SqlDataReader sqlRd = null;
             Cursor.Current = Cursors.WaitCursor;
-            // One batch id is shared by every linked outlay posted through this object. A new id
-            // is drawn only while the field is still zero or negative. Each later call reuses the
-            // id, so the rows group under one batch. Clearing the field is what starts a fresh
-            // batch.
-            if (!(intWIPBatchID > 0))
-                intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
             double dblmarkupamt = 0;
             double MarkupPercInDouble = 0;
             // Amount plus markup. For example, 100 at 15 percent gives 100 + 100 * 15 * 0.01 =
@@ -68,6 +62,12 @@ namespace VelroZo
                     sqlComm.Transaction = sqlTran;
                 }
 
+                // One batch id is shared by every linked outlay posted through this object. A new id
+                // is drawn only while the field is still zero or negative. Each later call reuses the
+                // id, so the rows group under one batch. Clearing the field is what starts a fresh
+                // batch.
+                if (!(intWIPBatchID > 0))
+                    intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
                 strSql = "INSERT INTO RecurringWIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
                 strSql += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
                 strSql += "TranDate, ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
