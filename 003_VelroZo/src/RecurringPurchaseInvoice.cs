@@ -645,10 +645,6 @@ namespace VelroZo
             string strSQLComm;
             SqlDataReader dtrRead = null;
             Cursor.Current = Cursors.WaitCursor;
-            // A batch is allocated only while the ID is 0. UpdateData preloads the existing batch
-            // so that edited outlays stay in it.
-            if (!(intWIPBatchID > 0))
-                intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
             double intMarkUpAmount = 0;
             double dblMarkupAmount=0;
             // Marked-up amount is cost plus the percentage of cost. Example: 100 at 15 gives 115,
@@ -673,6 +669,10 @@ namespace VelroZo
                     sqlComm.Transaction = sqlTran;
                 }
 
+                // A batch is allocated only while the ID is 0. UpdateData preloads the existing batch
+                // so that edited outlays stay in it.
+                if (!(intWIPBatchID > 0))
+                    intWIPBatchID = Functions.GetMaxID(sqlComm, "LastLinkedOutlayBatchID");
                 strSQLComm = "INSERT INTO RecurringWIP (TranType, TranSubType, TranDate, BatchID, BatchNo, YrPrefix, StaffID, ";
                 strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
                 strSQLComm += "ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
