@@ -794,8 +794,10 @@ namespace VelroZo
                 // before the failure stays pending until the caller commits or rolls back.
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 };
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
