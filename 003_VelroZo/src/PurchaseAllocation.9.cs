@@ -195,8 +195,8 @@ namespace VelroZo
 				strErrMsg = e.ToString();
 				if (!this.boolInTran)
 				{
-					this.sqlTran.Rollback();
-					this.sqlComm.Dispose();
+					if (this.sqlTran != null && this.sqlTran.Connection != null) this.sqlTran.Rollback();
+					if (this.sqlComm != null) this.sqlComm.Dispose();
 					this.sqlConn.Close();
 				}
 				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
