@@ -336,6 +336,38 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { 120.0, 0 }, new[] { Pb.Bal(sup), Pb.Dr(jctl) });
 			Assert.True(l.InsertData(), l.ErrorMsg);
 		}
+
+		[Fact]
+		public void PurchaseJournal_UpdateWithoutCallerTransactionTakesBackAllocation()
+		{
+			int sup = Pb.Supplier(), ctl, an, vat, jctl = Pb.Nominal();
+			var inv = Invoice(sup, out ctl, out an, out vat);
+			var j = new PurchaseJournal { Connection = Db.Open(), JournalNo = Db.Unique("PJ"), TranDate = Day, JournalType = "Credit",
+				SupplierID = sup, NominalID = jctl, NetAmount = 30, GrossAmount = 30, CurrencyFactor = 1 };
+			Assert.True(j.BeginTransaction() && j.InsertData() && j.InsertNomAnalSplitData(30, 0, 0, "Z", 0, an, 0, vat, "pj", "C"), j.ErrorMsg);
+			j.CommitTransaction();
+			Assert.True(j.InsertAllocation(inv.ID, 30, -1), j.ErrorMsg);
+			j.NetAmount = 25; j.GrossAmount = 25;
+			Assert.True(j.UpdateData(), j.ErrorMsg);
+			Assert.Equal(new[] { 0.0, 95, 25 }, new[] { Pb.Alloc(inv.ID), Pb.Bal(sup), Pb.Dr(jctl) });
+		}
+
+		[Fact]
+		public void PurchaseJournal_RecalculateConvertedAmountRowByRow()
+		{
+			int sup = Pb.Supplier(), vat = Pb.Nominal();
+			var j = new PurchaseJournal { Connection = Db.Open(), JournalNo = Db.Unique("PJ"), TranDate = Day, JournalType = "Credit",
+				SupplierID = sup, NominalID = Pb.Nominal(), NetAmount = 7.33, GrossAmount = 7.33, CurrencyFactor = 1 };
+			// splits of 4.00 and 3.33, converted at 1.5: 6.00 and 5.00, 11.00 in all
+			Assert.True(j.BeginTransaction() && j.InsertData() && j.InsertNomAnalSplitData(4, 0, 0, "Z", 0, Pb.Nominal(), 0, vat, "a", "C")
+				&& j.InsertNomAnalSplitData(3.33, 0, 0, "Z", 0, Pb.Nominal(), 0, vat, "b", "C"), j.ErrorMsg);
+			j.CommitTransaction();
+			j.CurrencyFactor = 1.5;
+			j.RecalculateConvertedAmount();
+			string analysis = "FROM Journal WHERE TranID = @p0 AND TranType = 'Purchase Journal' AND TranSubType = 'Analysis'";
+			Assert.Equal(new[] { 11.0, 11, 7.33 }, new[] { Pb.Num("SELECT ConvNetAmount FROM Journal WHERE ID = @p0", j.ID),
+				Pb.Num("SELECT SUM(ConvNetAmount) " + analysis, j.TranID), Pb.Num("SELECT SUM(ConvGrossAmount1) " + analysis, j.TranID) });
+		}
 	}
 
 	public class RecurringTests
@@ -494,11 +526,34 @@ namespace VelroZo.Tests
 			Db.Scalar("UPDATE Journal SET ConvCredit = 1, ConvGrossAmount1 = 1 WHERE ID = @p0", inv.ID);
 			a.UpdateJournal();
 			Assert.Equal(new[] { 120.0, 120 }, new[] { Pb.Num("SELECT ConvCredit FROM Journal WHERE ID = @p0", inv.ID), Pb.Num("SELECT ConvGrossAmount1 FROM Journal WHERE ID = @p0", inv.ID) });
+			// a line whose nominal account is gone is recalculated with the others
+			Db.Scalar("UPDATE Journal SET NominalID = 0 WHERE ID = @p0", j.ID);
+			Db.Scalar("UPDATE Journal SET ConvCredit = 1 WHERE ID = @p0", inv.ID);
+			a.UpdateJournal1();
+			Assert.Equal(120, Pb.Num("SELECT ConvCredit FROM Journal WHERE ID = @p0", inv.ID));
+		}
+
+		[Fact]
+		public void PurchaseAllocation_UnreachableServerReportsFalse()
+		{
+			// each call opens a transaction of its own on a server that does not answer
+			var a = new PurchaseAllocation { Connection = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2"), SupplierID = 1 };
+			DateTime day = new DateTime(2024, 2, 1);
+			Assert.False(a.DeleteAllocationData(1, "Purchase Invoice", day, 2, "Payment", day, 10, -1));
+			Assert.False(a.DeleteAllocationDataOptimize(1, "Purchase Invoice", day, 2, "Payment", day, 10, -1));
+			Assert.False(a.DeleteAllocUpdateJournal(1, "Purchase Invoice", 2, "Payment"));
+			Assert.False(a.InsertAllocationData(1, "Invoice", day, 2, "Payment", day, 0, 10, 1, 0, -1, 1));
+			Assert.False(a.InsertAllocationForJournal(1, 2, -1, 1, 10, 0));
+			Assert.False(a.InsertAllocationForCreditNote(1, 2, -1, 1, 10));
+			Assert.False(a.InsertAllocationForPayment(1, 2, -1, 0, 0, 10));
+			Assert.False(a.DeleteAllAllocData());
+			Assert.False(string.IsNullOrEmpty(a.ErrorMsg));
 		}
 	}
 
 	public class PurchaseRulesTests
 	{
+
 		[Fact]
 		public void PurchaseDocuments_LinkedOutlaysRechargeClientJob()
 		{
@@ -516,9 +571,37 @@ namespace VelroZo.Tests
 			Assert.Equal(new[] { 180.0, 180 }, new[] { Pb.Num("SELECT WIPBalance FROM Client WHERE ID = @p0", client), Pb.Num("SELECT WIPBalance FROM Job WHERE ID = @p0", job) });
 			Assert.Single(p.FetchLinkedOutlayData(p.ID).Rows);
 			Assert.Single(c.FetchLinkedOutlayData(c.ID).Rows);
-			Assert.True(p.UpdateLinkOutlayNotes(Pb.Int("SELECT ID FROM WIP WHERE LinkedOutlayRefID = @p0", p.ID), "new note"), p.ErrorMsg);
+			Assert.True(p.UpdateLinkOutlayNotes(Pb.Int("SELECT ID FROM WIP WHERE LinkedOutlayRefID = @p0", p.ID), "new note")
+				&& c.UpdateLinkOutlayNotes(Pb.Int("SELECT ID FROM WIP WHERE LinkedOutlayRefID = @p0", c.ID), "credit note"), p.ErrorMsg + c.ErrorMsg);
+			Assert.Equal(new object[] { "new note", "credit note" }, new[] { p.ID, c.ID }.Select(id => Db.Scalar("SELECT Narration FROM WIP WHERE LinkedOutlayRefID = @p0", id)));
 			Assert.True(p.DeleteData() && c.DeleteData(), p.ErrorMsg + c.ErrorMsg);
 			Assert.Equal(new[] { 0.0, 0 }, new[] { Pb.Rows("WIP", "LinkedOutlayRefID IN (@p0, @p1)", p.ID, c.ID), Pb.Num("SELECT WIPBalance FROM Client WHERE ID = @p0", client) });
+		}
+
+		[Fact]
+		public void PurchaseDocuments_OutlayWithoutCallerTransaction()
+		{
+			int sup = Pb.Supplier(), ctl, an, vat;
+			int client = Db.Insert("INSERT INTO Client (Code, WIPBalance) VALUES (@p0, 0)", Db.Unique("C"));
+			int job = Db.Insert("INSERT INTO Job (ClientID, Code, Name, WIPBalance) VALUES (@p0, @p1, 'j', 0)", client, Db.Unique("J"));
+			// each document is posted and committed first, so its own command and connection are closed
+			var p = PurchaseDocumentTests.Invoice(sup, out ctl, out an, out vat);
+			var c = PurchaseDocumentTests.CreditNote(sup, 50, out ctl);
+			Assert.True(p.InsertLinkOutlayData(client, job, 0, 0, 0, 0, 200, 120, "recharge", "C", 30), p.ErrorMsg);
+			Assert.True(c.InsertLinkOutlayData(client, job, 0, 0, 0, 0, -50, -50, "credit", "C", 0), c.ErrorMsg);
+			Assert.Equal(new[] { 180.0, 180 }, new[] { Pb.Num("SELECT WIPBalance FROM Client WHERE ID = @p0", client), Pb.Num("SELECT WIPBalance FROM Job WHERE ID = @p0", job) });
+		}
+
+		[Fact]
+		public void PurchaseDocuments_UnreachableServerListsNull()
+		{
+			const string none = "data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2";
+			var p = new PurchaseInvoice { Connection = new System.Data.SqlClient.SqlConnection(none) };
+			Assert.Null(p.FetchGridData("Current Year Transactions"));
+			Assert.Null(p.FetchGridData("Current Year Transactions", true));
+			Assert.Null(p.FetchAllocationGridData());
+			Assert.Null(new PurchaseCreditNote { Connection = new System.Data.SqlClient.SqlConnection(none) }.FetchGridData("Current Year Transactions"));
+			Assert.Null(new PurchaseJournal { Connection = new System.Data.SqlClient.SqlConnection(none) }.FetchGridData("Current Year Transactions"));
 		}
 
 		[Fact]
