@@ -216,6 +216,13 @@ namespace VelroZo.Tests
 			Assert.Equal("Yes", p.GetClientStatus(cl).Trim());
 			int wa = Db.Insert("INSERT INTO WIPAnalysis (Code, StatusID) VALUES (@p0, 3)", d);
 			Assert.False(p.GetWIPStatus(wa));
+			// a job with no status gives no flag, not the one looked up before
+			Assert.Equal("", p.GetJobStatus(JobTests.NewJob(JobTests.NewRef(), Db.Unique("J")).ID));
+			// a staff status never changed leaves the connection fit for the next lookup
+			int never = Db.Insert("INSERT INTO StaffStatus (Description, PostFlag) VALUES (@p0, 'Yes')", d);
+			int other = Db.Insert("INSERT INTO Staff (Code, Name, StatusID) VALUES (@p0, @p1, @p2)", d + "2", "Sam " + d, never);
+			p.GetStaffStatus(other);
+			Assert.Equal("No", p.GetJobStatus(j.ID).Trim());
 		}
 	}
 
@@ -413,8 +420,17 @@ namespace VelroZo.Tests
 			Assert.Equal(new DateTime(2025, 2, 28), p.GetNextPaymentDate("Monthly", new DateTime(2025, 1, 31), new DateTime(2025, 1, 31)));
 			Assert.Equal(new DateTime(2025, 3, 31), p.GetNextPaymentDate("Monthly", new DateTime(2025, 2, 28), new DateTime(2025, 1, 31)));
 			Assert.Equal(new DateTime(2025, 3, 16), p.GetNextPaymentDate("Fortnightly", new DateTime(2025, 3, 1), new DateTime(2025, 3, 1)));
+			// a licence with entries due but no first entry yet is listed too, with no next date
+			int client2 = Db.Insert("INSERT INTO Client (Code, NameID, ClientType) VALUES (@p0, @p1, @p2)", Db.Unique("PL"), name, code);
+			var q = new Product { Connection = Db.Open(), ClientID = client2, JobID = JobTests.NewJob(client2, Db.Unique("J")).ID, Frequency = "Monthly", TotalNet = 50, NoOfEntries = 12, PutOnHold = "No" };
+			Assert.True(q.InsertData(), q.ErrorMsg);
+			DataRow[] rows = new Product { Connection = Db.Open() }.FetchGridData(code).Rows.Cast<DataRow>().ToArray();
+			Assert.Equal(2, rows.Length);
+			Assert.Equal(DBNull.Value, rows.Single(x => Convert.ToInt32(x["ClientID"]) == client2)["GenDate"]);
 			Assert.True(r.DeleteProduct(), r.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM ProductLicence WHERE ClientID=@p0", client));
+			var none = new Product { Connection = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2") };
+			Assert.False(none.InsertData() || none.UpdateData() || none.UpdateDataIndivitual() || none.DeleteProduct());
 		}
 
 		[Fact]

@@ -132,6 +132,18 @@ namespace VelroZo.Tests
 			Assert.True(r.DeleteData(), r.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM Name WHERE ID=@p0", n.ID));
 		}
+
+		[Fact]
+		public void NameMasterUnreachableServerGivesFalse()
+		{
+			const string none = "data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2";
+			Assert.False(new NameMaster { Connection = new System.Data.SqlClient.SqlConnection(none), Name = "Ann" }.InsertData());
+			// the same after a save of its own was committed
+			var n = NewName(Db.Unique("Cal "));
+			n.Connection = new System.Data.SqlClient.SqlConnection(none);
+			Assert.False(n.UpdateData());
+			Assert.False(n.DeleteData());
+		}
 	}
 
 	public class ContactCategoryTests
@@ -369,6 +381,7 @@ namespace VelroZo.Tests
 			Assert.Equal("Staff " + Db.Scalar("SELECT Code FROM Staff WHERE ID=@p0", p2).ToString().Trim(), t.Rows[0]["StaffName"].ToString().Trim());
 			Assert.True(r.DeletData(first));
 			Assert.Single(r.FetchGridData(client, "Client", "Partner").Rows);
+			Assert.False(r.FetchData(first));
 		}
 
 		[Fact]
@@ -445,6 +458,41 @@ namespace VelroZo.Tests
 				Assert.True(s.InsertData(), s.ErrorMsg);
 				s.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM " + who + "OtherInfoDef WHERE FieldDesc=@p0", desc));
 				Assert.True(s.DeleteData(), s.ErrorMsg);
+			}
+		}
+
+		[Fact]
+		public void OtherInfoYesNoAndFailedSaves()
+		{
+			string type = Db.Unique("T");
+			var oi = new OtherInfo { Connection = Db.Open(), OtherInfoFor = "Client", FieldDesc = Db.Unique("Vip"), FieldType = "Yes/No", ApplicableFor = type, UserID = 1 };
+			Assert.True(oi.InsertData(), oi.ErrorMsg);
+			string field = oi.GetOtherInfoFieldName(oi.FieldDesc).Trim();
+			int one = Db.Insert("INSERT INTO Client (Code, NameID, ClientType) VALUES (@p0, @p1, @p2)", Db.Unique("C"), ContactNameTests.NewName(Db.Unique("One ")).ID, type);
+			int two = Db.Insert("INSERT INTO Client (Code, NameID, ClientType) VALUES (@p0, @p1, @p2)", Db.Unique("C"), ContactNameTests.NewName(Db.Unique("Two ")).ID, type);
+			// the single-field save writes Yes, the row save writes Y: both grids tick both
+			Assert.True(oi.InsertClientOtherInfoData(one, field, "Yes/No", "True"), oi.ErrorMsg);
+			var t = new DataTable();
+			t.Columns.Add(field);
+			Assert.True(oi.InsertClientOtherInfoData(two, t.Rows.Add("True"), type), oi.ErrorMsg);
+			Assert.Equal(new object[] { true, true }, oi.FetchClientGridData(field, "Yes/No", "", 0, type).Rows.Cast<DataRow>().Select(r => r["DummyField"]));
+			Assert.Equal(new object[] { true, true }, oi.FetchAllGridData(type).Rows.Cast<DataRow>().Select(r => r[field]));
+			// a number too big for its field is refused, on a client's row and on a new one
+			var n = new OtherInfo { Connection = Db.Open(), OtherInfoFor = "Client", FieldDesc = Db.Unique("Staff count"), FieldType = "Number", UserID = 1 };
+			Assert.True(n.InsertData(), n.ErrorMsg);
+			string number = n.GetOtherInfoFieldName(n.FieldDesc).Trim();
+			Assert.True(n.InsertClientOtherInfoData(one, number, "Number", "123456789012345"), n.ErrorMsg);
+			Assert.False(n.InsertClientOtherInfoData(one, number, "Number", "12345678901234567890"));
+			Assert.False(n.InsertClientOtherInfoData(JobTests.NewRef(), number, "Number", "12345678901234567890"));
+			// decimals the stored value cannot take keep the definition and say so
+			n.ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM ClientOtherInfoDef WHERE FieldDesc=@p0", n.FieldDesc));
+			n.FieldDec = 4;
+			Assert.False(n.UpdateData());
+			Assert.Equal(0, Convert.ToInt32(Db.Scalar("SELECT FieldDec FROM ClientOtherInfoDef WHERE ID=@p0", n.ID)));
+			foreach (string desc in new[] { oi.FieldDesc, n.FieldDesc })
+			{
+				var d = new OtherInfo { Connection = Db.Open(), OtherInfoFor = "Client", UserID = 1, ID = Convert.ToInt32(Db.Scalar("SELECT ID FROM ClientOtherInfoDef WHERE FieldDesc=@p0", desc)) };
+				Assert.True(d.DeleteData(), d.ErrorMsg);
 			}
 		}
 

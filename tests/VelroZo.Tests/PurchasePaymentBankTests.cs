@@ -474,6 +474,21 @@ namespace VelroZo.Tests
 			Assert.Equal("New payee", Db.Scalar("SELECT Payee FROM Journal WHERE ID = @p0", pay));
 			Assert.Equal(new[] { 0.0, 0, balance, 190 }, new[] { Pb.Alloc(inv.ID), Pb.Rows("Allocation", "AdjID = @p0", pay), Pb.Bal(sup), Pb.Cr(bank) });
 		}
+
+		[Fact]
+		public void Payment_AnalysisWithoutCostCentreAndUnreachableServer()
+		{
+			int pay = RecurringTests.PaymentFor(Pb.Supplier(), Pb.Nominal(), 70, "No");
+			Db.Scalar("UPDATE Journal SET CostCentreID = NULL WHERE TranID = (SELECT TranID FROM Journal WHERE ID = @p0) AND TranType = 'Payment' AND TranSubType = 'Analysis'", pay);
+			var p = new Payment { Connection = Db.Open(), ID = pay };
+			Assert.True(p.FetchData(), p.ErrorMsg);
+			Record.Exception(() => p.FetchNominalAnalysisData());
+			// the listing leaves the connection fit for the next load
+			Assert.True(p.FetchData(), p.ErrorMsg);
+			var none = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2");
+			Assert.False(new Payment { Connection = none, ID = pay }.UpdateData());
+			Assert.False(new Payment { Connection = none, ID = pay }.ReverseAllocation());
+		}
 	}
 
 	public class PurchaseAllocationTests
