@@ -199,6 +199,7 @@ namespace VelroZo
                                 intAddress = 0;
                                 while (objReader.Read())
                                 {
+                                    if (objReader["ClientID"] == DBNull.Value) continue;
                                     intClientID = Convert.ToInt32(objReader["ClientID"].ToString());
                                     intJobID = Convert.ToInt32(objReader["REFID"].ToString());
                                     strContactName = objReader["Name"].ToString().Trim();
