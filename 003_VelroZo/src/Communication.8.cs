@@ -98,6 +98,8 @@ namespace VelroZo
             // must contribute nothing there.
             if (strCommTypeWhere.Trim().Length > 0)
             {
+                if (strIDType != "Staff")
+                    strCommTypeWhere = strCommTypeWhere.Trim().Substring(3);
                 strWhereFilter += strCommTypeWhere;
                 strCommTypeWhere = "";
             }
@@ -429,6 +431,8 @@ namespace VelroZo
 
             if (strCommTypeWhere.Trim().Length > 0)
             {
+                if (strIDType != "Staff")
+                    strCommTypeWhere = strCommTypeWhere.Trim().Substring(3);
                 strWhereFilter += strCommTypeWhere;
                 strCommTypeWhere = "";
             }
@@ -727,6 +731,8 @@ namespace VelroZo
 
             if (strCommTypeWhere.Trim().Length > 0)
             {
+                if (strIDType != "Staff" && intClientIID <= 0)
+                    strCommTypeWhere = strCommTypeWhere.Trim().Substring(3);
                 strWhereFilter += strCommTypeWhere;
                 strCommTypeWhere = "";
             }
