@@ -55,7 +55,7 @@ namespace VelroZo
                         // entry adds nothing to the result.
                         strErrMsg = err.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
@@ -491,7 +491,7 @@ namespace VelroZo
                         // still tried.
                         strErrMsg = err.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();                        
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
