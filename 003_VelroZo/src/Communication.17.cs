@@ -628,7 +628,7 @@ namespace VelroZo
                     {
                         strErrMsg = e.ToString();
                         strErrType = "System";
-                        objCommand.Dispose();
+                        if (objCommand != null) objCommand.Dispose();
                     }
                 }
             }
