@@ -73,6 +73,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ReturnsFalseWhenTheDatabaseCannotBeReached()
+		{
+			var f = new CmFx();
+			var c = f.Load(f.Add());
+			Assert.True(c.UpdateData(), c.ErrorMsg);
+			c.Connection = new SqlConnection(Db.ConnectionString.Replace("127.0.0.1", "127.0.0.1,1") + ";connect timeout=1");
+			Assert.False(c.UpdateData());
+			Assert.False(c.UpdateData_PhnAndMail(f.Staff));
+			Assert.False(c.UpdateData_Mail(f.Staff));
+			Assert.False(c.UpdateMailFromRML());
+			Assert.False(new Communication { Connection = c.Connection }.SetMessageAsSent());
+		}
+
+		[Fact]
 		public void AnIncomingMailIsStoredOnce()
 		{
 			var f = new CmFx();
@@ -187,6 +201,12 @@ namespace VelroZo.Tests
 			g.CommType = "'E-Mail', 'Phone Call'";
 			t = g.FetchGridData("All Communications", f.Staff, f.Staff, false, false, false);
 			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, call), g.ErrorMsg);
+			g.CommType = "E-Mail";
+			Assert.True(CmFx.Has(g.FetchGridDataX("All Communications", 0, f.Staff, false, 0, false, 0), mail), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchCompletedGridDataX("All Communications", 0, f.Staff, false, 0, 0), mail), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchGridDataX("All Communications", 0, f.Staff, false, 0, "All"), mail), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchGridDataForIssueHistory("All Communications", 0, f.Staff, false, 0, "All", 0), mail), g.ErrorMsg);
+			Assert.True(CmFx.Has(g.FetchGridDataForClientIssue("All Communications", 0, f.Staff, false, 0, 0), mail), g.ErrorMsg);
 		}
 
 		[Fact]
@@ -243,8 +263,11 @@ namespace VelroZo.Tests
 		public void ListsTheAddressBook()
 		{
 			var f = new CmFx();
+			string jobMail = Db.Unique("job") + "@example.test";
+			Db.Scalar("UPDATE Job SET EMail1=@p0 WHERE ID=@p1", jobMail, f.Job);
 			var set = new Communication { Connection = new SqlConnection(Db.ConnectionString) }.FetchEMailAddresses();
 			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == f.Mail);
+			Assert.Contains(set.Tables[0].Rows.Cast<DataRow>(), r => r["Email1"].ToString() == jobMail && r["TableName"].ToString() == "Job");
 		}
 
 		[Fact]
@@ -424,9 +447,29 @@ namespace VelroZo.Tests
 			found.SetOtherIDs(jobMail + " (Someone)", found);
 			Assert.Equal(f.Client, found.ClientID);
 			Assert.Equal(f.Job, found.JobID);
+			var o = new CmFx();
+			string otherMail = Db.Unique("job") + "@example.test";
+			Db.Scalar("UPDATE Job SET EMail1=@p0 WHERE ID=@p1", otherMail, o.Job);
+			var bracketed = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			bracketed.SetOtherIDs("<" + otherMail + ">", bracketed);
+			Assert.Equal(o.Job, bracketed.JobID);
 			string group = Db.Unique("Group");
 			Db.Scalar("INSERT INTO EMailGroup(GroupName, ContactEMail) VALUES(@p0, 'x@a.test') INSERT INTO EMailGroup(GroupName, ContactEMail) VALUES(@p0, 'y@a.test')", group);
 			Assert.Equal("x@a.test,y@a.test,z@a.test", string.Join(",", found.DesolveEMailGroup(group + ", z@a.test").Split(',').OrderBy(x => x)));
+		}
+
+		[Fact]
+		public void MatchesTheClientPastAJobContactWhoseJobIsGone()
+		{
+			var f = new CmFx();
+			string mail = Db.Unique("client") + "@example.test";
+			int gone = Db.Insert("INSERT INTO Job(ClientID, Code, Name) VALUES(@p0, @p1, 'Old')", f.Client, Db.Unique("J"));
+			Db.Scalar("INSERT INTO Contact(Type, RefID, NameID, EMail1) VALUES('Job', @p0, @p1, @p2)", gone, Db.Insert("INSERT INTO Name(Name) VALUES('Old contact')"), mail);
+			Db.Scalar("DELETE FROM Job WHERE ID=@p0", gone);
+			Db.Scalar("UPDATE Client SET EMail1=@p0 WHERE ID=@p1", mail, f.Client);
+			var found = new Communication { Connection = new SqlConnection(Db.ConnectionString) };
+			found.SetOtherIDs(mail, found);
+			Assert.Equal(f.Client, found.ClientID);
 		}
 
 		[Fact]
