@@ -355,6 +355,12 @@ namespace VelroZo.Tests
 			var exp = new Expense { Connection = Db.Open(), StaffID = staff };
 			Assert.Equal(0.4, exp.GetMileageRate(new DateTime(2024, 6, 30)));
 			Assert.Equal(0.5, exp.GetMileageRate(new DateTime(2025, 6, 30)));
+			int grade = Db.Insert("INSERT INTO StaffGrade (Description) VALUES ('Senior')");
+			Db.Scalar("INSERT INTO ChargeoutRates (RefID, RefType, Mileage) VALUES (@p0, 'Grade', 0.7)", grade);
+			var graded = new Expense { Connection = Db.Open(), StaffID = Db.Insert("INSERT INTO Staff (Code, Name, GradeID, UseGradeRate) VALUES (@p0, 'Graded', @p1, 'Yes')", Db.Unique("G"), grade) };
+			Assert.Equal(0.7, graded.GetMileageRate(new DateTime(2025, 6, 30)));
+			graded.StaffID = 0;
+			Assert.Equal(0, graded.GetMileageRate(new DateTime(2025, 6, 30)));
 			Assert.True(now.DeleteChargeoutRate(staff, "Staff"));
 			Assert.Equal(0, now.FetchGridData(staff, "Staff", "ChargeoutRates").Rows.Count);
 		}
@@ -368,6 +374,12 @@ namespace VelroZo.Tests
 			var e = make();
 			Assert.True(e.InsertData(), e.ErrorMsg);
 			Assert.True(make().InsertData());
+			Assert.Equal(42.0, e.CalculateRateAmount(Db.Insert("INSERT INTO WIPAnalysis (Code, Description, SurchargeBefore) VALUES (@p0, 'Surcharged', 5)", Db.Unique("W")), 40));
+			var down = make();
+			down.Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("127.0.0.1", "127.0.0.1,1") + ";connect timeout=1");
+			Assert.False(down.InsertData());
+			Assert.False(down.UpdateData());
+			Assert.False(down.UpdatePass(e.ID, true));
 			Assert.Equal(1, e.GetMaxBatch(staff, 25, "Direct"));
 			Assert.Equal(1, Convert.ToInt32(e.FetchGridData(staff, "Direct").Rows.Cast<DataRow>().Single()["BATCHID"]));
 			Assert.Equal("No", e.GetPassed(staff, 1, 25, "Direct"));
