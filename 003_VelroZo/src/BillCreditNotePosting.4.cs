@@ -34,6 +34,7 @@ namespace VelroZo
             SqlDR = cmd.ExecuteReader();
 
             int intCnt = 0;
+            strClientLink = "";
             while (SqlDR.Read())
             {
                 strClientLink += SqlDR["ID"].ToString() + ",";
@@ -45,10 +46,8 @@ namespace VelroZo
             if (strClientLink != "")
                 strClientLink = strClientLink.Substring(0, strClientLink.Length - 1).Trim();
 
-            // boolIsLink is only ever set to true here. With no linked clients it keeps whatever
-            // value it had before the call.
-            if (intCnt > 0)
-                boolIsLink = true;
+            // boolIsLink is set from the links found for this load.
+            boolIsLink = (intCnt > 0);
 
             // The reader must be closed before the same command and connection run the journal
             // query below.
