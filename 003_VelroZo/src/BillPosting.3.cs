@@ -486,9 +486,9 @@ namespace VelroZo
 						// DocNo is rewritten only when signing off with boolUpdateBillNo set; the
 						// WIP update below follows the same rule.
 						if (strApprovalLevel == "SignOff" && boolUpdateBillNo)
-							cmdApprve.CommandText = "UPDATE JOURNAL SET DocNo=@DocNo,CurrentStatus=@CurrentStatus,";
+							cmdApprve.CommandText = "UPDATE JOURNAL SET DocNo=@DocNo,CurrentStatus=@CurrentStatus,LastChangedBy=@LASTCHANGEDBY,LastChangedOn=@LASTCHANGEDON,";
 						else
-							cmdApprve.CommandText = "UPDATE JOURNAL SET CurrentStatus=@CurrentStatus,";												
+							cmdApprve.CommandText = "UPDATE JOURNAL SET CurrentStatus=@CurrentStatus,LastChangedBy=@LASTCHANGEDBY,LastChangedOn=@LASTCHANGEDON,";												
 						if (strApprovalLevel == "Review")
 							cmdApprve.CommandText += "ReviewedByID=@ReviewedByID,ReviewDate=@ReviewDate ";
 						if (strApprovalLevel == "Approve")
