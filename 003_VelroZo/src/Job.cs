@@ -4469,7 +4469,8 @@ namespace VelroZo
             oReader = objCommand.ExecuteReader();
             while (oReader.Read())
             {
-                intPartnerID = System.Convert.ToInt32(oReader["PartnerID"].ToString());
+                if (oReader["PartnerID"] != DBNull.Value)
+                    intPartnerID = System.Convert.ToInt32(oReader["PartnerID"].ToString());
             }
             oReader.Close();
             objCommand.Connection.Close();
@@ -4492,7 +4493,8 @@ namespace VelroZo
             oReader = objCommand.ExecuteReader();
             while (oReader.Read())
             {
-                intPartnerID = System.Convert.ToInt32(oReader["PartnerID"].ToString());
+                if (oReader["PartnerID"] != DBNull.Value)
+                    intPartnerID = System.Convert.ToInt32(oReader["PartnerID"].ToString());
             }
             oReader.Close();
             objCommand.Connection.Close();
