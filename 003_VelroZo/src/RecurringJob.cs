@@ -3013,8 +3013,9 @@ namespace VelroZo
 			while (oReader.Read())
 			{
 				// A NULL PartnerID becomes an empty string, which Convert.ToInt32 cannot parse, so
-				// it throws and the exception goes to the caller.
-				iValue=System.Convert.ToInt32(oReader["PartnerID"].ToString());
+				// it is skipped.
+				if (oReader["PartnerID"] != DBNull.Value)
+					iValue=System.Convert.ToInt32(oReader["PartnerID"].ToString());
 			}
 			oReader.Close();
 			objCommand.Dispose();
@@ -3042,7 +3043,8 @@ namespace VelroZo
 
 			while (oReader.Read())
 			{
-				iValue=System.Convert.ToInt32(oReader["PartnerID"].ToString());
+				if (oReader["PartnerID"] != DBNull.Value)
+					iValue=System.Convert.ToInt32(oReader["PartnerID"].ToString());
 			}
 			oReader.Close();
 			objCommand.Dispose();
