@@ -55,6 +55,15 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void PartnerOfStaffWithoutOneIsBlank()
+		{
+			int alone = Db.Insert("INSERT INTO Staff (Code, Name) VALUES (@p0, 'Alone')", Db.Unique("S"));
+			var j = new Job { Connection = Db.Open() };
+			var rj = new RecurringJob { Connection = Db.Open() };
+			Assert.Equal(new[] { "", "", "", "" }, new[] { j.GetPartner(alone), j.GetPartnerCodeAndName(alone), rj.GetPartner(alone), rj.GetPartnerCodeAndName(alone) }.Select(x => x.Trim()));
+		}
+
+		[Fact]
 		public void LockRefusesSecondUser()
 		{
 			var a = NewJob(NewRef(), Db.Unique("L"));
