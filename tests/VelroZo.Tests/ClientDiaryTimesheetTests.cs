@@ -47,6 +47,8 @@ namespace VelroZo.Tests
             l.Phone1 = "0123"; l.UserID = 1; l.AddrID1 = Db.Insert("INSERT INTO Address (Addr11) VALUES ('1 Road')");
             Assert.True(l.UpdateData(), l.ErrorMsg);
             Assert.Equal("0123", Get("Client", "Phone1", c.ID));
+            c.Connection = Db.Down();
+            Assert.False(c.UpdateData());
             int job = Db.Insert("INSERT INTO Job (ClientID, Code, Name) VALUES (@p0, 'J1', 'Job')", c.ID);
             Assert.True(new Client { Connection = Conn() }.DeleteData(c.ID, l.AddrID1, 0, 0));
             Assert.Null(Get("Client", "ID", c.ID));
@@ -122,6 +124,9 @@ namespace VelroZo.Tests
             Assert.Equal(c.Code, l.GetClientCode(c.ID).Trim());
             int partner = NewStaff(), staff = NewStaff(partner);
             Assert.Equal("Staff " + Get("Staff", "Code", partner), l.GetPartner(staff).Trim());
+            int alone = Db.Insert("INSERT INTO Staff (Code, Name) VALUES (@p0, 'Alone')", Db.Unique("S"));
+            Assert.Equal("", l.GetPartner(alone));
+            Assert.Equal("", l.GetPartnerCodeAndName(alone));
             Assert.True(l.IsDuplicate());
         }
 
@@ -159,6 +164,8 @@ namespace VelroZo.Tests
             var g = new Client { Connection = Conn() };
             Assert.Single(g.FetchGridData1("Prospect", "Staffwise", staff).Rows);
             Assert.Empty(g.FetchGridData1("Client", "Staffwise", staff).Rows);
+            var other = NewClient();
+            Assert.Empty(g.FetchGridDataForSubContacts("Prospect", "", 0, true, "Sub").Select("Code = '" + other.Code + "'"));
             Settings();
             object hide = Db.Scalar("SELECT HideClosedClients FROM Settings");
             try

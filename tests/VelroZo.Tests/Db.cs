@@ -38,6 +38,12 @@ namespace VelroZo.Tests
 			return Convert.ToInt32(Scalar(sql + " SELECT @@IDENTITY", args));
 		}
 
+		// A connection to a port where no server answers, for the paths where opening it fails.
+		public static SqlConnection Down()
+		{
+			return new SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2");
+		}
+
 		// A code no other test run has used, for rows a test makes.
 		public static string Unique(string prefix)
 		{

@@ -70,6 +70,26 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ClientSlotsFourToSixSecondEmailsAndAServerDown()
+		{
+			var a = new Address { Connection = Db.Open(), Address11 = Db.Unique("Yard "), UserID = 1 };
+			Assert.True(a.InsertData(), a.ErrorMsg);
+			Db.Insert("INSERT INTO Client (Code, AddrID1) VALUES (@p0, @p1)", Db.Unique("C"), a.ID);
+			Db.Insert("INSERT INTO Client (Code, AddrID4) VALUES (@p0, @p1)", Db.Unique("C"), a.ID);
+			Assert.False(a.IsAddressDeletable("Client"));
+			Assert.Contains("other Clients", a.ErrorMsg);
+
+			string mail = Db.Unique("second").ToLower() + "@example.com";
+			int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", "Name " + mail);
+			Db.Insert("INSERT INTO Client (Code, NameID, FileAs, Email1, Email2) VALUES (@p0, @p1, @p0, '', @p2)", Db.Unique("C"), name, mail);
+			Assert.Contains(a.FetchGridData(false, "Client").Rows.Cast<DataRow>(), r => r["Email1"].ToString().Trim() == mail);
+
+			Assert.False(new Address { Connection = Db.Down(), Address11 = "1 Down Street", UserID = 1 }.InsertData());
+			a.Connection = Db.Down();
+			Assert.False(a.UpdateData());
+		}
+
+		[Fact]
 		public void LockIsPerAddress()
 		{
 			var a = new Address { Connection = Db.Open(), Address11 = Db.Unique("Lane "), UserID = 1 };
@@ -114,6 +134,23 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT ID FROM Contact WHERE ID=@p0", c.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM Name WHERE ID=@p0", n.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM Address WHERE ID=@p0", addr.ID));
+		}
+
+		[Fact]
+		public void ContactFillsTheSlotsOfAClientWithoutContacts()
+		{
+			int client = Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, 0)", Db.Unique("CL"));
+			var first = NewName(Db.Unique("Cy "));
+			var c = new Contacts { Connection = Db.Open(), Type = "Client", RefID = client, NameID = first.ID, Name = first.Name, ContactType = "Director" };
+			Assert.True(c.InsertData(), c.ErrorMsg);
+			Assert.True(c.UpdateData(), c.ErrorMsg);
+			Assert.Equal(c.ID, Convert.ToInt32(Db.Scalar("SELECT Contact1ID FROM Client WHERE ID=@p0", client)));
+			Db.Scalar("UPDATE Client SET Contact2ID = NULL WHERE ID=@p0", client);
+			var second = NewName(Db.Unique("Di "));
+			var d = new Contacts { Connection = Db.Open(), Type = "Client", RefID = client, NameID = second.ID, Name = second.Name, ContactType = "Director" };
+			Assert.True(d.InsertData(), d.ErrorMsg);
+			Assert.True(d.UpdateData(), d.ErrorMsg);
+			Assert.Equal(d.ID, Convert.ToInt32(Db.Scalar("SELECT Contact2ID FROM Client WHERE ID=@p0", client)));
 		}
 
 		[Fact]
@@ -285,6 +322,10 @@ namespace VelroZo.Tests
 			Assert.Equal("Yes", Db.Scalar("SELECT IsDefault FROM MailSettings WHERE ID=@p0", ida).ToString().Trim());
 			Assert.Equal("No", Db.Scalar("SELECT IsDefault FROM MailSettings WHERE ID=@p0", idb).ToString().Trim());
 			Assert.Equal(ida, new MailSettings { Connection = Db.Open(), StaffID = staff }.GetFirstID());
+			var down = new MailSettings { Connection = Db.Down(), ID = ida, StaffID = staff, OutSSL = "None" };
+			Assert.False(down.UpdateData() || down.SetAsDefault() || down.DeleteData() || down.DeleteData(staff));
+			r.Connection = Db.Down();
+			Assert.False(r.UpdateData() || r.SetAsDefault() || r.DeleteData() || r.DeleteData(staff));
 			Assert.True(a.DeleteData(staff));
 			Assert.Equal(0, a.RecordCount());
 		}

@@ -162,6 +162,11 @@ namespace VelroZo.Tests
 			e.Period = "Yearly";
 			Assert.True(e.UpdateData(), e.ErrorMsg);
 			Assert.Equal("Yearly", NsFx.Str("SELECT Period FROM BudgetHeader WHERE ID=@p0", id));
+			var down = new Budget { Connection = Db.Down(), ID = id, Description = d, UserID = 1 };
+			Assert.False(down.FetchData() || down.InsertData());
+			e.Connection = Db.Down();
+			Assert.False(e.UpdateData() || e.DeleteBudget());
+			e.Connection = NsFx.C();
 			Assert.False(e.IsTransactionExists());
 			Db.Insert("INSERT INTO BudgetDetails(BudgetID, Type) VALUES(@p0, 'Fees')", id);
 			Assert.True(e.IsTransactionExists());
@@ -457,6 +462,31 @@ namespace VelroZo.Tests
 			NsFx.InTran(cmd => Assert.True(Functions.UpdateWIPBalance(cmd, jnl, "Bill", false)));
 			Assert.Equal(10, NsFx.Col("Supplier", "Balance", s));
 			Assert.Equal(500, NsFx.Col("WIPAnalysis", "Debit", dr) + NsFx.Col("WIPAnalysis", "Credit", cr));
+		}
+	}
+
+	public class FunctionsCommandTests
+	{
+		[Fact]
+		public void AppliesEveryAllocationAndPostsOnAUsedCommand()
+		{
+			int wip = Db.Insert("INSERT INTO WIP(NetAmount, AllocAmount) VALUES(100, 0)"), adj = NsFx.R(100000000, int.MaxValue);
+			Db.Scalar("INSERT INTO WIPAllocation(WIPId, AdjID, Amount) VALUES(@p0, @p1, 30)", wip, adj);
+			Db.Scalar("INSERT INTO WIPAllocation(WIPId, AdjID, Amount) VALUES(@p0, @p1, 20)", wip, adj);
+			int nom = NsFx.Saved().ID, j = NsFx.Jnl(nom, NsFx.R(100000000, int.MaxValue), 0, 25);
+			int dr = Db.Insert("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
+			int cr = Db.Insert("INSERT INTO WIPAnalysis(Code, Debit, Credit) VALUES(@p0, 0, 0)", Db.Unique("WA"));
+			int jnl = NsFx.R(100000000, int.MaxValue);
+			Db.Insert("INSERT INTO WIP(JournalID, TranType, WIPDRID, WIPCRID, NetAmount) VALUES(@p0, 'Bill', @p1, @p2, 40)", jnl, dr, cr);
+			NsFx.InTran(cmd =>
+			{
+				Functions.UpdateWIPAllocAmount(cmd, adj, false);
+				Assert.True(Functions.UpdateNomAnalBalance(cmd, j, "Bill", false));
+				Assert.True(Functions.UpdateWIPBalance(cmd, jnl, "Bill", false));
+			});
+			Assert.Equal(50, NsFx.Col("WIP", "AllocAmount", wip));
+			Assert.Equal(25, NsFx.Col("NominalAnalysis", "Credit", nom));
+			Assert.Equal(80, NsFx.Col("WIPAnalysis", "Debit", dr) + NsFx.Col("WIPAnalysis", "Credit", cr));
 		}
 	}
 

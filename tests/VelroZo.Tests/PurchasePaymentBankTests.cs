@@ -69,6 +69,11 @@ namespace VelroZo.Tests
 			Assert.Equal("Renamed", l.BankName.Trim());
 			Assert.Equal(40, Pb.Num("SELECT Balance FROM BankMaster WHERE ID = @p0", b.ID));
 			Assert.False(b.IsTransactionExists());
+			Assert.False(new BankMaster { Connection = Db.Down(), BankCode = Db.Unique("B") }.InsertData());
+			var down = new BankMaster { Connection = Db.Open(), BankCode = Db.Unique("B"), BankName = "Down" };
+			Assert.True(down.InsertData(), down.ErrorMsg);
+			down.Connection = Db.Down();
+			Assert.False(down.InsertData());
 			Assert.True(b.DeleteBank(), b.ErrorMsg);
 			Assert.Equal(0, Pb.Rows("BankMaster", "ID = @p0", b.ID));
 		}
@@ -119,6 +124,21 @@ namespace VelroZo.Tests
 			Assert.True(t.InsertData(), t.ErrorMsg);
 			Assert.Equal(0, Pb.Cr(from) + Pb.Dr(to));
 			Assert.False(new BankTransfer { Connection = Db.Open(), ID = -1 }.FetchData());
+		}
+
+		[Fact]
+		public void BankTransfer_WithoutADateListsAndLoads_AndAServerDownGivesFalse()
+		{
+			int from = Pb.Nominal(), to = Pb.Nominal();
+			var t = new BankTransfer { Connection = Db.Open(), PeriodNo = 9999, FromBankAccountID = from, ToBankAccountID = to, Amount = 70 };
+			Assert.True(t.InsertData(), t.ErrorMsg);
+			Assert.True(Pb.Listed(t.FetchGridData, "Bank Transfer", t.TranID, t.ID));
+			var l = new BankTransfer { Connection = Db.Open(), ID = t.ID };
+			Assert.True(l.FetchData(), l.ErrorMsg);
+			Assert.Equal(DateTime.MinValue, l.TranDate);
+			Assert.False(new BankTransfer { Connection = Db.Down(), FromBankAccountID = from, ToBankAccountID = to, Amount = 5 }.InsertData());
+			t.Connection = Db.Down();
+			Assert.False(t.InsertData() || t.UpdateData());
 		}
 
 		[Fact]
@@ -185,6 +205,16 @@ namespace VelroZo.Tests
 			a.TranID = a.GetTranID();
 			Assert.True(a.TranID > 0 && a.InsertData(), a.ErrorMsg);
 			return a;
+		}
+
+		[Fact]
+		public void Accrual_InsertReportsAServerItCannotReach()
+		{
+			var a = New("Accrual", false);
+			a.Connection = Db.Down();
+			Assert.False(a.InsertData());
+			var b = new AccrualPrepayment { Connection = Db.Down(), TranType = "Accrual", DocNO = Db.Unique("A"), TranDate = new DateTime(2024, 5, 31), Amount = 100 };
+			Assert.False(b.InsertData());
 		}
 
 		[Fact]

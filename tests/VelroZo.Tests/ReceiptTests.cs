@@ -395,6 +395,12 @@ namespace VelroZo.Tests
 			load.Amount = 40;
 			Assert.True(load.UpdateData(), load.ErrorMsg);
 			Assert.Equal(40, RcFx.Num("SELECT Amount FROM ClientReceipt WHERE ID=@p0", id));
+			Assert.False(new ClientReceipts { Connection = Db.Down(), ID = id }.FetchData());
+			var down = new ClientReceipts { Connection = Db.Down(), ID = id, TranDate = DateTime.Today, UserID = 1 };
+			Assert.False(down.InsertData() || down.UpdateData() || down.DeleteClientReceipt());
+			load.Connection = Db.Down();
+			Assert.False(load.UpdateData() || load.DeleteClientReceipt());
+			load.Connection = cr.Connection;
 			Assert.True(load.DeleteClientReceipt(), load.ErrorMsg);
 			Assert.Equal(0, RcFx.Count("ClientReceipt WHERE ID=@p0", id));
 		}
