@@ -56,6 +56,16 @@ namespace RelateCollection.Tests
 			Dialogs.ClickLabel(comm, "lbl_More");
 			Assert.Equal(new[] { true, true, false, true }, shown);
 			Assert.Equal("020 7946 0999", comm.Fax);
+			comm.ReadOnly = false;
+			Dialogs.WhenShown<frmPhoneDlg>(dlg =>
+			{
+				shown = new[] { dlg.txtFax.ReadOnly, dlg.btnCancel.Visible, dlg.btnOk.Left == dlg.btnCancel.Left };
+				dlg.txtFax.Text = "changed";
+				dlg.Close();
+			});
+			Dialogs.ClickLabel(comm, "lbl_More");
+			Assert.Equal(new[] { false, true, false }, shown);
+			Assert.Equal("020 7946 0999", comm.Fax);
 		}
 
 		[Fact]
