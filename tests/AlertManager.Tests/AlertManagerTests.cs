@@ -130,6 +130,45 @@ namespace AlertManager.Tests
         }
 
         [Fact]
+        public void ChangeDatabaseDialog_AfterAFailedConnect_CancelEndsTheAttempts()
+        {
+            string[] saved = { RelateFunctions.GetServerName(), RelateFunctions.GetDatabaseName(), RelateFunctions.GetDatabaseAuthenticationType(),
+                               RelateFunctions.GetDatabaseUserName(), RelateFunctions.GetDatabasePassword(), RelateFunctions.GetNetworkProtocol() };
+            Timer pass = StartFixture.Field<Timer>(fx.Main, "RemTimer");
+            bool passOn = pass.Enabled;
+            pass.Enabled = false;   // no alert pass while the shared connection points nowhere
+            RelateFunctions.SetServerName("127.0.0.1,1");   // no server answers
+            RelateFunctions.SetDatabaseName("RelateCRM");
+            RelateFunctions.SetDatabaseAuthenticationType("SQL Server Authentication");
+            int shown = 0;
+            Form last = null;
+            Timer user = new Timer { Interval = 200 };
+            user.Tick += (s, e) =>
+            {
+                Form f = Application.OpenForms.OfType<frm_ChangeDatabase>().FirstOrDefault(x => x.Visible && x != last);
+                if (f == null) return;
+                last = f;
+                if (++shown == 1) { StartFixture.Click(f, "btn_Cancel_Click"); return; }
+                StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;   // a second dialog: the user enters the right server
+                StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
+                StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
+                StartFixture.Field<TextBox>(f, "txt_Username").Text = "relate";
+                StartFixture.Field<TextBox>(f, "txt_Password").Text = "relate";
+                StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
+                StartFixture.Click(f, "btn_Ok_Click");
+            };
+            user.Start();
+            bool connected = (bool)StartFixture.Call(fx.Main, "GetData");
+            user.Dispose();
+            RelateFunctions.SetServerName(saved[0]); RelateFunctions.SetDatabaseName(saved[1]); RelateFunctions.SetDatabaseAuthenticationType(saved[2]);
+            RelateFunctions.SetDatabaseUserName(saved[3]); RelateFunctions.SetDatabasePassword(saved[4]); RelateFunctions.SetNetworkProtocol(saved[5]);
+            Assert.True((bool)StartFixture.Call(fx.Main, "GetData"));   // the shared connection is set again
+            pass.Enabled = passOn;
+            Assert.Equal(1, shown);
+            Assert.False(connected);
+        }
+
+        [Fact]
         public void MailSettingsDialog_AfterAFailedConnect_SavesThePort_AndThePassesGoOn()
         {
             object port = StartFixture.Sql("SELECT SMTPPort FROM MailSettings WHERE StaffID = 0");
@@ -183,6 +222,15 @@ namespace AlertManager.Tests
                 ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AlertManager.exe") + "\" setpath here") { WorkingDirectory = dir, UseShellExecute = false };
                 Process.Start(psi).WaitForExit(60000);
                 Assert.Equal(dir.TrimEnd('/'), RelateFunctions.GetPath("LOC"));
+                string alone = Path.Combine(dir, "alone");
+                if (Directory.Exists(alone)) Directory.Delete(alone, true);   // no settings from an earlier run
+                alone = Directory.CreateDirectory(alone).FullName;
+                psi.Arguments = psi.Arguments.Replace(" setpath here", " setpath");
+                psi.WorkingDirectory = alone;
+                psi.EnvironmentVariables["XDG_CONFIG_HOME"] = alone;   // this start keeps its settings there
+                using (Process p = Process.Start(psi))
+                    if (!p.WaitForExit(60000)) p.Kill();
+                Assert.Contains(">" + alone.TrimEnd('/') + "<", File.ReadAllText(Path.Combine(alone, "Relate", "AlertManager.settings.xml")));
             }
             finally { RelateFunctions.SetSetting(RelateFunctions.strAlertManagerKey, "LOC", saved); }
         }
