@@ -1012,9 +1012,8 @@ namespace VelroZo
             strSql += "inner join Name CN on Cl.NameID=CN.ID ";
             strSql += "Where J.Email1 <> '' ";
             // Job addresses equal to the client's own Email1 or Email2 are left out, so the same
-            // mailbox is not listed under the job as well. A client Email column that is NULL
-            // makes the <> test unknown, and the job row is dropped.
-            strSql += "and J.Email1 <> Cl.Email1 and J.Email1 <> Cl.Email2 ";
+            // mailbox is not listed under the job as well.
+            strSql += "and J.Email1 <> ISNULL(Cl.Email1,'') and J.Email1 <> ISNULL(Cl.Email2,'') ";
             strSql += "union ";
             strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email1, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
             strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1064,7 +1063,7 @@ namespace VelroZo
             strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
             strSql += "inner join Name CN on Cl.NameID=CN.ID ";
             strSql += "Where J.Email2 <> '' ";
-            strSql += "and J.Email2 <> Cl.Email1 and J.Email2 <> Cl.Email2 ";
+            strSql += "and J.Email2 <> ISNULL(Cl.Email1,'') and J.Email2 <> ISNULL(Cl.Email2,'') ";
             strSql += "union ";
             strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email2, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
             strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1190,7 +1189,7 @@ namespace VelroZo
             strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
             strSql += "inner join Name CN on Cl.NameID=CN.ID ";
             strSql += "Where J.Email1 <> '' and (CN.Name like @Name or J.EMail1 like @Email) ";
-            strSql += "and J.Email1 <> Cl.Email1 and J.Email1 <> Cl.Email2 ";
+            strSql += "and J.Email1 <> ISNULL(Cl.Email1,'') and J.Email1 <> ISNULL(Cl.Email2,'') ";
             strSql += "union ";
             strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email1, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
             strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1236,7 +1235,7 @@ namespace VelroZo
             strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
             strSql += "inner join Name CN on Cl.NameID=CN.ID ";
             strSql += "Where J.Email2 <> '' and (CN.Name like @Name or J.EMail2 like @Email) ";
-            strSql += "and J.Email2 <> Cl.Email1 and J.Email2 <> Cl.Email2 ";
+            strSql += "and J.Email2 <> ISNULL(Cl.Email1,'') and J.Email2 <> ISNULL(Cl.Email2,'') ";
             strSql += "union ";
             strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email2, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
             strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1357,7 +1356,7 @@ namespace VelroZo
                 strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
                 strSql += "inner join Name CN on Cl.NameID=CN.ID ";
                 strSql += "Where J.Email1 <> '' ";
-                strSql += "and J.Email1 <> Cl.Email1 and J.Email1 <> Cl.Email2 ";
+                strSql += "and J.Email1 <> ISNULL(Cl.Email1,'') and J.Email1 <> ISNULL(Cl.Email2,'') ";
                 strSql += "union ";
                 strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email1, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
                 strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1403,7 +1402,7 @@ namespace VelroZo
                 strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
                 strSql += "inner join Name CN on Cl.NameID=CN.ID ";
                 strSql += "Where J.Email2 <> '' ";
-                strSql += "and J.Email2 <> Cl.Email1 and J.Email2 <> Cl.Email2 ";
+                strSql += "and J.Email2 <> ISNULL(Cl.Email1,'') and J.Email2 <> ISNULL(Cl.Email2,'') ";
                 strSql += "union ";
                 strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email2, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
                 strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1478,7 +1477,7 @@ namespace VelroZo
                     strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
                     strSql += "inner join Name CN on Cl.NameID=CN.ID ";
                     strSql += "Where J.Email1 <> '' ";
-                    strSql += "and J.Email1 <> Cl.Email1 and J.Email1 <> Cl.Email2 ";
+                    strSql += "and J.Email1 <> ISNULL(Cl.Email1,'') and J.Email1 <> ISNULL(Cl.Email2,'') ";
                     strSql += "union ";
                     strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email1, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
                     strSql += "inner join Name N on C.NameID=N.ID ";
@@ -1521,7 +1520,7 @@ namespace VelroZo
                     strSql += "inner join Client Cl on J.ClientID=Cl.ID ";
                     strSql += "inner join Name CN on Cl.NameID=CN.ID ";
                     strSql += "Where J.Email2 <> '' ";
-                    strSql += "and J.Email2 <> Cl.Email1 and J.Email2 <> Cl.Email2 ";
+                    strSql += "and J.Email2 <> ISNULL(Cl.Email1,'') and J.Email2 <> ISNULL(Cl.Email2,'') ";
                     strSql += "union ";
                     strSql += "SELECT DISTINCT N.Name, C.FileAs, C.Email2, 'Ind' as Type, 'Supplier' as Source, C.ID FROM Supplier C ";
                     strSql += "inner join Name N on C.NameID=N.ID ";
