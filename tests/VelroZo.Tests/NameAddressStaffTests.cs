@@ -83,6 +83,10 @@ namespace VelroZo.Tests
 			int name = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", "Name " + mail);
 			Db.Insert("INSERT INTO Client (Code, NameID, FileAs, Email1, Email2) VALUES (@p0, @p1, @p0, '', @p2)", Db.Unique("C"), name, mail);
 			Assert.Contains(a.FetchGridData(false, "Client").Rows.Cast<DataRow>(), r => r["Email1"].ToString().Trim() == mail);
+			string jobMail = Db.Unique("job").ToLower() + "@example.com";
+			int bare = Db.Insert("INSERT INTO Client (Code, NameID, FileAs) VALUES (@p0, @p1, @p0)", Db.Unique("C"), name);
+			Db.Insert("INSERT INTO Job (ClientID, Code, Name, Email1) VALUES (@p0, @p1, 'Job', @p2)", bare, Db.Unique("J"), jobMail);
+			Assert.Contains(a.FetchGridData(false, "All").Rows.Cast<DataRow>(), r => r["Email1"].ToString().Trim() == jobMail);
 
 			Assert.False(new Address { Connection = Db.Down(), Address11 = "1 Down Street", UserID = 1 }.InsertData());
 			a.Connection = Db.Down();
