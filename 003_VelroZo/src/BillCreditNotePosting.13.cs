@@ -51,9 +51,10 @@ namespace VelroZo
 			sqlCommand.CommandText = sqlString;
 			sqlCommand.ExecuteNonQuery();
 
-			// Merges the two sides into one row per journal, so the updates below apply its total.
-			sqlString = "SELECT ID, MAX(TranType) AS TranType, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount, SUM(ConvDiscount) AS ConvDiscount INTO #AllocSum FROM " + strAllocWIP + " GROUP BY ID, ClientID, JobID; ";
-			sqlString += "DELETE FROM " + strAllocWIP + "; INSERT INTO " + strAllocWIP + " SELECT ID, TranType, ClientID, JobID, Amount, Discount, ConvDiscount FROM #AllocSum; DROP TABLE #AllocSum";
+			// Every row of a journal takes the total of its DocID and AdjID rows for the client and
+			// job, so the updates below apply the full total whichever row they join.
+			sqlString = "UPDATE " + strAllocWIP + " SET Amount = S.Amount, Discount = S.Discount, ConvDiscount = S.ConvDiscount FROM (SELECT ID, ClientID, JobID, SUM(Amount) AS Amount, SUM(Discount) AS Discount, SUM(ConvDiscount) AS ConvDiscount FROM " + strAllocWIP + " GROUP BY ID, ClientID, JobID) S ";
+			sqlString += "WHERE " + strAllocWIP + ".ID = S.ID AND " + strAllocWIP + ".ClientID = S.ClientID AND " + strAllocWIP + ".JobID = S.JobID ";
 			sqlCommand.CommandText = sqlString;
 			sqlCommand.ExecuteNonQuery();
 
