@@ -108,18 +108,24 @@ namespace AlertManager.Tests
             }
         }
 
+        // Fills the database dialog with the stand-in on this machine, as a user would.
+        private static void EnterTheStandIn(Form f)
+        {
+            StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;
+            StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
+            StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
+            StartFixture.Field<TextBox>(f, "txt_Username").Text = "relate";
+            StartFixture.Field<TextBox>(f, "txt_Password").Text = "relate";
+            StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
+        }
+
         [Fact]
         public void ChangeDatabase_StoresTheChoice_ThatTheNextConnectUses()
         {
             using (frm_ChangeDatabase f = new frm_ChangeDatabase("", ""))
             {
                 StartFixture.Click(f, "frm_ChangeDatabase_Load");
-                StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;
-                StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
-                StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
-                StartFixture.Field<TextBox>(f, "txt_Username").Text = "relate";
-                StartFixture.Field<TextBox>(f, "txt_Password").Text = "relate";
-                StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
+                EnterTheStandIn(f);
                 StartFixture.Click(f, "btn_Ok_Click");
                 Assert.Equal(DialogResult.OK, f.DialogResult);
             }
@@ -149,12 +155,7 @@ namespace AlertManager.Tests
                 if (f == null) return;
                 last = f;
                 if (++shown == 1) { StartFixture.Click(f, "btn_Cancel_Click"); return; }
-                StartFixture.Field<ComboBox>(f, "cmb_Authentication").SelectedIndex = 1;   // a second dialog: the user enters the right server
-                StartFixture.Field<ComboBox>(f, "cmb_Protocol").SelectedIndex = 1;
-                StartFixture.Field<TextBox>(f, "txt_Server").Text = "127.0.0.1";
-                StartFixture.Field<TextBox>(f, "txt_Username").Text = "relate";
-                StartFixture.Field<TextBox>(f, "txt_Password").Text = "relate";
-                StartFixture.Field<ComboBox>(f, "cmb_Database").Text = "RelateCRM";
+                EnterTheStandIn(f);   // a second dialog: the user enters the right server
                 StartFixture.Click(f, "btn_Ok_Click");
             };
             user.Start();
