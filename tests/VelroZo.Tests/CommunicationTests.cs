@@ -78,7 +78,7 @@ namespace VelroZo.Tests
 			var f = new CmFx();
 			var c = f.Load(f.Add());
 			Assert.True(c.UpdateData(), c.ErrorMsg);
-			c.Connection = new SqlConnection(Db.ConnectionString.Replace("127.0.0.1", "127.0.0.1,1") + ";connect timeout=1");
+			c.Connection = Db.Down();
 			Assert.False(c.UpdateData());
 			Assert.False(c.UpdateData_PhnAndMail(f.Staff));
 			Assert.False(c.UpdateData_Mail(f.Staff));

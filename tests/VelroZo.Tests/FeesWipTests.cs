@@ -217,15 +217,14 @@ namespace VelroZo.Tests
 		[Fact]
 		public void UnreachableServerGivesFalse()
 		{
-			const string none = "data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2";
-			var j = new MultipleJournal { Connection = new System.Data.SqlClient.SqlConnection(none), TranID = 1 };
+			var j = new MultipleJournal { Connection = Db.Down(), TranID = 1 };
 			Assert.False(j.InsertData());
 			Assert.False(j.DeleteBatchData());
 			Assert.False(j.DeleteOneData());
 			// the same after a journal of its own was committed
 			var k = new MultipleJournal { Connection = Db.Open() };
 			Post(k, R.Nominal(), R.Nominal(), 10, R.Ref());
-			k.Connection = new System.Data.SqlClient.SqlConnection(none);
+			k.Connection = Db.Down();
 			Assert.False(k.InsertData());
 			Assert.False(k.DeleteOneData());
 		}

@@ -385,7 +385,7 @@ namespace VelroZo.Tests
 			Assert.True(make().InsertData());
 			Assert.Equal(42.0, e.CalculateRateAmount(Db.Insert("INSERT INTO WIPAnalysis (Code, Description, SurchargeBefore) VALUES (@p0, 'Surcharged', 5)", Db.Unique("W")), 40));
 			var down = make();
-			down.Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("127.0.0.1", "127.0.0.1,1") + ";connect timeout=1");
+			down.Connection = Db.Down();
 			Assert.False(down.InsertData());
 			Assert.False(down.UpdateData());
 			Assert.False(down.UpdatePass(e.ID, true));
@@ -450,7 +450,7 @@ namespace VelroZo.Tests
 			Assert.Equal(DBNull.Value, rows.Single(x => Convert.ToInt32(x["ClientID"]) == client2)["GenDate"]);
 			Assert.True(r.DeleteProduct(), r.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM ProductLicence WHERE ClientID=@p0", client));
-			var none = new Product { Connection = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2") };
+			var none = new Product { Connection = Db.Down() };
 			Assert.False(none.InsertData() || none.UpdateData() || none.UpdateDataIndivitual() || none.DeleteProduct());
 		}
 

@@ -177,11 +177,10 @@ namespace VelroZo.Tests
 		[Fact]
 		public void NameMasterUnreachableServerGivesFalse()
 		{
-			const string none = "data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2";
-			Assert.False(new NameMaster { Connection = new System.Data.SqlClient.SqlConnection(none), Name = "Ann" }.InsertData());
+			Assert.False(new NameMaster { Connection = Db.Down(), Name = "Ann" }.InsertData());
 			// the same after a save of its own was committed
 			var n = NewName(Db.Unique("Cal "));
-			n.Connection = new System.Data.SqlClient.SqlConnection(none);
+			n.Connection = Db.Down();
 			Assert.False(n.UpdateData());
 			Assert.False(n.DeleteData());
 		}

@@ -187,7 +187,7 @@ namespace VelroZo.Tests
 		{
 			var r = new BankReconcilliation { Connection = Db.Open() };
 			Assert.True(r.UpdateData("Payment", "", 0, -1, "none", "No", DateTime.MinValue), r.ErrorMsg);
-			r.Connection = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2");
+			r.Connection = Db.Down();
 			Assert.False(r.UpdateData("Payment", "", 0, -1, "none", "No", DateTime.MinValue));
 			Assert.False(string.IsNullOrEmpty(r.ErrorMsg));
 			var c = new ClientBankReconciliation { Connection = Db.Open() };
@@ -515,7 +515,7 @@ namespace VelroZo.Tests
 			Record.Exception(() => p.FetchNominalAnalysisData());
 			// the listing leaves the connection fit for the next load
 			Assert.True(p.FetchData(), p.ErrorMsg);
-			var none = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2");
+			var none = Db.Down();
 			Assert.False(new Payment { Connection = none, ID = pay }.UpdateData());
 			Assert.False(new Payment { Connection = none, ID = pay }.ReverseAllocation());
 		}
@@ -582,7 +582,7 @@ namespace VelroZo.Tests
 		public void PurchaseAllocation_UnreachableServerReportsFalse()
 		{
 			// each call opens a transaction of its own on a server that does not answer
-			var a = new PurchaseAllocation { Connection = new System.Data.SqlClient.SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2"), SupplierID = 1 };
+			var a = new PurchaseAllocation { Connection = Db.Down(), SupplierID = 1 };
 			DateTime day = new DateTime(2024, 2, 1);
 			Assert.False(a.DeleteAllocationData(1, "Purchase Invoice", day, 2, "Payment", day, 10, -1));
 			Assert.False(a.DeleteAllocationDataOptimize(1, "Purchase Invoice", day, 2, "Payment", day, 10, -1));
@@ -640,13 +640,12 @@ namespace VelroZo.Tests
 		[Fact]
 		public void PurchaseDocuments_UnreachableServerListsNull()
 		{
-			const string none = "data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2";
-			var p = new PurchaseInvoice { Connection = new System.Data.SqlClient.SqlConnection(none) };
+			var p = new PurchaseInvoice { Connection = Db.Down() };
 			Assert.Null(p.FetchGridData("Current Year Transactions"));
 			Assert.Null(p.FetchGridData("Current Year Transactions", true));
 			Assert.Null(p.FetchAllocationGridData());
-			Assert.Null(new PurchaseCreditNote { Connection = new System.Data.SqlClient.SqlConnection(none) }.FetchGridData("Current Year Transactions"));
-			Assert.Null(new PurchaseJournal { Connection = new System.Data.SqlClient.SqlConnection(none) }.FetchGridData("Current Year Transactions"));
+			Assert.Null(new PurchaseCreditNote { Connection = Db.Down() }.FetchGridData("Current Year Transactions"));
+			Assert.Null(new PurchaseJournal { Connection = Db.Down() }.FetchGridData("Current Year Transactions"));
 		}
 
 		[Fact]
