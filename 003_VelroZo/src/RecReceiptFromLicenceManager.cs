@@ -691,6 +691,7 @@ namespace VelroZo
             }
             catch
             {
+                throw;
             }
         }
         #endregion
@@ -1230,6 +1231,7 @@ namespace VelroZo
                         catch (SqlException objExc)
                         {
                             strErrMsg = objExc.ToString();
+                            throw;
                         }
                     }
                     else
@@ -1292,7 +1294,6 @@ namespace VelroZo
                             objSQlComm.Parameters["@COSTCENTREID"].Value = Convert.ToInt32(dbr["COSTCENTREID"].ToString());
                         }
 
-                        objSQlComm.Parameters["@COSTCENTREID"].Value = Convert.ToInt32(dbr["COSTCENTREID"].ToString());
                         objSQlComm.Parameters["@TRANDATE"].Value = JournalTranDate;
                         objSQlComm.Parameters["@PERIODNO"].Value = JournalPeriodNo;
                         objSQlComm.Parameters["@TRANID"].Value = intMainID;
@@ -1365,6 +1366,7 @@ namespace VelroZo
                         catch (SqlException objExc)
                         {
                             strErrMsg = objExc.Message;
+                            throw;
                         }
                     }
                     // Period 9999 posts the journal lines without touching nominal balances.
@@ -1393,9 +1395,10 @@ namespace VelroZo
             catch (SqlException objExc)
             {
                 strErrMsg = objExc.Message;
+                throw;
             }
             // This returns ID, which is only set by the header insert or by CheckUpdate. A failed
-            // insert can therefore return the previous ID.
+            // insert raises the error to the caller instead of returning an ID.
             return ID;
         }
         #endregion
@@ -1617,7 +1620,7 @@ namespace VelroZo
                 objSQlConnLoc.Dispose();
                 return false;
             }
-            catch (SqlException objExc)
+            catch (Exception objExc)
             {
                 strErrMsg = objExc.Message;
                 dblRecurringData.Dispose();
@@ -1665,7 +1668,8 @@ namespace VelroZo
         /// </summary>
         public bool InsertWIP(SqlCommand objSQlComm, DateTime TrDate, int PeriodNo, int JrnlID,bool IsDraftBill,int intRecID)
         {
-            dblAllocationDataTable = FetchAllocGridData(objSQlComm, intClientID, intJobID, 0, IsDraftBill);
+            if (strAutoAllocate == "Yes" || dblAllocationDataTable == null)
+                dblAllocationDataTable = FetchAllocGridData(objSQlComm, intClientID, intJobID, 0, IsDraftBill);
             objSQlComm.Parameters.Clear();
             try
             {
