@@ -28,12 +28,12 @@ namespace VelroZo
 					strSQL = "";
                     if (OldAllocation != 0)
 					{
-						// Only the allocation is applied here. DISCAMOUNT is set to 0, not kept,
-						// so any discount already on the row is lost.
+						// Only the allocation is applied here. DISCAMOUNT is kept as it is on
+						// the row.
 						if (strTranType == "Receipt")
-							strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = ALLOCAMOUNT+@ALLOCAMOUNT, DISCAMOUNT = 0 WHERE ID = @ID ";
+							strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = ALLOCAMOUNT+@ALLOCAMOUNT WHERE ID = @ID ";
 						else
-							strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = ALLOCAMOUNT-@ALLOCAMOUNT, DISCAMOUNT = 0 WHERE ID = @ID ";
+							strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = ALLOCAMOUNT-@ALLOCAMOUNT WHERE ID = @ID ";
 					}
 					else
 					{
@@ -76,12 +76,12 @@ namespace VelroZo
                 {
 					string strSQL;
 					strSQL = "";
-					// Only the discount is applied here. ALLOCAMOUNT is set to 0, not kept, so any
-					// allocation already on the row is lost.
+					// Only the discount is applied here. ALLOCAMOUNT is kept as it is on the
+					// row.
 					if (strTranType == "Receipt")
-						strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = 0, DISCAMOUNT = DISCAMOUNT+@DISCAMOUNT WHERE ID = @ID ";
+						strSQL = "UPDATE JOURNAL SET  DISCAMOUNT = DISCAMOUNT+@DISCAMOUNT WHERE ID = @ID ";
 					else
-						strSQL = "UPDATE JOURNAL SET  ALLOCAMOUNT = 0, DISCAMOUNT = DISCAMOUNT-@DISCAMOUNT WHERE ID = @ID ";
+						strSQL = "UPDATE JOURNAL SET  DISCAMOUNT = DISCAMOUNT-@DISCAMOUNT WHERE ID = @ID ";
                     objSQlComm.CommandText = strSQL;
 
                     objSQlComm.Parameters.Add
