@@ -132,7 +132,7 @@ namespace VelroZo
                         // is not "L". UpdateNominalBalances selects rows with the same filter, so
                         // a reversal touches only the rows that were posted here.
                         if (intPeriodNo != 9999 && strYearFlag != "L")
-                            Functions.UpdateNomAnalBalance(objSQlComm, intVATControlID, VATAmt, 0);
+                            Functions.UpdateNomAnalBalance(objSQlComm, intVATControlID, Round(VATAmt / dblCurrencyFactor, 2), 0);
                     }
 
                     // BEGIN GET JOURNAL ID JUST INSERTED AS THIS IS USED IN JOURNAL ANALYSIS RECORD //
@@ -320,13 +320,13 @@ namespace VelroZo
                     }
                     if (objSQLDataReader["TRANSUBTYPE"].ToString() == "VAT")
                     {
-                        // VAT rows on the VAT control nominal are reversed on the debit side. VAT
+                        // VAT rows on the VAT control nominal are reversed on both sides. VAT
                         // rows on any other nominal are reversed on the credit side.
                         if (SetIntegerValue(objSQLDataReader["NOMINALID"].ToString()) == intVATControlID)
                         {
                             if (boolRelateUser)
                             {
-                                Functions.UpdateNomAnalBalance(DeleteSQlComm, SetIntegerValue(objSQLDataReader["NOMINALID"].ToString()), 0, -SetDoubleValue(objSQLDataReader["DEBIT"].ToString()));
+                                Functions.UpdateNomAnalBalance(DeleteSQlComm, SetIntegerValue(objSQLDataReader["NOMINALID"].ToString()), -SetDoubleValue(objSQLDataReader["CREDIT"].ToString()), -SetDoubleValue(objSQLDataReader["DEBIT"].ToString()));
                             }
                         }
                         else
@@ -413,7 +413,7 @@ namespace VelroZo
                         {
                             if (boolRelateUser)
                             {
-                                Functions.UpdateNomAnalBalance(DeleteSQlComm, SetIntegerValue(objSQLDataReader["NOMINALID"].ToString()), 0, -SetDoubleValue(objSQLDataReader["DEBIT"].ToString()));
+                                Functions.UpdateNomAnalBalance(DeleteSQlComm, SetIntegerValue(objSQLDataReader["NOMINALID"].ToString()), -SetDoubleValue(objSQLDataReader["CREDIT"].ToString()), -SetDoubleValue(objSQLDataReader["DEBIT"].ToString()));
                             }
                         }
                         else
@@ -519,7 +519,7 @@ namespace VelroZo
                     intWIPCostCentreID = GetWIPCostCentre(DeleteSQlComm, SetIntegerValue(objSQLDataReader["JOURNALID"]), intClientID, SetIntegerValue(objSQLDataReader["JOBID"]), "B");
 
                     //Update Invoice Control row
-                    UpdateInvoiceControl(DeleteSQlComm, intMasterTranID, intWIPCostCentreID, -(dblDiscAmount + addToWIPAmount), 0, -dblDiscAmount, 0, "Sales Invoice");
+                    UpdateInvoiceControl(DeleteSQlComm, intMasterTranID, intWIPCostCentreID, -(addToWIPDisc + addToWIPAmount), 0, -addToWIPDisc, 0, "Sales Invoice");
 
                     //Update Receipt Control row with amount allocated
                     UpdateReceiptAllocatedAmtInControl(DeleteSQlComm, intJournalId);
