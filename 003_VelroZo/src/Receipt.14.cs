@@ -516,6 +516,18 @@ namespace VelroZo
             SaveTran.Commit();
             SaveTran.Dispose();
         }//EndTransaction
+        /// <summary>
+        /// Rolls back the pending save after a step has returned false, and closes the shared
+        /// connection in the same way as the wrappers' catch blocks.
+        /// </summary>
+        private bool RollbackSave()
+        {
+            SaveTran.Rollback();
+            SaveTran.Dispose();
+            SaveCon.Close();
+            SaveCon.Dispose();
+            return false;
+        }//RollbackSave
         public bool InsertData()
         {
             // An empty year flag is stored as "C". Any other value, including null, passes through
@@ -708,11 +720,11 @@ namespace VelroZo
             {
                 if (strCostCentre == "Yes")
                 {
-                    InsertWIP(SaveComm, intJobID, intCostCenterID, dblAmount);
+                    if (!InsertWIP(SaveComm, intJobID, intCostCenterID, dblAmount)) return RollbackSave();
                 }
                 else
                 {
-                    InsertWIP(SaveComm, intJobID, 0, dblAmount);
+                    if (!InsertWIP(SaveComm, intJobID, 0, dblAmount)) return RollbackSave();
                 }
                 return true;
             }
@@ -739,7 +751,7 @@ namespace VelroZo
             {
                 if (intClientID != 0)
                 {
-                    DeleteWIP(SaveComm);
+                    if (!DeleteWIP(SaveComm)) return RollbackSave();
                 }
                 return true;
             }
@@ -762,7 +774,7 @@ namespace VelroZo
             {
                 if (intClientID != 0)
                 {
-                    DeleteAllocation(SaveComm);
+                    if (!DeleteAllocation(SaveComm)) return RollbackSave();
                 }
                 return true;
             }
@@ -785,7 +797,7 @@ namespace VelroZo
             {
                 if (intClientID != 0)
                 {
-                    DeleteAllocation(SaveComm, neg);
+                    if (!DeleteAllocation(SaveComm, neg)) return RollbackSave();
                 }
                 return true;
             }
@@ -811,7 +823,7 @@ namespace VelroZo
             if (this.Connection.State == ConnectionState.Closed) this.Connection.Open();
             try
             {
-                DeleteWIP(SaveComm);
+                if (!DeleteWIP(SaveComm)) return RollbackSave();
                 return true;
             }
             catch (SqlException SQLexc)
@@ -993,7 +1005,7 @@ namespace VelroZo
             {
                 if (intClientID != 0)
                 {
-                    InsertWIP(SaveComm, CostID);
+                    if (!InsertWIP(SaveComm, CostID)) return RollbackSave();
                 }
                 return true;
             }
