@@ -93,6 +93,8 @@ namespace VelroZo
 						// The pairing walks two lists with cursors: i over the job rows and j over
 						// the unallocated receipts. Because j is not reset for each job row, a
 						// receipt partly used by one row carries its remainder into the next row.
+						int intRowBefore = i;
+						int intReceiptBefore = j;
 						while(j < tblUnallocated.Rows.Count 
 							&& SetDoubleValue(tblUnallocated.Rows[j]["BALANCEAMOUNT"]) >= 0)
 						{
@@ -177,6 +179,12 @@ namespace VelroZo
 							{
 								break;
 							}
+						}
+
+						// A row that no receipt could be paired with is passed over.
+						if(i == intRowBefore && j == intReceiptBefore)
+						{
+							i++;
 						}
 					}
 					else
@@ -285,8 +293,9 @@ namespace VelroZo
 				// above.
 				UpdateReceiptAllocatedAmtInControl(objSQlComm, intDocID);
 			}
-			catch
+			catch (Exception error)
 			{
+				ErrorMsg = error.ToString();
 			}
 		}
 
@@ -440,11 +449,14 @@ namespace VelroZo
 						// Here j restarts at the first receipt for every job row, so each row can
 						// pair with receipts from the beginning of the list again.
 						j = 0;
+						int intRowBefore = i;
 						while(j < tblUnallocated.Rows.Count 
 							&& SetDoubleValue(tblUnallocated.Rows[j]["BALANCEAMOUNT"]) >= 0)
 						{
 							if( !(i < dblJobDataTable.Rows.Count ))
 								break;
+
+							int intRowAtStep = i;
 
 							if(SetDoubleValue(dblJobDataTable.Rows[i]["BALANCE"]) <= SetDoubleValue(tblUnallocated.Rows[j]["BALANCEAMOUNT"]))
 							{
@@ -499,21 +511,30 @@ namespace VelroZo
 								dblDiscount, dblPrevAmount, dblPrevDiscount, intWIPID, strTranType, dtTranDate});
 			
 
-							// The row advances and the inner loop ends when the current receipt is
-							// exhausted or the end of the receipt list is reached.
+							// The row advances (unless this step already advanced it) and the inner
+							// loop ends when the current receipt is exhausted or the end of the
+							// receipt list is reached.
 							if(tblUnallocated.Rows.Count - 1 > j)
 							{
 								if(SetDoubleValue(tblUnallocated.Rows[j]["BALANCEAMOUNT"]) == 0)
 								{
-									i++;
+									if(i == intRowAtStep)
+										i++;
 									break;
 								}
 							}
 							else
 							{
-								i++;
+								if(i == intRowAtStep)
+									i++;
 								break;
 							}
+						}
+
+						// A row that no receipt could be paired with is passed over.
+						if(i == intRowBefore && j == 0)
+						{
+							i++;
 						}
 					}
 					else
@@ -653,8 +674,9 @@ namespace VelroZo
 			
 				UpdateReceiptAllocatedAmtInControl(objSQlComm, intDocID);
 			}
-			catch
+			catch (Exception error)
 			{
+				ErrorMsg = error.ToString();
 			}
 		}
 
