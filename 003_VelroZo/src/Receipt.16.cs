@@ -145,7 +145,8 @@ namespace VelroZo
             }
             catch
             {
-                _dr.Close();
+                if (_dr != null) _dr.Close();
+                throw;
             }
         }
 
@@ -171,7 +172,8 @@ namespace VelroZo
                 {
                     int _jobid = int.Parse(_dr["JOBID"].ToString());
                     double _amount = double.Parse(_dr["GROSSAMOUNT"].ToString());
-                    double _discount = double.Parse(_dr["ALLOCDISC"].ToString());
+                    double _discount = 0;
+                    if (_dr["ALLOCDISC"] != System.DBNull.Value) _discount = double.Parse(_dr["ALLOCDISC"].ToString());
                     _dt.Rows.Add(new object[] { _jobid, _amount, _discount });
                 }
                 _dr.Close();
@@ -190,16 +192,17 @@ namespace VelroZo
             }
             catch
             {
-                _dr.Close();
+                if (_dr != null) _dr.Close();
+                throw;
             }
         }
 
         /// <summary>
         /// Deletes one receipt inside its own transaction on DelConnection. Every step shares
-        /// DelSQLCommand, so a SqlException from any step rolls back all of them together. The
+        /// DelSQLCommand, so an exception from any step rolls back all of them together. The
         /// balances are reversed before the rows are deleted, because the reversal queries read the
         /// Journal and WIP rows that the later steps remove. Returns false and puts the message in
-        /// strErrMsg on a SqlException. Other exception types are not caught here.
+        /// strErrMsg on any exception.
         /// </summary>
         public bool DeleteData(int intRecID, int intRecTranID, int intRecClient, int intRecJob, string strDoc)
         {
@@ -247,7 +250,7 @@ namespace VelroZo
                 DelConnection.Dispose();
                 return true;
             }
-            catch (SqlException myerror)
+            catch (Exception myerror)
             {
                 strErrMsg = myerror.Message;
                 DelTran.Rollback();
@@ -260,9 +263,9 @@ namespace VelroZo
         }
 
         /// <summary>
-        /// Same sequence as the overload that takes a DocNo, but it does not assign
-        /// ConnectionString and it calls DeleteClientPayments only in that other overload. It
-        /// relies on DelConnection already holding a connection string.
+        /// Same sequence as the overload that takes a DocNo, but it assigns ConnectionString
+        /// only when DelConnection holds none, and it calls DeleteClientPayments only in that
+        /// other overload. Otherwise it uses the connection string DelConnection already holds.
         /// </summary>
         public bool DeleteData(int intRecID, int intRecTranID, int intRecClient, int intRecJob)
         {
@@ -270,6 +273,7 @@ namespace VelroZo
             SqlTransaction DelTran = null;
             SqlConnection DelConnection = this.DelConnection;
             if (DelConnection.State == ConnectionState.Open) DelConnection.Close();
+            if (string.IsNullOrEmpty(DelConnection.ConnectionString)) DelConnection.ConnectionString = strConnectionString;
 
             DelConnection.Open();
             DelTran = DelConnection.BeginTransaction();
@@ -306,7 +310,7 @@ namespace VelroZo
                 DelConnection.Dispose();
                 return true;
             }
-            catch (SqlException myerror)
+            catch (Exception myerror)
             {
                 strErrMsg = myerror.Message;
                 DelTran.Rollback();
@@ -460,8 +464,9 @@ namespace VelroZo
             }
             catch
             {
-                SQLRead.Close();
-                SQLComm.Dispose();
+                if (SQLRead != null) SQLRead.Close();
+                if (SQLComm != null) SQLComm.Dispose();
+                throw;
             }
         }
 
@@ -505,9 +510,10 @@ namespace VelroZo
             }
             catch (SqlException myerror)
             {
-                string strErr = myerror.Message;
-                SQLRead.Close();
-                SQLComm.Dispose();
+                strErrMsg = myerror.Message;
+                if (SQLRead != null) SQLRead.Close();
+                if (SQLComm != null) SQLComm.Dispose();
+                throw;
             }
         }
 
@@ -532,7 +538,8 @@ namespace VelroZo
             }
             catch
             {
-                SQLComm.Dispose();
+                if (SQLComm != null) SQLComm.Dispose();
+                throw;
             }
         }
 
@@ -558,7 +565,8 @@ namespace VelroZo
                 {
                     int intJobID = int.Parse(SQLRead["JOBID"].ToString());
                     double dblAmount = double.Parse(SQLRead["GROSSAMOUNT"].ToString());
-                    double dblDiscAmount = double.Parse(SQLRead["ALLOCDISC"].ToString());
+                    double dblDiscAmount = 0;
+                    if (SQLRead["ALLOCDISC"] != System.DBNull.Value) dblDiscAmount = double.Parse(SQLRead["ALLOCDISC"].ToString());
                     dblTable.Rows.Add(new object[] { intJobID, dblAmount, dblDiscAmount });
                 }
                 SQLRead.Close();
@@ -573,8 +581,9 @@ namespace VelroZo
             }
             catch
             {
-                SQLRead.Close();
-                SQLComm.Dispose();
+                if (SQLRead != null) SQLRead.Close();
+                if (SQLComm != null) SQLComm.Dispose();
+                throw;
             }
         }
 
@@ -938,12 +947,14 @@ namespace VelroZo
 				}
 				myReader.Close();
 				myCommand.Dispose();
+				myNewConnection.Dispose();
 				return boolResult;
 			}
 			catch (SqlException myerror)
 			{
 				string strErr = myerror.Message;
 				myCommand.Dispose();
+				myNewConnection.Dispose();
 				return false;
 			}
 		}
