@@ -14,7 +14,7 @@ namespace VelroZo
             int intValue = 0;
             string strQuery;
             SqlCommand objSQlComm;
-            SqlDataReader dtrSQlComm;
+            SqlDataReader dtrSQlComm = null;
 
             strQuery = "SELECT " + strFieldName + " From " + strTableName + " ";
             if (strCondition.Trim() != "")
@@ -38,7 +38,12 @@ namespace VelroZo
             }
             catch (Exception ex)
             {
+                if (dtrSQlComm != null && !dtrSQlComm.IsClosed)
+                {
+                    dtrSQlComm.Close();
+                }
                 objSQlComm.Dispose();
+                strErrMsg = ex.Message;
                 return 0; ;
             }
         }
