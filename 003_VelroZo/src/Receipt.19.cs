@@ -477,8 +477,14 @@ namespace VelroZo
                     InsertDiscJournal(cmd1);
                     InsertContraDiscJournal(cmd1);
                 }
+                cmd1.Dispose();
+                conn1.Close();
+                conn1.Dispose();
             }
             sdr.Close();
+            cmd.Dispose();
+            conn.Close();
+            conn.Dispose();
         }
 
         /// <summary>
@@ -569,8 +575,13 @@ namespace VelroZo
                     cmd1.Cancel();
                     cmd1.Dispose();
                 }
+                conn1.Close();
+                conn1.Dispose();
             }
             sdr.Close();
+            cmd.Dispose();
+            conn.Close();
+            conn.Dispose();
         }
 
         /// <summary>
