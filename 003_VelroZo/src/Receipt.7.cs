@@ -50,10 +50,10 @@ namespace VelroZo
                 strSql += "Left Join JobStatus JBS on J.StatusID = JBS.ID ";
                 // Journals on jobs with no status row are kept by the IS NULL test, because the
                 // left join leaves Description null for them.
-                strSql += " WHERE (JBS.Description <> 'Closed' OR JBS.Description IS NULL) ";
+                strSql += " WHERE (JBS.Description <> 'Closed' OR JBS.Description IS NULL) AND W.CostCentreID=@CostCentreID ";
                 strSql += "group by W.JournalID,N.Name ,W.DOCNO,W.REFNO,W.TRANDATE,W.TRANTYPE, W.TRANSUBTYPE, W.CONVERSIONRATE, W.ClientID ";
                 if (IsDraftBill) strSql += ",W.SignedOff ";
-                strSql += "HAVING W.TRANTYPE IN('Bill','Fees Journal') AND W.TRANSUBTYPE = 'Bills Raised' AND W.ClientID =@ClientID AND W.CostCentreID=@CostCentreID AND ABS(sum(W.ALLOCAMOUNT)) < ABS(Sum(W.GROSSAMOUNT)) ";
+                strSql += "HAVING W.TRANTYPE IN('Bill','Fees Journal') AND W.TRANSUBTYPE = 'Bills Raised' AND W.ClientID =@ClientID AND ABS(sum(W.ALLOCAMOUNT)) < ABS(Sum(W.GROSSAMOUNT)) ";
                 // For draft bills, a journal counts as signed off when SignedOff is 'Yes', null or
                 // empty. Fees Journals are always kept.
                 if (IsDraftBill) strSql += "AND (W.SignedOff='Yes' or W.SignedOff is null  or W.SignedOff='' or W.TRANTYPE='Fees Journal') ";
@@ -65,10 +65,10 @@ namespace VelroZo
                     strSql += "FROM WIP W Inner Join Client C on C.ID=W.ParentClientID Inner join Name N on C.NameID=N.ID ";
                     strSql += "Inner Join Job J on W.JobID = J.ID ";
                     strSql += "Left Join JobStatus JBS on J.StatusID = JBS.ID ";
-                    strSql += " WHERE (JBS.Description <> 'Closed' OR JBS.Description IS NULL) ";
+                    strSql += " WHERE (JBS.Description <> 'Closed' OR JBS.Description IS NULL) AND W.CostCentreID=@CostCentreID ";
                     strSql += "group by W.JournalID,N.Name ,W.DOCNO,W.REFNO,W.TRANDATE,W.TRANTYPE, W.TRANSUBTYPE, W.CONVERSIONRATE, W.ParentClientID ";
                     if (IsDraftBill) strSql += ",W.SignedOff ";
-                    strSql += "HAVING W.TRANTYPE IN('Bill','Fees Journal') AND W.TRANSUBTYPE = 'Bills Raised' AND W.ParentCLIENTID =@ParentCLIENTID AND W.CostCentreID=@CostCentreID AND ABS(sum(W.ALLOCAMOUNT)) < ABS(Sum(W.GROSSAMOUNT)) ";
+                    strSql += "HAVING W.TRANTYPE IN('Bill','Fees Journal') AND W.TRANSUBTYPE = 'Bills Raised' AND W.ParentCLIENTID =@ParentCLIENTID AND ABS(sum(W.ALLOCAMOUNT)) < ABS(Sum(W.GROSSAMOUNT)) ";
                     if (IsDraftBill) strSql += "AND (W.SignedOff='Yes' or W.SignedOff is null  or W.SignedOff='' or W.TRANTYPE='Fees Journal') ";
                 }
                 }
@@ -124,7 +124,7 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@CostCentreID", System.Data.SqlDbType.Int));
                 objSQlComm.Parameters["@CostCentreID"].Value = intCostID;
             }
-            if (TransactionThisClient)
+            if (TransactionThisClient && intReceiptID == 0)
             {
                 objSQlComm.Parameters.Add(new SqlParameter("@ClientID", System.Data.SqlDbType.Int));
                 objSQlComm.Parameters["@ClientID"].Value = intClient;
@@ -243,7 +243,7 @@ namespace VelroZo
             // This calls the overload that takes a client list string, not the single-client
             // overload above.
             document = FetchClientBasedAllocRecords(objSQlComm, intClient, strClient, intReceiptID, IsDraftBill, TransactionThisClient, intCostID);
-            if (document.Rows.Count > 0)
+            if (document != null && document.Rows.Count > 0)
             {
                 DataTable tmpDocument = new DataTable("TEMPTABLE");
                 // The rows are copied first and then cleared from the original, so the filtered
