@@ -60,7 +60,7 @@ namespace VelroZo
       	objSQlComm.CommandText = strSQL;
 
       	// Only Add inserts the master line. With a split bill in Edit mode nothing is inserted,
-      	// and the method returns 0 even when it succeeds.
+      	// and the method returns the stored intID.
       	if (Mode == "Add")
       	{
 	    	AddIntParameter(objSQlComm,"@TRANID",intTranID);
@@ -124,9 +124,8 @@ namespace VelroZo
 
 			if (objReader.Read())
 			mID = System.Convert.ToInt32(objReader["ID"]);
-			// intID keeps the master's identity. mID is reused below for the VAT line, so in Add
-			// mode for a bill that is not split the method returns the VAT line's identity, not
-			// the master's.
+			// intID keeps the master's identity, which the method returns. mID is reused below
+			// for the VAT line.
 			intID = mID;
 			objReader.Close();
       	}
@@ -252,7 +251,7 @@ namespace VelroZo
     	sqlConn.Close();
     	objSQlComm.Dispose();
     	}
- 	return mID;
+ 	return intID;
 
       }
       catch (SqlException Ex)
