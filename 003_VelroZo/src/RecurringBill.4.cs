@@ -98,7 +98,7 @@ namespace VelroZo
             // Returns the VAT Code and VAT Rate from VAT Rates Table
             Cursor.Current = Cursors.WaitCursor;
             string strSQL = "";
-            strSQL += "SELECT VATCODE, VATRATE FROM VATRATE WHERE ID=@ID";
+            strSQL += "SELECT CODE AS VATCODE, RATE AS VATRATE FROM VATRATE WHERE ID=@ID";
 
             // A separate connection is opened from the same connection string, so this lookup does
             // not share the caller's connection state.
@@ -131,6 +131,10 @@ namespace VelroZo
             {
                 ErrorMsg = err.ToString();
                 objSQLComm.Dispose();
+            }
+            finally
+            {
+                conn.Close();
             }
         }
 
