@@ -57,10 +57,13 @@ namespace VelroZo
 				this.intID = RecurringInvoiceID;
 
 				// Loads the recurring bill into the instance fields used below, such as the
-				// amounts, IDs, narration and flags. On false, the method returns with the
-				// transaction still open.
+				// amounts, IDs, narration and flags. On false, the transaction is rolled back
+				// and the method returns.
 				if(!FetchData())
 				{
+					SQLTran.Rollback();
+					objSQlComm.Dispose();
+					this.Connection.Close();
 					return false;
 				}
 
@@ -72,7 +75,13 @@ namespace VelroZo
 				// Invoice numbers below 1 are treated as failure.
 				intInvoiceNo = GenerateInvoice();
 
-				if(intInvoiceNo < 1) return false;
+				if(intInvoiceNo < 1)
+				{
+					SQLTran.Rollback();
+					objSQlComm.Dispose();
+					this.Connection.Close();
+					return false;
+				}
 
 				if(MaskDigit > 0)
 				{
@@ -894,6 +903,9 @@ namespace VelroZo
 									{
 										ErrorMsg = exErr.ToString();
 										SQLTran.Rollback();
+										objSQlComm.Dispose();
+										this.Connection.Close();
+										return false;
 									}
 								
 
@@ -911,6 +923,9 @@ namespace VelroZo
 					{
 						ErrorMsg = oErr.ToString();
 						SQLTran.Rollback();
+						objSQlComm.Dispose();
+						this.Connection.Close();
+						return false;
 					}
 				}
 
@@ -971,7 +986,7 @@ namespace VelroZo
 									// compute VAT from product
 									if(dblTmpAmt != 0)
 									{
-										dblPayable = dblTmpAmt;
+										dblPayable = Round((dblTmpAmt / this.dblNetAmount) * dblTotalBilled, 2);
 									}
 									else
 									{
@@ -1429,7 +1444,7 @@ namespace VelroZo
 							{
 								if(dblTmpAmt != 0)
 								{
-									dblPayable = dblTmpAmt;
+									dblPayable = Round((dblTmpAmt / dblNetAmount) * dblTotalBilled, 2);
 								}
 								else
 								{
