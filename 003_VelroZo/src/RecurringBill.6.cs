@@ -52,10 +52,12 @@ namespace VelroZo
                 strSQLQuery = "SELECT top 1 CAST(SUBSTRING(DocNo," + intStart + ",10) AS int) as MaxDocNo FROM Journal ";
                 strSQLQuery = strSQLQuery + "WHERE LEFT(DocNo," + intLength + ")= @DocNO ";
                 strSQLQuery = strSQLQuery + "AND TranType='Sales Invoice' ";
-                // The ISNUMERIC filter and the '.' exclusion keep only suffixes the CAST to int
-                // can take. Without them, one non-integer DocNo with the same prefix would make
-                // the whole query fail.
+                // The ISNUMERIC, digits-only and int range filters and the '.' exclusion keep only
+                // suffixes the CAST to int can take. Without them, one non-integer DocNo with the
+                // same prefix would make the whole query fail.
                 strSQLQuery = strSQLQuery + "AND ISNUMERIC(SUBSTRING(DocNo," + intStart + ",10))<>0 and DocNo not like '%.%' ";
+                strSQLQuery = strSQLQuery + "AND SUBSTRING(DocNo," + intStart + ",10) NOT LIKE '%[^0-9]%' ";
+                strSQLQuery = strSQLQuery + "AND (LEN(SUBSTRING(DocNo," + intStart + ",10))<10 OR SUBSTRING(DocNo," + intStart + ",10)<='2147483647') ";
                 strSQLQuery = strSQLQuery + "Order By CAST(SUBSTRING(DocNo," + intStart + ",10) AS int) Desc ";
 
                 objSQlComm.CommandText = strSQLQuery;
@@ -427,7 +429,8 @@ namespace VelroZo
                         catch (SqlException Err)
                         {
                             this.ErrorMsg = Err.ToString();
-                            this.SQLTran.Rollback();
+                            if (this.SQLTran != null)
+                                this.SQLTran.Rollback();
                             objSQlComm.Dispose();
                             return;
                         }
@@ -439,7 +442,8 @@ namespace VelroZo
             catch (SqlException Err)
             {
                 this.ErrorMsg = Err.ToString();
-                this.SQLTran.Rollback();
+                if (this.SQLTran != null)
+                    this.SQLTran.Rollback();
                 objSQlComm.Dispose();
             }
         }
