@@ -208,12 +208,12 @@ namespace VelroZo
                 objCommand.CommandText = strSQLSelect;
                 dtrData = objCommand.ExecuteReader();
 
-                // If Master Control rows are missing, these defaults are the Conv* values of the
-                // last journal row processed in the loop, not zero.
-                double dblMasterDebit = dblConvDebit;
-                double dblMasterCredit = dblConvCredit;
-                double dblMasterNetAmount = dblConvNetAmount;
-                double dblMasterVATAmount = dblConvVatAmount;
+                // If Master Control rows are missing, these defaults are the Control sums, so no
+                // correction is made.
+                double dblMasterDebit = dblCtrlDebit;
+                double dblMasterCredit = dblCtrlCredit;
+                double dblMasterNetAmount = dblCtrlNetAmount;
+                double dblMasterVATAmount = dblCtrlVATAmount;
 
                 while (dtrData.Read())
                 {
