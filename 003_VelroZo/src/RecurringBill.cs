@@ -848,7 +848,7 @@ namespace VelroZo
 			strSQL = strSQL + "RJ.NominalID, RJ.AnalysisID, RJ.Debit, RJ.Credit, RJ.Reconciled, ";
 			strSQL = strSQL + "RJ.ReconcileDate, RJ.Narration, RJ.HeaderNarration, RJ.ProcessFlag, ";
 			strSQL = strSQL + "RJ.FirstEntry, RJ.NoOfEntries, RJ.Frequency, RJ.PutOnHold, ";
-			strSQL = strSQL + "RJ.LastEntry, RJ.EntriesPosted, N.Description as NominalDesc, A.Description as AnalysisDesc ";
+			strSQL = strSQL + "RJ.LastEntry, RJ.EntriesPosted, N.Description as NominalDesc, A.Description as AnalysisDesc, RJ.CostCentreID ";
 			strSQL = strSQL + "FROM RecurringJournal RJ Left Join NominalAnalysis N on RJ.NominalID = N.ID "; 
 			strSQL = strSQL + "Left Join NominalAnalysis A on RJ.AnalysisID = A.ID ";
 			try
@@ -938,6 +938,10 @@ namespace VelroZo
 			{
 				strErrMsg = e.ToString(); 
 				strErrType = "System" ; 
+				if (objReader != null && !objReader.IsClosed)
+				{
+					objReader.Close();
+				}
 			}
 			return dt;
 		}
