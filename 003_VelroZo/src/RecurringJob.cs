@@ -2275,8 +2275,10 @@ namespace VelroZo
                 this.ErrorMsg = er.Message.ToString();
                 // The rollback undoes the insert. ID may already hold the new value if the failure
                 // came after the identity was read.
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null)
+                    objTransaction.Rollback();
+                if (objCommand != null)
+                    objCommand.Dispose();
                 sqlConn.Close();
                 return false;
             }
@@ -2393,8 +2395,10 @@ namespace VelroZo
             catch(System.Data.SqlClient.SqlException er)
             {
                 this.ErrorMsg = er.Message.ToString();
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null)
+                    objTransaction.Rollback();
+                if (objCommand != null)
+                    objCommand.Dispose();
                 sqlConn.Close();
                 return false;
             }
@@ -2458,8 +2462,10 @@ namespace VelroZo
                 // This sets the field directly rather than through ErrorMsg. It also catches every
                 // exception, unlike Insert and Update, which catch only SqlException.
                 this.strErrMsg = er.ToString();
-                objTransaction.Rollback();
-                objCommand.Dispose();
+                if (objTransaction != null && objTransaction.Connection != null)
+                    objTransaction.Rollback();
+                if (objCommand != null)
+                    objCommand.Dispose();
                 sqlConn.Close();
                 return false;
             }
