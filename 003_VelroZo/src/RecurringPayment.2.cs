@@ -369,10 +369,12 @@ namespace VelroZo
                 // decides what to undo.
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
                     if (rsCount != null)
                         rsCount.Close();
-                    sqlComm.Dispose();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 }
 
