@@ -232,13 +232,13 @@ namespace VelroZo
                 strSql = "SELECT J.ID, J.TranId, J.TranDate, J.DocNo, J.RefNo, J.PayType, J.TranType, ";
                 strSql += "J.SupplierID, SN.Name SupplierName, J.AnalysisID, N.Description AnalysisDesc, ";
                 strSql += "J.NetAmount, J.VATAmount, J.GrossAmount ";
-                strSql += "FROM JOURNAL J ";
+                strSql += "FROM RECURRINGJOURNAL J ";
                 // Outer joins keep payments whose supplier, name or analysis record is missing.
                 // The text columns from those joins can then be null.
                 strSql += "LEFT OUTER JOIN Supplier S ON J.SupplierID = S.ID ";
                 strSql += "LEFT OUTER JOIN Name SN ON S.NameID = SN.ID ";
                 strSql += "LEFT OUTER JOIN Nominalanalysis N ON J.AnalysisID = N.ID ";
-                // Only master control payment rows from JOURNAL are listed, one per payment.
+                // Only master control payment rows from RECURRINGJOURNAL are listed, one per payment.
                 // Analysis lines are not included.
                 strSql += "WHERE J.TranType = 'Payment' AND J.TranSubType = 'Master Control' ";
 
