@@ -143,7 +143,8 @@ namespace VelroZo
 				// Only SqlException is caught here. Any other exception leaves this method with
 				// the wait cursor still set.
 				ErrorMsg=sqlExc.ToString();
-				dtrRead.Close();
+				if(dtrRead!=null)
+					dtrRead.Close();
 				if(!boolInTran)
 				{
 					sqlComm.Dispose();
