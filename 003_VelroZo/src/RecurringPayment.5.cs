@@ -25,6 +25,7 @@ namespace VelroZo
                     this.sqlConn.Close();
                 }
 
+                this.sqlTran = null;
                 this.sqlConn.Open();
                 this.sqlTran = this.sqlConn.BeginTransaction();
 
@@ -69,7 +70,10 @@ namespace VelroZo
 
                 // Undoes the first delete if the second fails, so neither table is left
                 // half-cleared.
-                this.sqlTran.Rollback();
+                if (this.sqlTran != null)
+                {
+                    this.sqlTran.Rollback();
+                }
                 this.sqlComm.Dispose();
                 this.sqlConn.Close();
 
