@@ -650,12 +650,14 @@ namespace VelroZo
 				// return.
 				if(!boolInTran)
 				{
-					sqlTran.Rollback();
+					if(sqlTran != null && sqlTran.Connection != null)
+						sqlTran.Rollback();
 					if(drSQL != null && !drSQL.IsClosed)
 					{
 						drSQL.Close();
 					}
-					sqlComm.Dispose();
+					if(sqlComm != null)
+						sqlComm.Dispose();
 					sqlConn.Close();
 				}
 				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
