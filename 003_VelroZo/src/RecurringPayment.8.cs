@@ -77,8 +77,14 @@ namespace VelroZo
                 // transaction is left for the caller to undo.
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                    {
+                        sqlTran.Rollback();
+                    }
+                    if (sqlComm != null)
+                    {
+                        sqlComm.Dispose();
+                    }
                     this.Connection.Close();
                 }
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
