@@ -174,6 +174,8 @@ namespace VelroZo
                     {
                         sqlConn.Close();
                     }
+                    sqlTran = null;
+                    sqlComm = null;
                     sqlConn.Open();
                     sqlTran = sqlConn.BeginTransaction();
                     sqlComm = new SqlCommand();
@@ -318,9 +320,9 @@ namespace VelroZo
                 // transaction, the caller must roll back after a false return.
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
                     if (myReader != null) myReader.Close();
-                    sqlComm.Dispose();
+                    if (sqlTran != null) sqlTran.Rollback();
+                    if (sqlComm != null) sqlComm.Dispose();
                     sqlConn.Close();
                 }
 
