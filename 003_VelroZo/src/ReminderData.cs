@@ -222,7 +222,8 @@ namespace VelroZo
 				catch(Exception ex)
 				{
 					strErrMsg=ex.ToString();
-					objCommand.Dispose();
+					if(objCommand != null)
+						objCommand.Dispose();
 					return false;
 				}
 			}
