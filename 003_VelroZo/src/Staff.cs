@@ -454,8 +454,8 @@ namespace VelroZo
             
             // With no matching rows strIDs is empty, so Remove throws; the catch records ErrorMsg
             // and an empty string is returned.
-            strIDs = strIDs.Remove(strIDs.Length - 1,1);
             objReader.Close();
+            strIDs = strIDs.Remove(strIDs.Length - 1,1);
             objCommand.Dispose();
             }
             catch (Exception ex)
@@ -491,7 +491,6 @@ namespace VelroZo
             catch
             {
                 objConnection.Close();
-                objConnection.Dispose();
                 objCommand.Dispose();
                 return 0;
             }
