@@ -469,7 +469,7 @@ namespace VelroZo
 
 				sqlRdr.Close();
 				sqlComm.Dispose();
-				sqlConn.Close();
+				sqlConn1.Close();
 				Cursor.Current = Cursors.Default;
 
 				return dt;
