@@ -172,8 +172,8 @@ namespace VelroZo
         ErrorMsg = SQLex.Message;
         // Only SqlException is caught and rolled back. Any other exception leaves the transaction
         // uncommitted and goes to the caller.
-        sqlTran.Rollback();
-        sqlComm.Dispose();
+        if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+        if (sqlComm != null) sqlComm.Dispose();
         return false;
       }
       finally
@@ -262,8 +262,8 @@ namespace VelroZo
           {
             // Rollback the transaction
             ErrorMsg = SQLex.Message;
-            sqlTran.Rollback();
-            sqlComm.Dispose();
+            if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+            if (sqlComm != null) sqlComm.Dispose();
             return false;
           }
           finally
@@ -373,8 +373,8 @@ namespace VelroZo
       {
         // Rollback the transaction
         ErrorMsg = SQLex.Message;
-        sqlTran.Rollback();
-        sqlComm.Dispose();
+        if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+        if (sqlComm != null) sqlComm.Dispose();
         return false;
       }
       finally
@@ -444,8 +444,8 @@ namespace VelroZo
       {
         // Rollback the transaction
         ErrorMsg = SQLex.Message;
-        sqlTran.Rollback();
-        sqlComm.Dispose();
+        if (sqlTran != null && sqlTran.Connection != null) sqlTran.Rollback();
+        if (sqlComm != null) sqlComm.Dispose();
         return false;
       }
       finally
@@ -588,6 +588,7 @@ namespace VelroZo
             }
             strSQL = strSQL + " Order By " + strFieldName;
         }
+        if (CategoryType.Length != 0) strFieldName = "Description";
 
         sqlComm = new SqlCommand(strSQL, Connection);
 
@@ -741,7 +742,10 @@ namespace VelroZo
             // The partner of the given manager id is filtered here, not the id passed in.
             // GetPartnerID gives 0 when the manager has no partner or is not found, and -1 on a
             // SQL error, so neither value matches a real staff ID.
-            sqlComm.Parameters["@ID"].Value = GetPartnerID(intPartnerId);
+            SqlCommand sqlListComm = sqlComm;
+            int intManagerPartnerId = GetPartnerID(intPartnerId);
+            sqlComm = sqlListComm;
+            sqlComm.Parameters["@ID"].Value = intManagerPartnerId;
           }
         }
         else
@@ -813,6 +817,7 @@ namespace VelroZo
                 strSQL = strSQL + " Order By " + strFieldName;
             }
         }
+        if (CategoryType.Length != 0) strFieldName = "Description";
         sqlComm = new SqlCommand(strSQL, Connection);
 
         if (strTableName != "Client")
