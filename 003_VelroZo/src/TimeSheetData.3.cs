@@ -616,7 +616,7 @@ namespace VelroZo
                 if (intRateID == 0)
                     dblNetAmount = dblGrossAmount;
 
-                myCommand.Parameters["@NetAmount"].Value = dblGrossAmount;
+                myCommand.Parameters["@NetAmount"].Value = dblNetAmount;
 
                 myCommand.Parameters["@GrossAmount"].Value = dblGrossAmount;
 
@@ -711,11 +711,11 @@ namespace VelroZo
             }
             catch (SqlException myerror)
             {
-                myTransaction.Rollback();
+                if (myTransaction != null) myTransaction.Rollback();
 
                 Connection.Close();
-                myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myCommand != null) myCommand.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
 
                 strErrMsg = myerror.Message;
 
@@ -726,8 +726,8 @@ namespace VelroZo
             finally
             {
                 Connection.Close();
-                myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myCommand != null) myCommand.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
                 Cursor.Current = Cursors.Default;
             }
         }
@@ -863,11 +863,11 @@ namespace VelroZo
             }
             catch (SqlException myerror)
             {
-                myTransaction.Rollback();
+                if (myTransaction != null) myTransaction.Rollback();
 
                 Connection.Close();
-                myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myCommand != null) myCommand.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
                 Cursor.Current = Cursors.Default;
 
                 strErrMsg = myerror.Message;
@@ -877,8 +877,8 @@ namespace VelroZo
             finally
             {
                 Connection.Close();
-                myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myCommand != null) myCommand.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
                 Cursor.Current = Cursors.Default;
             }
         }
@@ -942,11 +942,11 @@ namespace VelroZo
             }
             catch (SqlException myerror)
             {
-                myTransaction.Rollback();
+                if (myTransaction != null) myTransaction.Rollback();
 
                 Connection.Close();
                 myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
 
                 strErrMsg = myerror.Message;
 
@@ -956,7 +956,7 @@ namespace VelroZo
             {
                 Connection.Close();
                 myCommand.Dispose();
-                myTransaction.Dispose();
+                if (myTransaction != null) myTransaction.Dispose();
             }
         }
     }
