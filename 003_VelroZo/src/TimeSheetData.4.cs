@@ -165,7 +165,7 @@ namespace VelroZo
                 objCommand.Parameters["@Rate"].Value = dblRate;
                 objCommand.Parameters["@OriginalRate"].Value = dblGrossRateResult;
                 objCommand.Parameters["@RateSource"].Value = strRateSource;
-                objCommand.Parameters["@NetAmount"].Value = dblGrossAmount;
+                objCommand.Parameters["@NetAmount"].Value = dblNetAmount;
                 objCommand.Parameters["@GrossAmount"].Value = dblGrossAmount;
                 objCommand.Parameters["@DiscPercent"].Value = dblDiscPercent;
                 objCommand.Parameters["@DiscAmount"].Value = dblDiscAmount;
@@ -229,10 +229,13 @@ namespace VelroZo
             }
             catch (SqlException ex)
             {
-                objTransaction.Rollback();
+                if (objTransaction != null)
+                    objTransaction.Rollback();
                 this.Connection.Close();
-                objCommand.Dispose();
-                objTransaction.Dispose();
+                if (objCommand != null)
+                    objCommand.Dispose();
+                if (objTransaction != null)
+                    objTransaction.Dispose();
                 Cursor.Current = Cursors.Default;
 
                 strErrMsg = ex.Message;
@@ -244,8 +247,10 @@ namespace VelroZo
                 // connection is closed and the cursor restored on every exit. Exceptions other
                 // than SqlException still propagate after it.
                 this.Connection.Close();
-                objCommand.Dispose();
-                objTransaction.Dispose();
+                if (objCommand != null)
+                    objCommand.Dispose();
+                if (objTransaction != null)
+                    objTransaction.Dispose();
                 Cursor.Current = Cursors.Default;
             }
         }
@@ -336,7 +341,7 @@ namespace VelroZo
 
                 //Now once the trans header record has been updated,
                 //we need to update the analysis and client records
-                if (strPassed == "Yes")
+                if (PassWIP)
                 {
                     Functions.UpdateClientWIPBalance(objCommand, intClientID, dblGrossAmount);
                     Functions.UpdateJobWIPBalance(objCommand, intJobID, dblGrossAmount);
@@ -350,10 +355,12 @@ namespace VelroZo
             }
             catch (SqlException ex)
             {
-                objTransaction.Rollback();
+                if (objTransaction != null)
+                    objTransaction.Rollback();
                 this.Connection.Close();
                 objCommand.Dispose();
-                objTransaction.Dispose();
+                if (objTransaction != null)
+                    objTransaction.Dispose();
                 strErrMsg = ex.Message;
                 return false;
             }
@@ -361,7 +368,8 @@ namespace VelroZo
             {
                 this.Connection.Close();
                 objCommand.Dispose();
-                objTransaction.Dispose();
+                if (objTransaction != null)
+                    objTransaction.Dispose();
             }
             // Reached only when no SqlException was raised.
             return true;
@@ -797,7 +805,7 @@ namespace VelroZo
                     strErrMsg = ex.Message;
                     // The rate returned here is whatever had been reached when the error was
                     // raised, which may still be the unadjusted input.
-                    if(!objReader.IsClosed)
+                    if(objReader != null && !objReader.IsClosed)
                         objReader.Close();
                     this.Connection.Close();
                     objCommand.Dispose();
