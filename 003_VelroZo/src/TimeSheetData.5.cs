@@ -323,7 +323,7 @@ namespace VelroZo
                         dr["Name"].ToString(),
                         reviewed,
                         dr["ReviewedBy"],
-                        DateTime.Now
+                        dr["ReviewedOn"] == DBNull.Value ? (object)DateTime.Now : dr["ReviewedOn"]
                     );
                 }
                 dr.Close();
