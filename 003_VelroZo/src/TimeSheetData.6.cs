@@ -57,11 +57,11 @@ namespace VelroZo
 			}
 			catch(SqlException sqlErr)
 			{
-				curTran.Rollback();
+				if (curTran != null) curTran.Rollback();
 				Connection.Close();
 
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 
 				Cursor.Current = Cursors.Default;
 
@@ -72,7 +72,7 @@ namespace VelroZo
 			{
 				Connection.Close();
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 
@@ -133,11 +133,11 @@ namespace VelroZo
 			}
 			catch(SqlException sqlErr)
 			{
-				curTran.Rollback();
+				if (curTran != null) curTran.Rollback();
 				Connection.Close();
 
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 
 				Cursor.Current = Cursors.Default;
 
@@ -148,7 +148,7 @@ namespace VelroZo
 			{
 				Connection.Close();
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 
@@ -221,11 +221,11 @@ namespace VelroZo
 			}
 			catch(SqlException sqlErr)
 			{
-				curTran.Rollback();
+				if (curTran != null) curTran.Rollback();
 				Connection.Close();
 
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 
 				Cursor.Current = Cursors.Default;
 
@@ -236,7 +236,7 @@ namespace VelroZo
 			{
 				Connection.Close();
 				curRecords.Dispose();
-				curTran.Dispose();
+				if (curTran != null) curTran.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
 
