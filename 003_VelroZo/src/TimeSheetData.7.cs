@@ -168,10 +168,10 @@ namespace VelroZo
                             }
                             else
                             {
-                                // With no ClientID the day's non-client figure is set to the
-                                // running day total so far rather than having this row added to
-                                // it.
-                                dblUnit4 = dblUnit;
+                                // With no ClientID this row is added to the day's non-client
+                                // figure.
+                                dblUnit4 = ConvertToDecimalHours(dblUnit4) + ConvertToDecimalHours(tUnit);
+                                dblUnit4 = ConvertToHoursMinutes(dblUnit4);
                                 dblNC = ConvertToDecimalHours(dblNC) + ConvertToDecimalHours(tUnit);
                                 dblNC = ConvertToHoursMinutes(dblNC);
                             }
@@ -199,11 +199,9 @@ namespace VelroZo
                             }
                             else
                             {
-                                // In decimal mode the no-client branch still runs the value
-                                // through the hours and minutes conversions.
-                                dblUnit4 = dblUnit;
-                                dblNC = ConvertToDecimalHours(dblNC) + ConvertToDecimalHours(tUnit);
-                                dblNC = ConvertToHoursMinutes(dblNC);
+                                // In decimal mode the no-client branch adds the value as it is.
+                                dblUnit4 = dblUnit4 + tUnit;
+                                dblNC = dblNC + tUnit;
                             }
                         }
 
