@@ -213,8 +213,8 @@ namespace VelroZo
 		public System.Data.DataTable FetchGridDataIndividual()
 		{
 			System.Data.DataTable pobjTable=new System.Data.DataTable();
-			string strSQL="SELECT I.ID,I.TrainingDate,CO.ID as CourseID ";
-	        strSQL+=" ,I.ClientID,N.name as ClientName,CO.Description as CourseName ,S.Name as StaffName,S.ID as StaffID ";
+			string strSQL="SELECT I.ID,I.TrainingDate,I.CourseID as CourseID ";
+	        strSQL+=" ,I.ClientID,N.name as ClientName,CO.Description as CourseName ,S.Name as StaffName,I.StaffID as StaffID ";
 			strSQL+=" FROM TrainingRegister I Left Join Client C on C.id=I.ClientID left join Name N on N.id=C.NameID   ";
 			strSQL+=" Left join Course CO on CO.ID=I.CourseID  ";
 			strSQL+=" Left Join Staff S on S.ID=I.StaffID  ";
