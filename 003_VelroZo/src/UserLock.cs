@@ -73,8 +73,8 @@ namespace VelroZo
             catch (Exception ex)
             {
                 ErrorMsg = ex.ToString();
-                objReader.Close();
-                objCommand.Dispose();
+                if (objReader != null) objReader.Close();
+                if (objCommand != null) objCommand.Dispose();
                 Connection.Close();
             }
         }
@@ -253,11 +253,11 @@ namespace VelroZo
             }
             catch (Exception ex)
             {
-                // On an exception this returns true, the same value as a successful lock; only
+                // On an exception this returns false, the same value as a refused lock; only
                 // ErrorMsg tells the two apart.
                 ErrorMsg = ex.ToString();
                 objCommand.Dispose();
-                return true;
+                return false;
             }
         }
         //To check the database is locking or Not
@@ -561,8 +561,8 @@ namespace VelroZo
             }
             catch (SqlException)
             {
-                objCommand.Dispose();
-                objReader.Close();
+                if (objCommand != null) objCommand.Dispose();
+                if (objReader != null) objReader.Close();
                 return false;
             }
 
@@ -622,7 +622,7 @@ namespace VelroZo
             }
             catch
             {
-                if (!objReader.IsClosed)
+                if (objReader != null && !objReader.IsClosed)
                 {
                     objReader.Close();
                 }
@@ -912,8 +912,8 @@ namespace VelroZo
             }
             catch (Exception ex)
             {
-                objReader.Close();
-                objCommand.Dispose();
+                if (objReader != null) objReader.Close();
+                if (objCommand != null) objCommand.Dispose();
                 ErrorMsg = ex.ToString();
                 if (Connection.State == ConnectionState.Open)
                 {
@@ -975,12 +975,13 @@ namespace VelroZo
                         this.strLockCode = "CA";
                         this.lngLockUNO = intClientID;
                         // Insertlock also returns true when this user on this machine already
-                        // holds the same item. In that case the Releaselock below deletes that
-                        // existing row.
+                        // holds the same item. In that case the existing row is kept and not
+                        // released.
+                        bool blnAlreadyHeld = this.CheckIfItemAlreadyLockedBySameUser(GetMachineName());
                         flag = this.Insertlock();
                         if (flag)
                         {
-                            this.Releaselock();
+                            if (!blnAlreadyHeld) this.Releaselock();
                         }
                         else
                         {
@@ -1062,10 +1063,11 @@ namespace VelroZo
                         intClientID = Convert.ToInt32(objReader["ClientID"]);
                         this.strLockCode = "CA";
                         this.lngLockUNO = intClientID;
+                        bool blnAlreadyHeld = this.CheckIfItemAlreadyLockedBySameUser(GetMachineName());
                         flag = this.Insertlock();
                         if (flag)
                         {
-                            this.Releaselock();
+                            if (!blnAlreadyHeld) this.Releaselock();
                         }
                         else
                         {
@@ -1145,10 +1147,11 @@ namespace VelroZo
                         int intClientID = Convert.ToInt32(objReader["ClientID"]);
                         this.strLockCode = "CA";
                         this.lngLockUNO = intClientID;
+                        bool blnAlreadyHeld = this.CheckIfItemAlreadyLockedBySameUser(GetMachineName());
                         flag = this.Insertlock();
                         if (flag)
                         {
-                            this.Releaselock();
+                            if (!blnAlreadyHeld) this.Releaselock();
                         }
                         else
                         {
@@ -1231,10 +1234,11 @@ namespace VelroZo
                         // and the method decides on it. It returns false when the lock could be
                         // taken and true when it could not.
                         this.lngLockUNO = intClientID;
+                        bool blnAlreadyHeld = this.CheckIfItemAlreadyLockedBySameUser(GetMachineName());
                         flag = this.Insertlock();
                         if (flag)
                         {
-                            this.Releaselock();
+                            if (!blnAlreadyHeld) this.Releaselock();
                             objReader.Close();
                             objCommand.Dispose();
                             localSqlConn.Close();
