@@ -155,16 +155,16 @@ namespace VelroZo
             {
                 // On failure the transaction is rolled back and the server message is kept in
                 // ErrorMsg for the caller to show.
-                sqlTrans.Rollback();
+                if (sqlTrans != null) sqlTrans.Rollback();
                 ErrorMsg = ex.Message;
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();
+                if (sqlTrans != null) sqlTrans.Dispose();
                 return false;
             }
             finally
             {
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();
+                if (sqlTrans != null) sqlTrans.Dispose();
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
             }
@@ -285,16 +285,16 @@ namespace VelroZo
             }
             catch (System.Data.SqlClient.SqlException ex)
             {
-                sqlTrans.Rollback();
+                if (sqlTrans != null) sqlTrans.Rollback();
                 ErrorMsg = ex.Message;
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();
+                if (sqlTrans != null) sqlTrans.Dispose();
                 return false;
             }
             finally
             {
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();              
+                if (sqlTrans != null) sqlTrans.Dispose();
 
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
             }
@@ -335,18 +335,18 @@ namespace VelroZo
             }
             catch (System.Data.SqlClient.SqlException ex)
             {
-                sqlTrans.Rollback();
+                if (sqlTrans != null) sqlTrans.Rollback();
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 
                 ErrorMsg = ex.Message;
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();
+                if (sqlTrans != null) sqlTrans.Dispose();
                 return false;
             }
             finally
             {
                 sqlCmd.Dispose();
-                sqlTrans.Dispose();                
+                if (sqlTrans != null) sqlTrans.Dispose();
             }
             return true;
         }
@@ -562,7 +562,7 @@ namespace VelroZo
                 {
                     while (sqlReader.Read())
                     {
-                        intVal = Convert.ToInt32(sqlReader["CNT"].ToString());
+                        if (sqlReader["CNT"] != DBNull.Value) intVal = Convert.ToInt32(sqlReader["CNT"].ToString());
                     }
                     sqlReader.Close();
                     sqlCmd.Dispose();
