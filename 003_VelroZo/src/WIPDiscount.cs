@@ -417,11 +417,10 @@ namespace VelroZo
 				{
 					while (sqlReader.Read())
 					{
-						// On an empty table MAX gives NULL, which becomes an empty string.
-						// Convert.ToInt32 on that string throws a FormatException, which is not
-						// caught, so the empty-table case raises an exception rather than
-						// returning -1.
-						intCnt = Convert.ToInt32(sqlReader["CNT"].ToString());
+						// On an empty table MAX gives NULL, which is skipped, so intCnt stays 0
+						// and -1 is returned.
+						if(sqlReader["CNT"] != DBNull.Value)
+							intCnt = Convert.ToInt32(sqlReader["CNT"].ToString());
 					}
 					sqlReader.Close();
 					sqlComm.Dispose();
