@@ -765,7 +765,7 @@ namespace VelroZo
                     dtbStock.Rows.Add(new object[] {
                         Convert.ToInt32(dtrPosition["ID"]),
                         Convert.ToInt32(dtrPosition["BatchID"]),
-                        Convert.ToDateTime(dtrPosition["TranDate"]).ToString(DateFormat),
+                        Convert.ToDateTime(dtrPosition["TranDate"]),
                         Convert.ToString(dtrPosition["ClientCode"]),
                         Convert.ToString(dtrPosition["ClientName"]),
                         Convert.ToString(dtrPosition["JobCode"]),
