@@ -410,12 +410,14 @@ namespace VelroZo
             catch (Exception ex)
             {
                 strErrMsg = ex.ToString();
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
                 if (objSQLReader != null && !objSQLReader.IsClosed)
                 {
                     objSQLReader.Close();
                 }
-                sqlComm.Dispose();
+                if (sqlComm != null)
+                    sqlComm.Dispose();
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return false;
@@ -665,8 +667,10 @@ namespace VelroZo
             catch (Exception ex)
             {
                 strErrMsg = ex.ToString();
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
+                if (sqlComm != null)
+                    sqlComm.Dispose();
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return false;
@@ -1084,7 +1088,8 @@ namespace VelroZo
             }
             catch (SqlException ex)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
                 this.ErrorMsg = ex.ToString(); ;
                 sqlComm.Dispose();
                 this.Connection.Close();
