@@ -73,6 +73,7 @@ namespace VelroZo
 			ActualFinishDate = Convert.ToDateTime(null);
 			DedlineDate = Convert.ToDateTime(null);
 			StaffIDList = "";
+			GradeIDList = "";
 			ResourceID  = "";
 			Details="";
 			Year="";
