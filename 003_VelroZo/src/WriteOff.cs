@@ -442,6 +442,12 @@ namespace VelroZo
             catch (Exception e1)
             {
                 strErrMsg = e1.ToString();
+                if (!boolInTran && sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                    sqlComm.Dispose();
+                    this.Connection.Close();
+                }
                 return false;
             }
         }//InsertAllocData
@@ -536,6 +542,12 @@ namespace VelroZo
             catch (Exception e1)
             {
                 strErrMsg = e1.ToString();
+                if (!boolInTran && sqlTran != null && sqlTran.Connection != null)
+                {
+                    sqlTran.Rollback();
+                    sqlComm.Dispose();
+                    this.Connection.Close();
+                }
                 return false;
             }
         }//InsertAllocReferenceData
@@ -864,7 +876,7 @@ namespace VelroZo
                     // shows blank job columns.
                     Table.Rows.Add(new Object[] {System.Convert.ToInt32(sqlDR["ID"]), 
                                                   System.Convert.ToInt32(sqlDR["BatchID"]),
-                                                  System.Convert.ToDateTime(sqlDR["TranDate"]), 
+                                                  sqlDR["TranDate"] == System.DBNull.Value ? (object)System.DBNull.Value : System.Convert.ToDateTime(sqlDR["TranDate"]), 
                                                   System.Convert.ToString(sqlDR["RefNo"]),
                                                   System.Convert.ToString(sqlDR["Narration"]),
                                                   System.Convert.ToInt32(sqlDR["ClientID"]),
