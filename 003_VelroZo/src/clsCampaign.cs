@@ -399,16 +399,16 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTrans.Rollback();
+				if(myTrans!=null) myTrans.Rollback();
 				this.ErrorMsg = err.ToString();
 				sqlCmd.Dispose ( ) ;
-				myTrans.Dispose ( ) ;
+				if(myTrans!=null) myTrans.Dispose ( ) ;
 				return false ;
 			}
 			finally
 			{
 				sqlCmd.Dispose ( ) ;
-				myTrans.Dispose ( ) ;
+				if(myTrans!=null) myTrans.Dispose ( ) ;
 				Cursor.Current = Cursors.Default; 
 			}
 			return true;
@@ -551,16 +551,16 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTrans.Rollback();
+				if(myTrans!=null) myTrans.Rollback();
 				this.ErrorMsg = err.ToString();
 				sqlCmd.Dispose ( ) ;
-				myTrans.Dispose ( ) ;
+				if(myTrans!=null) myTrans.Dispose ( ) ;
 				return false ;
 			}
 			finally
 			{
 				sqlCmd.Dispose ( ) ;
-				myTrans.Dispose ( ) ;
+				if(myTrans!=null) myTrans.Dispose ( ) ;
 				Cursor.Current = Cursors.Default; 
 			}
 			return true;
@@ -593,11 +593,11 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTrans.Rollback();
+				if(myTrans!=null) myTrans.Rollback();
 				Cursor.Current = Cursors.Default; 
 				this.ErrorMsg = err.ToString();
 				sqlCmd.Dispose();
-				myTrans.Dispose();
+				if(myTrans!=null) myTrans.Dispose();
 				return false;
 			}
 			return true;
@@ -631,11 +631,11 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTrans.Rollback();
+				if(myTrans!=null) myTrans.Rollback();
 				Cursor.Current = Cursors.Default; 
 				this.ErrorMsg = err.ToString();
 				sqlCmd.Dispose();
-				myTrans.Dispose();
+				if(myTrans!=null) myTrans.Dispose();
 				return false;
 			}
 			return true;
@@ -709,22 +709,22 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTrans.Rollback();
-				myDocTrans.Rollback();
+				if(myTrans!=null && myTrans.Connection!=null) myTrans.Rollback();
+				if(myDocTrans!=null && myDocTrans.Connection!=null) myDocTrans.Rollback();
 				Cursor.Current = Cursors.Default; 
 				this.ErrorMsg = err.ToString();
 				sqlCmd.Dispose();
-				myTrans.Dispose();
+				if(myTrans!=null) myTrans.Dispose();
 				sqlDocCmd.Dispose();
-				myDocTrans.Dispose();
+				if(myDocTrans!=null) myDocTrans.Dispose();
 				return false;
 			}
 			finally
 			{
 				sqlCmd.Dispose();
-				myTrans.Dispose();
+				if(myTrans!=null) myTrans.Dispose();
 				sqlDocCmd.Dispose();
-				myDocTrans.Dispose();
+				if(myDocTrans!=null) myDocTrans.Dispose();
 			}
 			return true;
 		}
@@ -870,16 +870,16 @@ namespace VelroZo
 			}
 			catch(SqlException err)
 			{
-				myTransaction.Rollback();
+				if(myTransaction!=null) myTransaction.Rollback();
 				ErrorMsg=err.ToString();
 				sqlCmd.Dispose ( ) ;
-				myTransaction.Dispose ( );
+				if(myTransaction!=null) myTransaction.Dispose ( );
 				return false;
 			}
 			finally
 			{
 				sqlCmd.Dispose ( ) ;
-				myTransaction.Dispose ( );
+				if(myTransaction!=null) myTransaction.Dispose ( );
 				Cursor.Current = Cursors.Default; 
 			}
 			return true;
@@ -917,11 +917,11 @@ namespace VelroZo
 
 			SqlDataReader sqlRdr=null;
 			sqlRdr = sqlCmd.ExecuteReader();
-			// Only the first row is read. If the RefID matches no campaign, reading the CNT column
-			// throws, because the reader holds no row.
-			sqlRdr.Read();
+			// Only the first row is read. If the RefID matches no campaign, the ID stays 0.
+			if (!sqlRdr.Read())
+				intDetailCampId=0;
 			// A NULL ID becomes 1, not 0.
-			if (sqlRdr["CNT"].ToString().Trim() == "")
+			else if (sqlRdr["CNT"].ToString().Trim() == "")
 				intDetailCampId=1;
 			else
 				intDetailCampId=Convert.ToInt32(sqlRdr["CNT"].ToString());
@@ -964,8 +964,9 @@ namespace VelroZo
 
 			SqlDataReader sqlRdr=null;
 			sqlRdr = sqlCmd.ExecuteReader();
-			sqlRdr.Read();
-			if (sqlRdr["CNT"].ToString().Trim() == "")
+			if (!sqlRdr.Read())
+				intDetailCampId=0;
+			else if (sqlRdr["CNT"].ToString().Trim() == "")
 				intDetailCampId=1;
 			else
 				intDetailCampId=Convert.ToInt32(sqlRdr["CNT"].ToString());
@@ -1082,7 +1083,8 @@ namespace VelroZo
 				{
 					while(sqlRdr.Read())
 					{
-						intID=Convert.ToInt32(sqlRdr["CNT"].ToString());
+						if(sqlRdr["CNT"].ToString().Trim() != "")
+							intID=Convert.ToInt32(sqlRdr["CNT"].ToString());
 					}
 					sqlRdr.Close();
 					sqlCmd.Dispose();
