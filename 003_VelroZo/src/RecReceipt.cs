@@ -1820,8 +1820,8 @@ namespace VelroZo
 		/// <summary>
 		/// Applies the allocation grid for the posted receipt. With AutoAllocate "Yes", the grid is
 		/// reloaded and filled by AutoAllocation; otherwise the caller's AllocationDataTable is
-		/// used. AllocAmount is rebuilt as the sum of THISALLOC. The empty catch means any failure
-		/// ends the pass quietly, keeping the updates made so far in the transaction.
+		/// used. AllocAmount is rebuilt as the sum of THISALLOC. Any failure is passed to the
+		/// caller, which rolls the posting back.
 		/// </summary>
 		private void AdjustAllocationGridRecords(SqlCommand objSQlComm, DateTime dtTranDate, bool IsDraftBill)
 		{
@@ -1885,7 +1885,10 @@ namespace VelroZo
 					dblAllocAmount = dblAllocAmount + Convert.ToDouble(dr["THISALLOC"]);
 				}
 			}
-			catch{}
+			catch
+			{
+				throw;
+			}
 		}
 
 		/// <summary>
@@ -2396,8 +2399,8 @@ namespace VelroZo
 					objSQlComm.Parameters["@CONVGROSSAMOUNT"].Value=Round(Convert.ToDouble(dr["GROSSAMOUNT"].ToString()) * this.dblBCurrencyFactor,2);
 					objSQlComm.Parameters["@CONVGROSSAMOUNT1"].Value=Round(Convert.ToDouble(dr["GROSSAMOUNT"].ToString()) * this.dblCurrencyFactor,2);
 					objSQlComm.Parameters["@HEADERTOTAL"].Value=Round(Convert.ToDouble(dr["GROSSAMOUNT"].ToString()) * this.dblBCurrencyFactor,2);
-					// An insert failure is only recorded in ErrorMsg. The loop carries on and
-					// still updates the nominal balances for that row.
+					// An insert failure is recorded in ErrorMsg and passed to the caller, which
+					// rolls the posting back.
 					try
 					{
 						objSQlComm.ExecuteNonQuery();
@@ -2405,6 +2408,7 @@ namespace VelroZo
 					catch(SqlException err)
 					{
 						strErrMsg=err.Message;
+						throw;
 					}
 					// Control rows add their DEBIT to the nominal, and Analysis and VAT rows add
 					// their CREDIT. Master Control rows change no nominal balance.
@@ -2428,6 +2432,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				strErrMsg=err.Message;
+				throw;
 			}
 			
 		}
@@ -2687,7 +2692,7 @@ namespace VelroZo
 				objSQLConn.Dispose();
 				return false;
 			}
-			catch(SqlException err)
+			catch(Exception err)
 			{
 				strErrMsg=err.Message;
 				dtJournalData.Dispose();
@@ -2724,14 +2729,15 @@ namespace VelroZo
 		}
 
 		/// <summary>
-		/// Writes the receipt's WIP row with net only (VAT 0, gross = net, balance 0). It first
-		/// reloads the bill grid into AllocationDataTable, which replaces any grid the caller set.
+		/// Writes the receipt's WIP row with net only (VAT 0, gross = net, balance 0). With
+		/// AutoAllocate "Yes", or no grid set, it first loads the bill grid into AllocationDataTable.
 		/// ALLOCAMOUNT is NetAmount only with AutoAllocate "Yes" and at least one open bill;
 		/// otherwise it is 0.
 		/// </summary>
 		public bool InsertWIP(SqlCommand objSQlComm, DateTime TrDate, int PeriodNo, int JrnlID, bool IsDraftBill)
 		{
-			dblAllocationDataTable=FetchAllocGridData(objSQlComm, intClientID, intJobID, 0, IsDraftBill);
+			if(strAutoAllocate == "Yes" || dblAllocationDataTable == null)
+				dblAllocationDataTable=FetchAllocGridData(objSQlComm, intClientID, intJobID, 0, IsDraftBill);
 			objSQlComm.Parameters.Clear();
 			try
 			{
