@@ -354,8 +354,22 @@ namespace VelroZo.Tests
 			Assert.Equal(p1.DocNo, p2.DocNo);
 			Assert.Equal(180, RcFx.Num("SELECT HEADERTOTAL FROM JOURNAL WHERE ID=@p0", p1.ID));
 			Assert.Equal(1, RcFx.Count("JOURNAL WHERE CLIENTID=@p0 AND TRANSUBTYPE='Master Control'", c));
+			Assert.Equal(0, RcFx.Num("SELECT COSTCENTREID FROM JOURNAL WHERE ID=@p0", p1.ID));
 			Assert.Equal(4, RcFx.Count("JOURNAL WHERE CLIENTID=@p0 AND TRANSUBTYPE IN ('Control', 'Analysis')", c));
 			Assert.Equal(-180, RcFx.Num("SELECT FeesBalance FROM Client WHERE ID=@p0", c));
+		}
+
+		[Fact]
+		public void PostsTheCallersAllocationsForAJobWithoutACostCentre()
+		{
+			int c = RcFx.Client(out int j);
+			Db.Scalar("UPDATE Job SET CostCentreID=NULL WHERE ID=@p0", j);
+			int bill = Db.Insert("INSERT INTO WIP(JOURNALID, CLIENTID, JOBID, DOCNO, TRANDATE, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, NETAMOUNT, ALLOCAMOUNT, DISCAMOUNT, BALANCE, YEARFLAG) VALUES(@p0, @p1, @p2, 'B1', @p3, 'Bill', 'Bills Raised', 30, 30, 0, 0, 30, 'C')", RcFx.TranID(), c, j, DateTime.Today);
+			var p = Poster(c, j, RcFx.Nominal("Yes"), RcFx.Nominal(), 60);
+			p.AllocationDataTable = p.FetchAllocGridData(new SqlCommand("", Db.Open()), c, j, 0, false);
+			p.AllocationDataTable.Rows[0]["THISALLOC"] = 20;
+			Assert.True(p.InsertIntoMainJournalTable(Licence(c, j, 50), DateTime.Today, Convert.ToDateTime(null), 1, 1, false), p.ErrorMsg);
+			Assert.Equal(20, RcFx.Num("SELECT ALLOCAMOUNT FROM WIP WHERE ID=@p0", bill));
 		}
 
 		[Fact]
