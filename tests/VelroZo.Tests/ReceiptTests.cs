@@ -87,6 +87,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void UndoingAnAllocationKeepsTheBillsOtherDiscount()
+		{
+			int c = RcFx.Client(out int j);
+			int bill = Db.Insert("INSERT INTO JOURNAL(TRANTYPE, TRANSUBTYPE, ALLOCAMOUNT, DISCAMOUNT, YEARFLAG) VALUES('Sales Invoice', 'Master Control', 50, 5, 'C')");
+			var grid = new DataTable();
+			foreach (string col in "CLIENTID JOBID ID JOURNALID TRANTYPE TRANDATE THISALLOC DISCOUNT OLDTHISALLOC OLDDISCOUNT".Split(' ')) grid.Columns.Add(col);
+			grid.Rows.Add(c, j, 0, bill, "Bill", DateTime.Today, 0, 0, 30, 0);
+			var r = new Receipt { Connection = Db.Open(), EnhancedLinkedClientFunction = "Yes", ID = RcFx.TranID(), JobDataTable = grid, HeaderTable = new DataTable() };
+			r.AdjustAllocationGrid(j);
+			Assert.Equal(20, RcFx.Num("SELECT ALLOCAMOUNT FROM JOURNAL WHERE ID=@p0", bill));
+			Assert.Equal(5, RcFx.Num("SELECT DISCAMOUNT FROM JOURNAL WHERE ID=@p0", bill));
+		}
+
+		[Fact]
 		public void ShowsWhatIsLeftToAllocateOnABill()
 		{
 			int c = RcFx.Client(out int j), jid = RcFx.TranID();
