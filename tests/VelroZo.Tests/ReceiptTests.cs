@@ -87,6 +87,25 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void PostsAndReversesTheVATOfAForeignCurrencySplit()
+		{
+			int bank = RcFx.Nominal("Yes"), income = RcFx.Nominal(), vat = RcFx.Nominal();
+			var r = RcFx.NewReceipt(0, 0, bank, 0, Db.Unique("L"), 120);
+			r.NonDebtorsID = income; r.VATControlID = vat; r.NetAmount = 100; r.VATAmount = 20; r.CurrencyFactor = 2;
+			r.SplitDataTable = new DataTable();
+			foreach (string col in "GROSS VATID VATRate VATAmt NomID COSTCENTREID DiscountNet VATCode Narr".Split(' ')) r.SplitDataTable.Columns.Add(col);
+			r.SplitDataTable.Rows.Add(120, 1, 20, 20, income, 1, "", "S", "Rent");
+			r.BeginTransaction();
+			Assert.True(r.InsertData(), r.ErrorMsg);
+			r.EndTransaction();
+			Assert.Equal(10, RcFx.Num("SELECT Credit FROM NominalAnalysis WHERE ID=@p0", vat));
+			var d = new Receipt { DelConnection = new SqlConnection(), Connection = new SqlConnection(Db.ConnectionString),
+				ConnectionString = Db.ConnectionString, RelateUser = true, VATControlID = vat };
+			Assert.True(d.DeleteData(r.ID, r.TranID, 0, 0, r.DocNo), d.ErrorMsg);
+			Assert.Equal(0, RcFx.Num("SELECT Credit FROM NominalAnalysis WHERE ID=@p0", vat));
+		}
+
+		[Fact]
 		public void UndoingAnAllocationKeepsTheBillsOtherDiscount()
 		{
 			int c = RcFx.Client(out int j);
