@@ -106,6 +106,19 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void AFailedWIPStepRollsTheReceiptBack()
+		{
+			int c = RcFx.Client(out int j);
+			var r = RcFx.NewReceipt(c, j, RcFx.Nominal("Yes"), RcFx.Nominal(), Db.Unique("L"), 100);
+			r.BeginTransaction();
+			Assert.True(r.InsertData(), r.ErrorMsg);
+			r.NetAmount = 1e20;
+			Assert.False(r.InsertWIPData(1));
+			Assert.Contains("overflow", r.ErrorMsg);
+			Assert.Equal(0, RcFx.Count("JOURNAL WHERE DOCNO=@p0", r.DocNo));
+		}
+
+		[Fact]
 		public void UndoingAnAllocationKeepsTheBillsOtherDiscount()
 		{
 			int c = RcFx.Client(out int j);
