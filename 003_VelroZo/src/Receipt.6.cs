@@ -391,7 +391,7 @@ namespace VelroZo
             DataTable AutoAllocationGridData = new DataTable();
             AutoAllocationGridData = FetchClientBasedAllocRecords(objSQlComm, intClient, intReceiptID, IsDraftBill, TransactionThisClient, intCostID);
             // An empty fetch result is returned as it is, with its original columns.
-            if (AutoAllocationGridData.Rows.Count > 0)
+            if (AutoAllocationGridData != null && AutoAllocationGridData.Rows.Count > 0)
             {
                 //		New code for deleting record that does not have difference between amount and allocation and after this error message is displayed
                 DataTable AllocationGridCopy = new DataTable("TEMPTABLE");
