@@ -143,6 +143,10 @@ namespace VelroZo.Tests
 			DataRow bill = r.FetchAllocGridData(cmd, c, j, 0, false, false).Rows.Cast<DataRow>().Single();
 			Assert.Equal(50.0, bill["UNALLOCATED"]);
 			Assert.Equal(30, r.GetTotalAllocAmount(cmd, jid, false));
+			// The same bill listed for one cost centre, and again for an existing receipt.
+			Db.Scalar("UPDATE WIP SET COSTCENTREID=1 WHERE JOURNALID=@p0", jid);
+			Assert.Equal(50.0, r.FetchClientBasedAllocRecords(cmd, c, 0, false, true, 1).Rows.Cast<DataRow>().Single()["UNALLOCATED"]);
+			Assert.Equal(jid.ToString(), r.FetchClientBasedAllocRecords(cmd, c, 1, false, true, 0).Rows.Cast<DataRow>().Single()["JOURNALID"]);
 		}
 
 		[Fact]
