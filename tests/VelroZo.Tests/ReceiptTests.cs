@@ -150,6 +150,29 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void AllocatesTheReceiptToEachBillRowInTurn()
+		{
+			int c = RcFx.Client(out int j);
+			var r = RcFx.Post(c, j, out _, out _, 50);
+			var rows = new DataTable();
+			foreach (string col in "ID JOURNALID CLIENTID JOBID TRANTYPE TRANDATE THISALLOC DISCOUNT OLDTHISALLOC OLDDISCOUNT".Split(' ')) rows.Columns.Add(col);
+			foreach (int amount in new[] { 30, 20 })
+			{
+				int bill = RcFx.TranID();
+				int wip = Db.Insert("INSERT INTO WIP(JOURNALID, PARENTCLIENTID, CLIENTID, JOBID, TRANDATE, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, ALLOCAMOUNT, ALLOCDISC, BALANCE) VALUES(@p0, @p1, @p1, @p2, @p3, 'Bill', 'Bills Raised', @p4, 0, 0, @p4)", bill, c, j, DateTime.Today, amount);
+				rows.Rows.Add(wip, bill, c, j, "Bill", DateTime.Today, amount, 0, 0, 0);
+			}
+			var header = new DataTable();
+			foreach (string col in "CLIENTID JOBID COSTCENTREID AMOUNT ALLOCATED".Split(' ')) header.Columns.Add(col);
+			header.Rows.Add(c, j, 1, 50, 50);
+			r.JobDataTable = rows; r.HeaderTable = header;
+			r.BeginTransaction();
+			r.AdjustAllocationGrid1(j);
+			r.EndTransaction();
+			Assert.Equal(50, RcFx.Num("SELECT SUM(AMOUNT) FROM ALLOCATION WHERE ADJID=@p0", r.ID));
+		}
+
+		[Fact]
 		public void RebuildsClientAndJobFeeBalancesFromTheLedger()
 		{
 			int c = RcFx.Client(out int j);
