@@ -233,6 +233,12 @@ namespace VelroZo.Tests
 			Assert.Equal(0, RcFx.Count("WIP WHERE JOURNALID=@p0", r.ID));
 			Assert.Equal(0, RcFx.Num("SELECT FeesBalance FROM Client WHERE ID=@p0", c));
 			Assert.Equal(0, RcFx.Num("SELECT FeesBalance FROM Job WHERE ID=@p0", j));
+			// A second receipt deleted by the same object, its WIP row holding no discount.
+			var r2 = RcFx.Post(c, j, out _, out _, 25);
+			Db.Scalar("UPDATE WIP SET ALLOCDISC=NULL WHERE JOURNALID=@p0", r2.ID);
+			d.DeleteReceiptData(r2.ID);
+			Assert.Equal(0, RcFx.Count("WIP WHERE JOURNALID=@p0", r2.ID));
+			Assert.Equal(0, RcFx.Num("SELECT FeesBalance FROM Job WHERE ID=@p0", j));
 		}
 
 		[Fact]
