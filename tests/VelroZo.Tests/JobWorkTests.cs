@@ -482,10 +482,11 @@ namespace VelroZo.Tests
 			int tran = JobTests.NewRef();
 			var rb = new RecurringBill { Connection = Db.Open(), TranID = tran, ClientID = job.ClientID, JobID = job.ID, DocNO = doc, RefNO = "R1", TranDate = new DateTime(2025, 1, 31), NetAmount = 100, GrossAmount = 100, Frequency = "Monthly", PutOnHold = "No", NoOfEntries = 12, FirstEntry = new DateTime(2025, 1, 31), HeaderNarration = "Fees", AmountBasis = "Fixed", UserID = 1, CreatedOn = DateTime.Today };
 			rb.BeginTransaction();
-			rb.InsertData("Add");
+			int master = rb.InsertData("Add");
 			Assert.True(rb.InsertRecurringWIP(job.ID, 0, 0, 100), rb.ErrorMsg);
 			rb.EndTransaction();
 			Assert.Equal("", rb.ErrorMsg);
+			Assert.Equal(rb.ID, master);
 			Assert.Equal(doc, new RecurringBill { Connection = Db.Open() }.FetchGridData("Sales Invoice").Select("DOCNO = '" + doc + "'").Single()["ClientName"]);
 			var r = new RecurringBill { Connection = Db.Open(), TranID = tran };
 			Assert.True(r.FetchData(), r.ErrorMsg);
