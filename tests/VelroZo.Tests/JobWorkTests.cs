@@ -506,5 +506,22 @@ namespace VelroZo.Tests
 			v.SetVATCodeRate();
 			Assert.Equal((doc, 20.0), (v.VATCode, v.VATRate));
 		}
+
+		[Fact]
+		public void RecurringBillWipMinimumScalesTheVat()
+		{
+			string doc = Db.Unique("RM");
+			var job = JobTests.NewJob(Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1)", doc, Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", doc)), Db.Unique("B"));
+			Db.Insert("INSERT INTO WIP (ClientID, JobID, TranType, NetAmount, AllocAmount) VALUES (@p0, @p1, 'Journal', 150, 0)", job.ClientID, job.ID);
+			int tran = JobTests.NewRef();
+			var rb = new RecurringBill { Connection = Db.Open(), TranID = tran, ClientID = job.ClientID, JobID = job.ID, DocNO = doc, TranDate = new DateTime(2025, 1, 31), NetAmount = 100, VATAmount = 20, VATRate = 20, GrossAmount = 120, Frequency = "Monthly", PutOnHold = "No", NoOfEntries = 12, FirstEntry = new DateTime(2025, 1, 31), AmountBasis = "WIP Minimum", AutoAllocate = "No", UserID = 1, CreatedOn = DateTime.Today };
+			rb.BeginTransaction();
+			rb.InsertData("Add");
+			Assert.True(rb.InsertRecurringWIP(job.ID, 0, 0, 100), rb.ErrorMsg);
+			rb.EndTransaction();
+			var gen = new RecurringBill { Connection = Db.Open(), TranID = tran, CurrencyFactor = 1 };
+			Assert.True(gen.GenerateRecurringInvoice(rb.ID, new DateTime(2025, 2, 28), 2, 4, 1), gen.ErrorMsg);
+			Assert.Equal(30.0, Convert.ToDouble(Db.Scalar("SELECT ConvVATAmount FROM Journal WHERE DocNo=@p0 AND TranSubType='Master Control'", doc + "0001")));
+		}
 	}
 }
