@@ -493,6 +493,7 @@ namespace VelroZo.Tests
 			Assert.Equal(100, r.NetAmount);
 			Assert.Equal("Monthly", r.Frequency.Trim());
 			var gen = new RecurringBill { Connection = Db.Open(), TranID = tran, CurrencyFactor = 1 };
+			Db.Scalar("INSERT INTO Journal (DocNo, TranType, TranSubType) VALUES (@p0, 'Sales Invoice', 'Master Control')", doc + "9999999999");
 			Assert.True(gen.GenerateRecurringInvoice(rb.ID, new DateTime(2025, 2, 28), 2, 4, 1), gen.ErrorMsg);
 			Assert.Equal(100.0, Convert.ToDouble(Db.Scalar("SELECT ConvNetAmount FROM Journal WHERE DocNo=@p0 AND TranSubType='Master Control'", doc + "0001")));
 			gen.DraftBilling = "Yes";
