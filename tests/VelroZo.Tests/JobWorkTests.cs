@@ -489,6 +489,7 @@ namespace VelroZo.Tests
 			Assert.Equal(rb.ID, master);
 			Assert.Equal(doc, new RecurringBill { Connection = Db.Open() }.FetchGridData("Sales Invoice").Select("DOCNO = '" + doc + "'").Single()["ClientName"]);
 			var r = new RecurringBill { Connection = Db.Open(), TranID = tran };
+			r.FetchGridData();
 			Assert.True(r.FetchData(), r.ErrorMsg);
 			Assert.Equal(100, r.NetAmount);
 			Assert.Equal("Monthly", r.Frequency.Trim());
