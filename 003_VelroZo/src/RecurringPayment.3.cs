@@ -190,10 +190,12 @@ namespace VelroZo
                 // the caller decides what to roll back.
                 if (!boolInTran)
                 {
-                    sqlTran.Rollback();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
                     if (sqlRd != null)
                         sqlRd.Close();
-                    sqlComm.Dispose();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     sqlConn.Close();
                 }
                 Cursor.Current = Cursors.Default;
