@@ -385,8 +385,10 @@ namespace VelroZo
                 {
                     // The rollback undoes the deletes as well as the update, so a failure does not
                     // leave the payment without its lines.
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if(sqlTran!=null && sqlTran.Connection!=null)
+                        sqlTran.Rollback();
+                    if(sqlComm!=null)
+                        sqlComm.Dispose();
                     Connection.Close();
                 }
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
@@ -520,8 +522,10 @@ namespace VelroZo
 				strErrMsg=exc.ToString();
 				if(!boolInTran)
 				{
-					sqlTran.Rollback();
-					sqlComm.Dispose();
+					if(sqlTran!=null && sqlTran.Connection!=null)
+						sqlTran.Rollback();
+					if(sqlComm!=null)
+						sqlComm.Dispose();
 					Connection.Close();
 				}
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
@@ -574,8 +578,10 @@ namespace VelroZo
 				strErrMsg=exc.ToString();
 				if(!boolInTran)
 				{
-					sqlTran.Rollback();
-					sqlComm.Dispose();
+					if(sqlTran!=null && sqlTran.Connection!=null)
+						sqlTran.Rollback();
+					if(sqlComm!=null)
+						sqlComm.Dispose();
 					sqlConn.Close();
 				}
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
