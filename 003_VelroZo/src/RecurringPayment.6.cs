@@ -834,7 +834,7 @@ namespace VelroZo
 
 				// Rolling back here undoes the journal, WIP, allocation and balance changes made
 				// so far. The error text is kept in strErrMsg for the caller.
-				if (sqlTran != null)
+				if (sqlTran != null && sqlTran.Connection != null)
 					sqlTran.Rollback();
 				if (sqlComm != null)
 					sqlComm.Dispose();
