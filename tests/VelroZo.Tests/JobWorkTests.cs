@@ -265,6 +265,10 @@ namespace VelroZo.Tests
 			bill.ReleaseLock(); rj.ReleaseLock();
 			Assert.True(rj.DeleteData(rj.ID, 0, 0, 0), rj.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM RecurringJob WHERE ID=@p0", rj.ID));
+			// a server that does not answer gives false, after a committed transaction and on a new object
+			rj.Connection = Db.Down();
+			Assert.False(rj.UpdateData() || rj.DeleteData(rj.ID, 0, 0, 0) || rj.InsertData());
+			Assert.False(new RecurringJob { Connection = Db.Down() }.InsertData());
 		}
 
 		[Fact]
