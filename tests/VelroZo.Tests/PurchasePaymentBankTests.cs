@@ -442,6 +442,12 @@ namespace VelroZo.Tests
 			var p = new RecurringPayment { Connection = Db.Open() };
 			Assert.False(p.GenerateRecurringPayment(-1, DateTime.Today, 1));
 			Assert.Equal(ConnectionState.Closed, p.Connection.State);
+			// then, on a server that does not answer, each call that opens its own transaction gives false
+			p.Connection = Db.Down();
+			Assert.False(p.GenerateRecurringPayment(-1, DateTime.Today, 1) || p.InsertNomAnalSplitData(10, 0, 0, "Z", 0, 1, 0, 1, "n", "No", "h")
+				|| p.UpdateHeaderDataForNetVatDifferences(1) || p.InsertLinkOutlayData(0, 0, 0, 0, 0, 0, 10, 10, 0, "n") || p.UpdateData()
+				|| p.UpdateHeaderData() || p.UpdateLinkOutlayNotes(1, "n") || p.InsertData() || p.DeleteData());
+			Assert.Null(p.FetchLinkedOutlayData(1));
 			g.InvoiceNo = Db.Unique("RI"); g.SupplierID = Pb.Supplier(); g.FirstEntryDate = DateTime.Today;
 			Assert.True(g.InsertData(), g.ErrorMsg);
 		}
