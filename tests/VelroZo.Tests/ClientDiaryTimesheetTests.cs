@@ -14,11 +14,11 @@ namespace VelroZo.Tests
         public static int NewStaff(int managerID = 0) { string c = Db.Unique("S"); return Db.Insert("INSERT INTO Staff (Code, Name, ManagerID, PartnerID, AccUnits) VALUES (@p0, @p1, @p2, @p2, 7)", c, "Staff " + c, managerID); }
         public static object Get(string table, string col, int id) { return Db.Scalar("SELECT " + col + " FROM " + table + " WHERE ID = @p0", id); }
         public static void Settings() { Db.Scalar("IF NOT EXISTS (SELECT 1 FROM Settings) INSERT INTO Settings (WIPTrType) VALUES ('Decimal Hours')"); }
-        public static TimeSheetData Entry(int staff, int client, int batch, DateTime day, double units, int job = 0, int rate = 0)
+        public static TimeSheetData Entry(int staff, int client, int batch, DateTime day, double units, int job = 0, int rate = 0, double net = 0)
         {
             var t = new TimeSheetData { Connection = Conn(), BrowseConnection = Conn(), StaffID = staff, LogonUser = staff, BatchID = batch, YrPrefix = 2026,
                 BatchNo = "2026 Week " + batch, PostDate = day, BatchDate = day, TranDate = day, ClientID = client, JobID = job, RateID = rate, Units = units,
-                Rate = 50, GrossAmount = units * 50, Passed = "No", RefNo = "R", Narration = "n" };
+                Rate = 50, GrossAmount = units * 50, NetAmount = net, Passed = "No", RefNo = "R", Narration = "n" };
             Assert.True(t.InsertData(), t.ErrorMsg);
             return t;
         }
@@ -379,15 +379,22 @@ namespace VelroZo.Tests
         {
             int staff = NewStaff();
             var c = NewClient();
-            var t = Entry(staff, c.ID, 3, new DateTime(2026, 1, 13), 2);
+            var t = Entry(staff, c.ID, 3, new DateTime(2026, 1, 13), 2, rate: 1, net: 90);
+            Assert.Equal(90.0, Convert.ToDouble(Get("WIP", "NetAmount", t.ID)));
             DataRow row = t.FetchData().Rows[0];
             Assert.Equal(c.Code, row["ClientCode"].ToString().Trim());
-            t.Units = 3; t.GrossAmount = 150;
+            t.Units = 3; t.GrossAmount = 150; t.NetAmount = 140;
             Assert.True(t.UpdateData(), t.ErrorMsg);
             Assert.Equal(150.0, Convert.ToDouble(Get("WIP", "GrossAmount", t.ID)));
+            Assert.Equal(140.0, Convert.ToDouble(Get("WIP", "NetAmount", t.ID)));
             t.Passed = "Yes";
             Assert.True(t.UpdatePass(t.ID, true), t.ErrorMsg);
             Assert.Equal(150.0, Convert.ToDouble(Get("Client", "WIPBalance", c.ID)));
+            Assert.True(t.UpdatePass(t.ID, false), t.ErrorMsg);
+            Assert.Equal(0.0, Convert.ToDouble(Get("Client", "WIPBalance", c.ID)));
+            Assert.True(t.UpdatePass(t.ID, true), t.ErrorMsg);
+            var down = new TimeSheetData { Connection = Db.Down(), BrowseConnection = Db.Down(), ID = t.ID, StaffID = staff, TranDate = t.TranDate };
+            Assert.False(down.InsertData() || down.UpdateData() || down.UpdatePass(t.ID, true) || down.UpdatePassed(staff, 3, 2026));
             Assert.True(t.DeleteData(t.ID), t.ErrorMsg);
             Assert.Equal(0.0, Convert.ToDouble(Get("Client", "WIPBalance", c.ID)));
             Assert.Null(Get("WIP", "ID", t.ID));
@@ -407,6 +414,8 @@ namespace VelroZo.Tests
             var t = Entry(staff, 0, 4, new DateTime(2026, 1, 20), 1);
             t.UpdateReview(staff, 4, 2026, "C", "Yes", boss);
             Assert.Equal(boss, t.GetRevisedBy(staff, 4));
+            Db.Scalar("UPDATE WIP SET ReviewedOn = @p0 WHERE ID = @p1", new DateTime(2026, 1, 21), t.ID);
+            Assert.Equal(new DateTime(2026, 1, 21), t.FetchData().Rows[0]["ReviewedOn"]);
             var g = new GenerateTimesheet { Connection = Conn(), RefNo = "HDR", PostDate = new DateTime(2026, 1, 25), BatchDate = new DateTime(2026, 1, 25), LogonUser = staff };
             Assert.True(g.UpdateHeader(staff, 4, 2026), g.ErrorMsg);
             Assert.Equal("HDR", Get("WIP", "RefNo", t.ID));
@@ -421,6 +430,8 @@ namespace VelroZo.Tests
             var t = Entry(staff, 0, 5, new DateTime(2026, 1, 26), 1.45);
             t.FilterOption = "C";
             Assert.Equal(2, t.FetchTimeRecords().Rows.Count);
+            Entry(staff, NewClient().ID, 5, new DateTime(2026, 1, 27), 1);
+            Db.Scalar("UPDATE WIP SET ClientID = NULL WHERE ID = @p0", Entry(staff, 0, 5, new DateTime(2026, 1, 27), 0.30).ID);
             t.TimeUnitType = "Hours and Minutes";
             double mon = 0, tue = 0, wed = 0, thu = 0, fri = 0, sat = 0, sun = 0, tot = 0, acc = 0, os = 0, ot = 0, ch = 0, nc = 0;
             double m1 = 0, m2 = 0, m3 = 0, m4 = 0, m5 = 0, m6 = 0, m7 = 0, n1 = 0, n2 = 0, n3 = 0, n4 = 0, n5 = 0, n6 = 0, n7 = 0;
@@ -428,6 +439,11 @@ namespace VelroZo.Tests
             t.PopulateTimeManager(staff, 5, 2026, ref mon, ref tue, ref wed, ref thu, ref fri, ref sat, ref sun, ref tot, ref acc, ref os, ref ot, ref ch, ref nc,
                 ref passed, ref sp, ref reviewed, ref sr, ref m1, ref m2, ref m3, ref m4, ref m5, ref m6, ref m7, ref n1, ref n2, ref n3, ref n4, ref n5, ref n6, ref n7);
             Assert.Equal(3.15, mon, 2);
+            Assert.Equal(0.30, n2, 2);
+            n2 = 0; t.TimeUnitType = "Decimal Hours";
+            t.PopulateTimeManager(staff, 5, 2026, ref mon, ref tue, ref wed, ref thu, ref fri, ref sat, ref sun, ref tot, ref acc, ref os, ref ot, ref ch, ref nc,
+                ref passed, ref sp, ref reviewed, ref sr, ref m1, ref m2, ref m3, ref m4, ref m5, ref m6, ref m7, ref n1, ref n2, ref n3, ref n4, ref n5, ref n6, ref n7);
+            Assert.Equal(0.3, n2, 2);
         }
 
         [Fact]
