@@ -253,6 +253,7 @@ namespace VelroZo.Tests
 			Assert.True(st.SetLogonUserLock(), st.ErrorMsg);
 			Assert.True(st.ReleaseLogonUserLock());
 			Assert.Equal(id.ToString(), st.StaffIDforAllStaffDiary(id, "Staffwise"));
+			Assert.Equal("", st.StaffIDforAllStaffDiary(int.MaxValue, "Staffwise"));
 			Db.Scalar("UPDATE Staff SET DeptID=@p1, OfficeID=@p1 WHERE ID=@p0", id, id);
 			Assert.True(st.FetchDeptandOfficeID());
 			Assert.Equal(id, st.DeptID);
