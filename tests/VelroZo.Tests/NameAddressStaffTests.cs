@@ -467,6 +467,7 @@ namespace VelroZo.Tests
 			Assert.Empty(rd.FetchReminder(staff, snooze.AddYears(5)).Rows);
 			rd.UpdateStatus(task);
 			Assert.True(rd.UpdateReminderShown(task));
+			Assert.False(new ReminderData { ConnStr = Db.Down().ConnectionString }.UpdateReminderShown(task));
 			Assert.Equal("No", Db.Scalar("SELECT Status FROM Task WHERE ID=@p0", task).ToString().Trim());
 			Assert.Equal(staff, Convert.ToInt32(rd.FetchNewHolidaysForApproval(staff, "Partner", task).Rows[0]["StaffID"]));
 			rd.UpdateHolApprovSnoozeDateTimeStatus(task, "1 day", false);
