@@ -391,6 +391,16 @@ namespace VelroZo.Tests
 			var chk = new DevExpress.XtraEditors.CheckedListBoxControl();
 			Assert.True(new StandardLookup { Connection = Db.Open(), TableName = "Country", Item = c + "X" }.FetchData(chk));
 			Assert.Equal(c + "X", chk.Items.Cast<object>().Single().ToString().Trim());
+			Assert.True(new StandardLookup { Connection = Db.Open(), TableName = "Category", Item = c + "D", CategoryType = c, UserID = 1 }.InsertData());
+			var cbox = new System.Windows.Forms.ComboBox(); var cchk = new DevExpress.XtraEditors.CheckedListBoxControl();
+			Assert.True(new StandardLookup { Connection = Db.Open(), TableName = "Category", CategoryType = c }.FetchData(cbox));
+			Assert.True(new StandardLookup { Connection = Db.Open(), TableName = "Category", CategoryType = c }.FetchData(cchk));
+			Assert.Equal(c + "D", cbox.Items.Cast<object>().Single().ToString().Trim());
+			Assert.Equal(c + "D", cchk.Items.Cast<object>().Single().ToString().Trim());
+			int partner = NsFx.Staff(), manager = Db.Insert("INSERT INTO Staff(Code, Name, StaffType, PartnerID) VALUES(@p0, 'Max', 'Manager', @p1)", Db.Unique("M"), partner);
+			using (var rdr = new StandardLookup { Connection = Db.Open(), TableName = "Staff" }.FetchData("Partner", manager))
+				Assert.Equal(partner, rdr.Read() ? Convert.ToInt32(rdr["ID"]) : 0);
+			Assert.False(new StandardLookup { Connection = Db.Down(), TableName = "Country", Item = c }.InsertData());
 			int cl = Db.Insert("INSERT INTO Name (Name) VALUES (@p0)", c);
 			cl = Db.Insert("INSERT INTO Client (Code, NameID) VALUES (@p0, @p1)", c, cl);
 			Assert.Equal(c, new StandardLookup { Connection = Db.Open(), TableName = "Client", FieldName = "Name", ID = cl }.GetString().Trim());
