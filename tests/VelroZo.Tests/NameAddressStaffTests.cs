@@ -454,6 +454,11 @@ namespace VelroZo.Tests
 			r.TrainingDate = new DateTime(2025, 6, 1);
 			Assert.True(r.UpdateData());
 			Assert.Equal(new DateTime(2025, 6, 1), Convert.ToDateTime(Db.Scalar("SELECT TrainingDate FROM TrainingRegister WHERE ID=@p0", t.ID)));
+			Db.Scalar("DELETE FROM Course WHERE ID=@p0", course);
+			var gone = new TrainingRegister { Connection = Db.Open(), ID = t.ID };
+			gone.FetchGridDataIndividual();
+			Assert.Equal(t.StaffID, gone.StaffID);
+			Assert.Equal(new DateTime(2025, 6, 1), gone.TrainingDate);
 			Assert.True(r.DeleteData());
 			Assert.Empty(t.FetchGridData(client).Rows);
 		}
