@@ -296,10 +296,14 @@ namespace VelroZo.Tests
 			var probe = new UserLock { Connection = Db.Open(), UserID = 2 };
 			Assert.True(probe.IsWIPBatchLockedForAlloc("Time", batch));
 			Assert.Contains("a Client of this Batch", probe.ErrorMsg);
+			Assert.False(mine.IsWIPBatchLockedForAlloc("Time", batch));
+			Assert.True(mine.CheckIfItemAlreadyLockedBySameUser());
 			Assert.True(mine.Releaselock());
 			Assert.False(probe.IsWIPBatchLockedForAlloc("Time", batch, (int)uno));
 			Assert.False(probe.IsWIPLockedForEdit((int)uno));
 			Assert.True(new UserLock { Connection = Db.Open() }.DeleteData(mine.GetMachineName(), "CA:" + uno));
+			var down = new UserLock { Connection = Db.Down(), UserID = 2 };
+			Assert.False(down.LockTotalDatabase() || down.IsExist() || down.InsertApplicationVersion());
 		}
 	}
 
