@@ -586,6 +586,9 @@ namespace VelroZo.Tests
 			Db.Scalar("DELETE FROM Communication WHERE CampaignID=@p0", c.ID);
 			Assert.True(c.DeleteData(), c.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT CampaignID FROM CampaignAttendees WHERE CampaignID=@p0", c.ID));
+			Assert.Equal(0, c.GetCampID());
+			var down = new clsCampaign { Connection = Db.Down() };
+			Assert.False(down.InsertData("Campaign") || down.UpdateData("Campaign") || down.DeleteCampaignDocData() || down.DeleteCampaignAttendeesData() || down.DeleteData());
 		}
 	}
 }
