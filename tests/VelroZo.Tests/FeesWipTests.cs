@@ -328,6 +328,8 @@ namespace VelroZo.Tests
 				Assert.True(a.InsertWIPAlloc(), a.ErrorMsg);
 				Assert.True(a.UpdateWIPForWIPBilled(), a.ErrorMsg);
 			}
+			// A listing mid-transaction leaves the transaction open.
+			Assert.NotNull(a.FetchAllocableData(client, job, "", false, false));
 			Assert.True(a.UpdateWIPBalance(false), a.ErrorMsg);
 			a.CommitTransaction();
 			Assert.Equal(40, R.Num("SELECT Amount FROM WIPAllocation WHERE WIPID=@p0 AND AdjID=@p1", time, jnl));
