@@ -259,6 +259,9 @@ namespace VelroZo.Tests
 			Assert.Equal(60, read.NetAmount);
 			DataTable grid = new WIPJournal { Connection = Db.Open(), BatchID = read.BatchID }.FetchGridData("yyyy-MM-dd", "");
 			Assert.Equal(60.0, grid.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID"]) == w.ID)["DebitAmount"]);
+			// A format other than the culture's still lists the line's date.
+			grid = new WIPJournal { Connection = Db.Open(), BatchID = read.BatchID }.FetchGridData("yyyyMMdd", "");
+			Assert.Equal(read.TranDate, grid.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID"]) == w.ID)["TranDate"]);
 
 			Assert.True(read.DeleteBatchData(), read.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM WIP WHERE ID=@p0", w.ID));
