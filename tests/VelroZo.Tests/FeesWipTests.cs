@@ -294,6 +294,12 @@ namespace VelroZo.Tests
 			Assert.True(read.FetchData(), read.ErrorMsg);
 			Assert.Equal(30, read.TotalAllocatedAmt);
 			Assert.Contains(new WriteOff { Connection = Db.Open() }.FetchGridData("").Rows.Cast<DataRow>(), r => Convert.ToInt32(r["ID"]) == w.ID);
+			// One saved without a date is listed without one.
+			var undated = new WriteOff { Connection = Db.Open(), ClientID = client, JobID = job, WIPDebitID = woCode, UserID = 1 };
+			Assert.True(undated.InsertData(), undated.ErrorMsg);
+			DataTable list = new WriteOff { Connection = Db.Open() }.FetchGridData("");
+			Assert.True(undated.DeleteData(), undated.ErrorMsg);
+			Assert.Equal(DBNull.Value, list.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID"]) == undated.ID)["TranDate"]);
 			DataTable alloc = read.FetchAllocData();
 			Assert.Equal(30.0, alloc.Rows.Cast<DataRow>().Single(r => Convert.ToInt32(r["ID"]) == time)["ALLOC"]);
 
