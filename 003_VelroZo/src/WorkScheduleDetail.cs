@@ -491,14 +491,16 @@ namespace VelroZo
             catch (Exception err)
             {
                 ErrorMsg = err.ToString();
-                if (!sqlRdr.IsClosed)
+                if (sqlRdr != null && !sqlRdr.IsClosed)
                 {
                     sqlRdr.Close();
                 }
                 if (boolInTran == false)
                 {
-                    sqlTran.Rollback();
-                    sqlComm.Dispose();
+                    if (sqlTran != null && sqlTran.Connection != null)
+                        sqlTran.Rollback();
+                    if (sqlComm != null)
+                        sqlComm.Dispose();
                     Connection.Close();
                 }
                 Cursor.Current = Cursors.Default;
@@ -732,8 +734,10 @@ namespace VelroZo
             catch (Exception err)
             {
                 ErrorMsg = err.ToString();
-                sqlTran.Rollback();
-                sqlComm.Dispose();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
+                if (sqlComm != null)
+                    sqlComm.Dispose();
                 Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return false;
@@ -869,7 +873,8 @@ namespace VelroZo
             }
             catch (SqlException err)
             {
-                sqlTran.Rollback();
+                if (sqlTran != null && sqlTran.Connection != null)
+                    sqlTran.Rollback();
                 ErrorMsg = err.ToString();
                 sqlComm.Dispose();
                 sqlConn.Close();
