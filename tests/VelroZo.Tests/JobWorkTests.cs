@@ -339,6 +339,10 @@ namespace VelroZo.Tests
 			Assert.True(line.DeleteData(), line.ErrorMsg);
 			Assert.True(ws.DeleteData(), ws.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM WorkSchedule WHERE ID=@p0", ws.WorkScheduleID));
+			// A server that cannot be reached, after a committed call or on a new object, gives false.
+			ws.Connection = Db.Down();
+			var none = new WorkSchedule { Connection = Db.Down() };
+			Assert.False(ws.InsertData() || ws.UpdateData() || ws.DeleteData() || none.InsertData() || none.UpdateData() || none.DeleteData());
 		}
 	}
 
