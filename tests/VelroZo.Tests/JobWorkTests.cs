@@ -343,6 +343,8 @@ namespace VelroZo.Tests
 			ws.Connection = Db.Down();
 			var none = new WorkSchedule { Connection = Db.Down() };
 			Assert.False(ws.InsertData() || ws.UpdateData() || ws.DeleteData() || none.InsertData() || none.UpdateData() || none.DeleteData());
+			line.Connection = Db.Down();
+			Assert.False(line.InsertData() || line.UpdateData() || line.DeleteData());
 		}
 	}
 
