@@ -330,6 +330,8 @@ namespace VelroZo.Tests
 			Assert.Equal((code2, 23.0, "Standard"), (f.Code, f.Rate, f.Description));
 			Assert.True(v.DeleteData(), v.ErrorMsg);
 			Assert.Null(Db.Scalar("SELECT ID FROM VATRate WHERE ID=@p0", v.ID));
+			var none = new VATRates { Connection = Db.Down() };
+			Assert.False(none.InsertData() || none.UpdateData() || none.DeleteData());
 		}
 
 		[Fact]
