@@ -876,7 +876,7 @@ namespace VelroZo
                     // shows blank job columns.
                     Table.Rows.Add(new Object[] {System.Convert.ToInt32(sqlDR["ID"]), 
                                                   System.Convert.ToInt32(sqlDR["BatchID"]),
-                                                  sqlDR["TranDate"] == System.DBNull.Value ? (object)System.DBNull.Value : System.Convert.ToDateTime(sqlDR["TranDate"]), 
+                                                  sqlDR["TranDate"], 
                                                   System.Convert.ToString(sqlDR["RefNo"]),
                                                   System.Convert.ToString(sqlDR["Narration"]),
                                                   System.Convert.ToInt32(sqlDR["ClientID"]),
