@@ -4,7 +4,7 @@ namespace AlertManager
     using System.Windows.Forms;
 
     // The dialog's control fields and constructor, which its InitializeComponent parts
-    // (frmAlertManagerDlg.Designer.cs, .2.Designer.cs, .3.cs, .3.Designer.cs, .4.Designer.cs) fill in.
+    // (frmAlertManagerDlg.Designer.cs, .DiaryDeadlinesTabs.Designer.cs, .BudgetTabs.cs, .JobWIPQuotesTabs.Designer.cs, .CreditControlTab.Designer.cs) fill in.
     public partial class frmAlertManagerDlg : System.Windows.Forms.Form
     {
         private VelroZo.clsAlertManagerSettings objAlertManagerSetting = new VelroZo.clsAlertManagerSettings();
