@@ -98,12 +98,12 @@ namespace AlertManager
                     string strEmailSub = "";
                     string strEmailBody = "";
                     string strSMSBody = "";
-                    string strT = "";
-                    string strE = "";
-                    string strC = "";
+                    string strContactPhone = "";
+                    string strContactEmail = "";
+                    string strContactName = "";
                     // The recipient's own contact details decide where the grouped message goes.
                     // ConstructJobWIPData looks up contacts again per job.
-                    GetContactDetails(Convert.ToInt32(objPartner), ref strT, ref strE, ref strC);
+                    GetContactDetails(Convert.ToInt32(objPartner), ref strContactPhone, ref strContactEmail, ref strContactName);
                     int intRecCount = dtJobPartner.Rows.Count;
 
                     // The empty manager flag limits the body to partner lines, so a person who is
@@ -115,17 +115,17 @@ namespace AlertManager
                     // comes complete from ConstructJobFeesWIPEmailBody and is sent as it is.
                     if (intRecCount > 1 && strEmailBody.Trim() != "")
                     {
-                        strEmailBody = "Dear " + strC + ",\n\n" + strEmailBody;
+                        strEmailBody = "Dear " + strContactName + ",\n\n" + strEmailBody;
                         strEmailBody = strEmailBody + "Regards,\n" + AccountName;
-                        SendMail(strE, strEmailBody, strC, strEmailSub, "Partner", "JobWIPBudget");
+                        SendMail(strContactEmail, strEmailBody, strContactName, strEmailSub, "Partner", "JobWIPBudget");
                     }
                     else if (strEmailBody.Trim() != "")
-                        SendMail(strE, strEmailBody, strC, strEmailSub, "Partner", "JobWIPBudget");
+                        SendMail(strContactEmail, strEmailBody, strContactName, strEmailSub, "Partner", "JobWIPBudget");
 
                     // SMS text is sent without greeting wrapping, whatever the job count.
                     if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(strT, strSMSBody, "Partner", strC);
+                        SendMessage(strContactPhone, strSMSBody, "Partner", strContactName);
                     }
 
                 }
@@ -141,24 +141,24 @@ namespace AlertManager
                     string strEmailSub = "";
                     string strEmailBody = "";
                     string strSMSBody = "";
-                    string strT = "";
-                    string strE = "";
-                    string strC = "";
-                    GetContactDetails(Convert.ToInt32(objManager), ref strT, ref strE, ref strC);
+                    string strContactPhone = "";
+                    string strContactEmail = "";
+                    string strContactName = "";
+                    GetContactDetails(Convert.ToInt32(objManager), ref strContactPhone, ref strContactEmail, ref strContactName);
                     int intRecCount = dtJobManager.Rows.Count;
                     ConstructJobWIPData(dtJobManager, "", strManager, "", ByEmail, BySMS, intRecCount, ref strEmailSub, ref strEmailBody, ref strSMSBody);
                     if (intRecCount > 1 && strEmailBody.Trim() != "")
                     {
-                        strEmailBody = "Dear " + strC + ",\n\n" + strEmailBody;
+                        strEmailBody = "Dear " + strContactName + ",\n\n" + strEmailBody;
                         strEmailBody = strEmailBody + "Regards,\n" + AccountName;
-                        SendMail(strE, strEmailBody, strC, strEmailSub, "Manager", "JobWIPBudget");
+                        SendMail(strContactEmail, strEmailBody, strContactName, strEmailSub, "Manager", "JobWIPBudget");
                     }
                     else if (strEmailBody.Trim() != "")
-                        SendMail(strE, strEmailBody, strC, strEmailSub, "Manager", "JobWIPBudget");
+                        SendMail(strContactEmail, strEmailBody, strContactName, strEmailSub, "Manager", "JobWIPBudget");
 
                     if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(strT, strSMSBody, "Manager", strC);
+                        SendMessage(strContactPhone, strSMSBody, "Manager", strContactName);
                     }
                 }
             }
