@@ -201,12 +201,12 @@ namespace AlertManager
                     }
                     if (dblVarianceAmt > 0)
                     {
-                        string PT = "";
-                        string PE = "";
-                        string PC = "";
-                        string MT = "";
-                        string ME = "";
-                        string MC = "";
+                        string strPartnerPhone = "";
+                        string strPartnerEmail = "";
+                        string strPartnerName = "";
+                        string strManagerPhone = "";
+                        string strManagerEmail = "";
+                        string strManagerName = "";
 
                         // dRow.Field<int> throws on a null ID here, unlike an ID of zero, which
                         // just skips the lookup below.
@@ -215,41 +215,41 @@ namespace AlertManager
 
                         if (intMID > 0)
                         {
-                            GetContactDetails(intMID, ref MT, ref ME, ref MC);
+                            GetContactDetails(intMID, ref strManagerPhone, ref strManagerEmail, ref strManagerName);
                         }
                         if (intPID > 0)
                         {
-                            GetContactDetails(intPID, ref PT, ref PE, ref PC);
+                            GetContactDetails(intPID, ref strPartnerPhone, ref strPartnerEmail, ref strPartnerName);
                         }
                         if (ByEmail == "Yes")
                         {
                             // A line is added only when the role is switched on and that person
                             // has a non-blank address or phone number. Otherwise the job quietly
                             // drops out of the message.
-                            if (PE.Trim() != "" && strPartner == "Yes")
+                            if (strPartnerEmail.Trim() != "" && strPartner == "Yes")
                             {
                                 if (intRecCount > 1)
-                                    strEmailBody += ConstructJobFeesWIPEmailBodyMultiple("WIP", strJobName, PC, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
+                                    strEmailBody += ConstructJobFeesWIPEmailBodyMultiple("WIP", strJobName, strPartnerName, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
                                 else
-                                    strEmailBody += ConstructJobFeesWIPEmailBody("WIP", strJobName, PC, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
+                                    strEmailBody += ConstructJobFeesWIPEmailBody("WIP", strJobName, strPartnerName, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
                             }
-                            if (ME.Trim() != "" && strManager == "Yes")
+                            if (strManagerEmail.Trim() != "" && strManager == "Yes")
                             {
                                 if (intRecCount > 1)
-                                    strEmailBody += ConstructJobFeesWIPEmailBodyMultiple("WIP", strJobName, MC, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
+                                    strEmailBody += ConstructJobFeesWIPEmailBodyMultiple("WIP", strJobName, strManagerName, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
                                 else
-                                    strEmailBody += ConstructJobFeesWIPEmailBody("WIP", strJobName, MC, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
+                                    strEmailBody += ConstructJobFeesWIPEmailBody("WIP", strJobName, strManagerName, dblWIPBudget, dblWIPBalance, strCName, ref strSub);
                             }
                         }
                         if (BySMS == "Yes")
                         {
-                            if (PT.Trim() != "" && strPartner == "Yes")
+                            if (strPartnerPhone.Trim() != "" && strPartner == "Yes")
                             {
-                                strSMSBody += ConstructJobFeesWIPSMSBody("WIP", strJobName, PC,dblWIPBudget,dblWIPBalance,strCName);
+                                strSMSBody += ConstructJobFeesWIPSMSBody("WIP", strJobName, strPartnerName,dblWIPBudget,dblWIPBalance,strCName);
                             }
-                            if (MT.Trim() != "" && strManager == "Yes")
+                            if (strManagerPhone.Trim() != "" && strManager == "Yes")
                             {
-                                strSMSBody += ConstructJobFeesWIPSMSBody("WIP", strJobName, MC,dblWIPBudget,dblWIPBalance,strCName);
+                                strSMSBody += ConstructJobFeesWIPSMSBody("WIP", strJobName, strManagerName,dblWIPBudget,dblWIPBalance,strCName);
                             }
                         }
                     }
