@@ -99,7 +99,7 @@ namespace AlertManager
                 {
                     DataTable dtTemp = new DataTable();
 
-                    String fieldname = ""; String filteraddress = ""; String message = "";
+                    String strSubject = ""; String strEmailBody = ""; String strSMSBody = "";
                     String cellname = "";
                     String cellphoneno = "";
                     String cellemail = "";
@@ -115,23 +115,23 @@ namespace AlertManager
                     GetContactDetails(System.Convert.ToInt32(Partnerobj), ref cellphoneno, ref cellemail, ref cellname);
                     intrecCount = dtTemp.Rows.Count;
 
-                    ConstructQuotesJustOnce(dtTemp, strPartner, "", "", ByEmail, BySMS, intrecCount, ref fieldname, ref filteraddress, ref message);
+                    ConstructQuotesJustOnce(dtTemp, strPartner, "", "", ByEmail, BySMS, intrecCount, ref strSubject, ref strEmailBody, ref strSMSBody);
 
                     // The greeting and "Regards" are only added when more than one quote is
                     // listed. The single-quote body is sent as built.
-                    if (intrecCount > 1 & filteraddress.Trim() != "")
+                    if (intrecCount > 1 & strEmailBody.Trim() != "")
                     {
-                        filteraddress = "Dear " + cellname + ",\n\n" + filteraddress;
-                        filteraddress = filteraddress + "Regards,\n" + AccountName;
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Partner", "Quotes");
+                        strEmailBody = "Dear " + cellname + ",\n\n" + strEmailBody;
+                        strEmailBody = strEmailBody + "Regards,\n" + AccountName;
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Partner", "Quotes");
                     }
-                    else if (filteraddress.Trim() != "")
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Partner", "Quotes");
+                    else if (strEmailBody.Trim() != "")
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Partner", "Quotes");
 
                     // SMS text is sent on its own, independent of whether an email went out.
-                    if (message.Trim() != "")
+                    if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(cellphoneno, message, "Partner", cellname);
+                        SendMessage(cellphoneno, strSMSBody, "Partner", cellname);
                     }
                 }
 
@@ -139,7 +139,7 @@ namespace AlertManager
                 {
                     DataTable dtTemp = new DataTable();
 
-                    String fieldname = ""; String filteraddress = ""; String message = "";
+                    String strSubject = ""; String strEmailBody = ""; String strSMSBody = "";
                     String cellname = "";
                     String cellphoneno = "";
                     String cellemail = "";
@@ -152,20 +152,20 @@ namespace AlertManager
                     GetContactDetails(System.Convert.ToInt32(Managerobj), ref cellphoneno, ref cellemail, ref cellname);
                     intrecCount = dtTemp.Rows.Count;
 
-                    ConstructQuotesJustOnce(dtTemp, "", strManager, "", ByEmail, BySMS, intrecCount, ref fieldname, ref filteraddress, ref message);
+                    ConstructQuotesJustOnce(dtTemp, "", strManager, "", ByEmail, BySMS, intrecCount, ref strSubject, ref strEmailBody, ref strSMSBody);
 
-                    if (intrecCount > 1 & filteraddress.Trim() != "")
+                    if (intrecCount > 1 & strEmailBody.Trim() != "")
                     {
-                        filteraddress = "Dear " + cellname + ",\n\n" + filteraddress;
-                        filteraddress = filteraddress + "Regards,\n" + AccountName;
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Manager", "Quotes");
+                        strEmailBody = "Dear " + cellname + ",\n\n" + strEmailBody;
+                        strEmailBody = strEmailBody + "Regards,\n" + AccountName;
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Manager", "Quotes");
                     }
-                    else if (filteraddress.Trim() != "")
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Manager", "Quotes");
+                    else if (strEmailBody.Trim() != "")
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Manager", "Quotes");
 
-                    if (message.Trim() != "")
+                    if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(cellphoneno, message, "Manager", cellname);
+                        SendMessage(cellphoneno, strSMSBody, "Manager", cellname);
                     }
                 }
             }
@@ -244,7 +244,7 @@ namespace AlertManager
                 {
                     DataTable dtTemp = new DataTable();
 
-                    String fieldname = ""; String filteraddress = ""; String message = "";
+                    String strSubject = ""; String strEmailBody = ""; String strSMSBody = "";
                     String cellname = "";
                     String cellphoneno = "";
                     String cellemail = "";
@@ -257,20 +257,20 @@ namespace AlertManager
                     GetContactDetails(System.Convert.ToInt32(Partnerobj), ref cellphoneno, ref cellemail, ref cellname);
                     intrecCount = dtTemp.Rows.Count;
 
-                    ConstructQuotesData(dtTemp, strPartner, "", "", ByEmail, BySMS, intrecCount, ref fieldname, ref filteraddress, ref message);
+                    ConstructQuotesData(dtTemp, strPartner, "", "", ByEmail, BySMS, intrecCount, ref strSubject, ref strEmailBody, ref strSMSBody);
 
-                    if (intrecCount > 1 & filteraddress.Trim() != "")
+                    if (intrecCount > 1 & strEmailBody.Trim() != "")
                     {
-                        filteraddress = "Dear " + cellname + ",\n\n" + filteraddress;
-                        filteraddress = filteraddress + "Regards,\n" + AccountName;
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Partner", "Quotes");
+                        strEmailBody = "Dear " + cellname + ",\n\n" + strEmailBody;
+                        strEmailBody = strEmailBody + "Regards,\n" + AccountName;
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Partner", "Quotes");
                     }
-                    else if (filteraddress.Trim() != "")
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Partner", "Quotes");
+                    else if (strEmailBody.Trim() != "")
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Partner", "Quotes");
 
-                    if (message.Trim() != "")
+                    if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(cellphoneno, message, "Partner", cellname);
+                        SendMessage(cellphoneno, strSMSBody, "Partner", cellname);
                     }
                 }
 
@@ -278,7 +278,7 @@ namespace AlertManager
                 {
                     DataTable dtTemp = new DataTable();
 
-                    String fieldname = ""; String filteraddress = ""; String message = "";
+                    String strSubject = ""; String strEmailBody = ""; String strSMSBody = "";
                     String cellname = "";
                     String cellphoneno = "";
                     String cellemail = "";
@@ -291,20 +291,20 @@ namespace AlertManager
                     GetContactDetails(System.Convert.ToInt32(Managerobj), ref cellphoneno, ref cellemail, ref cellname);
                     intrecCount = dtTemp.Rows.Count;
 
-                    ConstructQuotesData(dtTemp, "", strManager, "", ByEmail, BySMS, intrecCount, ref fieldname, ref filteraddress, ref message);
+                    ConstructQuotesData(dtTemp, "", strManager, "", ByEmail, BySMS, intrecCount, ref strSubject, ref strEmailBody, ref strSMSBody);
 
-                    if (intrecCount > 1 & filteraddress.Trim() != "")
+                    if (intrecCount > 1 & strEmailBody.Trim() != "")
                     {
-                        filteraddress = "Dear " + cellname + ",\n\n" + filteraddress;
-                        filteraddress = filteraddress + "Regards,\n" + AccountName;
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Manager", "Quotes");
+                        strEmailBody = "Dear " + cellname + ",\n\n" + strEmailBody;
+                        strEmailBody = strEmailBody + "Regards,\n" + AccountName;
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Manager", "Quotes");
                     }
-                    else if (filteraddress.Trim() != "")
-                        SendMail(cellemail, filteraddress, cellname, fieldname, "Manager", "Quotes");
+                    else if (strEmailBody.Trim() != "")
+                        SendMail(cellemail, strEmailBody, cellname, strSubject, "Manager", "Quotes");
 
-                    if (message.Trim() != "")
+                    if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(cellphoneno, message, "Manager", cellname);
+                        SendMessage(cellphoneno, strSMSBody, "Manager", cellname);
                     }
                 }
             }
