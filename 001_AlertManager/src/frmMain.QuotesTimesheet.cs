@@ -459,12 +459,12 @@ namespace AlertManager
                 // The filter holds only the numeric client id and a fixed recipient-type word. A
                 // client with no AlertData row is compared against whatever value
                 // GetDoubleFieldValue returns for a missing row.
-                double dblExpense = RelateFunctions.GetDoubleFieldValue("AlertData", "AmountDue", " Where Section='Quotes' and  ClientID= " + intClientid + " and SendTo = '" + strSendTo + "'");
-                dblExpense = Math.Round(dblExpense, 2);
+                double dblAmountDue = RelateFunctions.GetDoubleFieldValue("AlertData", "AmountDue", " Where Section='Quotes' and  ClientID= " + intClientid + " and SendTo = '" + strSendTo + "'");
+                dblAmountDue = Math.Round(dblAmountDue, 2);
 
                 // The new difference is recorded before any text is built. The alert then counts
                 // as sent even when no email or SMS text comes out for this row.
-                if (dblDiff != dblExpense)
+                if (dblDiff != dblAmountDue)
                 {
                     InsertQuotesData("Quotes", intClientid, dblDiff, strSendTo);
 
