@@ -187,7 +187,7 @@ namespace AlertManager
                         // here.
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -200,17 +200,17 @@ namespace AlertManager
                     int recCount = dt3.Rows.Count;
                     // Passing the flag only in the partner position means only the partner branch
                     // inside adds text. The first ref argument receives the subject.
-                    ConstructClientWIPData(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS);
+                    ConstructClientWIPData(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS);
                     // When there are several clients, the list-style body is wrapped in a greeting
                     // and a sign-off. A single-client body is sent as it was built.
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "WIPBudget");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "WIPBudget");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "WIPBudget");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "WIPBudget");
                     // An SMS is sent only when some text was built. That requires SMS to be
                     // enabled and the recipient to have a mobile number.
                     if (strPartnerSMS.Trim() != "")
@@ -228,7 +228,7 @@ namespace AlertManager
                     { 
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -240,15 +240,15 @@ namespace AlertManager
                     int recCount = dt3.Rows.Count;
                     // Only the manager flag is passed here, so this call builds only the manager
                     // branch for this manager's clients.
-                    ConstructClientWIPData(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS);
+                    ConstructClientWIPData(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS);
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Manager", "WIPBudget");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Manager", "WIPBudget");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Manager", "WIPBudget");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Manager", "WIPBudget");
                     if (strPartnerSMS.Trim() != "")
                     {
                         SendMessage(strManagerSMS, strPartnerSMS, "Manager", strManagerName);
@@ -467,7 +467,7 @@ namespace AlertManager
                     { 
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -479,15 +479,15 @@ namespace AlertManager
                     // The last argument is the recipient type stored with the alert record. It
                     // must match the @SendTo value used when filtering, or the same follow-up will
                     // be alerted again.
-                    ConstructCreditControlDataJustOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS, "Partner");
+                    ConstructCreditControlDataJustOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Partner");
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "Credit Control");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "Credit Control");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "Credit Control");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "Credit Control");
                     if (strPartnerSMS.Trim() != "")
                     {
                         SendMessage(strManagerSMS, strPartnerSMS, "Partner", strManagerName);
@@ -503,7 +503,7 @@ namespace AlertManager
                     { 
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -513,15 +513,15 @@ namespace AlertManager
                     GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
                     
                     int recCount = dt3.Rows.Count;
-                    ConstructCreditControlDataJustOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS, "Manager");
+                    ConstructCreditControlDataJustOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Manager");
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Manager", "Credit Control");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Manager", "Credit Control");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Manager", "Credit Control");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Manager", "Credit Control");
                     if (strPartnerSMS.Trim() != "")
                     {
                         SendMessage(strManagerSMS, strPartnerSMS, "Manager", strManagerName);
@@ -644,7 +644,7 @@ namespace AlertManager
                     {
                         dt3 = queryResults.CopyToDataTable();
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -656,15 +656,15 @@ namespace AlertManager
                     int recCount = dt3.Rows.Count;
                     // Only the staff flag is passed, so only the staff branch builds text. That
                     // text is then sent to the staff member whose details were loaded above.
-                    ConstructDiaryDataOnce(dt3, "", "", strStaff, ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS, "Staff");
+                    ConstructDiaryDataOnce(dt3, "", "", strStaff, ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Staff");
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Staff", "Diary");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Staff", "Diary");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Staff", "Diary");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Staff", "Diary");
                     if (strPartnerSMS.Trim() != "")
                     {
                         SendMessage(strManagerSMS, strPartnerSMS, "Staff", strManagerName);
@@ -681,7 +681,7 @@ namespace AlertManager
                     { 
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtPartnerStaff = "";
+                    string strSubject = "";
                     string strPartnerEmail = "";
                     string strPartnerSMS = "";
                     string strManagerEmail = "";
@@ -691,15 +691,15 @@ namespace AlertManager
                     GetContactDetails(Convert.ToInt32(PartnerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
 
                     int recCount = dt3.Rows.Count;
-                    ConstructDiaryDataOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strdtPartnerStaff, ref strPartnerEmail, ref strPartnerSMS, "Partner");
+                    ConstructDiaryDataOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Partner");
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
                         strPartnerEmail = strPartnerEmail + "Regards,\n" + AccountName;
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "Diary");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "Diary");
                     }
                     else if (strPartnerEmail.Trim() != "")
-                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strdtPartnerStaff, "Partner", "Diary");
+                        SendMail(strManagerEmail, strPartnerEmail, strManagerName, strSubject, "Partner", "Diary");
                     if (strPartnerSMS.Trim() != "")
                     {
                         SendMessage(strManagerSMS, strPartnerSMS, "Partner", strManagerName);
@@ -715,7 +715,7 @@ namespace AlertManager
                     { 
                         dt3 = queryResults.CopyToDataTable(); 
                     }
-                    string strdtManagerStaff = "";
+                    string strSubject = "";
                     string strManagerEmail = "";
                     string strManagerSMS = "";
                     // The capitalised strManagerEmail and strManagerSMS hold the message bodies,
@@ -727,15 +727,15 @@ namespace AlertManager
 
                     GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerrSMS, ref strmanagerEmail, ref strmanagerName);
                     int recCount = dt3.Rows.Count;
-                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strdtManagerStaff, ref strManagerEmail, ref strManagerSMS, "Manager");
+                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strManagerEmail, ref strManagerSMS, "Manager");
                     if (recCount > 1 && strManagerEmail.Trim() != "")
                     {
                         strManagerEmail = "Dear " + strmanagerName + ",\n\n" + strManagerEmail;
                         strManagerEmail = strManagerEmail + "Regards,\n" + AccountName;
-                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strdtManagerStaff, "Manager", "Diary");
+                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strSubject, "Manager", "Diary");
                     }
                     else if (strManagerEmail.Trim() != "")
-                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strdtManagerStaff, "Manager", "Diary");
+                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strSubject, "Manager", "Diary");
                     if (strManagerSMS.Trim() != "")
                     {
                         SendMessage(strManagerrSMS, strManagerSMS, "Manager", strmanagerName);
