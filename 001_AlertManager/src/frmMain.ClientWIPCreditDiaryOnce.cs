@@ -170,8 +170,8 @@ namespace AlertManager
                     }
                 }
 
-                int dt1 = dt.Select("PartnerID = " + intPartnerID).Length;
-                int dt2 = dt.Select("ManagerID = " + intManagerID).Length;
+                int intPartnerCount = dt.Select("PartnerID = " + intPartnerID).Length;
+                int intManagerCount = dt.Select("ManagerID = " + intManagerID).Length;
 
                 // One message is built per partner, covering all of that partner's clients. The
                 // manager loop below sends a second, separate message to managers.
@@ -455,8 +455,8 @@ namespace AlertManager
 
                 // These counts use whichever IDs the loop saw last. Neither value is read
                 // afterwards.
-                int dt1 = dt.Select("PartnerID = " + intPartnerID).Length;
-                int dt2 = dt.Select("ManagerID = " + intManagerID).Length;
+                int intPartnerCount = dt.Select("PartnerID = " + intPartnerID).Length;
+                int intManagerCount = dt.Select("ManagerID = " + intManagerID).Length;
 
                 foreach (var p in arPartner)
                 {
@@ -632,8 +632,8 @@ namespace AlertManager
                     }
                 }
 
-                int dt1 = dt.Select("PartnerID = " + intPartnerID).Length;
-                int dt2 = dt.Select("ManagerID = " + intManagerID).Length;
+                int intPartnerCount = dt.Select("PartnerID = " + intPartnerID).Length;
+                int intManagerCount = dt.Select("ManagerID = " + intManagerID).Length;
 
                 foreach (var s in arStaff)
                 {
