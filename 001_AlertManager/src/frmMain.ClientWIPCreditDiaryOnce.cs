@@ -364,10 +364,10 @@ namespace AlertManager
         {
             DataTable dt = new DataTable();
             DateTime dtWEnd = GetWeekLastdate();
-            // Despite the name, this holds today's date at midnight, so follow-ups due earlier
+            // This holds today's date at midnight, so follow-ups due earlier
             // today are still included. The window runs from today up to the date returned by
             // GetWeekLastdate.
-            DateTime dtTomorrow = DateTime.Today;
+            DateTime dtToday = DateTime.Today;
             string strType = "";
             // Partner takes priority over Manager, and Staff overrides both. The single resulting
             // type decides which recorded alerts the query leaves out, even when several recipient
@@ -402,7 +402,7 @@ namespace AlertManager
             SqlCommand DataCommand = new SqlCommand(strSql, objConnection);
 
             DataCommand.Parameters.AddWithValue("@SendTo", strType);
-            DataCommand.Parameters.AddWithValue("@dtNow", dtTomorrow);
+            DataCommand.Parameters.AddWithValue("@dtNow", dtToday);
             DataCommand.Parameters.AddWithValue("@dtWeekEnd", dtWEnd);
 
             SqlDataAdapter DataAdapter = new SqlDataAdapter(DataCommand);
@@ -539,7 +539,7 @@ namespace AlertManager
         {
             DataTable dt = new DataTable();
             DateTime dtWEnd = GetWeekLastdate();
-            DateTime dtTomorrow = DateTime.Today;
+            DateTime dtToday = DateTime.Today;
             string strType = "";
             if (strPartner == "Yes")
                 strType = "Partner";
@@ -568,7 +568,7 @@ namespace AlertManager
             SqlCommand DataCommand = new SqlCommand(strSql, objConnection);
 
             DataCommand.Parameters.AddWithValue("@SendTo", strType);
-            DataCommand.Parameters.AddWithValue("@dtNow", dtTomorrow);
+            DataCommand.Parameters.AddWithValue("@dtNow", dtToday);
             DataCommand.Parameters.AddWithValue("@dtWeekEnd", dtWEnd);
 
             SqlDataAdapter DataAdapter = new SqlDataAdapter(DataCommand);
