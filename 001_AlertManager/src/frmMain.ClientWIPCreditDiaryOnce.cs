@@ -846,7 +846,7 @@ namespace AlertManager
                 // if nothing is sent for them.
                 InsertAlertData(dtNewData, strSendTo);
 
-                int ClientID;
+                int AssignToID;
                 string strTaskType, strTaskDesc;
                 DateTime dtStartDateTime;
                 int PartnerID, ManagerID;
@@ -855,10 +855,10 @@ namespace AlertManager
                 foreach (DataRow drNewData in dtNewData.Rows)
                 {
                     RelateFunctions.WriteToLogFile("Construct Diary data Just Once started");
-                    // Despite the variable name, this holds the ID of the staff member the task is
+                    // This holds the ID of the staff member the task is
                     // assigned to. All the staff, partner and manager lookups below are keyed on
                     // it.
-                    ClientID = Convert.ToInt32(drNewData.Field<int>("AssignToID"));
+                    AssignToID = Convert.ToInt32(drNewData.Field<int>("AssignToID"));
                     strTaskType = Convert.ToString(drNewData.Field<string>("TaskType"));
                     strTaskDesc = Convert.ToString(drNewData.Field<string>("TaskDesc"));
                     dtStartDateTime = Convert.ToDateTime(drNewData.Field<DateTime>("StartDateTime"));
@@ -875,14 +875,14 @@ namespace AlertManager
                     strStaffEmail = "";
                     strStaffSMS = "";
 
-                    strStaffName = RelateFunctions.GetString("Staff", "Name", ClientID);
-                    strFirstName = RelateFunctions.GetString("Staff", "FirstName", ClientID);
-                    strStaffEmail = RelateFunctions.GetString("Staff", "Email1", ClientID);
-                    strStaffSMS = RelateFunctions.GetString("Staff", "Mobile1", ClientID);
+                    strStaffName = RelateFunctions.GetString("Staff", "Name", AssignToID);
+                    strFirstName = RelateFunctions.GetString("Staff", "FirstName", AssignToID);
+                    strStaffEmail = RelateFunctions.GetString("Staff", "Email1", AssignToID);
+                    strStaffSMS = RelateFunctions.GetString("Staff", "Mobile1", AssignToID);
 
 
-                    PartnerID = RelateFunctions.GetID("Staff", "PartnerID", ClientID);
-                    ManagerID = RelateFunctions.GetID("Staff", "ManagerID", ClientID);
+                    PartnerID = RelateFunctions.GetID("Staff", "PartnerID", AssignToID);
+                    ManagerID = RelateFunctions.GetID("Staff", "ManagerID", AssignToID);
 
                     if (ManagerID > 0)
                     {
@@ -899,7 +899,7 @@ namespace AlertManager
                         {
                             // A partner who is also the assignee gets no separate partner entry
                             // about their own task.
-                            if (ClientID != PartnerID)
+                            if (AssignToID != PartnerID)
                                 if (intRecCount == 1)
                                     strEmailBody = strEmailBody + ConstructDiaryEmailBody("Partner", strTaskType, dtStartDateTime, strPartnerName, strStaffName, strTaskDesc, ref strSub);
                                 else
@@ -910,7 +910,7 @@ namespace AlertManager
                         {
                             // In the same way, a manager assigned to their own task is not also
                             // told about it as a manager.
-                            if (ClientID != ManagerID)
+                            if (AssignToID != ManagerID)
                                 if (intRecCount == 1)
                                     strEmailBody = strEmailBody + ConstructDiaryEmailBody("Manager", strTaskType, dtStartDateTime, strManagerName, strStaffName, strTaskDesc, ref strSub);
                                 else
@@ -930,7 +930,7 @@ namespace AlertManager
                         //Send Partner SMS
                         if (strPartnerSMS.Trim() != "" && strPartner == "Yes")
                         {
-                            if (ClientID != PartnerID)
+                            if (AssignToID != PartnerID)
                                 if (intRecCount == 1)
                                     strSMSBody = strSMSBody + ConstructDiarySMSBody("Partner", strTaskType, dtStartDateTime, strStaffName, strTaskDesc);
                                 else
@@ -939,7 +939,7 @@ namespace AlertManager
                         //Send Manager SMS
                         if (strManagerSMS.Trim() != "" && strManager == "Yes")
                         {
-                            if (ClientID != ManagerID)
+                            if (AssignToID != ManagerID)
                                 if (intRecCount == 1)
                                 {
                                     strSMSBody = strSMSBody + ConstructDiarySMSBody("Manager", strTaskType, dtStartDateTime, strStaffName, strTaskDesc);
