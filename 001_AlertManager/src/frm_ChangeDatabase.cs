@@ -582,17 +582,17 @@ namespace AlertManager
                         sqlConnect.Open();
                     }
 
-                    SqlDataReader Comm = null;
-                    Comm = cmd.ExecuteReader();
+                    SqlDataReader objReader = null;
+                    objReader = cmd.ExecuteReader();
 
                     // The list is cleared only after the reader has opened. If the query fails,
                     // the previous entries stay.
                     cmb_Database.Items.Clear();
-                    while (Comm.Read())
+                    while (objReader.Read())
                     {
-                        cmb_Database.Items.Add(Comm["Name"].ToString());
+                        cmb_Database.Items.Add(objReader["Name"].ToString());
                     }
-                    Comm.Close();
+                    objReader.Close();
                 }
                 catch (SqlException)
                 {
