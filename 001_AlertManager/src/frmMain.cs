@@ -845,7 +845,7 @@ namespace AlertManager
         /// Upsert of the last-reported amount keyed on Section, ClientID and SendTo, with no JobID
         /// in the key. A repeat call for the same key overwrites AmountDue.
         /// </summary>
-        private void InsertQuotesData(string strSection, int intClientID, double dblAmt, string strSendT0)
+        private void InsertQuotesData(string strSection, int intClientID, double dblAmt, string strSendTo)
         {
             string sql = " IF EXISTS (Select * from AlertData where Section=@Section and ClientID=@ClientID and SendTo=@SendTo) " +
                          " Update AlertData set  AmountDue=@AmountDue,ClientID=@ClientID where  Section=@Section and ClientID=@ClientID and SendTo=@SendTo" +
@@ -856,7 +856,7 @@ namespace AlertManager
             cmd.Parameters.AddWithValue("@Section", strSection);
             cmd.Parameters.AddWithValue("@AmountDue", dblAmt);
             cmd.Parameters.AddWithValue("@ClientID", intClientID);
-            cmd.Parameters.AddWithValue("@SendTo", strSendT0);
+            cmd.Parameters.AddWithValue("@SendTo", strSendTo);
             try
             {
                 if (objConnection.State == System.Data.ConnectionState.Open) objConnection.Close();
@@ -876,7 +876,7 @@ namespace AlertManager
         /// Section, ClientID and SendTo. Rows written here leave JobID null and never match the
         /// job-level rows written by InsertBugetDataForJob.
         /// </summary>
-        private void InsertBugetData(string strSection, int intClientID, double dblAmt, string strSendT0)
+        private void InsertBugetData(string strSection, int intClientID, double dblAmt, string strSendTo)
         {
             string sql = " IF EXISTS (Select * from AlertData where Section=@Section and ClientID=@ClientID and SendTo=@SendTo) " +
                          " Update AlertData set  AmountDue=@AmountDue,ClientID=@ClientID where  Section=@Section and ClientID=@ClientID and SendTo=@SendTo" +
@@ -887,7 +887,7 @@ namespace AlertManager
             cmd.Parameters.AddWithValue("@Section", strSection);
             cmd.Parameters.AddWithValue("@AmountDue", dblAmt);
             cmd.Parameters.AddWithValue("@ClientID", intClientID);
-            cmd.Parameters.AddWithValue("@SendTo", strSendT0);
+            cmd.Parameters.AddWithValue("@SendTo", strSendTo);
             try
             {
                 // The shared connection is reopened here because the caller may have left it
