@@ -299,8 +299,8 @@ namespace AlertManager
             strSelectClient = strSelectClient + " left Join Name N on N.ID=C.NameID order by C.ID ";
 
 
-            SqlCommand cmdSelectQuotes = new SqlCommand(strSelectClient, objConnection);
-            SqlDataAdapter sda = new SqlDataAdapter(cmdSelectQuotes);
+            SqlCommand cmdSelectClient = new SqlCommand(strSelectClient, objConnection);
+            SqlDataAdapter sda = new SqlDataAdapter(cmdSelectClient);
 
 
 
@@ -320,7 +320,7 @@ namespace AlertManager
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
             }
             objConnection.Close();
-            cmdSelectQuotes.Dispose();
+            cmdSelectClient.Dispose();
 
             if (dtClient.Rows.Count > 0)
             {
@@ -574,8 +574,8 @@ namespace AlertManager
             // server returns them.
             string strSelectClient = "Select C.ID,N.Name,C.PartnerID,C.ManagerID from Client C ";
             strSelectClient = strSelectClient + " left Join Name N on N.ID=C.NameID ";
-            SqlCommand cmdSelectQuotes = new SqlCommand(strSelectClient, objConnection);
-            SqlDataAdapter sda = new SqlDataAdapter(cmdSelectQuotes);
+            SqlCommand cmdSelectClient = new SqlCommand(strSelectClient, objConnection);
+            SqlDataAdapter sda = new SqlDataAdapter(cmdSelectClient);
 
             try
             {
@@ -589,7 +589,7 @@ namespace AlertManager
                 System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
             }
             objConnection.Close();
-            cmdSelectQuotes.Dispose();
+            cmdSelectClient.Dispose();
 
             if (dtClient.Rows.Count > 0)
             {
