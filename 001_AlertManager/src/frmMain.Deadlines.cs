@@ -382,8 +382,8 @@ namespace AlertManager
         {
             // A staff member with no Phone1 falls back to Phone2, and one with no Email1 falls
             // back to Email2. NULL in both gives an empty string through Convert.ToString.
-            string strSQL6 = " Select Coalesce(Phone1,Phone2) as Phone,Coalesce(Email1,Email2) as Email,Coalesce(FirstName,Name) as Name from Staff Where ID=@ID";
-            SqlCommand myCommand = new SqlCommand(strSQL6, objConnection);
+            string strSQL = " Select Coalesce(Phone1,Phone2) as Phone,Coalesce(Email1,Email2) as Email,Coalesce(FirstName,Name) as Name from Staff Where ID=@ID";
+            SqlCommand myCommand = new SqlCommand(strSQL, objConnection);
             myCommand.Parameters.AddWithValue("@ID", intID);
             try
             {
