@@ -65,17 +65,17 @@ namespace AlertManager
                 System.Collections.ArrayList dtPartners = new System.Collections.ArrayList();
                 System.Collections.ArrayList dtManagers = new System.Collections.ArrayList();
 
-                int intid = 0; int intManagerid = 0;
+                int intPartnerid = 0; int intManagerid = 0;
                 foreach (DataRow dr in dtClient.Rows)
                 {
                     //Partner
                     if (strPartner == "Yes")
                     {
-                        intid = System.Convert.ToInt32(dr["PartnerID"]);
-                        if (!dtPartners.Contains(intid))
+                        intPartnerid = System.Convert.ToInt32(dr["PartnerID"]);
+                        if (!dtPartners.Contains(intPartnerid))
                         {
-                            if (intid > 0)
-                                dtPartners.Add(intid);
+                            if (intPartnerid > 0)
+                                dtPartners.Add(intPartnerid);
                         }
                     }
                     //Manager
@@ -91,7 +91,7 @@ namespace AlertManager
                 }
 
                 int rowscount1 = 0; int rowsCount2 = 0;
-                rowscount1 = dtClient.Select("PartnerID = " + intid).Length;
+                rowscount1 = dtClient.Select("PartnerID = " + intPartnerid).Length;
                 rowsCount2 = dtClient.Select("ManagerID = " + intManagerid).Length;
 
 
@@ -210,17 +210,17 @@ namespace AlertManager
                 System.Collections.ArrayList dtPartners = new System.Collections.ArrayList();
                 System.Collections.ArrayList dtManagers = new System.Collections.ArrayList();
 
-                int intid = 0; int intManagerid = 0;
+                int intPartnerid = 0; int intManagerid = 0;
                 foreach (DataRow dr in dtClient.Rows)
                 {
                     //Partner
                     if (strPartner == "Yes")
                     {
-                        intid = System.Convert.ToInt32(dr["PartnerID"]);
-                        if (!dtPartners.Contains(intid))
+                        intPartnerid = System.Convert.ToInt32(dr["PartnerID"]);
+                        if (!dtPartners.Contains(intPartnerid))
                         {
-                            if (intid > 0)
-                                dtPartners.Add(intid);
+                            if (intPartnerid > 0)
+                                dtPartners.Add(intPartnerid);
                         }
                     }
                     //Manager
@@ -236,7 +236,7 @@ namespace AlertManager
                 }
 
                 int rowscount1 = 0; int rowsCount2 = 0;
-                rowscount1 = dtClient.Select("PartnerID = " + intid).Length;
+                rowscount1 = dtClient.Select("PartnerID = " + intPartnerid).Length;
                 rowsCount2 = dtClient.Select("ManagerID = " + intManagerid).Length;
 
 
@@ -570,7 +570,7 @@ namespace AlertManager
                 System.Collections.ArrayList dtPartners = new System.Collections.ArrayList();
                 System.Collections.ArrayList dtManagers = new System.Collections.ArrayList();
 
-                int intid = 0; int intParentid = 0; int intManagerid = 0;
+                int intid = 0; int intPartnerid = 0; int intManagerid = 0;
                 foreach (DataRow dr in dtClient.Rows)
                 {
                     //Staff
@@ -586,11 +586,11 @@ namespace AlertManager
                     //Partner
                     if (strPartner == "Yes")
                     {
-                        intParentid = System.Convert.ToInt32(dr["PartnerID"]);
-                        if (!dtPartners.Contains(intParentid))
+                        intPartnerid = System.Convert.ToInt32(dr["PartnerID"]);
+                        if (!dtPartners.Contains(intPartnerid))
                         {
-                            if (intParentid > 0)
-                                dtPartners.Add(intParentid);
+                            if (intPartnerid > 0)
+                                dtPartners.Add(intPartnerid);
                         }
                     }
                     //Manager
@@ -606,7 +606,7 @@ namespace AlertManager
                 }
 
                 int rowscountStaff = 0; int rowscount1 = 0; int rowsCount2 = 0;
-                rowscount1 = dtClient.Select("PartnerID = " + intParentid).Length;
+                rowscount1 = dtClient.Select("PartnerID = " + intPartnerid).Length;
                 rowsCount2 = dtClient.Select("ManagerID = " + intManagerid).Length;
                 foreach (object staffobj in dtStaffs)
                 {
