@@ -716,29 +716,28 @@ namespace AlertManager
                         dt3 = queryResults.CopyToDataTable(); 
                     }
                     string strSubject = "";
+                    string strEmailBody = "";
+                    string strSMSBody = "";
+                    // strEmailBody and strSMSBody hold the message bodies, while strManagerEmail and
+                    // strManagerSMS hold the manager's address and number.
                     string strManagerEmail = "";
                     string strManagerSMS = "";
-                    // The capitalised strManagerEmail and strManagerSMS hold the message bodies,
-                    // while strmanagerEmail and strManagerrSMS hold the manager's address and
-                    // number. They differ only by case or a doubled letter.
-                    string strmanagerEmail = "";
-                    string strManagerrSMS = "";
-                    string strmanagerName = "";
+                    string strManagerName = "";
 
-                    GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerrSMS, ref strmanagerEmail, ref strmanagerName);
+                    GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
                     int recCount = dt3.Rows.Count;
-                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strManagerEmail, ref strManagerSMS, "Manager");
-                    if (recCount > 1 && strManagerEmail.Trim() != "")
+                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strEmailBody, ref strSMSBody, "Manager");
+                    if (recCount > 1 && strEmailBody.Trim() != "")
                     {
-                        strManagerEmail = "Dear " + strmanagerName + ",\n\n" + strManagerEmail;
-                        strManagerEmail = strManagerEmail + "Regards,\n" + AccountName;
-                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strSubject, "Manager", "Diary");
+                        strEmailBody = "Dear " + strManagerName + ",\n\n" + strEmailBody;
+                        strEmailBody = strEmailBody + "Regards,\n" + AccountName;
+                        SendMail(strManagerEmail, strEmailBody, strManagerName, strSubject, "Manager", "Diary");
                     }
-                    else if (strManagerEmail.Trim() != "")
-                        SendMail(strmanagerEmail, strManagerEmail, strmanagerName, strSubject, "Manager", "Diary");
-                    if (strManagerSMS.Trim() != "")
+                    else if (strEmailBody.Trim() != "")
+                        SendMail(strManagerEmail, strEmailBody, strManagerName, strSubject, "Manager", "Diary");
+                    if (strSMSBody.Trim() != "")
                     {
-                        SendMessage(strManagerrSMS, strManagerSMS, "Manager", strmanagerName);
+                        SendMessage(strManagerSMS, strSMSBody, "Manager", strManagerName);
                     }
                 }
             }
