@@ -468,7 +468,7 @@ namespace AlertManager
                 {
                     InsertQuotesData("Quotes", intClientid, dblDiff, strSendTo);
 
-                    string strmobile = ""; string strmail = "";
+                    string strSMSFirstName = ""; string strEmailFirstName = "";
 
                     string cellnamepartner = "";
                     string cellphonePartner = "";
@@ -496,21 +496,21 @@ namespace AlertManager
                         //Partner
                         if (cellemailpartner.Trim() != "" & strPartner == "Yes")
                         {
-                            strmail = RelateFunctions.GetString("Staff", "FirstName", intPartnerid);
+                            strEmailFirstName = RelateFunctions.GetString("Staff", "FirstName", intPartnerid);
                             if (intRecCount > 1)
-                                strEmailBody = strEmailBody + ConstructQuotesEmailBodyMultiple("Quotes", strClientName, strmail, dblSumAmount, dblTransAmount, ref strSub);
+                                strEmailBody = strEmailBody + ConstructQuotesEmailBodyMultiple("Quotes", strClientName, strEmailFirstName, dblSumAmount, dblTransAmount, ref strSub);
                             else
-                                strEmailBody = strEmailBody + ConstructQuotesEmailBody("Fees", strClientName, strmail, dblSumAmount, dblTransAmount, ref strSub);
+                                strEmailBody = strEmailBody + ConstructQuotesEmailBody("Fees", strClientName, strEmailFirstName, dblSumAmount, dblTransAmount, ref strSub);
 
                         }
                         //Manager
                         if (cellemailManager.Trim() != "" & strManager == "Yes")
                         {
-                            strmail = RelateFunctions.GetString("Staff", "FirstName", intManagerid);
+                            strEmailFirstName = RelateFunctions.GetString("Staff", "FirstName", intManagerid);
                             if (intRecCount > 1)
-                                strEmailBody = strEmailBody + ConstructQuotesEmailBodyMultiple("Quotes", strClientName, strmail, dblSumAmount, dblTransAmount, ref strSub);
+                                strEmailBody = strEmailBody + ConstructQuotesEmailBodyMultiple("Quotes", strClientName, strEmailFirstName, dblSumAmount, dblTransAmount, ref strSub);
                             else
-                                strEmailBody = strEmailBody + ConstructQuotesEmailBody("Quotes", strClientName, strmail, dblSumAmount, dblTransAmount, ref strSub);
+                                strEmailBody = strEmailBody + ConstructQuotesEmailBody("Quotes", strClientName, strEmailFirstName, dblSumAmount, dblTransAmount, ref strSub);
 
                         }
                     }
@@ -519,14 +519,14 @@ namespace AlertManager
                         //Partner
                         if (cellphonePartner.Trim() != "" & strPartner == "Yes")
                         {
-                            strmobile = RelateFunctions.GetString("Staff", "FirstName", intPartnerid);
-                            strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strmobile, dblSumAmount, dblTransAmount);
+                            strSMSFirstName = RelateFunctions.GetString("Staff", "FirstName", intPartnerid);
+                            strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strSMSFirstName, dblSumAmount, dblTransAmount);
                         }
                         //Manager
                         if (cellphoneManager.Trim() != "" & strManager == "Yes")
                         {
-                            strmobile = RelateFunctions.GetString("Staff", "FirstName", intManagerid);
-                            strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strmobile, dblSumAmount, dblTransAmount);
+                            strSMSFirstName = RelateFunctions.GetString("Staff", "FirstName", intManagerid);
+                            strSMSBody = strSMSBody + ConstructQuotesSMSBody("Quotes", strClientName, strSMSFirstName, dblSumAmount, dblTransAmount);
                         }
 
                     }
