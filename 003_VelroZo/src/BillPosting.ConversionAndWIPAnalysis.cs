@@ -503,7 +503,7 @@ namespace VelroZo
             }
             string strSQL = "";
             Connection.Open();
-            var dtrRecord = new SqlCommand(strSQL, Connection);
+            var cmdRecord = new SqlCommand(strSQL, Connection);
 
             SqlDataReader Reader = null;
 
@@ -515,8 +515,8 @@ namespace VelroZo
             strSQL = strSQL + "OR (TranType NOT IN ('Time','Expense','Journal')) and WIPDrID in(select Distinct WIPDrID from WIP where ParentClientID=" + intClientID + ")";
             strSQL = strSQL + " GROUP BY WIPDrID ";
 
-            dtrRecord.CommandText = strSQL;
-            Reader = dtrRecord.ExecuteReader();
+            cmdRecord.CommandText = strSQL;
+            Reader = cmdRecord.ExecuteReader();
             while (Reader.Read())
             {
                 // Update Value
@@ -557,9 +557,9 @@ namespace VelroZo
             strSQL = strSQL + "OR (TranType NOT IN ('Time','Expense','Journal')) and WIPCrID in(select Distinct WIPCrID from WIP where ParentClientID=" + intClientID + ")";
             strSQL = strSQL + " GROUP BY WIPCrID ";
 
-            dtrRecord.CommandText = strSQL;
-            dtrRecord.Connection = Connection;
-            Reader = dtrRecord.ExecuteReader();
+            cmdRecord.CommandText = strSQL;
+            cmdRecord.Connection = Connection;
+            Reader = cmdRecord.ExecuteReader();
 
             while (Reader.Read())
             {
@@ -594,7 +594,7 @@ namespace VelroZo
             // newConn is closed here, but Connection is left open for the caller.
             newConn.Close();
             newConn.Dispose();
-            dtrRecord.Dispose();
+            cmdRecord.Dispose();
         }
 
         /// <summary>
@@ -613,7 +613,7 @@ namespace VelroZo
             string strSQL = "";
             Connection.Open();
 
-            var dtrRecord = new SqlCommand(strSQL, Connection);
+            var cmdRecord = new SqlCommand(strSQL, Connection);
 
             SqlDataReader Reader = null;
 
@@ -625,8 +625,8 @@ namespace VelroZo
             strSQL = strSQL + "OR (TranType NOT IN ('Time','Expense','Journal')) and WIPDrID in(select Distinct WIPDrID from WIP where ParentClientID=" + intClientID + ")";
             strSQL = strSQL + " GROUP BY WIPDrID ";
 
-            dtrRecord.CommandText = strSQL;
-            Reader = dtrRecord.ExecuteReader();
+            cmdRecord.CommandText = strSQL;
+            Reader = cmdRecord.ExecuteReader();
 
             while (Reader.Read())
             {
@@ -665,9 +665,9 @@ namespace VelroZo
             strSQL = strSQL + "OR (TranType NOT IN ('Time','Expense','Journal')) and WIPCrID in(select Distinct WIPCrID from WIP where ParentClientID=" + intClientID + ")";
             strSQL = strSQL + " GROUP BY WIPCrID ";
 
-            dtrRecord.CommandText = strSQL;
-            dtrRecord.Connection = Connection;
-            Reader = dtrRecord.ExecuteReader();
+            cmdRecord.CommandText = strSQL;
+            cmdRecord.Connection = Connection;
+            Reader = cmdRecord.ExecuteReader();
 
             while (Reader.Read())
             {
@@ -696,7 +696,7 @@ namespace VelroZo
             Reader.Close();
             newConn.Close();
             newConn.Dispose();
-            dtrRecord.Dispose();
+            cmdRecord.Dispose();
         }
 
         /// <summary>
@@ -713,14 +713,14 @@ namespace VelroZo
             {
                 Connection.Open();
             }
-            var dtrTemp = new SqlCommand(strSQL, Connection);
+            var cmdTemp = new SqlCommand(strSQL, Connection);
 
             try
             {
                 SqlDataReader reader = null;
-                dtrTemp.Parameters.Add(new SqlParameter("@ADJID", SqlDbType.Int));
-                dtrTemp.Parameters["@ADJID"].Value = intBillID;
-                reader = dtrTemp.ExecuteReader();
+                cmdTemp.Parameters.Add(new SqlParameter("@ADJID", SqlDbType.Int));
+                cmdTemp.Parameters["@ADJID"].Value = intBillID;
+                reader = cmdTemp.ExecuteReader();
                 while (reader.Read())
                 {
                     if (reader["CNT"] != DBNull.Value)
@@ -736,7 +736,7 @@ namespace VelroZo
 
                 }
                 reader.Close();
-                dtrTemp.Dispose();
+                cmdTemp.Dispose();
                 return (funcRes);
             }
             catch (SqlException ex)
@@ -745,7 +745,7 @@ namespace VelroZo
                 // an error.
                 Cursor.Current = Cursors.Default;
                 ErrorMsg = ex.ToString();
-                dtrTemp.Dispose();
+                cmdTemp.Dispose();
                 return false;
             }
 

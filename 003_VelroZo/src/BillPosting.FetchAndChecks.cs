@@ -265,12 +265,12 @@ namespace VelroZo
         public int GetDefaultAnalysis(string ClientJobType)
         {
             Cursor.Current = Cursors.WaitCursor;
-            int intClient = 0;
+            int intClientNominalID = 0;
             string strQuery = "";
             DefAnalysisID = 0;
 
             // The inner join drops a client whose NOMINALID has no NOMINALANALYSIS row. When that
-            // happens intClient stays zero.
+            // happens intClientNominalID stays zero.
             strQuery = "SELECT C.NOMINALID, NA.CODE FROM CLIENT C, NOMINALANALYSIS NA WHERE NA.ID=C.NOMINALID AND C.ID=@ID";
             if (Connection.State == ConnectionState.Closed)
             {
@@ -287,7 +287,7 @@ namespace VelroZo
                 DefAnalysisID = 0;
                 while (dtrClient.Read())
                 {
-                    intClient = int.Parse(dtrClient["NOMINALID"].ToString());
+                    intClientNominalID = int.Parse(dtrClient["NOMINALID"].ToString());
                 }
                 dtrClient.Close();
 
@@ -315,7 +315,7 @@ namespace VelroZo
                 // value read above.
                 if (DefAnalysisID <= 0)
                 {
-                    DefAnalysisID = intClient;
+                    DefAnalysisID = intClientNominalID;
                 }
 
                 Cursor.Current = Cursors.Default;
@@ -341,9 +341,9 @@ namespace VelroZo
         public int GetDefaultVAT(string ClientJobType)
         {
             Cursor.Current = Cursors.WaitCursor;
-            int intClient = 0;
-            string strClient = "", strQuery = "";
-            double dbValue = 0;
+            int intClientVATID = 0;
+            string strClientVATCode = "", strQuery = "";
+            double dblClientVATRate = 0;
             // These are cleared first, so if neither client nor job has a VAT rate all three end
             // up empty or zero.
             VATID = 0;
@@ -366,9 +366,9 @@ namespace VelroZo
                 VATID = 0;
                 while (dtrClient.Read())
                 {
-                    intClient = int.Parse(dtrClient["VATID"].ToString());
-                    strClient = dtrClient["CODE"].ToString().Trim();
-                    dbValue = double.Parse(dtrClient["RATE"].ToString().Trim());
+                    intClientVATID = int.Parse(dtrClient["VATID"].ToString());
+                    strClientVATCode = dtrClient["CODE"].ToString().Trim();
+                    dblClientVATRate = double.Parse(dtrClient["RATE"].ToString().Trim());
                 }
                 dtrClient.Close();
 
@@ -396,9 +396,9 @@ namespace VelroZo
                 // pairs the client's ID with a job's rate.
                 if (VATID <= 0)
                 {
-                    VATID = intClient;
-                    VATCode = strClient;
-                    VATRate = dbValue;
+                    VATID = intClientVATID;
+                    VATCode = strClientVATCode;
+                    VATRate = dblClientVATRate;
                 }
 
                 Cursor.Current = Cursors.Default;

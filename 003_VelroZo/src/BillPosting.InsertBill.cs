@@ -334,7 +334,7 @@ namespace VelroZo
                 // row, so MAX is never NULL and int.Parse gets a number.
                 if (Mode == "Add")
                 {
-                    int i = 0;
+                    int intMaxID = 0;
                     strSQL = "SELECT MAX(ID) AS MAXID FROM JOURNAL WHERE ";
                     strSQL += "TRANTYPE = 'Sales Invoice' AND TRANSUBTYPE='Master Control'";
                     strSQL += " AND TRANID = @TRANID AND CLIENTID = @CLIENTID AND DocNO = @DocNO";
@@ -344,8 +344,8 @@ namespace VelroZo
                     SqlDataReader dr = null;
                     dr = cmd.ExecuteReader();
                     while (dr.Read())
-                        i = int.Parse(dr["MAXID"].ToString());
-                    ID = i;
+                        intMaxID = int.Parse(dr["MAXID"].ToString());
+                    ID = intMaxID;
                     dr.Close();
                 }
                 // On success the command is disposed, but the transaction is left open for the
