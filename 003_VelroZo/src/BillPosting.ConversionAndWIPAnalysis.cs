@@ -23,11 +23,9 @@ namespace VelroZo
             double dblJDebitTotal = 0, dblJCreditTotal = 0, dblDiffTotalForAnalysis = 0;
             int intJDebitIDForAnalysis = 0;
             SqlDataReader dtrTemp = null;
-            DataTable dt = null;
             SqlCommand cmd = null;
             try
             {
-                dt = new DataTable();
                 cmd = new SqlCommand
                 {
                     Connection = Connection,

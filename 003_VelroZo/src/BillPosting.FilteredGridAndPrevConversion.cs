@@ -203,11 +203,9 @@ namespace VelroZo
             double m_dblVariance = 0;
             int m_intJournalID = 0;
             SqlDataReader m_drReader = null;
-            DataTable m_dtResource = null;
             SqlCommand m_cmdMasterLine = null;
             try
             {
-                m_dtResource = new DataTable();
                 m_cmdMasterLine = new SqlCommand();
                 m_cmdMasterLine.Connection = Connection;
                 // Every statement below runs inside SQLTran. Committing or rolling back is left to

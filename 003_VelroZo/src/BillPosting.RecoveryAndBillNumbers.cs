@@ -431,8 +431,6 @@ namespace VelroZo
         /// </summary>
         public void UpdateBillNumber(int ID)
         {
-            int intWIPID = 0;
-            int Count = 0;
             string sql = "";
             SqlCommand InsCommand = new SqlCommand();
             InsCommand.Connection = this.Connection;
@@ -578,8 +576,6 @@ namespace VelroZo
         /// </summary>
         public void UpdateBillNumberinWIP()
         {
-            int intWIPID = 0;
-            int Count = 0;
             string sql = "";
             SqlCommand InsCommand = new SqlCommand();
             InsCommand.Connection = this.Connection;
