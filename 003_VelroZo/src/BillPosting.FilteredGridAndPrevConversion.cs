@@ -182,7 +182,7 @@ namespace VelroZo
             {
                 // On a SqlException, null is returned and the message is placed in ErrorMsg for
                 // the caller.
-                ErrorMsg = sqle.Message.ToString();
+                ErrorMsg = sqle.Message;
                 Connection.Close();
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
                 return null;

@@ -338,7 +338,7 @@ namespace VelroZo
             {
                 // Only SqlException is caught. Any other exception passes to the caller with the
                 // wait cursor still showing and the connection left as it was.
-                this.ErrorMsg = exception.Message.ToString();
+                this.ErrorMsg = exception.Message;
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return null;
@@ -479,7 +479,7 @@ namespace VelroZo
             }
             catch (SqlException exception)
             {
-                this.ErrorMsg = exception.Message.ToString();
+                this.ErrorMsg = exception.Message;
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return null;

@@ -81,7 +81,7 @@ namespace VelroZo
 			}
 			catch(SqlException objSQLError)
 			{
-				ErrorMsg=objSQLError.Message.ToString();
+				ErrorMsg=objSQLError.Message;
 				if (objmyDataReader != null)
 					objmyDataReader.Close();
 				sqlConn.Close();
@@ -516,7 +516,7 @@ namespace VelroZo
             }
             catch (SqlException myerror)
             {
-                this.ErrorMsg = myerror.Message.ToString();
+                this.ErrorMsg = myerror.Message;
                 this.Connection.Close();
                 Cursor.Current = Cursors.Default;
                 return null;
