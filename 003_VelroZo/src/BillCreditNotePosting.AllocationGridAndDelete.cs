@@ -330,31 +330,31 @@ namespace VelroZo
         private bool IsFeesJournalDebit(int mID)
         {
             // Counts the journal only when its purpose is one of the listed debit kinds.
-            string stsql = "Select Count(*) as TCNT from Journal Where ID=@ID and Purpose in('Repayments','Rounding Debit','Op. Bal (Dr.)','OpBal(Dr)NoVAT')";
+            string strSQL = "Select Count(*) as TCNT from Journal Where ID=@ID and Purpose in('Repayments','Rounding Debit','Op. Bal (Dr.)','OpBal(Dr)NoVAT')";
             // Uses its own connection, because the shared one is busy with the open reader in
             // FetchAllocRecords.
             SqlConnection conn = new SqlConnection(Connection.ConnectionString);
             conn.Close();
             conn.Open();
             SqlCommand ocmd = new SqlCommand("", conn);
-            ocmd.CommandText = stsql;
+            ocmd.CommandText = strSQL;
             ocmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
             ocmd.Parameters["@ID"].Value = mID;
 
             SqlDataReader oreader = null;
 
             oreader = ocmd.ExecuteReader();
-            int tcnt = 0;
+            int intCount = 0;
 
             while (oreader.Read())            
-                tcnt = Convert.ToInt32(oreader["TCNT"].ToString());
+                intCount = Convert.ToInt32(oreader["TCNT"].ToString());
 
             oreader.Close();
             conn.Close();
             conn.Dispose();
             ocmd.Dispose();
 
-            return tcnt > 0;
+            return intCount > 0;
         }
 
 		/// <summary>

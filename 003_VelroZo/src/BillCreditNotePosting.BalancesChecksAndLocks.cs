@@ -99,9 +99,9 @@ namespace VelroZo
 				{
 					try
 					{
-						int p;
+						int id;
 
-						p = int.Parse(dtTemp.Rows[i]["NOMINALID"].ToString());
+						id = int.Parse(dtTemp.Rows[i]["NOMINALID"].ToString());
 						SQLExec = "";
 						if(Reverse)
 							SQLExec = "UPDATE NOMINALANALYSIS SET DEBIT=DEBIT-@DEBIT, CREDIT=CREDIT-@CREDIT WHERE ID =(SELECT ACCHEADID FROM NOMINALANALYSIS WHERE ID=@ID)";
@@ -114,7 +114,7 @@ namespace VelroZo
 						SQLCmd.Parameters.Add(new SqlParameter("@CREDIT",SqlDbType.Float));
 						SQLCmd.Parameters.Add(new SqlParameter("@DEBIT",SqlDbType.Float));
 
-						SQLCmd.Parameters["@ID"].Value = p;
+						SQLCmd.Parameters["@ID"].Value = id;
 						SQLCmd.Parameters["@CREDIT"].Value = double.Parse(dtTemp.Rows[i]["CREDIT"].ToString());
 						SQLCmd.Parameters["@DEBIT"].Value = double.Parse(dtTemp.Rows[i]["DEBIT"].ToString());
 
@@ -227,29 +227,29 @@ namespace VelroZo
 				{
 					try
 					{
-						int p, q;
-						double r, s;
+						int drID, crID;
+						double drAmount, crAmount;
 
-						p = int.Parse(dtTemp.Rows[i]["WIPDRID"].ToString());
-						q = int.Parse(dtTemp.Rows[i]["WIPCRID"].ToString());
-						r = double.Parse(dtTemp.Rows[i]["NETAMOUNT"].ToString());
-						s = double.Parse(dtTemp.Rows[i]["NETAMOUNT"].ToString());
+						drID = int.Parse(dtTemp.Rows[i]["WIPDRID"].ToString());
+						crID = int.Parse(dtTemp.Rows[i]["WIPCRID"].ToString());
+						drAmount = double.Parse(dtTemp.Rows[i]["NETAMOUNT"].ToString());
+						crAmount = double.Parse(dtTemp.Rows[i]["NETAMOUNT"].ToString());
 						
 						// An analysis ID of zero or less skips that side, so a row with only one
 						// side set updates only one WIPANALYSIS row.
-						if(p>0)
+						if(drID>0)
 						{
-							SQLCmd.Parameters["@ID"].Value = p;
-							SQLCmd.Parameters["@DEBIT"].Value = r;
+							SQLCmd.Parameters["@ID"].Value = drID;
+							SQLCmd.Parameters["@DEBIT"].Value = drAmount;
 							SQLCmd.Parameters["@CREDIT"].Value = 0;
 							SQLCmd.ExecuteNonQuery();
 						}
 
-						if(q>0)
+						if(crID>0)
 						{
-							SQLCmd.Parameters["@ID"].Value = q;
+							SQLCmd.Parameters["@ID"].Value = crID;
 							SQLCmd.Parameters["@DEBIT"].Value = 0;
-							SQLCmd.Parameters["@CREDIT"].Value = s;
+							SQLCmd.Parameters["@CREDIT"].Value = crAmount;
 							SQLCmd.ExecuteNonQuery();
 						}
 					}

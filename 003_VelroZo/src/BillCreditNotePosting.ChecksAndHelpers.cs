@@ -462,7 +462,7 @@ namespace VelroZo
 
     		public bool IsAccruedWIPAllocated()
     		{
-    			int i=0;                            
+    			int intCount=0;                            
     			string mySql="";
 			// This counts allocations against the accrued WIP rows of the credit note in ID. Any
 			// count above zero means accrued WIP is in use.
@@ -487,9 +487,9 @@ namespace VelroZo
 
     				while(myReader.Read()) 
     				{
-						if (myReader["TCNT"]== System.DBNull.Value) i=0;
+						if (myReader["TCNT"]== System.DBNull.Value) intCount=0;
 						else
-    							i = int.Parse(myReader["TCNT"].ToString());
+    							intCount = int.Parse(myReader["TCNT"].ToString());
     				}
     				myReader.Close();
     				myCommand.Dispose();
@@ -497,7 +497,7 @@ namespace VelroZo
     				cnn.Close();
     				cnn.Dispose();
 
-    				if (i>0) return true;
+    				if (intCount>0) return true;
 
     				return false;
     			}

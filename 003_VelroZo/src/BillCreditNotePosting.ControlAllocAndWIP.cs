@@ -18,10 +18,10 @@ namespace VelroZo
             double dblTotalAlloc = 0;
             double dblTotalGross = 0;
             double dblPerAlloc = 0;
-            double dblErrAmt = 0;
+            double dblControlGross = 0;
             double dblAmt = 0;
             double dblAmt1 = 0;
-            int glCont = 0;
+            int intCount = 0;
             int intControlID = 0;
 
             objSQlComm.Parameters.Clear();
@@ -103,36 +103,36 @@ namespace VelroZo
                     objSQlComm.Parameters["@ID"].Value = intID;
                     dtrR = null;
                     dtrR = objSQlComm.ExecuteReader();
-                    // glCont counts the control lines just read, so the loop below can tell when
+                    // intCount counts the control lines just read, so the loop below can tell when
                     // it reaches the last row.
-                    glCont = 0;
+                    intCount = 0;
                     while (dtrR.Read())
                     {
                         intControlID = Convert.ToInt32(dtrR["ID"].ToString());
-                        dblErrAmt = Convert.ToDouble(dtrR["GROSSAMOUNT"].ToString());
+                        dblControlGross = Convert.ToDouble(dtrR["GROSSAMOUNT"].ToString());
                         dRow = dtbl1.NewRow();
                         dRow["ID"] = intControlID;
-                        dRow["GrossAmount"] = dblErrAmt;
+                        dRow["GrossAmount"] = dblControlGross;
                         // Each share is rounded to 2 decimal places, so small rounding differences
                         // build up. The last line absorbs them.
-                        dblAmt = this.Round(dblErrAmt * dblPerAlloc, 2);
-                        if (dblAmt > dblErrAmt)
-                            dblAmt = dblErrAmt;
+                        dblAmt = this.Round(dblControlGross * dblPerAlloc, 2);
+                        if (dblAmt > dblControlGross)
+                            dblAmt = dblControlGross;
 
                         dRow["AllocAmount"] = dblAmt;
                         dtbl1.Rows.Add(dRow);
-                        glCont++;
+                        intCount++;
                     }
                     dtrR.Close();
                     objSQlComm.Parameters.Clear();
-                    int mCount1 = 0;
+                    int intRow = 0;
                     // dblAmt is reused here as the running sum of the lines already written, which
                     // the remainder step below depends on.
                     dblAmt = 0;
 
                     foreach (DataRow dr2 in dtbl1.Rows)
                     {
-                        mCount1++;
+                        intRow++;
                         intControlID = Convert.ToInt32(dr2["ID"].ToString());
                         dblAmt1 = Convert.ToDouble(dr2["AllocAmount"].ToString());
                         // The last control line takes whatever is left of the master total rather
@@ -140,7 +140,7 @@ namespace VelroZo
                         // dblTotalAlloc. For example, a total of 100 spread over three lines of
                         // 100 gross gives a ratio of 0.3333 and 33.33 on each line; the first two
                         // add up to 66.66, so the last line gets 33.34.
-                        if (glCont == mCount1)
+                        if (intCount == intRow)
                         {
                             dblAmt1 = dblTotalAlloc - dblAmt;
                         }

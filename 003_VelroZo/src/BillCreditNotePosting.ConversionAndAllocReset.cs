@@ -22,7 +22,7 @@ namespace VelroZo
             double dblTotalCredit = 0;
             double dblDebitVariance = 0;
 
-            int intRunning = 0;
+            int intAnalysisLineID = 0;
 
             SqlDataReader SQLReader = null;
 
@@ -161,10 +161,10 @@ namespace VelroZo
 
                     // The loop breaks after the first row because the query sorts IDs in
                     // descending order, so that row is the latest Analysis line. If no Analysis
-                    // line exists, intRunning stays 0.
+                    // line exists, intAnalysisLineID stays 0.
                     while (SQLReader.Read())
                     {
-                        intRunning = Convert.ToInt32(SQLReader["ID"].ToString());
+                        intAnalysisLineID = Convert.ToInt32(SQLReader["ID"].ToString());
                         break;
                     }
                     SQLReader.Close();
@@ -176,7 +176,7 @@ namespace VelroZo
                     // @ID and @ConvDebit are added to the collection that still holds @TranID.
                     // This works only because each name is added once in this branch.
                     objSQLComm.Parameters.Add(new SqlParameter("@ID", System.Data.SqlDbType.Int));
-                    objSQLComm.Parameters["@ID"].Value = intRunning;
+                    objSQLComm.Parameters["@ID"].Value = intAnalysisLineID;
 
                     objSQLComm.Parameters.Add(new SqlParameter("@ConvDebit", System.Data.SqlDbType.Decimal));
                     objSQLComm.Parameters["@ConvDebit"].Value = dblDebitVariance;
@@ -281,13 +281,13 @@ namespace VelroZo
                     SQLReader = objSQLComm.ExecuteReader();
 
                     // Unlike the Analysis lookup, this loop reads every row without breaking. With
-                    // descending order, intPRTJID ends on the lowest Control ID, and that row
+                    // descending order, intControlID ends on the lowest Control ID, and that row
                     // receives the variance.
-                    int intPRTJID = 0;
+                    int intControlID = 0;
 
                     while (SQLReader.Read())
                     {
-                        intPRTJID = Convert.ToInt32(SQLReader["ID"].ToString());
+                        intControlID = Convert.ToInt32(SQLReader["ID"].ToString());
                     }
                     SQLReader.Close();
 
@@ -312,7 +312,7 @@ namespace VelroZo
                     objSQLComm.Parameters.Add(new SqlParameter("@ConvVATAmount", System.Data.SqlDbType.Decimal));
                     
                     objSQLComm.Parameters["@TranID"].Value = intTranID;
-                    objSQLComm.Parameters["@ID"].Value = intPRTJID;
+                    objSQLComm.Parameters["@ID"].Value = intControlID;
                     objSQLComm.Parameters["@ConvDebit"].Value = dblVarTDebit;
                     objSQLComm.Parameters["@ConvCredit"].Value = dblVarTCredit;
                     objSQLComm.Parameters["@ConvNetAmount"].Value = dblVarTNet;

@@ -304,7 +304,7 @@ namespace VelroZo
                      // cleared before reusing the command.
                      SQLCmd.Parameters.Clear();
                      //Finally Retrieve the ID
-                     int intID = 0;
+                     int intMaxID = 0;
                      strSQL = "";
                      // Takes the highest ID among this bill's master control rows of this type as
                      // the new row's ID. It runs on the same transaction, so the row inserted above is
@@ -320,8 +320,8 @@ namespace VelroZo
                      // NULL would reach int.Parse as an empty string and throw FormatException,
                      // which the catch below does not handle.
                      while (ODRJournal.Read())
-                         intID = int.Parse(ODRJournal["MAXID"].ToString());
-                     ID = intID;
+                         intMaxID = int.Parse(ODRJournal["MAXID"].ToString());
+                     ID = intMaxID;
                      // The reader must be closed before the connection can run another command on
                      // this transaction.
                      ODRJournal.Close();

@@ -378,14 +378,14 @@ namespace VelroZo
 					oInsertCommand.Parameters.Add( new SqlParameter("@WIPDRID", SqlDbType.Int)).Value = WIPDRID;
 				SqlDataReader dtrd;	
 				dtrd = oInsertCommand.ExecuteReader();
-				int i=0;	
+				int intCnt=0;	
 				while(dtrd.Read())
-					i = Convert.ToInt32(dtrd["TCNT"].ToString());
+					intCnt = Convert.ToInt32(dtrd["TCNT"].ToString());
 				dtrd.Close();
 							
 				// When the count is zero, the lookup below reads the same key. Each field keeps
 				// its empty or zero default unless a row is returned.
-				if (i <= 0)
+				if (intCnt <= 0)
 				{
 					string strDocNo="";
 					string strRefNo="";
