@@ -279,9 +279,8 @@ namespace VelroZo
                 // the transaction date is used in its place.
                 if (dblcurrencyRate == 0)
                 {
-                    int Client = intClient;
                     DateTime Trandate = Convert.ToDateTime(dr["TRANDATE"].ToString());
-                    int CurID = ClientCurrencyID(Client);
+                    int CurID = ClientCurrencyID(intClient);
                     dr["CONVERSIONRATE"] = GetCurrencyRate(CurID, Trandate);
                 }
                 else 

@@ -300,7 +300,6 @@ namespace VelroZo
 			{
 				cnTemp.Open();
 			}
-			SQLCmd = new SqlCommand(SQLQuery, cnTemp);
 			try
 			{	
 				SqlDataReader SQLReader = null;
@@ -358,7 +357,6 @@ namespace VelroZo
 			{
 				cnTemp.Open();
 			}
-			SQLCmd = new SqlCommand(SQLQuery, cnTemp);
 			try
 			{	
 				SqlDataReader SQLReader = null;
@@ -419,7 +417,6 @@ namespace VelroZo
 			{
 				cnTemp.Open();
 			}
-			SQLCmd = new SqlCommand(SQLQuery, cnTemp);
 			try
 			{	
 				SqlDataReader SQLReader = null;

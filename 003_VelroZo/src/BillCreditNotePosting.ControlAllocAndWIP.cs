@@ -219,7 +219,6 @@ namespace VelroZo
             SqlCommand objCommand = new SqlCommand(strSQL, this.Connection);
             if (this.Connection.State == ConnectionState.Closed)
                 this.Connection.Open();
-            objCommand = new SqlCommand(strSQL, this.Connection);
             try
             {
                 SqlDataReader dtrR = null;

@@ -26,13 +26,10 @@ namespace VelroZo
 
             SqlDataReader SQLReader = null;
 
-            DataTable objDataTable = null;
-
             Cursor.Current = Cursors.WaitCursor;
 
             try
             {
-                objDataTable = new DataTable();
 
                 SqlCommand objSQLComm = new SqlCommand();
                 objSQLComm.Connection = this.Connection;
