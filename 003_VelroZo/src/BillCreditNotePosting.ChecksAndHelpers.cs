@@ -160,7 +160,7 @@ namespace VelroZo
 			{
 				cnn.Close();
 				cnn.Dispose();
-				MessageBox.Show("Read Currency Rate" ,ex.Message.ToString());
+				MessageBox.Show("Read Currency Rate" ,ex.Message);
 				return dblRate;
 			}
 		}
