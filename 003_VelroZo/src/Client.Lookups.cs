@@ -1168,27 +1168,27 @@ namespace VelroZo
 		/// </summary>
 		private DateTime GetYearEndDate(string strText)
 		{
-			DateTime strYearEndDate = new DateTime(0);
+			DateTime dtYearEndDate = new DateTime(0);
 
-			if(strText.Trim() == "") return strYearEndDate;
+			if(strText.Trim() == "") return dtYearEndDate;
 
 			string[] strTemp = strText.Split('/');
 			int inIndex = strText.IndexOf("/");
-			int intYear = 0;
 			int intMonth = 0;
+			int intDay = 0;
 			if (inIndex > 0)
 			{
-				intYear = Convert.ToInt32(strTemp[1].ToString().Trim());
-				intMonth = Convert.ToInt32(strTemp[0].ToString().Trim());
+				intMonth = Convert.ToInt32(strTemp[1].ToString().Trim());
+				intDay = Convert.ToInt32(strTemp[0].ToString().Trim());
 			}
 			try
 			{
-				strYearEndDate = new DateTime(DateTime.Now.Year, intYear, intMonth);
+				dtYearEndDate = new DateTime(DateTime.Now.Year, intMonth, intDay);
 			}
 			catch
 			{
 			}
-			return strYearEndDate;
+			return dtYearEndDate;
 		}
 
 
@@ -1200,17 +1200,17 @@ namespace VelroZo
 			string[] strTemp = strText.Split('/');
 			string strYearEndText = "";
 			int inIndex = strText.IndexOf("/");
-			int intYear = 0;
 			int intMonth = 0;
+			int intDay = 0;
 			string strMonthName = "";
 			if (inIndex > 0)
 			{
-				intYear = Convert.ToInt32(strTemp[1].ToString().Trim());
-				intMonth = Convert.ToInt32(strTemp[0].ToString().Trim());
+				intMonth = Convert.ToInt32(strTemp[1].ToString().Trim());
+				intDay = Convert.ToInt32(strTemp[0].ToString().Trim());
 			}
-			strMonthName = GetMonthName(intYear);
+			strMonthName = GetMonthName(intMonth);
 
-			strYearEndText = Convert.ToString(intMonth) + "-" + strMonthName.Substring(0, 3);
+			strYearEndText = Convert.ToString(intDay) + "-" + strMonthName.Substring(0, 3);
 			return strYearEndText;
 		}
 

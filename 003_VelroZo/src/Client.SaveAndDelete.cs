@@ -480,7 +480,7 @@ namespace VelroZo
         /// </summary>
         public bool IsContactExists(int ContactID)
         {
-            int iClientID = 0;
+            int iContactID = 0;
             strSQL = "SELECT ID from Contact Where ID = @ID";
             // A separate connection is built from the same connection string, so this lookup does
             // not disturb the shared sqlConn, which may hold a transaction. The local name hides
@@ -500,7 +500,7 @@ namespace VelroZo
             oReader = sqlComm.ExecuteReader();
             if (oReader.Read())
             {
-                iClientID = Convert.ToInt32(oReader["ID"].ToString());
+                iContactID = Convert.ToInt32(oReader["ID"].ToString());
             }
             oReader.Close();
             sqlConn.Close();
@@ -509,7 +509,7 @@ namespace VelroZo
 
             // True only when a Contact row with that ID exists and its ID is positive. A ContactID
             // of 0 finds nothing and gives false.
-            return (iClientID > 0);
+            return (iContactID > 0);
         }
         /// <summary>
         /// Deletes this client together with what DeleteJobs, DeleteRecJobs and DeleteContacts
