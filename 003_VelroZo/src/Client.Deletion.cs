@@ -167,12 +167,10 @@ namespace VelroZo
             else if (dtbl.Rows.Count == 0)
                 return true;
 
-            DataRow dr;
             // Contacts are removed first, each call in its own committed transaction. A rollback
             // of the job deletes below does not bring them back.
-            foreach (DataRow oRow3 in dtbl.Rows)
+            foreach (DataRow dr in dtbl.Rows)
             {
-                dr = oRow3;
                 DeleteContacts("Job", SetIntegerValue(dr["ID"]));
             }
 
@@ -187,9 +185,8 @@ namespace VelroZo
             sqlComm.Connection = sqlConn;
             try
             {
-                foreach (DataRow oRow2 in dtbl.Rows)
+                foreach (DataRow dr in dtbl.Rows)
                 {
-                    dr = oRow2;
                     // Jobs and their flagged addresses are deleted in one transaction, so either
                     // all of them go or none do.
                     sqlComm.CommandText = "DELETE FROM JOB WHERE ID = @ID";
