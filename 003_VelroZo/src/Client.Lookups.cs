@@ -1178,8 +1178,8 @@ namespace VelroZo
 			int intDay = 0;
 			if (inIndex > 0)
 			{
-				intMonth = Convert.ToInt32(strTemp[1].ToString().Trim());
-				intDay = Convert.ToInt32(strTemp[0].ToString().Trim());
+				intMonth = Convert.ToInt32(strTemp[1].Trim());
+				intDay = Convert.ToInt32(strTemp[0].Trim());
 			}
 			try
 			{
@@ -1205,8 +1205,8 @@ namespace VelroZo
 			string strMonthName = "";
 			if (inIndex > 0)
 			{
-				intMonth = Convert.ToInt32(strTemp[1].ToString().Trim());
-				intDay = Convert.ToInt32(strTemp[0].ToString().Trim());
+				intMonth = Convert.ToInt32(strTemp[1].Trim());
+				intDay = Convert.ToInt32(strTemp[0].Trim());
 			}
 			strMonthName = GetMonthName(intMonth);
 
