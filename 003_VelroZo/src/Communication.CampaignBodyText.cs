@@ -514,44 +514,44 @@ namespace VelroZo
 
             try 
             {
-                SqlDataAdapter SqlCommTypeParam = new SqlDataAdapter();
+                SqlDataAdapter objAdapter = new SqlDataAdapter();
                 // When the connection is closed, Fill opens it and closes it again when done, so
                 // the connection is not left open after this call.
                 if (objConnection.State != ConnectionState.Closed)
                     objConnection.Close();
-                SqlCommTypeParam.SelectCommand = new SqlCommand(strSQL, objConnection);
+                objAdapter.SelectCommand = new SqlCommand(strSQL, objConnection);
                 //set timeout to 300 (default is 30)
-                SqlCommTypeParam.SelectCommand.CommandTimeout = 300;
+                objAdapter.SelectCommand.CommandTimeout = 300;
 
                 //sql command if any of the id is passed in add @SelectionID and param to it  
                 if (strIDType != "All Communications") 
                 {
                     // @SelectionID is referenced only by the ID-specific clauses, which are not
                     // built for "All Communications".
-                    SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@SelectionID", SqlDbType.Int));
-                    SqlCommTypeParam.SelectCommand.Parameters["@SelectionID"].Value = intSelectionID;
+                    objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@SelectionID", SqlDbType.Int));
+                    objAdapter.SelectCommand.Parameters["@SelectionID"].Value = intSelectionID;
                 }
 
               //  add sql parameter in for campaign id
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@CampID", SqlDbType.Int));
-                SqlCommTypeParam.SelectCommand.Parameters["@CampID"].Value = intCampaignID;
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CampID", SqlDbType.Int));
+                objAdapter.SelectCommand.Parameters["@CampID"].Value = intCampaignID;
 
                 //add sql parameters for the filter values
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@CommType", SqlDbType.NVarChar));
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommType", SqlDbType.NVarChar));
                 // All filter parameters are always supplied, even when the statement does not use
                 // them. Only strCommDept is guarded against null.
-                SqlCommTypeParam.SelectCommand.Parameters["@CommType"].Value = strCommType.Trim();
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@Direction", SqlDbType.NVarChar));
-                SqlCommTypeParam.SelectCommand.Parameters["@Direction"].Value = strDirection.Trim();
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@Status", SqlDbType.NVarChar));
-                SqlCommTypeParam.SelectCommand.Parameters["@Status"].Value = strStatus.Trim();
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@CommStatus", SqlDbType.NVarChar));
-                SqlCommTypeParam.SelectCommand.Parameters["@CommStatus"].Value = strCommStatus.Trim();
-                SqlCommTypeParam.SelectCommand.Parameters.Add(new SqlParameter("@CommDept", SqlDbType.NVarChar));
-                SqlCommTypeParam.SelectCommand.Parameters["@CommDept"].Value = (strCommDept ?? "").Trim();
+                objAdapter.SelectCommand.Parameters["@CommType"].Value = strCommType.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@Direction", SqlDbType.NVarChar));
+                objAdapter.SelectCommand.Parameters["@Direction"].Value = strDirection.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@Status", SqlDbType.NVarChar));
+                objAdapter.SelectCommand.Parameters["@Status"].Value = strStatus.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommStatus", SqlDbType.NVarChar));
+                objAdapter.SelectCommand.Parameters["@CommStatus"].Value = strCommStatus.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommDept", SqlDbType.NVarChar));
+                objAdapter.SelectCommand.Parameters["@CommDept"].Value = (strCommDept ?? "").Trim();
 
                 //add record to the data table
-                SqlCommTypeParam.Fill(dtCommunication);
+                objAdapter.Fill(dtCommunication);
 
             }
             catch (System.Data.SqlClient.SqlException SqlErrExec) 

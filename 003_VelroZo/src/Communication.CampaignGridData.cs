@@ -19,7 +19,7 @@ namespace VelroZo
 		{
 
             string strFilter = "";
-            string strFilter1 = "";
+            string strAccessRightSQL = "";
             string strTaskSQL = "";
             string strTaskFilter = "";
             string strTemp = "";
@@ -28,7 +28,7 @@ namespace VelroZo
             string strTemp4 = "";
             string strUnion = "";
             string strCLID = "";
-            int intP = 0; 
+            int intLength = 0; 
             List<string> lstCommTypes = new List<string>();
 
             strSQL = "";
@@ -343,12 +343,12 @@ namespace VelroZo
             }
             else		//Add Access right SQL
             {
-                strFilter1 = this.GetAccessRightSQL(intLogonUserID);
+                strAccessRightSQL = this.GetAccessRightSQL(intLogonUserID);
                 // Appended only when non-empty, so no bare "and" is produced.
-                if (strFilter1.Trim().Length > 0)
+                if (strAccessRightSQL.Trim().Length > 0)
                 {
-                    strFilter = strFilter + strFilter1 + " and ";
-                    strFilter1 = "";
+                    strFilter = strFilter + strAccessRightSQL + " and ";
+                    strAccessRightSQL = "";
                 }
             }
 
@@ -663,10 +663,10 @@ namespace VelroZo
             strSQL = strTemp + " " + strCLID + " From Communication C " + strTemp3 + strTemp2 + " Where " + strFilter;
             strTemp = ""; strTemp3 = "";
             strSQL = strSQL.Trim();
-            intP = strSQL.Length;
+            intLength = strSQL.Length;
             // Drops a dangling "and" so the statement never ends on an operator. The test is
             // case-sensitive and only checks the last three characters after trimming.
-            if (strSQL.Substring(intP - 3, 3) == "and")
+            if (strSQL.Substring(intLength - 3, 3) == "and")
                 strSQL = strSQL.Substring(0, strSQL.Length - 3);
 
             // When a single task type was chosen, the Task query replaces the Communication query
@@ -682,40 +682,40 @@ namespace VelroZo
             
 			try
 			{
-				SqlDataAdapter objCommand = new SqlDataAdapter();
+				SqlDataAdapter objAdapter = new SqlDataAdapter();
 
                 // Fill opens a closed connection itself and closes it again afterwards, so the
                 // connection is closed first to leave it in the state Fill expects.
                 if (objConnection.State != ConnectionState.Closed) objConnection.Close();
-                objCommand.SelectCommand = new SqlCommand(strSQL,objConnection);
+                objAdapter.SelectCommand = new SqlCommand(strSQL,objConnection);
                 // 300 seconds, for large unfiltered lists.
-                objCommand.SelectCommand.CommandTimeout = 300;
+                objAdapter.SelectCommand.CommandTimeout = 300;
                 // Every parameter is sent even when the text does not reference it. @SelectionID
                 // is left out only for All Communications, whose filter never uses it.
                 if (strIDType != "All Communications")
                 {
-                    objCommand.SelectCommand.Parameters.Add(new SqlParameter("@SelectionID", SqlDbType.Int));
-                    objCommand.SelectCommand.Parameters["@SelectionID"].Value = intSelectionID;
+                    objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@SelectionID", SqlDbType.Int));
+                    objAdapter.SelectCommand.Parameters["@SelectionID"].Value = intSelectionID;
                 }
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@CampID", SqlDbType.Int));
-                objCommand.SelectCommand.Parameters["@CampID"].Value = intCampaignID;
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@CommType", SqlDbType.VarChar));
-                objCommand.SelectCommand.Parameters["@CommType"].Value = this.strCommType.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CampID", SqlDbType.Int));
+                objAdapter.SelectCommand.Parameters["@CampID"].Value = intCampaignID;
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommType", SqlDbType.VarChar));
+                objAdapter.SelectCommand.Parameters["@CommType"].Value = this.strCommType.Trim();
                 for (int i = 0; i < lstCommTypes.Count; i++)
                 {
-                    objCommand.SelectCommand.Parameters.Add(new SqlParameter("@CommType" + i.ToString(), SqlDbType.VarChar));
-                    objCommand.SelectCommand.Parameters["@CommType" + i.ToString()].Value = lstCommTypes[i];
+                    objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommType" + i.ToString(), SqlDbType.VarChar));
+                    objAdapter.SelectCommand.Parameters["@CommType" + i.ToString()].Value = lstCommTypes[i];
                 }
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@Direction", SqlDbType.VarChar));
-                objCommand.SelectCommand.Parameters["@Direction"].Value = this.strDirection.Trim();
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar));
-                objCommand.SelectCommand.Parameters["@Status"].Value = this.strStatus.Trim();
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@CommStatus", SqlDbType.VarChar));
-                objCommand.SelectCommand.Parameters["@CommStatus"].Value = this.strCommStatus.Trim();
-                objCommand.SelectCommand.Parameters.Add(new SqlParameter("@CommDept", SqlDbType.VarChar));
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@Direction", SqlDbType.VarChar));
+                objAdapter.SelectCommand.Parameters["@Direction"].Value = this.strDirection.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar));
+                objAdapter.SelectCommand.Parameters["@Status"].Value = this.strStatus.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommStatus", SqlDbType.VarChar));
+                objAdapter.SelectCommand.Parameters["@CommStatus"].Value = this.strCommStatus.Trim();
+                objAdapter.SelectCommand.Parameters.Add(new SqlParameter("@CommDept", SqlDbType.VarChar));
                 // A null department is sent as an empty string.
-                objCommand.SelectCommand.Parameters["@CommDept"].Value = this.strCommDept == null ? "" : this.strCommDept.Trim();
-                objCommand.Fill(objDataTable);
+                objAdapter.SelectCommand.Parameters["@CommDept"].Value = this.strCommDept == null ? "" : this.strCommDept.Trim();
+                objAdapter.Fill(objDataTable);
 
 			}
 			catch(SqlException Ex)

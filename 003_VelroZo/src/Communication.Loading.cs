@@ -313,7 +313,7 @@ namespace VelroZo
 
             DataTable dt = new DataTable();
             string strSQL;
-            string strLinkTypes = "";
+            string strEMailList = "";
 
             // The caller's "Client" is mapped to the stored link type text
             // "Client/Prospects/Contacts"; "Supplier" and "Job" already match the stored text and
@@ -348,21 +348,21 @@ namespace VelroZo
                         {
                             // Rows with an empty or null EMail are skipped, so they add no empty
                             // entries between commas.
-                            if (r["EMail"].ToString().Length > 0) strLinkTypes = strLinkTypes + r["EMail"].ToString().Trim() + ",";
+                            if (r["EMail"].ToString().Length > 0) strEMailList = strEMailList + r["EMail"].ToString().Trim() + ",";
                         }
 
                         // Removes the single trailing comma left by the loop.
-                        if(strLinkTypes.EndsWith(",")) strLinkTypes = strLinkTypes.Substring(0, strLinkTypes.Length - 1);
+                        if(strEMailList.EndsWith(",")) strEMailList = strEMailList.Substring(0, strEMailList.Length - 1);
 
                     }
                 }
                 catch
                 {
-                    strLinkTypes = "";
+                    strEMailList = "";
                 }
             }
 
-            return strLinkTypes;
+            return strEMailList;
         }
 
         /// <summary>

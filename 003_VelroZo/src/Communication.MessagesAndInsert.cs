@@ -35,8 +35,8 @@ namespace VelroZo
 					// COUNT never returns null, so this conversion always gets a number. Any count
 					// above zero means at least one link row matches the given communication, type
 					// and link.
-					int i = Convert.ToInt32(objReader["RECCOUNT"].ToString()); 
-					if (i >0) retVal = true;
+					int intRecCount = Convert.ToInt32(objReader["RECCOUNT"].ToString()); 
+					if (intRecCount >0) retVal = true;
 				}
 				objReader.Close();
 				objCommand.Dispose();

@@ -646,7 +646,7 @@ namespace VelroZo
                                     intPos = 0;
                                     int intIfClient = 0;
                                     int intIfProspect = 0;
-                                    int intIfElse = 0;
+                                    int intIfContact = 0;
                                     // A "Client" row wins at once. For Prospect and Contact the
                                     // last row read is kept, which with the descending sort is the
                                     // lowest ID. For example, prospect rows 9 then 4 leave
@@ -665,7 +665,7 @@ namespace VelroZo
                                         }
                                         if (objReader["ClientType"].ToString() == "Contact" )
                                         {
-                                            intIfElse = intClientID;
+                                            intIfContact = intClientID;
                                         }
                                     }
                                     // Priority is Client, then Prospect, then Contact. If none of
@@ -681,9 +681,9 @@ namespace VelroZo
                                             intClientID = intIfProspect;
                                         }
                                         else
-                                            if (intIfElse > 0) 
+                                            if (intIfContact > 0) 
                                             {
-                                                intClientID = intIfElse;
+                                                intClientID = intIfContact;
                                             }
 
                                     // A non-zero result is accepted and the unfiltered Client

@@ -511,7 +511,7 @@ namespace VelroZo
 		/// </summary>
 		public string GetAttachments(int intCommunicationID)
 		{
-			string strAccs = "";
+			string strAttachmentList = "";
 
 			try
 			{
@@ -523,7 +523,7 @@ namespace VelroZo
 				AddIntParameter(objCommand,"@ID",intCommunicationID);
 				objReader = objCommand.ExecuteReader();
 				if(objReader.Read())
-					strAccs = objReader["Attachments"].ToString();
+					strAttachmentList = objReader["Attachments"].ToString();
 				objReader.Close();
 				objCommand.Dispose();
 			}
@@ -533,7 +533,7 @@ namespace VelroZo
 				strErrType = "System";
 			}
 
-			return strAccs.Trim();
+			return strAttachmentList.Trim();
 		}
 
 		/// <summary>
@@ -579,7 +579,7 @@ namespace VelroZo
 		/// </summary>
 		private int GetID(int intRID)
 		{
-			int intRef = 0;
+			int intCommID = 0;
 
 			strSQL = "SELECT ID from Communication Where RefID = @RefID";
 
@@ -589,7 +589,7 @@ namespace VelroZo
 				AddIntParameter(objCommand,"@RefID",intRID);
 				objReader = objCommand.ExecuteReader();
 				if(objReader.Read())
-					intRef = Convert.ToInt32(objReader["ID"].ToString());
+					intCommID = Convert.ToInt32(objReader["ID"].ToString());
 				objReader.Close();
 				objCommand.Dispose();
 			}
@@ -598,7 +598,7 @@ namespace VelroZo
 				strErrMsg = e1.ToString();
 				strErrType = "System";
 			}
-			return intRef;
+			return intCommID;
 		}
 
 		public string GetClientCode(string strClient)
@@ -699,7 +699,7 @@ namespace VelroZo
 	    /// </summary>
 	    public int GetSupplierIDByCodeAndName(string strName, string strCode)
 		{
-			int intClID = 0;
+			int intSupID = 0;
 
 			strName = strName.Trim();
 			strCode = strCode.Trim();
@@ -722,10 +722,10 @@ namespace VelroZo
 					AddCharParameter(objCommand,"@Code",strCode);
 				objReader = objCommand.ExecuteReader();
 				if(objReader.Read())
-					intClID = Convert.ToInt32(objReader["ID"]);
+					intSupID = Convert.ToInt32(objReader["ID"]);
 				objReader.Close();
 				objCommand.Dispose();
-				if(intClID == 0 && strCode.Length > 0)
+				if(intSupID == 0 && strCode.Length > 0)
 				{
 					strSQL = "SELECT SU.ID FROM Supplier SU Left Join Name NCL on NCL.ID = SU.NameID WHERE NCL.Name = @Name";
 					objConnection.Close();
@@ -735,7 +735,7 @@ namespace VelroZo
 					AddCharParameter(objCommand,"@Name",strName + " [" + strCode + "]");
 					objReader = objCommand.ExecuteReader();
 					if(objReader.Read())
-						intClID = Convert.ToInt32(objReader["ID"]);
+						intSupID = Convert.ToInt32(objReader["ID"]);
 					objReader.Close();
 					objCommand.Dispose();
 				}
@@ -747,7 +747,7 @@ namespace VelroZo
 				strErrType = "System";
 			}
 
-			return intClID;
+			return intSupID;
 		}
 
 		/// <summary>
@@ -895,7 +895,7 @@ namespace VelroZo
       /// </summary>
       public string GetSupplierName()
 		{
-			string strCode = "";
+			string strName = "";
 
             strSQL = "SELECT  NCL.Name FROM Supplier SU Left Join Name NCL on NCL.ID = SU.NameID WHERE SU.ID = " + intSupplierID.ToString();
 
@@ -911,7 +911,7 @@ namespace VelroZo
 				{	
 					
 					strSupplierName = objReader["Name"].ToString().Trim();
-					strCode = strSupplierName;
+					strName = strSupplierName;
 				}
 				objReader.Close();
 				objCommand.Dispose();
@@ -922,7 +922,7 @@ namespace VelroZo
 				strErrType = "System";
 			}
 
-			return strCode;
+			return strName;
 		}
 		/// <summary>
 		/// strTableName is placed into the SQL text itself, not passed as a parameter. For that
