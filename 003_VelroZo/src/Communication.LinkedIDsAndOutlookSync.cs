@@ -17,7 +17,6 @@ namespace VelroZo
 		{
 			string strLinkedIDs = "";
 			string strSQL = "";
-			int intLogonDepartmentID = 0;
 			try
 			{
 				// Open throws on an already-open connection, so it is closed first.

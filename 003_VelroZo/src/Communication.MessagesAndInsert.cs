@@ -780,20 +780,19 @@ namespace VelroZo
 		{
 			try
 			{
-				DateTime dt = dtGeneral;
 				if(IsBlankDate(dtGeneral)) return false; 
 				// 1753 is the earliest year SQL Server's datetime type can store. The month and
 				// day checks that follow can never fail for a DateTime value; in practice only the
 				// year check rejects anything.
-				if(dt.Date.Year < 1753 || dt.Date.Year > 9999)	
+				if(dtGeneral.Date.Year < 1753 || dtGeneral.Date.Year > 9999)	
 				{
 					return false;
 				}
-				if(dt.Date.Month < 1 || dt.Date.Month > 12)
+				if(dtGeneral.Date.Month < 1 || dtGeneral.Date.Month > 12)
 				{
 						return false;
 				}
-				if(dt.Date.Day < 1 || dt.Date.Day > 31)
+				if(dtGeneral.Date.Day < 1 || dtGeneral.Date.Day > 31)
 				{
 						return false;
 				}
