@@ -116,10 +116,10 @@ namespace VelroZo
                     && (objCommData.JobID == 0 || objCommData.ClientID == 0 || objCommData.SupplierID == 0))
                 {
                     strMail = RemoveBracket(result.ToString());
-                    intAddress = strMail.ToString().IndexOf("@");
+                    intAddress = strMail.IndexOf("@");
                     if (intAddress > 0)
                     {
-                        strWeb = strMail.ToString().Substring(intAddress + 1);
+                        strWeb = strMail.Substring(intAddress + 1);
                         strWeb = "www." + strWeb;                        
                     }                    
                     try
@@ -130,7 +130,7 @@ namespace VelroZo
 
                         // If this yields an empty address, the method returns at once and no later
                         // addresses in the list are examined.
-                        strMail = GetEmailAddressOnly(strMail.ToString().Trim());
+                        strMail = GetEmailAddressOnly(strMail.Trim());
                         if (strMail.Length == 0)
                             return objCommData;
 

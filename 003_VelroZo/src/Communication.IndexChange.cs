@@ -41,12 +41,12 @@ namespace VelroZo
                 // previous address's domain for the WEB lookups.
                 strEMailDomain = "";
                 strEMail = RemoveBracket(obj.ToString());
-                intCodeLocation = strEMail.ToString().IndexOf("@");
+                intCodeLocation = strEMail.IndexOf("@");
                 // A value greater than 0 requires at least one character before '@'. An address
                 // that starts with '@', or has no '@', gets no domain and skips every WEB lookup.
                 if (intCodeLocation > 0)
                 {
-                    strEMailDomain = strEMail.ToString().Substring(intCodeLocation + 1);
+                    strEMailDomain = strEMail.Substring(intCodeLocation + 1);
                     strEMailDomain = "www." + strEMailDomain;
                 }
 
@@ -66,7 +66,7 @@ namespace VelroZo
 
                            // From here on, strEMail holds only the bare address, and that value is
                            // what every parameter below is given.
-                           strEMail = GetEmailAddressOnly(strEMail.ToString().Trim());
+                           strEMail = GetEmailAddressOnly(strEMail.Trim());
                            // This return ends the whole method, not just this address. Addresses
                            // after one that yields no bare address are never examined.
                            if (strEMail.Length == 0) return objCommData;
@@ -177,7 +177,7 @@ namespace VelroZo
                             if (objConnection.State == ConnectionState.Open) objConnection.Close();
                             objConnection.Open();
 
-                            strEMail = GetEmailAddressOnly(strEMail.ToString().Trim());
+                            strEMail = GetEmailAddressOnly(strEMail.Trim());
                             if (strEMail.Length == 0) return objCommData;
 
                             // Get Contact id and Client id.
@@ -297,7 +297,7 @@ namespace VelroZo
                             if (objConnection.State == ConnectionState.Open) objConnection.Close();
                             objConnection.Open();
 
-                            strEMail = GetEmailAddressOnly(strEMail.ToString().Trim());
+                            strEMail = GetEmailAddressOnly(strEMail.Trim());
                             if (strEMail.Length == 0) return objCommData;
 
 

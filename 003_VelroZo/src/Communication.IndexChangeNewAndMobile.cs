@@ -43,10 +43,10 @@ namespace VelroZo
                 // The position of "@" is the start of the domain. A result of 0 or -1 (no local
                 // part, or no "@" at all) leaves strWeb empty, so the web-domain lookups are
                 // skipped.
-                intCnt = strEMailAddress.ToString().IndexOf("@");
+                intCnt = strEMailAddress.IndexOf("@");
                 if (intCnt > 0)
                 {
-                    strWeb = strEMailAddress.ToString().Substring(intCnt + 1);
+                    strWeb = strEMailAddress.Substring(intCnt + 1);
                     strWeb = "www." + strWeb;
                 }
 
@@ -65,7 +65,7 @@ namespace VelroZo
                             if (objConnection.State == ConnectionState.Open) objConnection.Close();
                             objConnection.Open();
 
-                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.ToString().Trim());
+                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.Trim());
                             // This returns from the whole method, not just this entry, so any
                             // addresses after one that yields nothing are never examined.
                             if (strEMailAddress.Length == 0) return objCommData;
@@ -171,7 +171,7 @@ namespace VelroZo
                             if (objConnection.State == ConnectionState.Open) objConnection.Close();
                             objConnection.Open();
 
-                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.ToString().Trim());
+                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.Trim());
                             if (strEMailAddress.Length == 0) return objCommData;
 
                             // The client lookup order is: a contact of an active client, then a
@@ -333,7 +333,7 @@ namespace VelroZo
                             if (objConnection.State == ConnectionState.Open) objConnection.Close();
                             objConnection.Open();
 
-                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.ToString().Trim());
+                            strEMailAddress = GetEmailAddressOnly(strEMailAddress.Trim());
                             if (strEMailAddress.Length == 0) return objCommData;
 
                             if (objCommData.ClientID == 0)

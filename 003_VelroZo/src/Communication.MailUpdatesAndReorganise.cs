@@ -344,7 +344,7 @@ namespace VelroZo
                 objCommand.CommandText = "select [" + strField.Replace("]", "]]") + "] from communication where id=@intID";
                 AddIntParameter(objCommand, "@intID", intID);
                 objReader = objCommand.ExecuteReader();
-                if (objReader.Read()) strRes = Convert.ToString(objReader[0].ToString());
+                if (objReader.Read()) strRes = objReader[0].ToString();
                 objReader.Close();
                 objCommand.Parameters.Clear();
                 objCommand.Dispose();

@@ -41,12 +41,12 @@ namespace VelroZo
                 if (objOn.ToString().Trim().Length > 0 && (objCommData.JobID == 0 || objCommData.ClientID == 0 || objCommData.SupplierID == 0))
                 {
                     string strEmailTemp = RemoveBracket(objOn.ToString());
-                    intPos = strEmailTemp.ToString().IndexOf("@");
+                    intPos = strEmailTemp.IndexOf("@");
                     // A position of 0 (an '@' as the first character) or -1 (no '@') leaves strWeb
                     // empty, and every web match below is then skipped.
                     if (intPos > 0)
                     {
-                        strWeb = strEmailTemp.ToString().Substring(intPos + 1);
+                        strWeb = strEmailTemp.Substring(intPos + 1);
                         strWeb = "www." + strWeb;
                     }
                     // check database on sender
@@ -56,7 +56,7 @@ namespace VelroZo
                         // every address starts on a fresh open connection.
                         if (objConnection.State == ConnectionState.Open) objConnection.Close();
                         objConnection.Open();
-                        strEmailTemp = GetEmailAddressOnly(strEmailTemp.ToString().Trim());// remove any display text
+                        strEmailTemp = GetEmailAddressOnly(strEmailTemp.Trim());// remove any display text
                         // A blank address here returns at once, so any later addresses in the list
                         // are not looked up.
                         if (strEmailTemp.Length == 0) return objCommData;
@@ -416,10 +416,10 @@ namespace VelroZo
                 if (objOn.ToString().Trim().Length > 0 && (objCommData.JobID == 0 || objCommData.ClientID == 0 || objCommData.SupplierID == 0))
                 {
                     string strEmailTemp = RemoveBracket(objOn.ToString());
-                    intPos = strEmailTemp.ToString().IndexOf("@");
+                    intPos = strEmailTemp.IndexOf("@");
                     if (intPos > 0)
                     {
-                        strWeb = strEmailTemp.ToString().Substring(intPos + 1);
+                        strWeb = strEmailTemp.Substring(intPos + 1);
                         strWeb = "www." + strWeb;
                     }
                     // check database on sender
@@ -429,7 +429,7 @@ namespace VelroZo
                         // SetOtherIDsOLD.
                         if (objConnection.State == ConnectionState.Open) objConnection.Close();
                         objConnection.Open();
-                        strEmailTemp = GetEmailAddressOnly(strEmailTemp.ToString().Trim());// remove any display text
+                        strEmailTemp = GetEmailAddressOnly(strEmailTemp.Trim());// remove any display text
                         // A blank address ends the whole call, not just this entry.
                         if (strEmailTemp.Length == 0) return objCommData;
                         //-------------------------- Job
