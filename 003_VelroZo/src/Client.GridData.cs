@@ -478,9 +478,9 @@ namespace VelroZo
         public DataTable FetchGridData1(string strType, string strAccess, int intFilterID)
         {
             DataTable oDataTable = new DataTable();
-            string TakeON;
-            string YE;
-            string ARD;
+            string strTakeOnDate;
+            string strYearEndText;
+            string strARDateText;
 
             strSQL = "SELECT C.ID, C.RefID, C.AddrID1, C.Code, BN.Name, C.ClientType, C.FileAs, PN.Name as ParentName, C.OtherRef, NCON1.Name as Contact1, C.TakeOnDate, C.BusinessTypeID, C.YearEnd, C.ARDate, C.FeesBalance, C.WIPBalance, ET.Description as EntityType, LTRIM(RTRIM(A.Addr11 + ' ' + A.Addr12 + ' ' + A.Addr13 + ' ' + A.Addr14)) as Addr1, A.City1, A.County1, A.PostCode1, A.Country1, C.Phone1, C.Mobile1, C.Fax, C.SkypeID, C.Email1, BT.Description as BusinessType, O.Description as OfficeDesc, SP.Name as PartnerName, D.Description as DeptDesc, SM.Name as ManagerName, SC.Description as ClientStatus from Client C Left Join Name BN on C.NameID = BN.ID Left Join Contact CON1 on C.Contact1ID = CON1.ID Left Join Name NCON1 on CON1.NameID = NCON1.ID Left Join EntityType ET on C.EntityTypeID = ET.ID Left Join Client CP on C.ParentID = CP.ID Left Join Name PN on CP.NameID = PN.ID Left Join Address A on C.AddrID1 = A.ID Left Join BusinessType BT on C.BusinessTypeID = BT.ID  Left Join Office O on C.OfficeID = O.ID   Left Join Staff SP on C.PartnerID = SP.ID  Left Join Department D on C.DeptID = D.ID  Left Join Staff SM on C.ManagerID = SM.ID  Left Join ClientStatus SC on C.StatusID = SC.ID Where C.ID <> 0 ";
 
@@ -582,19 +582,19 @@ namespace VelroZo
                     {
                         // A NULL date makes Convert.ToDateTime throw. The exception is caught and
                         // the value is left null.
-                        TakeON = System.Convert.ToDateTime(oReader["TakeOnDate"]).ToString();
+                        strTakeOnDate = System.Convert.ToDateTime(oReader["TakeOnDate"]).ToString();
                     }
                     catch
                     {
-                        TakeON = null;
+                        strTakeOnDate = null;
                     }
 
                     try
                     {
-                        YE = System.Convert.ToDateTime(oReader["YearEnd"]).ToString();
+                        strYearEndText = System.Convert.ToDateTime(oReader["YearEnd"]).ToString();
 
                         dtYearEnd = System.Convert.ToDateTime(oReader["YearEnd"]);
-                        string mName = GetMonthName(dtYearEnd.Month);
+                        string strMonthName = GetMonthName(dtYearEnd.Month);
                         string strDay = dtYearEnd.Day.ToString();
                         // The suffix depends only on the last digit. For example, 2 gives "2nd "
                         // and 23 gives "23rd ", with the month name added after.
@@ -608,19 +608,19 @@ namespace VelroZo
                             strDay += "th ";
                         // This replaces the full date text set above, so a successful read always
                         // stores "day suffix month".
-                        YE = strDay + mName;
+                        strYearEndText = strDay + strMonthName;
                     }
                     catch
                     {
-                        YE = null;
+                        strYearEndText = null;
                     }
 
                     try
                     {
-                        ARD = System.Convert.ToDateTime(oReader["ARDate"]).ToString();
+                        strARDateText = System.Convert.ToDateTime(oReader["ARDate"]).ToString();
 
                         dtARDate = System.Convert.ToDateTime(oReader["ARDate"]);
-                        string mName = GetMonthName(dtARDate.Month);
+                        string strMonthName = GetMonthName(dtARDate.Month);
                         string strDay = dtARDate.Day.ToString();
                         if (strDay.Trim().EndsWith("1"))
                             strDay += "st ";
@@ -630,11 +630,11 @@ namespace VelroZo
                             strDay += "rd ";
                         else
                             strDay += "th ";
-                        ARD = strDay + mName;
+                        strARDateText = strDay + strMonthName;
                     }
                     catch
                     {
-                        ARD = null;
+                        strARDateText = null;
                     }
 
                     // In SQL, joining NULL address lines gives NULL, so a client with a missing
@@ -652,8 +652,8 @@ namespace VelroZo
                                         oReader["OtherRef"].ToString(), oReader["postCode1"].ToString(),
                                         oReader["Country1"].ToString(), oReader["Mobile1"].ToString(),
                                         oReader["Fax"].ToString(), oReader["SkypeID"].ToString(),
-                                        oReader["EMail1"].ToString(), TakeON, oReader["BusinessType"].ToString(),
-                                        YE, ARD, dblFees, dblWIP, oReader["OfficeDesc"].ToString(), 
+                                        oReader["EMail1"].ToString(), strTakeOnDate, oReader["BusinessType"].ToString(),
+                                        strYearEndText, strARDateText, dblFees, dblWIP, oReader["OfficeDesc"].ToString(), 
                                         oReader["PartnerName"].ToString(), oReader["DeptDesc"].ToString(), 
                                         oReader["ManagerName"].ToString(), oReader["ClientStatus"].ToString());
                 }
