@@ -65,9 +65,9 @@ namespace VelroZo
         /// FromDate and ToDate are tested against Convert.ToDateTime(null), which is
         /// DateTime.MinValue (0001-01-01). Leaving them at this default therefore stores NULL.
         /// </summary>
-        private DateTime StartDate = new DateTime(1,1,1);
+        private DateTime dtFromDate = new DateTime(1,1,1);
         private int intNoofEntries = 0;
-        private DateTime FinishDate = new DateTime(1,1,1);
+        private DateTime dtToDate = new DateTime(1,1,1);
         private string strIsRecurrence = "";
         private string strRecID = "";
         private string strRecAllDay = "";
@@ -411,8 +411,8 @@ namespace VelroZo
 		}
 		public DateTime FromDate
 		{
-			get {return StartDate;}
-			set{StartDate = value;}
+			get {return dtFromDate;}
+			set{dtFromDate = value;}
 		}
 		public int NoOfEntries
 		{
@@ -421,8 +421,8 @@ namespace VelroZo
 		}
 		public DateTime ToDate
 		{
-			get {return FinishDate;}
-			set{FinishDate = value;}
+			get {return dtToDate;}
+			set{dtToDate = value;}
 		}
 		public string IsRecurrence
 		{
