@@ -489,14 +489,14 @@ namespace VelroZo
 					int occcount = 0;
 					if (dr["OccurrenceCount"].ToString().Length > 0) occcount = System.Convert.ToInt32(dr["OccurrenceCount"].ToString().Trim());
 
-					DateTime ppsdate = System.Convert.ToDateTime(null);
-					if (dr["PatternStartDate"].ToString().Length > 0) ppsdate = System.Convert.ToDateTime(dr["PatternStartDate"].ToString());
+					DateTime patternstartdate = System.Convert.ToDateTime(null);
+					if (dr["PatternStartDate"].ToString().Length > 0) patternstartdate = System.Convert.ToDateTime(dr["PatternStartDate"].ToString());
 
-					DateTime ppedate = System.Convert.ToDateTime(null);
-					if (dr["PatternEndDate"].ToString().Length > 0) ppedate = System.Convert.ToDateTime(dr["PatternEndDate"].ToString());
+					DateTime patternenddate = System.Convert.ToDateTime(null);
+					if (dr["PatternEndDate"].ToString().Length > 0) patternenddate = System.Convert.ToDateTime(dr["PatternEndDate"].ToString());
 
-					DateTime ststime = System.Convert.ToDateTime(null);
-					if (dr["StartTime"].ToString().Length > 0) ststime = System.Convert.ToDateTime(dr["StartTime"].ToString());
+					DateTime starttime = System.Convert.ToDateTime(null);
+					if (dr["StartTime"].ToString().Length > 0) starttime = System.Convert.ToDateTime(dr["StartTime"].ToString());
 
 					int Range = 0;
 					if (dr["Range"].ToString().Length > 0) Range = System.Convert.ToInt32(dr["Range"].ToString().Trim());
@@ -543,9 +543,9 @@ namespace VelroZo
 					weekday,
 					noenddate,
 					occcount,
-					ppsdate,
-					ppedate,
-					ststime,
+					patternstartdate,
+					patternenddate,
+					starttime,
 					Range,
 					dr["AllDay"].ToString(),
 					dr["OffSite"].ToString(),

@@ -661,7 +661,7 @@ namespace VelroZo
 
             string strSQL = "";
 
-            ArrayList tnc = new ArrayList();
+            ArrayList arrNodes = new ArrayList();
 
             // Due means TaskRemind and Status are "Yes", SnoozeStatus is not "Yes", the reminder
             // time is earlier than the database server's getdate(), and TaskStatus is not
@@ -713,14 +713,14 @@ namespace VelroZo
 					// Each entry reads client name, hyphen, description, slash, start date in the
 					// current culture's format. A task without a client starts with the hyphen,
 					// and a NULL start leaves nothing after the slash.
-					tnc.Add(dr["CLIENTNAME"].ToString() + "-" + dr["TASKDESC"].ToString() + "/" + dr["STARTDATETIME"].ToString());
+					arrNodes.Add(dr["CLIENTNAME"].ToString() + "-" + dr["TASKDESC"].ToString() + "/" + dr["STARTDATETIME"].ToString());
 				}
 				dr.Close();
 				cmd.Dispose();
 
 				Cursor.Current = Cursors.Default;
 
-				return tnc;
+				return arrNodes;
 			}
 
 			catch (Exception pEX)
