@@ -142,17 +142,17 @@ namespace VelroZo
         // This is used to Update the SnoozeStatus
         public void UpdateSnoozeStatus()
         {
-            string strOneID = "";
+            string strSQL = "";
             string strIDs = "";
             // Expiry is judged by the server clock through GetDate(), while the save methods stamp
             // LastChangedOn and CreatedOn with the client's DateTime.Now. The two clocks can
             // differ.
-            strOneID = "select ID from task where SnoozeStatus=@SnoozeStatus and SnoozeDateTime<GetDate() ";
-            SqlCommand strThisCommand = new SqlCommand(strOneID, this.Connection);
+            strSQL = "select ID from task where SnoozeStatus=@SnoozeStatus and SnoozeDateTime<GetDate() ";
+            SqlCommand cmd = new SqlCommand(strSQL, this.Connection);
 
-            strThisCommand.Parameters.Add(new SqlParameter("@SnoozeStatus", SqlDbType.VarChar));
+            cmd.Parameters.Add(new SqlParameter("@SnoozeStatus", SqlDbType.VarChar));
 
-            strThisCommand.Parameters["@SnoozeStatus"].Value = "Yes";
+            cmd.Parameters["@SnoozeStatus"].Value = "Yes";
             SqlDataReader sqlReader = null;
             try
             {
@@ -161,7 +161,7 @@ namespace VelroZo
                     this.Connection.Open();
                 }
 
-                sqlReader = strThisCommand.ExecuteReader();
+                sqlReader = cmd.ExecuteReader();
 
                 while (sqlReader.Read())
                 {
@@ -184,12 +184,12 @@ namespace VelroZo
 
                     // The IDs are written into the text rather than passed as parameters. They
                     // come only from the integer ID column read above.
-                    strOneID = "UPDATE Task set SnoozeStatus=@SStatus where ID in (" + strIDs + ") ";
-                    strThisCommand.CommandText = strOneID;
+                    strSQL = "UPDATE Task set SnoozeStatus=@SStatus where ID in (" + strIDs + ") ";
+                    cmd.CommandText = strSQL;
 
-                    strThisCommand.Parameters.Add(new SqlParameter("@SStatus", SqlDbType.VarChar));
-                    strThisCommand.Parameters["@SStatus"].Value = "No";
-                    strThisCommand.ExecuteNonQuery();
+                    cmd.Parameters.Add(new SqlParameter("@SStatus", SqlDbType.VarChar));
+                    cmd.Parameters["@SStatus"].Value = "No";
+                    cmd.ExecuteNonQuery();
 
                 }
             }
@@ -200,23 +200,23 @@ namespace VelroZo
 
                 this.Connection.Close();
                 if (sqlReader != null) sqlReader.Close();
-                strThisCommand.Dispose();
+                cmd.Dispose();
             }
         }
         // This is used to Update the SnoozeStatus
         public void UpdateSnoozeStatusForMultiple()
         {
-            string strOneID = "";
+            string strSQL = "";
             string strIDs = "";
             // This clears the snooze on taskdetail rows whose TaskID and StaffID pair matches a
             // row with SnoozeStatus 'Yes' and a SnoozeDateTime before the server time.
-            strOneID = "update taskdetail set snoozestatus='No' where exists (select 1 from taskdetail t2 where t2.taskid = taskdetail.taskid and t2.StaffID = taskdetail.StaffID and t2.SnoozeStatus='Yes' and t2.SnoozeDateTime<GetDate() )";
+            strSQL = "update taskdetail set snoozestatus='No' where exists (select 1 from taskdetail t2 where t2.taskid = taskdetail.taskid and t2.StaffID = taskdetail.StaffID and t2.SnoozeStatus='Yes' and t2.SnoozeDateTime<GetDate() )";
 
-            SqlCommand strThisCommand = new SqlCommand(strOneID, this.Connection);
+            SqlCommand cmd = new SqlCommand(strSQL, this.Connection);
 
-            strThisCommand.Parameters.Add(new SqlParameter("@SnoozeStatus", SqlDbType.VarChar));
+            cmd.Parameters.Add(new SqlParameter("@SnoozeStatus", SqlDbType.VarChar));
 
-            strThisCommand.Parameters["@SnoozeStatus"].Value = "Yes";
+            cmd.Parameters["@SnoozeStatus"].Value = "Yes";
             SqlDataReader sqlReader = null;
             try
             {
@@ -226,7 +226,7 @@ namespace VelroZo
                 }
 
                 // The UPDATE runs when the reader is opened. No rows are read from it.
-                sqlReader = strThisCommand.ExecuteReader();
+                sqlReader = cmd.ExecuteReader();
                 sqlReader.Close();
             }
             catch (Exception Ex)
@@ -236,7 +236,7 @@ namespace VelroZo
 
                 this.Connection.Close();
                 if (sqlReader != null) sqlReader.Close();
-                strThisCommand.Dispose();
+                cmd.Dispose();
             }
         }
 
@@ -246,23 +246,23 @@ namespace VelroZo
             int Id = 0;
             try
             {
-                SqlCommand strThisCommand = new SqlCommand();
-                strThisCommand.Connection = this.Connection;
+                SqlCommand cmd = new SqlCommand();
+                cmd.Connection = this.Connection;
                 if (!(this.Connection.State == ConnectionState.Open))
                     this.Connection.Open();
                 // On an empty Task table MAX returns NULL, and Convert.ToInt32 throws on DBNull.
                 // That case reaches the catch block, which shows a message and returns 0.
                 String strSQL = "select Max(T.ID)as MID from Task T ";
-                strThisCommand.CommandText = strSQL;
+                cmd.CommandText = strSQL;
 
-                SqlDataReader orDataReader = strThisCommand.ExecuteReader();
+                SqlDataReader orDataReader = cmd.ExecuteReader();
                 if (orDataReader.Read())
                 {
                     Id = Convert.ToInt32(orDataReader["MID"]);
                 }
                 orDataReader.Close();
                 this.Connection.Close();
-                strThisCommand.Dispose();
+                cmd.Dispose();
 
 
             }

@@ -39,7 +39,7 @@ namespace VelroZo
 					boolTaskStatus = true;
 				}
 			}
-			string name = "";
+			string strTypeClause = "";
 			if (TaskType == "All")
 				SQLcom = "SELECT T.ID, T.TASKTYPE, T.CONTACTNAME AS CONTACT, S.NAME AS STAFFNAME, NA2.NAME AS CLIENTNAME, J.NAME AS JOBNAME, NSU.NAME AS SUPPLIERNAME, T.TASKDESC, " +
 					"T.STARTDATETIME, EndDateTime, T.StaffID, SC.Name as CreatedByName, T.AssignToID, T.CallTypeID, SA.Name as AssignToStaffName, CT.Description as CallType, T.TASKSTATUS, " +
@@ -55,11 +55,11 @@ namespace VelroZo
 				// parameter is needed for them.
 				if (TaskType == "Job Plan")
 				{
-					name = " T.PlanID>0";
+					strTypeClause = " T.PlanID>0";
 				}
 				else
 				{
-					name = " TaskType = @TaskType";
+					strTypeClause = " TaskType = @TaskType";
 				}
 
 				SQLcom = "SELECT T.ID, T.TASKTYPE, T.CONTACTNAME AS CONTACT, S.NAME AS STAFFNAME, NA2.NAME AS CLIENTNAME, J.NAME AS JOBNAME, NSU.NAME AS SUPPLIERNAME, T.TASKDESC, " +
@@ -69,7 +69,7 @@ namespace VelroZo
 					"LEFT OUTER JOIN CLIENT C ON T.CLIENTID = C.ID LEFT JOIN NAME NA2 ON  C.NAMEID = NA2.ID " +
 					"Left Join Supplier SU on T.SupplierID = SU.ID Left Join Name NSU on NSU.ID = SU.NameID Left Join Staff SA on T.AssignToID = SA.ID " +
 				"Left Join Staff SC on T.CreatedBy = SC.ID Left Join CommType CT on T.CallTypeID = CT.ID " +
-				"WHERE " + name + " " + WhereClause;
+				"WHERE " + strTypeClause + " " + WhereClause;
 			}
 			// Only one owner filter applies, checked in the order client, then supplier, then
 			// staff. A job filter applies only together with a client. The parameter block below

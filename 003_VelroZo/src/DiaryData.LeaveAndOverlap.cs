@@ -853,15 +853,15 @@ namespace VelroZo
 
                 while (myReader.Read())
                 {
-                    DateTime strStartingTime = Convert.ToDateTime(null);
+                    DateTime dtStartingTime = Convert.ToDateTime(null);
                     // A null date becomes DateTime.MinValue and is shown as that value's text, not
                     // as blank.
                     if (myReader["StartDateTime"].ToString().Length > 0)
-                        strStartingTime = Convert.ToDateTime(myReader["StartDateTime"].ToString());
+                        dtStartingTime = Convert.ToDateTime(myReader["StartDateTime"].ToString());
 
-                    DateTime strEndTime = Convert.ToDateTime(null);
+                    DateTime dtEndingTime = Convert.ToDateTime(null);
                     if (myReader["EndDateTime"].ToString().Length > 0)
-                        strEndTime = Convert.ToDateTime(myReader["EndDateTime"].ToString());
+                        dtEndingTime = Convert.ToDateTime(myReader["EndDateTime"].ToString());
 
                     int intID;
                     if (myReader["ID"].ToString().Length > 0)
@@ -879,8 +879,8 @@ namespace VelroZo
                     dtblAppointments.Rows.Add(intID.ToString(),
                                                 myReader["Source"].ToString(),
                                                 myReader["TaskType"].ToString(),
-                                                strStartingTime.ToString("dd/MM/yyyy HH:mm"),
-                                                strEndTime.ToString("dd/MM/yyyy HH:mm"),
+                                                dtStartingTime.ToString("dd/MM/yyyy HH:mm"),
+                                                dtEndingTime.ToString("dd/MM/yyyy HH:mm"),
                                                 myReader["TaskDesc"].ToString(),
                                                 clientID,
                                                 myReader["ClientName"].ToString(),

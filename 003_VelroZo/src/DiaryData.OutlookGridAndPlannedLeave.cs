@@ -20,7 +20,7 @@ namespace VelroZo
         {
             Cursor.Current = Cursors.WaitCursor;
 
-            DateTime dtStartTime, dtDateTime, dtEndDateTime, dtLastChangedOn;
+            DateTime dtRemindTime, dtDateTime, dtEndDateTime, dtLastChangedOn;
             Int32 intRefID;
             string strIsRecurrence;
             int intType;
@@ -188,9 +188,9 @@ namespace VelroZo
                     // A null column reads as DateTime.MinValue, because Convert.ToDateTime(null)
                     // returns that. The same rule applies to every date field below. Callers
                     // should treat MinValue as "no value".
-                    dtStartTime = System.Convert.ToDateTime(null);
+                    dtRemindTime = System.Convert.ToDateTime(null);
                     if (rdfetch["REMINDTIME"].ToString().Length > 0)
-                        dtStartTime = System.Convert.ToDateTime(rdfetch["REMINDTIME"].ToString());
+                        dtRemindTime = System.Convert.ToDateTime(rdfetch["REMINDTIME"].ToString());
 
                     dtDateTime = System.Convert.ToDateTime(null);
                     if (rdfetch["STARTDATETIME"].ToString().Length > 0)
@@ -308,7 +308,7 @@ namespace VelroZo
                         rdfetch["TASKPRIORITY"].ToString() ,
                         rdfetch["Location"].ToString() ,
                         rdfetch["TASKREMIND"].ToString() ,
-                        dtStartTime ,
+                        dtRemindTime ,
                         rdfetch["TASKNOTES"].ToString() ,
                         rdfetch["StaffID"].ToString() ,
                         rdfetch["CreatedByName"].ToString(),

@@ -612,20 +612,20 @@ namespace VelroZo
                     if (dr["ENDDATETIME"].ToString().Length > 0)
                         dtFinish = Convert.ToDateTime(dr["ENDDATETIME"].ToString());
 
-                    int intNotebook = 0;
+                    int intTaskRefID = 0;
 
                     // A NULL RefID is returned as 0.
                     if (dr["RefID"] == System.DBNull.Value)
-                        intNotebook = 0;
+                        intTaskRefID = 0;
                     else
-                        intNotebook = Convert.ToInt32(dr["RefID"].ToString());
+                        intTaskRefID = Convert.ToInt32(dr["RefID"].ToString());
 
                    
                     bool blnNotified = false;
 
                     objTable.Rows.Add(new object[] { Convert.ToInt32(dr["ID"].ToString()),dtRemind, dtStart,dtFinish,
 						dr["TASKDESC"].ToString(),dr["CLIENTNAME"].ToString(),
-                        dr["JOBNAME"].ToString(),dr["TASKTYPE"].ToString(),intNotebook});
+                        dr["JOBNAME"].ToString(),dr["TASKTYPE"].ToString(),intTaskRefID});
                 }
                 dr.Close();
                 cmd.Dispose();
