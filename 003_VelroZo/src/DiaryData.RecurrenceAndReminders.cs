@@ -258,8 +258,7 @@ namespace VelroZo
 
         private void SetBlankDate(DateTime dt)
         {
-            DateTime dt2 = new DateTime(1,1,1,0,0,0);
-            dt = dt2;
+            dt = new DateTime(1,1,1,0,0,0);
         }
         #endregion
 

@@ -29,15 +29,12 @@ namespace VelroZo
              strInstr = "UPDATE TASK SET TaskType = @TaskType, StaffID = @StaffID, ClientID = @ClientID, JobID = @JobID, SupplierID = @SupplierID, AssignToID = @AssignToID, FolderID = @FolderID, CallTypeID = @CallTypeID, ContactID = @ContactID, ContactName = @ContactName,TaskDesc = @TaskDesc, StartDateTime = @StartDateTime, EndDateTime = @EndDateTime, TaskStatus = @TaskStatus, TaskPriority = @TaskPriority, Location = @Location, TaskRemind = @TaskRemind, RemindTime = @RemindTime, TaskNotes = @TaskNotes, ContinuingTask = @ContinuingTask, LastChangedBy = @LastChangedBy, LastChangedOn = @LastChangedOn, Status = @Status , WipID=@WipID, ActivityID=@ActivityID, CostID=@CostID, Amount=@Amount, Unit=@Unit, RateID=@RateID, RateAmount=@RateAmount,AllDay=@AllDay,OffSite=@OffSite,Attachment = @Attachment,HasAttachment = @HasAttachment,Approved=@Approved,ApprovedBy=@ApprovedBy ";
          }
 
-         string strsinstr;
-
          // The snooze columns are written only when the reminder time has changed, so an unchanged
          // reminder keeps its current snooze. The clause starts with a comma because it extends
          // the SET list.
          if (dtOldRemindTime != RemindTime)
          {
-             strsinstr = ",SnoozeDateTime = @SnoozeDateTime,SnoozeStatus = @SnoozeStatus ";
-             strInstr = strInstr + strsinstr;
+             strInstr = strInstr + ",SnoozeDateTime = @SnoozeDateTime,SnoozeStatus = @SnoozeStatus ";
          }
 
          // The WHERE clause must be appended last, after any optional SET clauses.
@@ -276,14 +273,12 @@ namespace VelroZo
 
            //Update
              strInstr = "UPDATE TASK SET TaskType = @TaskType, StaffID = @StaffID, ClientID = @ClientID, JobID = @JobID, SupplierID = @SupplierID, AssignToID = @AssignToID, FolderID = @FolderID, CallTypeID = @CallTypeID, ContactID = @ContactID, ContactName = @ContactName,TaskDesc = @TaskDesc, StartDateTime = @StartDateTime, EndDateTime = @EndDateTime, TaskStatus = @TaskStatus, TaskPriority = @TaskPriority, Location = @Location, TaskRemind = @TaskRemind, RemindTime = @RemindTime, TaskNotes = @TaskNotes, ContinuingTask = @ContinuingTask, LastChangedBy = @LastChangedBy, LastChangedOn = @LastChangedOn, Status = @Status , WipID=@WipID, ActivityID=@ActivityID, CostID=@CostID, Amount=@Amount, Unit=@Unit, RateID=@RateID, RateAmount=@RateAmount,AllDay=@AllDay,OffSite=@OffSite,Attachment=@Attachment,HasAttachment=@HasAttachment,Approved=@Approved,ApprovedBy=@ApprovedBy ";
-         string strsinstr;
 
          // Snooze columns are included only when the reminder time differs from the value passed
          // in, leaving an existing snooze untouched otherwise.
          if (dtOldRemindTime != RemindTime)
          {
-             strsinstr = ",SnoozeDateTime = @SnoozeDateTime,SnoozeStatus = @SnoozeStatus ";
-             strInstr = strInstr + strsinstr;
+             strInstr = strInstr + ",SnoozeDateTime = @SnoozeDateTime,SnoozeStatus = @SnoozeStatus ";
          }
 
          // Appended after the optional snooze clause so the SET list stays contiguous.
