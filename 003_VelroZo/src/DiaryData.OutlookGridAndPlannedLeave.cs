@@ -470,7 +470,7 @@ namespace VelroZo
 			{
 				// On failure the message is shown and the weekend rows are still added. Callers
 				// then get weekends only, with no public holidays.
-				strErrMsg = SqlErr.Message.ToString();
+				strErrMsg = SqlErr.Message;
 				MessageBox.Show(strErrMsg);
 				if (dtblHolidays.Columns.Count == 0)
 				{

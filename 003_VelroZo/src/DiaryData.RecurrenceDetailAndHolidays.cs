@@ -226,7 +226,7 @@ namespace VelroZo
 			}
 			catch (SqlException err) //catch errors
 			{ 
-                ErrorMsg = err.Message.ToString();
+                ErrorMsg = err.Message;
 				myConnection.Close();
 				myCommand.Dispose();
 			}
@@ -282,7 +282,7 @@ namespace VelroZo
 			}
 			catch (SqlException err) //catch errors
 			{ 
-                ErrorMsg = err.Message.ToString();
+                ErrorMsg = err.Message;
 				myConnection.Close();
 				myCommand.Dispose();
 			}
