@@ -373,7 +373,7 @@ namespace VelroZo
 			// The count and the array size are both 629 and must stay equal, since
 			// InsertPublicHoliday indexes Holiday up to intRecCnt-1.
 			intRecCnt=629;
-			Holiday = new RecordHoliday[629];
+			Holiday = new RecordHoliday[intRecCnt];
 			// With a fixed count above this check never returns early; it only matters if the
 			// count becomes zero.
 			if(intRecCnt==0) return;
