@@ -306,11 +306,11 @@ namespace VelroZo
 		public double CalculateRateAmount(int intWIPID, double dblRateAmt, bool Internal)
 		{
 
-			bool boolDitto;
+			bool boolIsOutlay;
 
-			boolDitto = IsWIPOutlay(intWIPID);
+			boolIsOutlay = IsWIPOutlay(intWIPID);
 
-			if (!boolDitto)
+			if (!boolIsOutlay)
 			{
 				if (dblRateAmt == 0)
 					return 0;
@@ -363,7 +363,7 @@ namespace VelroZo
 				//CAPTURE THE SURCHARGE PERCENT.  
 				dblSurchargePercent = dblSurcharge;
 
-				if (boolDitto) //Outlay
+				if (boolIsOutlay) //Outlay
 				{
 					dblSurchargeAmount = (dblGrossAmount * 100) / (100 + dblSurcharge);
 					dblSurchargeAmount = dblGrossAmount - dblSurchargeAmount;
@@ -587,7 +587,7 @@ namespace VelroZo
 		//-------------------------------------------------------------------------------
 		public int GetBatchRecord(string ExpType)
 		{
-			int intCanPass = 0;
+			int intRecordCount = 0;
 			Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 			string strSelect = "SELECT  Count(*) AS TOTREC FROM WIP WHERE STAFFID = @STAFFID  AND BATCHID = @BATCHID AND YRPREFIX = @YRPREFIX AND TRANTYPE = @TRANTYPE AND YEARFLAG = 'C'";
 			if (ExpType == "Direct")
@@ -629,17 +629,17 @@ namespace VelroZo
 				{
 					if (rdr["TOTREC"].ToString() == "")
 					{
-						intCanPass = 0;
+						intRecordCount = 0;
 					}
 					else
 					{
-						intCanPass = Convert.ToInt32(rdr["TOTREC"].ToString());
+						intRecordCount = Convert.ToInt32(rdr["TOTREC"].ToString());
 					}
 				}
 				rdr.Close();
 				cmd.Dispose();
 				Cursor.Current = System.Windows.Forms.Cursors.Default;
-				return intCanPass;
+				return intRecordCount;
 			}
 			catch (SqlException ex)
 			{
@@ -647,7 +647,7 @@ namespace VelroZo
 				strErrMsg = ex.Message;
 				Connection.Close();
 				cmd.Dispose();
-				return intCanPass;
+				return intRecordCount;
 			}
 		}
 		//-------------------------------------------------------------------------------
