@@ -330,7 +330,7 @@ namespace VelroZo
                     if (Row["DISCOUNT"].ToString() != "")
                         dblDiscount = Convert.ToDouble(Row["DISCOUNT"].ToString());
 
-                    UpdateWIPAllocAmount(objSQlComm, Convert.ToDouble(dblDiscount + dblThisAlloc), 0d, Convert.ToInt32(Row["ID"]));
+                    UpdateWIPAllocAmount(objSQlComm, dblDiscount + dblThisAlloc, 0d, Convert.ToInt32(Row["ID"]));
                     UpdateJournalAllocAmount(objSQlComm, Convert.ToInt32(Row["JOURNALID"].ToString()),
                         dblDiscount + dblThisAlloc, 0d, dblDiscount, 0d);
 
@@ -403,13 +403,13 @@ namespace VelroZo
                 Dr = objSQlComm.ExecuteReader();
                 while (Dr.Read())
                 {
-                    if (((System.String)(Dr["TRANID"].ToString())) == "")
+                    if (Dr["TRANID"].ToString() == "")
                     {
                         intRecID = 0;
                     }
                     else
                     {
-                        intRecID = System.Convert.ToInt32((System.String)(Dr["TRANID"].ToString()));
+                        intRecID = System.Convert.ToInt32(Dr["TRANID"].ToString());
                     }
                 }
                 Dr.Close();
@@ -455,13 +455,13 @@ namespace VelroZo
                 Dr = objSQlComm.ExecuteReader();
                 while (Dr.Read())
                 {
-                    if (((System.String)(Dr["COSTCENTREID"].ToString())) == "")
+                    if (Dr["COSTCENTREID"].ToString() == "")
                     {
                         intRecID = 0;
                     }
                     else
                     {
-                        intRecID = System.Convert.ToInt32((System.String)(Dr["COSTCENTREID"].ToString()));
+                        intRecID = System.Convert.ToInt32(Dr["COSTCENTREID"].ToString());
                     }
                 }
                 Dr.Close();

@@ -262,7 +262,7 @@ namespace VelroZo
             {
                 con.Close();
                 con.Dispose();
-                MessageBox.Show("Read Currency Rate", err.Message.ToString());
+                MessageBox.Show("Read Currency Rate", err.Message);
                 return rate;
             }
         }
