@@ -233,9 +233,8 @@ namespace VelroZo
 				// transaction date is looked up instead.
 				if (dCurrencyRate == 0)
 				{
-					int iClient = intClient;
 					var dtDate = Convert.ToDateTime(row["TRANDATE"].ToString());
-					int iCurrencyID = ClientCurrencyID(iClient);
+					int iCurrencyID = ClientCurrencyID(intClient);
 					row["CONVERSIONRATE"] = GetCurrencyRate(iCurrencyID, dtDate);
 				}
 				else
