@@ -201,17 +201,17 @@ namespace VelroZo
         /// </summary>
         private int GetHeaderCostCentre(int intClient, int intJob)
         {
-            int dCostID = 0;
+            int intCostID = 0;
             foreach (DataRow dbrow in dblHeaderTable.Rows)
             {
                 if ((Convert.ToInt32(dbrow["CLIENTID"]) == intClient)  && ( Convert.ToInt32(dbrow["JOBID"])== intJob))
                 {
                     if (dbrow["COSTCENTREID"].ToString() != "")
-                        dCostID = Convert.ToInt32(dbrow["COSTCENTREID"]);
-                    return dCostID;
+                        intCostID = Convert.ToInt32(dbrow["COSTCENTREID"]);
+                    return intCostID;
                 }
             }
-            return dCostID;
+            return intCostID;
         }
 
         /// <summary>
@@ -238,17 +238,17 @@ namespace VelroZo
         /// </summary>
         private double GetHeaderAmount(int intClient, int intJob)
         {
-            double dbAlloc = 0;
+            double dbAmount = 0;
             foreach (DataRow dbrow in dblHeaderTable.Rows)
             {
                 if ((Convert.ToInt32(dbrow["CLIENTID"]) == intClient) && (Convert.ToInt32(dbrow["JOBID"]) == intJob))
                 {
                     if (dbrow["AMOUNT"].ToString() != "")
-                        dbAlloc = Convert.ToDouble(dbrow["AMOUNT"]);
-                    return dbAlloc;
+                        dbAmount = Convert.ToDouble(dbrow["AMOUNT"]);
+                    return dbAmount;
                 }
             }
-            return dbAlloc;
+            return dbAmount;
         }
 
         /// <summary>
@@ -558,7 +558,7 @@ namespace VelroZo
         public bool UpdateAllocatedAmtInControl(SqlCommand objSQlComm, int mID)
         {
             double dblFeeAmount = 0;
-            double dblBillAmount = 0;
+            double dblAllocPerc = 0;
             double dblTotalGross = 0;
             double dblGrossAmount = 0;
             double dblAllocAmount = 0;
@@ -635,7 +635,7 @@ namespace VelroZo
                     // Each Control line's share of the fee total is the fee total divided by the
                     // gross of the Sales Invoice and Fees Journal lines with this ID. With fees of
                     // 300 and a gross of 1200, the factor is 0.25.
-                    dblBillAmount = dblFeeAmount / dblTotalGross;
+                    dblAllocPerc = dblFeeAmount / dblTotalGross;
 
                     DataTable TempTable = new DataTable();
                     TempTable.Columns.Add("ID", System.Type.GetType("System.Int32"));
@@ -661,7 +661,7 @@ namespace VelroZo
 
                         // The share is rounded to two decimal places and capped at the line's
                         // gross. With a gross of 400 and a factor of 0.25, the share is 100.00.
-                        dblAllocAmount = Round( dblGrossAmount * dblBillAmount, 2);
+                        dblAllocAmount = Round( dblGrossAmount * dblAllocPerc, 2);
                         if (dblAllocAmount > dblGrossAmount)
                             dblAllocAmount = dblGrossAmount;
                         partDBRow["AllocAmount"] = dblAllocAmount;

@@ -272,15 +272,15 @@ namespace VelroZo
 			SqlDataReader objDataReader = null;
 
 			objDataReader = objSQlComm.ExecuteReader();
-			int dExists = 0;
+			int iCount = 0;
 			while (objDataReader.Read())
-				dExists = Convert.ToInt32(objDataReader["TCNT"].ToString());
+				iCount = Convert.ToInt32(objDataReader["TCNT"].ToString());
 
 			objDataReader.Close();
 			objSQlConnection.Close();
 			objSQlConnection.Dispose();
 			objSQlComm.Dispose();
-			return (dExists > 0);
+			return (iCount > 0);
 		}
 
 		public DataTable FetchAllocRecords(SqlCommand objSQlComm, int intClient, int intJob, int intFeesJournalID, bool IsDraftBill)

@@ -20,11 +20,11 @@ namespace VelroZo
 				
 				// A ConversionRate of 0 is treated as 1, so the converted amounts equal the raw
 				// ones. For example, NET 100, VAT 20 at rate 1.25 gives 125.00 and 25.00.
-				double CONVNET = ConversionRate;
-				if(CONVNET == 0)
-				CONVNET = 1;
-				double CONVNETAMOUNT = Round(NET * CONVNET,2);
-				double CONVVATAMT = Round(VATAmt * CONVNET,2);
+				double CONVRATE = ConversionRate;
+				if(CONVRATE == 0)
+				CONVRATE = 1;
+				double CONVNETAMOUNT = Round(NET * CONVRATE,2);
+				double CONVVATAMT = Round(VATAmt * CONVRATE,2);
 				double CONVGROSS = CONVNETAMOUNT + CONVVATAMT;
 				
 				// If rounding to 2 places turns a non-zero amount into 0, the unconverted amount
