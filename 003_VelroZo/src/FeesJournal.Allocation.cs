@@ -437,9 +437,9 @@ namespace VelroZo
             }
             objSQLReader.Close();
             
-            DataTable dbTbl1 = new DataTable("TEMPTABLE");
-            dbTbl1 = dbTbl.Copy();
-            foreach (DataRow dbRow1 in dbTbl1.Rows)
+            DataTable dbTblMasters = new DataTable("TEMPTABLE");
+            dbTblMasters = dbTbl.Copy();
+            foreach (DataRow dbRow1 in dbTblMasters.Rows)
             {
                 int mTranID = 0;
                 string mTranType = "";
@@ -476,25 +476,25 @@ namespace VelroZo
 
                 objSQlComm.CommandText = strSql;
 
-                DataTable dbTbl2 = new DataTable();
-                dbTbl2.Columns.Add("CostCentreID", System.Type.GetType("System.Int32"));
-                dbTbl2.Columns.Add("AllocAmount", System.Type.GetType("System.Double"));
-                dbTbl2.Columns.Add("AllocDisc", System.Type.GetType("System.Double"));
+                DataTable dbTblWIPAlloc = new DataTable();
+                dbTblWIPAlloc.Columns.Add("CostCentreID", System.Type.GetType("System.Int32"));
+                dbTblWIPAlloc.Columns.Add("AllocAmount", System.Type.GetType("System.Double"));
+                dbTblWIPAlloc.Columns.Add("AllocDisc", System.Type.GetType("System.Double"));
 
                 objSQLReader = objSQlComm.ExecuteReader();
                 while (objSQLReader.Read())
                 {
-                    dbTbl2.Rows.Add(Convert.ToInt32(objSQLReader["CostCentreID"].ToString()),
+                    dbTblWIPAlloc.Rows.Add(Convert.ToInt32(objSQLReader["CostCentreID"].ToString()),
                         Convert.ToDouble(objSQLReader["AllocAmount"].ToString()),
                         Convert.ToDouble(objSQLReader["AllocDisc"].ToString()));
                 }
                 objSQLReader.Close();
 
-                DataTable dbTbl3 = new DataTable("TEMPALLOCTABLE");
-                dbTbl3 = dbTbl2.Copy();
+                DataTable dbTblWIPAllocCopy = new DataTable("TEMPALLOCTABLE");
+                dbTblWIPAllocCopy = dbTblWIPAlloc.Copy();
                 // For every cost centre on the bill's WIP lines, this finds the matching Control
                 // journal line and queues its allocated amount and discount in dbTbl.
-                foreach (DataRow dbRow in dbTbl3.Rows)
+                foreach (DataRow dbRow in dbTblWIPAllocCopy.Rows)
                 {
                     try 
                     {

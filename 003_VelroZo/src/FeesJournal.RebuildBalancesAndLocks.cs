@@ -734,8 +734,8 @@ namespace VelroZo
             // Fees Journal row has a VAT date.
             DateTime dtDate = Convert.ToDateTime(null);
                 Cursor.Current = Cursors.WaitCursor;
-                string strSQL2 = "select VatDate from Journal where TranID=@TranID and TranType='Fees Journal' and VatDate is not null ";
-                SqlCommand cmdCommand = new SqlCommand(strSQL2, this.Connection);
+                string strSQL = "select VatDate from Journal where TranID=@TranID and TranType='Fees Journal' and VatDate is not null ";
+                SqlCommand cmdCommand = new SqlCommand(strSQL, this.Connection);
                 cmdCommand.Parameters.Add(new SqlParameter("@TranID", SqlDbType.Int));
                 cmdCommand.Parameters["@TranID"].Value = TranID;
                 try
