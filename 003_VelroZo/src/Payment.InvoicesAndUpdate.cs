@@ -475,7 +475,7 @@ namespace VelroZo
 
             try
             {
-                int Factor = 0;
+                int intCurrencyID = 0;
                 if (!boolInTran)
                 {
                     if (sqlConn.State == ConnectionState.Closed)
@@ -494,7 +494,7 @@ namespace VelroZo
                 reader = sqlComm.ExecuteReader();
                 while (reader.Read())
                 {
-                    Factor = System.Convert.ToInt32(reader["CurrencyID"].ToString());  
+                    intCurrencyID = System.Convert.ToInt32(reader["CurrencyID"].ToString());  
                 }
                 reader.Close();
                 if (!boolInTran)
@@ -503,7 +503,7 @@ namespace VelroZo
                     sqlConn.Close();
                 }
                 Cursor.Current = Cursors.Default;
-                return Factor;
+                return intCurrencyID;
 
             }
             catch (Exception error)

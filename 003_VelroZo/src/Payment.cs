@@ -981,7 +981,7 @@ namespace VelroZo
                 dsResult.Columns.Add("Locked", System.Type.GetType("System.String"));
 
 
-                string strTemp;
+                string strVATCodeRate;
                 while (objDataReader.Read())
                 {
 
@@ -989,9 +989,9 @@ namespace VelroZo
                     // Otherwise the code, rate and description are joined. For example, code "S",
                     // rate 20 and description "Standard" give "S 20%   Standard".
                     if (Convert.ToInt32(objDataReader["VATID"]) == 0)
-                        strTemp = "";
+                        strVATCodeRate = "";
                     else
-                        strTemp = Convert.ToString(objDataReader["VATCode"]) + " " + Convert.ToString(objDataReader["VATRate"]) + "%   " + Convert.ToString(objDataReader["Description"]);
+                        strVATCodeRate = Convert.ToString(objDataReader["VATCode"]) + " " + Convert.ToString(objDataReader["VATRate"]) + "%   " + Convert.ToString(objDataReader["Description"]);
 
                     // A line is a linked outlay if LinkedOutlay is "Yes", or if its nominal is the
                     // outlay control nominal from Settings. The second test applies whether
@@ -1023,7 +1023,7 @@ namespace VelroZo
                     // either throws here.
                     dsResult.Rows.Add(Convert.ToInt32(objDataReader["ID"]), Convert.ToInt32(objDataReader["VATRefID"]),
                                         Convert.ToDouble(objDataReader["NetAmount"]), Convert.ToInt32(objDataReader["VATID"]),
-                                        Convert.ToString(objDataReader["VATCode"]), Convert.ToDouble(objDataReader["VATRate"]), strTemp,
+                                        Convert.ToString(objDataReader["VATCode"]), Convert.ToDouble(objDataReader["VATRate"]), strVATCodeRate,
                                         Convert.ToDouble(objDataReader["VATAmount"]), Convert.ToDouble(objDataReader["GrossAmount"]),
                                         Convert.ToInt32(objDataReader["NominalID"]), Convert.ToString(objDataReader["NominalCode"]),
                                         Convert.ToString(objDataReader["NominalDesc"]), Convert.ToInt32(objDataReader["CostCentreID"]),
