@@ -162,7 +162,7 @@ namespace VelroZo
                         // Period 9999 and year flag "L" are still journalled but leave balances
                         // untouched. The amount goes in the third argument here and in the fourth
                         // in the contra call, matching the opposite journal sides.
-                        if ((intPeriodNo != 9999) && (strYearFlag != "L")) Functions.UpdateNomAnalBalance(objSQlComm, (int)intAnalysisID, dblCurrentCostAmount, 0);
+                        if ((intPeriodNo != 9999) && (strYearFlag != "L")) Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dblCurrentCostAmount, 0);
                     }
                 }
                 // An empty allocation table inserts nothing and still returns true, even when
@@ -295,7 +295,7 @@ namespace VelroZo
                 {
                     // The same gating applies as for the credits, so the debit and the credits
                     // update balances together or not at all.
-                    if ((intPeriodNo != 9999) && (strYearFlag != "L")) Functions.UpdateNomAnalBalance(objSQlComm, (int)intDiscountID, 0, dblDiscAmount);
+                    if ((intPeriodNo != 9999) && (strYearFlag != "L")) Functions.UpdateNomAnalBalance(objSQlComm, intDiscountID, 0, dblDiscAmount);
                 }
                 return (true);
             }
