@@ -25,7 +25,6 @@ namespace VelroZo
             int intRecID = 0;
             int intTranID = 0;
             SqlDataReader sqlR = null;
-            DataTable dt = null;
 
             Cursor.Current = Cursors.WaitCursor;
 
@@ -36,7 +35,6 @@ namespace VelroZo
 
             try
             {
-                dt = new DataTable();
                 SqlCommand sqlCom1 = new SqlCommand();
                 sqlCom1.Connection = this.Connection;
                 sqlCom1.Transaction = SaveTran;

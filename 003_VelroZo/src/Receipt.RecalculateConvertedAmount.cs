@@ -21,7 +21,6 @@ namespace VelroZo
             double dblConvDiffAmt=0;
             int intRowID = 0;
             SqlDataReader dtrDataReader = null;
-            DataTable DataTable=null;
             
             Cursor.Current= Cursors.WaitCursor;
             
@@ -33,7 +32,6 @@ namespace VelroZo
 
             try
 			{ 
-                DataTable= new DataTable();
 				
                 SqlCommand oCmd = new SqlCommand();
                 oCmd.Connection = this.Connection;
