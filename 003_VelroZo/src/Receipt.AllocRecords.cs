@@ -204,11 +204,11 @@ namespace VelroZo
                     // allocation against the row. It then becomes 0.
                     if (dr["INVNO"].ToString() != "")
                         intInvNo = SetIntegerValue(dr["INVNO"].ToString());
-                    double dblDiscount=0;
-                    // dblDiscount holds this receipt's allocated amount (THISALLOC), not the
-                    // discount. It is 0 when no allocation row joined.
+                    double dblThisAlloc=0;
+                    // dblThisAlloc holds this receipt's allocated amount (THISALLOC). It is 0
+                    // when no allocation row joined.
                     if (dr["THISALLOC"].ToString() != "")
-                        dblDiscount = SetDoubleValue(dr["THISALLOC"].ToString());
+                        dblThisAlloc = SetDoubleValue(dr["THISALLOC"].ToString());
                     double dblLogDisc = 0;
                     if (dr["DISCOUNT"].ToString() != "")
                         dblLogDisc = SetDoubleValue(dr["DISCOUNT"].ToString());
@@ -231,9 +231,9 @@ namespace VelroZo
                         SetDoubleValue(dr["ALLOCAMOUNT"].ToString()),
                         dblUnAllocated,
                         dblLogDisc,
-                        dblDiscount,
+                        dblThisAlloc,
                         dblLogDisc,
-                        dblDiscount,
+                        dblThisAlloc,
                         SetDoubleValue(dr["CONVERSIONRATE"].ToString())
                         );
                 }

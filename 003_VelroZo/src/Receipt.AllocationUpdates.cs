@@ -24,7 +24,7 @@ namespace VelroZo
             objSQlComm.Parameters.Clear();
             try
             {
-                string lstrsqlstmt = ""; double ldblCreditAmt = 0; double ldblAlloc = 0;
+                string lstrsqlstmt = ""; double ldblDebitAmt = 0; double ldblAlloc = 0;
                 foreach (DataRow dr in dblCostCentreAllocationDataTable.Rows)
                 {
                     // Each row adds the full parameter set again, so the collection has to be
@@ -120,7 +120,7 @@ namespace VelroZo
                     objSQlComm.Parameters["@LASTCHANGEDBY"].Value = intUserID;
                     objSQlComm.Parameters["@LASTCHANGEDON"].Value = DateTime.Now;
 
-                    ldblCreditAmt = SetDoubleValue(dr["AMOUNT"].ToString());
+                    ldblDebitAmt = SetDoubleValue(dr["AMOUNT"].ToString());
                     ldblAlloc = SetDoubleValue(dr["ALLOCATION"].ToString());
                     // A row with no cost centre (COSTID 0) is posted to the default cost centre,
                     // so no journal line is written with cost centre 0.
@@ -132,9 +132,9 @@ namespace VelroZo
                     {
                         objSQlComm.Parameters["@COSTCENTREID"].Value = SetIntegerValue(dr["COSTID"].ToString());
                     }
-                    objSQlComm.Parameters["@DEBIT"].Value = ldblCreditAmt;
+                    objSQlComm.Parameters["@DEBIT"].Value = ldblDebitAmt;
                     objSQlComm.Parameters["@ALLOCAMOUNT"].Value = 0d;
-                    objSQlComm.Parameters["@DISCAMOUNT"].Value = ldblCreditAmt;
+                    objSQlComm.Parameters["@DISCAMOUNT"].Value = ldblDebitAmt;
                     objSQlComm.ExecuteNonQuery();
 
                     // The balance update runs once per cost-centre row, so the discount nominal
@@ -144,7 +144,7 @@ namespace VelroZo
                     {
                         // update Nominal and Analysis  netmovements if year is not closing
                         if (intPeriodNo != 9999 && strYearFlag != "L")
-                            Functions.UpdateNomAnalBalance(objSQlComm, intDiscountID, 0, ldblCreditAmt);
+                            Functions.UpdateNomAnalBalance(objSQlComm, intDiscountID, 0, ldblDebitAmt);
                     }
                 }
                 return true;

@@ -492,7 +492,7 @@ namespace VelroZo
         /// Only current-year receipts, where YEARFLAG is 'C', count. A matching DocNo from another
         /// year, or from another transaction type, does not block a number.
         /// </summary>
-        private bool LodgementExists(SqlCommand objSQlComm, string intLodgDoc)
+        private bool LodgementExists(SqlCommand objSQlComm, string strLodgDoc)
         {
             bool blnExists = false;
             objSQlComm.Parameters.Clear();
@@ -505,7 +505,7 @@ namespace VelroZo
             {
                 objSQlComm.CommandText = strSQLCommand;
                 objSQlComm.Parameters.Add(new SqlParameter("@DOCNO", SqlDbType.VarChar));
-                objSQlComm.Parameters["@DOCNO"].Value = intLodgDoc;
+                objSQlComm.Parameters["@DOCNO"].Value = strLodgDoc;
 
                 SqlDataReader objReader = null;
                 objReader = objSQlComm.ExecuteReader();
