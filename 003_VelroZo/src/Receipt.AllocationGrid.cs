@@ -240,7 +240,7 @@ namespace VelroZo
             AutoAllocationGridData.Rows.Clear();
 
             string strPurpose = "";
-            double dblAmt, dblAmt1, dblAmt2, dblAmt3, dblAmt4;
+            double dblAbsGross, dblTotalAlloc, dblThisAlloc, dblDiscount, dblRate;
             int intClientId;
             DateTime dtTranDate;
             int intClientCurrencyId;
@@ -250,30 +250,30 @@ namespace VelroZo
             // column order FetchAllocRecords returns.
             foreach (DataRow rw in AllocationGridCopy.Rows)
             {
-                dblAmt = Math.Abs(SetDoubleValue(rw["GROSSAMOUNT"].ToString()));
-                dblAmt1 = 0;
-                dblAmt2 = SetDoubleValue(rw["THISALLOC"].ToString());
-                dblAmt3 = SetDoubleValue(rw["DISCOUNT"].ToString());
+                dblAbsGross = Math.Abs(SetDoubleValue(rw["GROSSAMOUNT"].ToString()));
+                dblTotalAlloc = 0;
+                dblThisAlloc = SetDoubleValue(rw["THISALLOC"].ToString());
+                dblDiscount = SetDoubleValue(rw["DISCOUNT"].ToString());
 
                 if (SetIntegerValue(rw["INVNO"].ToString()) != 0)  //Exclude cash amount;
                 {
-                    dblAmt1 = GetTotalAllocAmount(objSQlComm, intClient, intJob, SetIntegerValue(rw["INVNO"].ToString()), Negative, false);
+                    dblTotalAlloc = GetTotalAllocAmount(objSQlComm, intClient, intJob, SetIntegerValue(rw["INVNO"].ToString()), Negative, false);
                     // Allocations already stored for this receipt (THISALLOC and DISCOUNT) are
                     // taken out of the total, so ALLOCAMOUNT counts only what other documents have
                     // allocated. For example, a total of 150 with 40 this allocation and 10
                     // discount gives 100.
-                    rw["ALLOCAMOUNT"] = dblAmt1 - (dblAmt2 + dblAmt3); 
+                    rw["ALLOCAMOUNT"] = dblTotalAlloc - (dblThisAlloc + dblDiscount); 
                     // UNALLOCATED is measured against the full stored total, including this
                     // receipt. For example, a gross of 200 with 150 allocated gives 50.
-                    rw["UNALLOCATED"] = dblAmt - dblAmt1;
+                    rw["UNALLOCATED"] = dblAbsGross - dblTotalAlloc;
                 }
                 else
                 {
                     // Rows without an invoice number (cash) take their allocated amount from the
                     // fetched row instead of querying ALLOCATION.
-                    dblAmt1 = Math.Abs(SetDoubleValue(rw["ALLOCAMOUNT"].ToString()));
-                    rw["ALLOCAMOUNT"] = dblAmt1 - (dblAmt2 + dblAmt3);
-                    rw["UNALLOCATED"] = Math.Abs(dblAmt)- Math.Abs(dblAmt1);
+                    dblTotalAlloc = Math.Abs(SetDoubleValue(rw["ALLOCAMOUNT"].ToString()));
+                    rw["ALLOCAMOUNT"] = dblTotalAlloc - (dblThisAlloc + dblDiscount);
+                    rw["UNALLOCATED"] = Math.Abs(dblAbsGross)- Math.Abs(dblTotalAlloc);
                 }
 
                 // A receipt ID of 0 is a new receipt. The proposed discount is copied in from
@@ -282,14 +282,14 @@ namespace VelroZo
                 if (intReceiptID == 0)
                 {
                     rw["DISCOUNT"] = rw["DISCAMOUNT"];
-                    rw["UNALLOCATED"] = dblAmt - dblAmt1 - SetDoubleValue(rw["DISCOUNT"]);
+                    rw["UNALLOCATED"] = dblAbsGross - dblTotalAlloc - SetDoubleValue(rw["DISCOUNT"]);
                 }
 
-                dblAmt4 = SetDoubleValue(rw["CONVERSIONRATE"].ToString());
+                dblRate = SetDoubleValue(rw["CONVERSIONRATE"].ToString());
                 // A conversion rate of 0 means the row has none. The rate is then looked up from
                 // the client's currency on the transaction date, and TRANDATE must parse as a
                 // date.
-                if (dblAmt4 == 0)
+                if (dblRate == 0)
                 {
                     intClientId = SetIntegerValue(rw["CLIENTID"].ToString());
                     dtTranDate = Convert.ToDateTime(rw["TRANDATE"].ToString());

@@ -452,7 +452,7 @@ namespace VelroZo
         /// </summary>
         private bool UpdateBillAllocAmount(SqlCommand objSQlComm, double OldAllocation, double OldDiscount, int intJournalID, string strTranType)
         {
-            bool Udupdate = false;
+            bool boolUpdated = false;
             objSQlComm.Parameters.Clear();
             try
             {
@@ -467,15 +467,15 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                 objSQlComm.Parameters["@ID"].Value = intJournalID;
                 objSQlComm.ExecuteNonQuery();
-                Udupdate = true;
+                boolUpdated = true;
             }
             catch (SqlException ex)
             {
                 ErrorMsg = ex.ToString();
                 objSQlComm.Dispose();
-                Udupdate = false;
+                boolUpdated = false;
             }
-            return Udupdate;
+            return boolUpdated;
         }
         /// <summary>
         /// Allocation and discount are cleared outright, whatever they held before, unlike the
@@ -483,7 +483,7 @@ namespace VelroZo
         /// </summary>
         private bool UpdateJournalAllocAmount(SqlCommand objSQlComm, int intJournalID, string strTranType)
         {
-            bool Udupdate = false;
+            bool boolUpdated = false;
             objSQlComm.Parameters.Clear();
             try
             {
@@ -496,15 +496,15 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                 objSQlComm.Parameters["@ID"].Value = intJournalID;
                 objSQlComm.ExecuteNonQuery();
-                Udupdate = true;
+                boolUpdated = true;
             }
             catch (SqlException ex)
             {
                 ErrorMsg = ex.ToString();
                 objSQlComm.Dispose();
-                Udupdate = false;
+                boolUpdated = false;
             }
-            return Udupdate;
+            return boolUpdated;
         }
         #endregion UpdateJournal
         #endregion AllocationUpdates

@@ -189,9 +189,9 @@ namespace VelroZo
                     if (sqlDataReader["JournalID"].ToString() != "")
                         intjournalid = SetIntegerValue(sqlDataReader["JournalID"].ToString());
 
-                    double douunallotedamt = 0;
+                    double dblUnallocated = 0;
                     if (sqlDataReader["Unallocated"].ToString() != "")
-                        douunallotedamt = SetDoubleValue(sqlDataReader["Unallocated"].ToString());
+                        dblUnallocated = SetDoubleValue(sqlDataReader["Unallocated"].ToString());
 
                     string transName = "";
                     if (sqlDataReader["Name"].ToString() != "")
@@ -210,7 +210,7 @@ namespace VelroZo
 						SetDoubleValue(sqlDataReader["GROSSAMOUNT"].ToString()),//grossamount
 						SetDoubleValue(sqlDataReader["GROSSAMOUNTFOREIGN"].ToString()),//grossamountforegin
 						SetDoubleValue(sqlDataReader["ALLOCAMOUNT"].ToString()),//allocamount
-						douunallotedamt,
+						dblUnallocated,
 						Disc_Amount,
                         Alloc_Amount }
 					);
@@ -497,9 +497,9 @@ namespace VelroZo
                     if (sqlDataReader["JournalID"].ToString() != "")
                         intjournalid = SetIntegerValue(sqlDataReader["JournalID"].ToString());
 
-                    double douunallotedamt = 0;
+                    double dblUnallocated = 0;
                     if (sqlDataReader["Unallocated"].ToString() != "")
-                        douunallotedamt = SetDoubleValue(sqlDataReader["Unallocated"].ToString());
+                        dblUnallocated = SetDoubleValue(sqlDataReader["Unallocated"].ToString());
 
                     string transName = "";
                     if (sqlDataReader["Name"].ToString() != "")
@@ -518,7 +518,7 @@ namespace VelroZo
 						SetDoubleValue(sqlDataReader["GROSSAMOUNT"].ToString()),//grossamount
 						SetDoubleValue(sqlDataReader["GROSSAMOUNTFOREIGN"].ToString()),//grossamountforegin
 						SetDoubleValue(sqlDataReader["ALLOCAMOUNT"].ToString()),//allocamount
-						douunallotedamt,
+						dblUnallocated,
 						Disc_Amount,
                         Alloc_Amount }
 					);
