@@ -86,7 +86,7 @@ namespace VelroZo
 	    	// The journal balances only if dblGrossAmount equals dblNetAmount + dblVATAmount. Net
 	    	// 100 and VAT 20 give a debit of 120 here, against credits of 20 on the VAT line and
 	    	// 100 on the analysis line.
-	    	AddDblParameter(objSQlComm,"@Debit", (double) dblGrossAmount);
+	    	AddDblParameter(objSQlComm,"@Debit", dblGrossAmount);
 	    	AddDblParameter(objSQlComm,"@Credit", (double) 0);
 	    	AddCharParameter(objSQlComm,"@Reconciled", strReconciled);
 
@@ -98,14 +98,14 @@ namespace VelroZo
 	    	AddIntParameter(objSQlComm, "@NoOfEntries", intNoOfEntries);
 	    	AddCharParameter(objSQlComm, "@Frequency", strFrequency);
 	    	AddCharParameter(objSQlComm, "@PutOnHold", strPutOnHold);
-	    	AddDblParameter(objSQlComm, "@VATAMOUNT",(double) dblVATAmount);
+	    	AddDblParameter(objSQlComm, "@VATAMOUNT",dblVATAmount);
 	    	AddIntParameter(objSQlComm, "@VATID", intVATID);
 	    	AddCharParameter(objSQlComm, "@VATCODE", strVATCode);
 
-	    	AddDblParameter(objSQlComm,"@VATRATE",(double) dblVATRate);
+	    	AddDblParameter(objSQlComm,"@VATRATE",dblVATRate);
 	    	AddIntParameter(objSQlComm, "@VATREFID",0);
-	    	AddDblParameter(objSQlComm, "@NETAMOUNT", (double)dblNetAmount);
-	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", (double) (dblNetAmount + dblVATAmount));
+	    	AddDblParameter(objSQlComm, "@NETAMOUNT", dblNetAmount);
+	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", dblNetAmount + dblVATAmount);
 	    	AddDblParameter(objSQlComm, "@BALANCE", (double) 0);
 	    	AddCharParameter(objSQlComm, "@PROFORMABILL", strProformaBill);
 	    	AddCharParameter(objSQlComm, "@IGNOREWIP", strIgnoreWIP);
@@ -151,7 +151,7 @@ namespace VelroZo
 	    	AddDblParameter(objSQlComm,"@Debit", (double) 0);
 	    	// The VAT line credits the VAT control account, with the sales control account as its
 	    	// analysis.
-	    	AddDblParameter(objSQlComm,"@Credit", (double) dblVATAmount);
+	    	AddDblParameter(objSQlComm,"@Credit", dblVATAmount);
 	    	AddCharParameter(objSQlComm,"@Reconciled", strReconciled);
 	    	AddDateParameter(objSQlComm, "@ReconcileDate", dtReconcileDate);
 	    	AddCharParameter(objSQlComm, "@Narration", strNarration);
@@ -161,15 +161,15 @@ namespace VelroZo
 	    	AddIntParameter(objSQlComm, "@NoOfEntries", intNoOfEntries);
 	    	AddCharParameter(objSQlComm, "@Frequency", strFrequency);
 	    	AddCharParameter(objSQlComm, "@PutOnHold", strPutOnHold);
-	    	AddDblParameter(objSQlComm, "@VATAMOUNT",(double) dblVATAmount);
+	    	AddDblParameter(objSQlComm, "@VATAMOUNT",dblVATAmount);
 	    	AddIntParameter(objSQlComm, "@VATID",intVATID);
 	    	AddCharParameter(objSQlComm, "@VATCODE",strVATCode);
-	    	AddDblParameter(objSQlComm,"@VATRATE",(double) dblVATRate);
+	    	AddDblParameter(objSQlComm,"@VATRATE",dblVATRate);
 	    	AddIntParameter(objSQlComm, "@VATREFID",0);
 	    	// On the VAT-only line, net and gross both equal the VAT amount. VAT 20 gives
 	    	// NETAMOUNT 20 and GROSSAMOUNT 20.
-	    	AddDblParameter(objSQlComm, "@NETAMOUNT", (double)dblVATAmount);
-	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", (double) dblVATAmount);
+	    	AddDblParameter(objSQlComm, "@NETAMOUNT", dblVATAmount);
+	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", dblVATAmount);
 	    	AddDblParameter(objSQlComm, "@BALANCE", (double) 0);
 	    	AddCharParameter(objSQlComm, "@PROFORMABILL", strProformaBill);
 	    	AddCharParameter(objSQlComm, "@IGNOREWIP", strIgnoreWIP);
@@ -206,7 +206,7 @@ namespace VelroZo
 	    	AddIntParameter(objSQlComm,"@NominalID", intAnalysisID);
 	    	AddIntParameter(objSQlComm,"@AnalysisID",intSalesControlID);
 	    	AddDblParameter(objSQlComm,"@Debit", (double) 0);
-	    	AddDblParameter(objSQlComm,"@Credit", (double) dblNetAmount);
+	    	AddDblParameter(objSQlComm,"@Credit", dblNetAmount);
 	    	AddCharParameter(objSQlComm,"@Reconciled", strReconciled);
 	    	AddDateParameter(objSQlComm, "@ReconcileDate", dtReconcileDate);
 	    	// The analysis line takes strSplitNarration. The master and VAT lines take
@@ -218,13 +218,13 @@ namespace VelroZo
 	    	AddIntParameter(objSQlComm, "@NoOfEntries", intNoOfEntries);
 	    	AddCharParameter(objSQlComm, "@Frequency", strFrequency);
 	    	AddCharParameter(objSQlComm, "@PutOnHold", strPutOnHold);
-	    	AddDblParameter(objSQlComm, "@VATAMOUNT",(double) dblVATAmount);
+	    	AddDblParameter(objSQlComm, "@VATAMOUNT",dblVATAmount);
 	    	AddIntParameter(objSQlComm, "@VATID", intVATID);
 	    	AddCharParameter(objSQlComm, "@VATCODE", strVATCode);
-	    	AddDblParameter(objSQlComm,"@VATRATE",(double) dblVATRate );
+	    	AddDblParameter(objSQlComm,"@VATRATE",dblVATRate );
 	    	AddIntParameter(objSQlComm, "@VATREFID",mVATRefID);
-	    	AddDblParameter(objSQlComm, "@NETAMOUNT", (double)dblNetAmount);
-	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", (double) (dblNetAmount + dblVATAmount));
+	    	AddDblParameter(objSQlComm, "@NETAMOUNT", dblNetAmount);
+	    	AddDblParameter(objSQlComm, "@GROSSAMOUNT", dblNetAmount + dblVATAmount);
 	    	AddDblParameter(objSQlComm, "@BALANCE", (double) 0);
 	    	AddCharParameter(objSQlComm, "@PROFORMABILL", strProformaBill);
 	    	AddCharParameter(objSQlComm, "@IGNOREWIP", strIgnoreWIP);
