@@ -16,7 +16,7 @@ namespace VelroZo
         {
             bool tExist = false;
             string strQuery = "select ID from WIP Where StaffID = @StaffID and yrPrefix = @yrPrefix and BatchID = @BatchID AND TRANTYPE = @TRANTYPE  ";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@StaffID", SqlDbType.Int));
             cmd.Parameters["@StaffID"].Value = intStaff;
             cmd.Parameters.Add(new SqlParameter("@yrPrefix", SqlDbType.Int));
@@ -31,7 +31,7 @@ namespace VelroZo
                 // success and is closed only on a SqlException; this pattern repeats in every
                 // query method here.
                 if (Connection.State == ConnectionState.Closed)
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
                 if (dr.Read())
@@ -48,7 +48,7 @@ namespace VelroZo
                 strErrMsg = ex.Message;
                 cmd.Parameters.Clear();
                 cmd.Dispose();
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 return false;
             }
         }
@@ -67,7 +67,7 @@ namespace VelroZo
             string strReturn = "";
 
             string strQuery = "select " + strFieldName + " from  " + strTableName + " Where Code = @Code";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@Code", SqlDbType.VarChar));
             cmd.Parameters["@Code"].Value = strValue;
 
@@ -76,7 +76,7 @@ namespace VelroZo
 
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -91,7 +91,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return strReturn;
             }
@@ -107,7 +107,7 @@ namespace VelroZo
 
             string strQuery = "SELECT CODE, NAME FROM JOB WHERE CODE = @JOBCODE AND CLIENTID = (SELECT ID FROM CLIENT WHERE CODE = @CLIENTCODE)";
 
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@JOBCODE", SqlDbType.VarChar));
             cmd.Parameters["@JOBCODE"].Value = strJobCd;
             cmd.Parameters.Add(new SqlParameter("@CLIENTCODE", SqlDbType.VarChar));
@@ -117,7 +117,7 @@ namespace VelroZo
 
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -132,7 +132,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return strReturn;
             }
@@ -148,14 +148,14 @@ namespace VelroZo
             string strReturn = "";
 
             string strQuery = "select Code from  " + strTableName + " Where " + strFieldName + " = @value";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@value", SqlDbType.VarChar));
             cmd.Parameters["@value"].Value = strValue;
             try
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -169,7 +169,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return strReturn;
             }
@@ -191,7 +191,7 @@ namespace VelroZo
             DataTable tblVouch = new DataTable();
             string strQuery = "select T.*, C.CODE AS CLIENTCODE, N.NAME, J.CODE AS JOBCODE, W.CODE AS WIPDrCODE, W.DESCRIPTION AS WIPDrDESC, A.CODE AS ACTIVITYCODE FROM WIP T LEFT OUTER JOIN CLIENT C ON  T.CLIENTID = C.ID LEFT OUTER JOIN JOB J ON  T.JOBID = J.ID LEFT OUTER JOIN WIPANALYSIS W ON  T.WIPDrID = W.ID LEFT OUTER JOIN ACTIVITY A ON  T.ACTIVITYID = A.ID LEFT JOIN NAME N ON  C.NAMEID = N.ID WHERE T.ID = @ID ";
 
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
             cmd.Parameters["@ID"].Value = intID;
             SqlDataReader dr = null;
@@ -199,7 +199,7 @@ namespace VelroZo
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 dr = cmd.ExecuteReader();
                 tblVouch.Columns.Add("ID", Type.GetType("System.String"));
@@ -335,7 +335,7 @@ namespace VelroZo
             {
                 Cursor.Current = Cursors.Default;
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 if (dr != null)
                     dr.Close();
                 cmd.Dispose();
@@ -365,7 +365,7 @@ namespace VelroZo
             if (strFilterOption == "P")
                 strQuery += "AND T.YEARFLAG = 'L'";
 
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             SqlDataReader dr = null;
             cmd.Parameters.Add(new SqlParameter("@STAFFID", SqlDbType.Int));
             cmd.Parameters["@STAFFID"].Value = intStaffID;
@@ -375,7 +375,7 @@ namespace VelroZo
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 dr = cmd.ExecuteReader();
                 tblVouch.Columns.Add("ID", Type.GetType("System.String"));
@@ -491,7 +491,7 @@ namespace VelroZo
             {
                 Cursor.Current = Cursors.Default;
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 if (dr != null)
                     dr.Close();
                 cmd.Dispose();
@@ -509,14 +509,14 @@ namespace VelroZo
         {
             DateTime dtDate = new DateTime(5000, 1, 1);
             string strQuery = "SELECT LEAVINGDATE FROM STAFF WHERE ID = @ID ";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
             cmd.Parameters["@ID"].Value = intStaff;
             try
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -534,7 +534,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return dtDate;
             }
@@ -548,14 +548,14 @@ namespace VelroZo
         {
             DateTime dtDate = new DateTime(5, 1, 1);
             string strQuery = "SELECT TAKEONDATE FROM STAFF WHERE ID = @ID ";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
             cmd.Parameters["@ID"].Value = intStaff;
             try
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -573,7 +573,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return dtDate;
             }
@@ -589,14 +589,14 @@ namespace VelroZo
         {
             double dblWIPLimit = 0;
             string Query = "select AmtAllowed from wipanalysis where  Code = @Code";
-            SqlCommand cmd = new SqlCommand(Query, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(Query, Connection);
             cmd.Parameters.Add(new SqlParameter("@Code", SqlDbType.VarChar));
             cmd.Parameters["@Code"].Value = strWIPCode;
             try
             {
                 if (Connection.State == ConnectionState.Closed)
                 {
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 }
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
@@ -614,7 +614,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return dblWIPLimit;
             }
@@ -631,14 +631,14 @@ namespace VelroZo
             {
                 bool tVal;
                 UserLock objLock = new UserLock();
-                objLock.Connection = (SqlConnection)Connection;
+                objLock.Connection = Connection;
                 objLock.UserID = intLogonUser;
                 // The lock code joins staff and year with no separator, e.g. staff 12 and year 24
                 // give "TS1224", with the batch number as LockUNO. ReleaseLock() must build the
                 // same code and LockUNO, or it will not match this lock.
                 objLock.LockCode = "TS" + intStaffID.ToString() + intYrPrefix.ToString();
                 objLock.LockUNO = intBatchID;
-                tVal = (bool)objLock.Insertlock();
+                tVal = objLock.Insertlock();
                 if (tVal == false)
                 {
                     // The lock's own message is joined directly to the words "this Time Sheet", so
@@ -654,7 +654,7 @@ namespace VelroZo
                 {
                     objLock.LockCode = "TS" + intStaffID.ToString() + intYrPrefix.ToString();
                     objLock.LockUNO = intBatchID;
-                    ((UserLock)objLock).Releaselock();
+                    objLock.Releaselock();
                     ErrorMsg = objLock.ErrorMsg;
                 }
                 // tVal now means "held for allocation", so it is negated: false means the sheet
@@ -679,13 +679,13 @@ namespace VelroZo
             {
                 bool tVal;
                 UserLock objLock = new UserLock();
-                objLock.Connection = (SqlConnection)Connection;
+                objLock.Connection = Connection;
                 objLock.UserID = intLogonUser;
                 // The code here is plain "TS" with the client ID as LockUNO. ReleaseLock(int) must
                 // use the same pair.
                 objLock.LockCode = "TS";
                 objLock.LockUNO = intClientID;
-                tVal = (bool)objLock.Insertlock();
+                tVal = objLock.Insertlock();
                 if (tVal == false)
                 {
                     ErrorMsg = objLock.ErrorMsg + "this Client";
@@ -696,7 +696,7 @@ namespace VelroZo
                 {
                     objLock.LockCode = "TS";
                     objLock.LockUNO = intClientID;
-                    ((UserLock)objLock).Releaselock();
+                    objLock.Releaselock();
                     ErrorMsg = objLock.ErrorMsg;
                 }
                 return !tVal;
@@ -718,11 +718,11 @@ namespace VelroZo
             {
                 bool tVal;
                 UserLock objLock = new UserLock();
-                objLock.Connection = (SqlConnection)Connection;
+                objLock.Connection = Connection;
                 objLock.UserID = intLogonUser;
                 objLock.LockCode = "TS" + intStaffID.ToString() + intYrPrefix.ToString();
                 objLock.LockUNO = intBatchID;
-                tVal = (bool)objLock.Releaselock();
+                tVal = objLock.Releaselock();
                 return tVal;
             }
             catch (Exception ex)
@@ -741,11 +741,11 @@ namespace VelroZo
             {
                 bool tVal;
                 UserLock objLock = new UserLock();
-                objLock.Connection = (SqlConnection)Connection;
+                objLock.Connection = Connection;
                 objLock.UserID = intLogonUser;
                 objLock.LockCode = "TS";
                 objLock.LockUNO = intClientID;
-                tVal = (bool)objLock.Releaselock();
+                tVal = objLock.Releaselock();
                 return tVal;
             }
             catch (Exception ex)
@@ -763,13 +763,13 @@ namespace VelroZo
         {
             bool blExist = false;
             string strQuery = "select code from wipanalysis where  type = 'Time'  and Productive = 'Productive' and ID = @ID";
-            SqlCommand cmd = new SqlCommand(strQuery, (SqlConnection)Connection);
+            SqlCommand cmd = new SqlCommand(strQuery, Connection);
             cmd.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
             cmd.Parameters["@ID"].Value = intWIP;
             try
             {
                 if (Connection.State == ConnectionState.Closed)
-                    ((SqlConnection)Connection).Open();
+                    Connection.Open();
                 SqlDataReader dr = null;
                 dr = cmd.ExecuteReader();
                 while (dr.Read())
@@ -783,7 +783,7 @@ namespace VelroZo
             catch (SqlException se)
             {
                 strErrMsg = se.Message;
-                ((SqlConnection)Connection).Close();
+                Connection.Close();
                 cmd.Dispose();
                 return false;
             }
