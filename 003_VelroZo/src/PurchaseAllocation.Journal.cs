@@ -25,7 +25,7 @@ namespace VelroZo
             bool boolAllocExist = false;
             double dblJournalAmt = 0, dblAllocAmt = 0;
             double dblJournalDiscAmt = 0, dblDiscountAmt = 0;
-            double dblNewVATAmt = 0, dblTotNewVATAmt = 0;
+            double dblNewVATAmt = 0, dblRemainingDisc = 0;
             int intCCRec = 0;
             int intLoopCnt = 0;
             bool boolPayment = false;
@@ -196,11 +196,11 @@ namespace VelroZo
                         intLoopCnt = 0;
                         // The amount moved out of suspense is capped at what suspense still holds.
                         // DiscountAmount only feeds the last row's share when the allocation fits
-                        // within that cap. Otherwise dblTotNewVATAmt starts at 0.
+                        // within that cap. Otherwise dblRemainingDisc starts at 0.
                         if (AllocAmount <= dblGrossTotAmount)
                         {
                             dblAllocAmt = AllocAmount;
-                            dblTotNewVATAmt = DiscountAmount;
+                            dblRemainingDisc = DiscountAmount;
                             dblAllocTotAmt = AllocAmount;
                         }
                         else
@@ -224,8 +224,8 @@ namespace VelroZo
                                 // rate). For example, 120 at 20% gives 20.00, leaving a net of
                                 // 100.00.
                                 dblNewVATAmt = Round(((dblJournalAmt * dblVATRate) / (100 + dblVATRate)), 2);
-                                dblJournalDiscAmt = dblTotNewVATAmt;
-                                dblTotNewVATAmt = 0;
+                                dblJournalDiscAmt = dblRemainingDisc;
+                                dblRemainingDisc = 0;
                             }
                             else
                             {
@@ -241,7 +241,7 @@ namespace VelroZo
                                 dblJournalDiscAmt = Round(Convert.ToDouble(dRow["Amount"]) * DiscountAmount/ dblGrossAmount, 2);
                                 // The discount is handled in the same way: earlier rows subtract
                                 // their rounded shares, and the last row takes what is left.
-                                dblTotNewVATAmt = dblTotNewVATAmt - dblJournalDiscAmt;
+                                dblRemainingDisc = dblRemainingDisc - dblJournalDiscAmt;
                             }
                             // The suspense cost centre never posts to itself. Its iteration still
                             // counts toward intLoopCnt.

@@ -199,14 +199,14 @@ namespace VelroZo
                     dtabSuspTrans.Columns.Add("CostCentreID", System.Type.GetType("System.String"));
                     dtabSuspTrans.Columns.Add("Amount", System.Type.GetType("System.Decimal"));
 
-                    Boolean IsPayment = false;
+                    Boolean blnSuspenseFound = false;
                     while (sdrData.Read())
                     {
-                        if (!IsPayment)
+                        if (!blnSuspenseFound)
                         {
                             if (Convert.ToInt32(sdrData["CostCentreID"]) == SuspenseCostCentreID)
                             {
-                                IsPayment = true;
+                                blnSuspenseFound = true;
                                 
                             }
                         }
@@ -224,7 +224,7 @@ namespace VelroZo
                     // and discount still to hand out across the cost-centre rows.
                     dblPayAmount = AllocAmount;
                     dblInvPayAmount = DiscountAmount;
-                    Double dblSuppAmt = 1;
+                    Double dblSuppRate = 1;
                     // When bank and supplier currencies differ, the totals to split are divided by
                     // the supplier currency rate for the payment date and rounded to two places,
                     // so 120.00 at a rate of 1.2 becomes 100.00. A rate of 0 is replaced by 1 so
@@ -232,10 +232,10 @@ namespace VelroZo
                     if (intBankCurr != intSuppCurr)
                     {
 
-                        dblSuppAmt = GetCurrencyRate(intSuppCurr, dtmTranDate, dblExistingConversionRate);
-                        if (dblSuppAmt == 0) dblSuppAmt = 1;
-                        dblPayAmount = Round(dblPayAmount / dblSuppAmt, 2);
-                        dblInvPayAmount = Round(dblInvPayAmount / dblSuppAmt, 2);
+                        dblSuppRate = GetCurrencyRate(intSuppCurr, dtmTranDate, dblExistingConversionRate);
+                        if (dblSuppRate == 0) dblSuppRate = 1;
+                        dblPayAmount = Round(dblPayAmount / dblSuppRate, 2);
+                        dblInvPayAmount = Round(dblInvPayAmount / dblSuppRate, 2);
 
                     }
                   
@@ -258,15 +258,15 @@ namespace VelroZo
                         else
                         {
                             // Each earlier row gets its share of the document total, rounded to
-                            // two places: row amount × AllocAmount ÷ dblInvoiceAmount ÷ dblSuppAmt.
+                            // two places: row amount × AllocAmount ÷ dblInvoiceAmount ÷ dblSuppRate.
                             // A 200 row on a 300 document with 90 allocated gets 60.00 in the same
                             // currency. The shares are converted at the same rate as the running
                             // remainders set above.
-                            dblAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * AllocAmount / dblInvoiceAmount / dblSuppAmt, 2);
+                            dblAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * AllocAmount / dblInvoiceAmount / dblSuppRate, 2);
                             dblPayAmount = dblPayAmount - dblAmount;
                             // dblConvPayAmount holds this row's discount share, and it is later
                             // written to DiscAmount on the control leg.
-                            dblConvPayAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * DiscountAmount / dblInvoiceAmount / dblSuppAmt, 2);
+                            dblConvPayAmount = Round(Convert.ToDouble(dtrRow["Amount"]) * DiscountAmount / dblInvoiceAmount / dblSuppRate, 2);
                             dblInvPayAmount = dblInvPayAmount - dblConvPayAmount;
                         }
 

@@ -13,7 +13,7 @@ namespace VelroZo
         {
             try
             {
-                bool blnErr;
+                bool blnLocked;
                 UserLock sysLock = new UserLock();
                 sysLock.Connection = this.Connection;
                 sysLock.UserID = UserID;
@@ -24,8 +24,8 @@ namespace VelroZo
                     {
                         sysLock.LockCode = "SA";
                         sysLock.LockUNO = SupplierID;
-                        blnErr = sysLock.Insertlock();
-                        if (blnErr == false)
+                        blnLocked = sysLock.Insertlock();
+                        if (blnLocked == false)
                         {
                             // The lock's own message is kept and this suffix appended, so it must
                             // read as a complete sentence.
