@@ -17,7 +17,7 @@ namespace VelroZo
         {
             string strSQL;
             int intVATRefID = 0;
-            int p = 0;
+            int intRecCount = 0;
             SqlDataReader rsCount = null;
 
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
@@ -227,7 +227,7 @@ namespace VelroZo
                 rsCount = sqlComm.ExecuteReader();
 
                 if (rsCount.Read())
-                    p = System.Convert.ToInt32(rsCount["TotRec"]);
+                    intRecCount = System.Convert.ToInt32(rsCount["TotRec"]);
 
                 rsCount.Close();
 
@@ -235,7 +235,7 @@ namespace VelroZo
                 // cost centre inserts it, and each later split only adds its amounts. For example,
                 // splits of net 100 with VAT 20 and net 50 with VAT 10 leave the control line at
                 // Credit 180, NetAmount 150, VATAmount 30 and GrossAmount 180.
-                if (p > 0)
+                if (intRecCount > 0)
                 {
                     strSQL = "UPDATE RecurringJournal SET Debit = Debit + @Debit, Credit = Credit + @Credit, ";
                     strSQL += "NetAmount = NetAmount + @NetAmount, VATAmount = VATAmount + @VATAmount, ";

@@ -31,7 +31,7 @@ namespace VelroZo
             SqlDataReader sqlRd = null;
             Cursor.Current = Cursors.WaitCursor;
             double dblmarkupamt = 0;
-            double MarkupPercInDouble = 0;
+            double dblMarkupAmount = 0;
             // Amount plus markup. For example, 100 at 15 percent gives 100 + 100 * 15 * 0.01 =
             // 115. A zero percent leaves it equal to Amount. A negative percent gives a figure
             // below cost.
@@ -39,7 +39,7 @@ namespace VelroZo
             // This is the markup money, not a percent. It is the difference above cost, so 115 -
             // 100 = 15 in the example. It is stored in MarkupAmount, and the percent itself goes
             // to MarkupPercent.
-            MarkupPercInDouble = dblmarkupamt - Amount;
+            dblMarkupAmount = dblmarkupamt - Amount;
             try
             {
                 // When the caller already holds a transaction, this insert joins it on the shared
@@ -167,7 +167,7 @@ namespace VelroZo
                 sqlComm.Parameters["@CostNetAmount"].Value = Amount;
                 sqlComm.Parameters["@CostVATAmount"].Value = 0;
                 sqlComm.Parameters["@MarkupPercent"].Value = dblDefaultMarkupPercent;
-                sqlComm.Parameters["@MarkupAmount"].Value = MarkupPercInDouble;
+                sqlComm.Parameters["@MarkupAmount"].Value = dblMarkupAmount;
                 sqlComm.ExecuteNonQuery();
 
                 // Commit and cleanup happen only when this method began the transaction. A
