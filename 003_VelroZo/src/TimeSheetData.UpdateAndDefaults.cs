@@ -984,7 +984,7 @@ namespace VelroZo
         /// </summary>
         public int GetYrPrefix(int BatchID, int intStaff)
         {
-            int intBatch = 0;
+            int intMaxYrPrefix = 0;
             string strSQL = "select Max(YrPrefix) AS MAXYRPREFIX from WIP Where BatchID=@BatchID and StaffID=@StaffID";
             SqlCommand objCommand = new SqlCommand(strSQL, this.Connection);
             objCommand.Parameters.Add(new SqlParameter("@StaffID", SqlDbType.Int));
@@ -1006,18 +1006,18 @@ namespace VelroZo
                 {
                     if (objReader["MAXYRPREFIX"].ToString() == "")
                     {
-                        intBatch = 0;
+                        intMaxYrPrefix = 0;
                     }
                     else
                     {
-                        intBatch = Convert.ToInt32(objReader["MAXYRPREFIX"].ToString());
+                        intMaxYrPrefix = Convert.ToInt32(objReader["MAXYRPREFIX"].ToString());
                     }
                 }
 
                 objReader.Close();
                 objCommand.Dispose();
 
-                return intBatch;
+                return intMaxYrPrefix;
             }
             catch (SqlException ex)
             {

@@ -766,9 +766,9 @@ namespace VelroZo
                     if (sqlReader["CreatedOn"].ToString().Length > 0)
                         datCreatedOn = Convert.ToDateTime(sqlReader["CreatedOn"].ToString());
 
-                    DateTime datLastChnagedOn = Convert.ToDateTime(null);
+                    DateTime datLastChangedOn = Convert.ToDateTime(null);
                     if (sqlReader["LastChangedOn"].ToString().Length > 0)
-                        datLastChnagedOn = Convert.ToDateTime(sqlReader["LastChangedOn"].ToString());
+                        datLastChangedOn = Convert.ToDateTime(sqlReader["LastChangedOn"].ToString());
 
 
                     bool blnPassed;
@@ -864,7 +864,7 @@ namespace VelroZo
                                                       sqlReader["CreatedBy"].ToString(),
                                                       datCreatedOn,
                                                       sqlReader["LastChangedBy"].ToString(),
-                                                      datLastChnagedOn,
+                                                      datLastChangedOn,
                                                       "",
                                                       sqlReader["Name"].ToString(),
                                                       blnReviewed,
