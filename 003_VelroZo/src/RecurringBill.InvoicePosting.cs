@@ -457,9 +457,9 @@ namespace VelroZo
         /// </summary>
         private double Round(double dblVal, int intDigit)
         {
-            double A = System.Convert.ToDouble(System.Convert.ToString(dblVal * Math.Pow(10, intDigit)));
-            A = Math.Sign(A) * Math.Abs(Math.Floor(A + 0.5));
-            return A / Math.Pow(10.0, intDigit);
+            double dblTemp = System.Convert.ToDouble(System.Convert.ToString(dblVal * Math.Pow(10, intDigit)));
+            dblTemp = Math.Sign(dblTemp) * Math.Abs(Math.Floor(dblTemp + 0.5));
+            return dblTemp / Math.Pow(10.0, intDigit);
         }
 
         // FUNCTION TO RECALCULATE CONVERTED AMOUNT OF ALL POSTINGS
