@@ -11,82 +11,82 @@ namespace VelroZo
 	public class  ChargeoutRates
 	{
 
-		int z;
-		string aa;
-		DateTime ab;
-		DateTime ac;
-		double ad;
-		double ae;
-		double af;
-		double ag;
-		double ah;
-		double ai;
-		double aj;
-		double ak;
-		double al;
-		double am;
-		double an;
-		double ao;
-		double ap;
-		double aq;
-		double ar;
-		double at;
-		double au;
-		double av;
-		string aw;
-		string ax;
-		string ay;
-		string az;
-		string ba;
-		string bb;
-		string bc;
-		string bd;
-		string be;
-		double bf;
-		double bg;
-		int bh;
-		DateTime bi;
-		int bj;
-		DateTime bk;
-		string bl;
-		public int RefID { get {return z;} set {z = value;}}
-		public string RefType { get {return aa;} set {aa = value;}}
-		public DateTime RateStartDate { get {return ab;} set {ab = value;}}
-		public DateTime RateEndDate { get {return ac;} set {ac = value;}}
-		public double ChargeRate1 { get {return ad;} set {ad = value;}}
-		public double ChargeRate2 { get {return ae;} set {ae = value;}}
-		public double ChargeRate3 { get {return af;} set {af = value;}}
-		public double ChargeRate4 { get {return ag;} set {ag = value;}}
-		public double ChargeRate5 { get {return ah;} set {ah = value;}}
-		public double ChargeRate6 { get {return ai;} set {ai = value;}}
-		public double ChargeRate7 { get {return aj;} set {aj = value;}}
-		public double ChargeRate8 { get {return ak;} set {ak = value;}}
-		public double ChargeRate9 { get {return al;} set {al = value;}}
-		public double CostRate1 { get {return am;} set {am = value;}}
-		public double CostRate2 { get {return an;} set {an = value;}}
-		public double CostRate3 { get {return ao;} set {ao = value;}}
-		public double CostRate4 { get {return ap;} set {ap = value;}}
-		public double CostRate5 { get {return aq;} set {aq = value;}}
-		public double CostRate6 { get {return ar;} set {ar = value;}}
-		public double CostRate7 { get {return at;} set {at = value;}}
-		public double CostRate8 { get {return au;} set {au = value;}}
-		public double CostRate9 { get {return av;} set {av = value;}}
-		public string Desc1 { get {return aw;} set {aw = value;}}
-		public string Desc2 { get {return ax;} set {ax = value;}}
-		public string Desc3 { get {return ay;} set {ay = value;}}
-		public string Desc4 { get {return az;} set {az = value;}}
-		public string Desc5 { get {return ba;} set {ba = value;}}
-		public string Desc6 { get {return bb;} set {bb = value;}}
-		public string Desc7 { get {return bc;} set {bc = value;}}
-		public string Desc8 { get {return bd;} set {bd = value;}}
-		public string Desc9 { get {return be;} set {be = value;}}
-		public double Mileage { get {return bf;} set {bf = value;}}
-		public double TransferRate { get {return bg;} set {bg = value;}}
-		public int CreatedBy { get {return bh;} set {bh = value;}}
-		public DateTime CreatedOn { get {return bi;} set {bi = value;}}
-		public int LastChangedBy { get {return bj;} set {bj = value;}}
-		public DateTime LastChangedOn { get {return bk;} set {bk = value;}}
-		public string ConnStr { get {return bl;} set {bl = value;}}
+		int intRefID;
+		string strRefType;
+		DateTime dtRateStartDate;
+		DateTime dtRateEndDate;
+		double dblChargeRate1;
+		double dblChargeRate2;
+		double dblChargeRate3;
+		double dblChargeRate4;
+		double dblChargeRate5;
+		double dblChargeRate6;
+		double dblChargeRate7;
+		double dblChargeRate8;
+		double dblChargeRate9;
+		double dblCostRate1;
+		double dblCostRate2;
+		double dblCostRate3;
+		double dblCostRate4;
+		double dblCostRate5;
+		double dblCostRate6;
+		double dblCostRate7;
+		double dblCostRate8;
+		double dblCostRate9;
+		string strDesc1;
+		string strDesc2;
+		string strDesc3;
+		string strDesc4;
+		string strDesc5;
+		string strDesc6;
+		string strDesc7;
+		string strDesc8;
+		string strDesc9;
+		double dblMileage;
+		double dblTransferRate;
+		int intCreatedBy;
+		DateTime dtCreatedOn;
+		int intLastChangedBy;
+		DateTime dtLastChangedOn;
+		string strConnStr;
+		public int RefID { get {return intRefID;} set {intRefID = value;}}
+		public string RefType { get {return strRefType;} set {strRefType = value;}}
+		public DateTime RateStartDate { get {return dtRateStartDate;} set {dtRateStartDate = value;}}
+		public DateTime RateEndDate { get {return dtRateEndDate;} set {dtRateEndDate = value;}}
+		public double ChargeRate1 { get {return dblChargeRate1;} set {dblChargeRate1 = value;}}
+		public double ChargeRate2 { get {return dblChargeRate2;} set {dblChargeRate2 = value;}}
+		public double ChargeRate3 { get {return dblChargeRate3;} set {dblChargeRate3 = value;}}
+		public double ChargeRate4 { get {return dblChargeRate4;} set {dblChargeRate4 = value;}}
+		public double ChargeRate5 { get {return dblChargeRate5;} set {dblChargeRate5 = value;}}
+		public double ChargeRate6 { get {return dblChargeRate6;} set {dblChargeRate6 = value;}}
+		public double ChargeRate7 { get {return dblChargeRate7;} set {dblChargeRate7 = value;}}
+		public double ChargeRate8 { get {return dblChargeRate8;} set {dblChargeRate8 = value;}}
+		public double ChargeRate9 { get {return dblChargeRate9;} set {dblChargeRate9 = value;}}
+		public double CostRate1 { get {return dblCostRate1;} set {dblCostRate1 = value;}}
+		public double CostRate2 { get {return dblCostRate2;} set {dblCostRate2 = value;}}
+		public double CostRate3 { get {return dblCostRate3;} set {dblCostRate3 = value;}}
+		public double CostRate4 { get {return dblCostRate4;} set {dblCostRate4 = value;}}
+		public double CostRate5 { get {return dblCostRate5;} set {dblCostRate5 = value;}}
+		public double CostRate6 { get {return dblCostRate6;} set {dblCostRate6 = value;}}
+		public double CostRate7 { get {return dblCostRate7;} set {dblCostRate7 = value;}}
+		public double CostRate8 { get {return dblCostRate8;} set {dblCostRate8 = value;}}
+		public double CostRate9 { get {return dblCostRate9;} set {dblCostRate9 = value;}}
+		public string Desc1 { get {return strDesc1;} set {strDesc1 = value;}}
+		public string Desc2 { get {return strDesc2;} set {strDesc2 = value;}}
+		public string Desc3 { get {return strDesc3;} set {strDesc3 = value;}}
+		public string Desc4 { get {return strDesc4;} set {strDesc4 = value;}}
+		public string Desc5 { get {return strDesc5;} set {strDesc5 = value;}}
+		public string Desc6 { get {return strDesc6;} set {strDesc6 = value;}}
+		public string Desc7 { get {return strDesc7;} set {strDesc7 = value;}}
+		public string Desc8 { get {return strDesc8;} set {strDesc8 = value;}}
+		public string Desc9 { get {return strDesc9;} set {strDesc9 = value;}}
+		public double Mileage { get {return dblMileage;} set {dblMileage = value;}}
+		public double TransferRate { get {return dblTransferRate;} set {dblTransferRate = value;}}
+		public int CreatedBy { get {return intCreatedBy;} set {intCreatedBy = value;}}
+		public DateTime CreatedOn { get {return dtCreatedOn;} set {dtCreatedOn = value;}}
+		public int LastChangedBy { get {return intLastChangedBy;} set {intLastChangedBy = value;}}
+		public DateTime LastChangedOn { get {return dtLastChangedOn;} set {dtLastChangedOn = value;}}
+		public string ConnStr { get {return strConnStr;} set {strConnStr = value;}}
 		// Functions follow
 		private static string CleanTableName(string strTableName)
 		{
