@@ -35,16 +35,12 @@ namespace VelroZo
 
 		public void InitDatabaseFields()
 		{
-			int	i1=0;
-			string j1="";
-			double x1=0;
-
-			intID			=int.Parse(i1.ToString());
-			strBankCode		=j1;
-			strBankName		=j1;
-			dblBalance		=x1;
-			intUserID		=i1;
-			strMode			=j1;
+			intID			=0;
+			strBankCode		="";
+			strBankName		="";
+			dblBalance		=0;
+			intUserID		=0;
+			strMode			="";
 			intCurrency		= 0;
 		}
 
