@@ -111,8 +111,8 @@ namespace VelroZo
 
 				if (oReader.Read())
 				{
-					BankCode 	= (string)oReader["BankCode"].ToString ();
-					BankName 	= (string)oReader["BankName"].ToString ();
+					BankCode 	= oReader["BankCode"].ToString ();
+					BankName 	= oReader["BankName"].ToString ();
 					CurrencyID	= 0;
 					try
 					{
