@@ -51,37 +51,32 @@ namespace VelroZo
 		/// </summary>
 		public void InitDatabaseFields()
 		{
-			int i = 0;
-			DateTime j = dtNull;
-			string p = "";
-			double as_num = 0;
-
 			boolPracticeYrEnd = false;
-			intTranID = i;
-			strTranType = p;
-			strDocNO = p;
-			strRefNO = p;
-			dtTranDate = j;
-			intPeriodNo = i;
-			strPeriodDesc = p;
-			intNominalID1 = i;
-			strNominalCode1 = p;
-			strNominalDesc1 = p;
-			intNominalID2 = i;
-			strNominalCode2 = p;
-			strNominalDesc2 = p;
-			dblAmount = as_num;
-			strNarration = p;
-			strHeaderNarration = p;
-			intCreatedBy = i;
-			dtCreatedOn = j;
-			intLastChangedBy = i;
-			dtLastChangedOn = j;
-			strErrMsg = p;
-			strErrType = p;
-			intCostCentreID = i;
-			strCostCentreCode = p;
-			strCostCentreDesc = p;
+			intTranID = 0;
+			strTranType = "";
+			strDocNO = "";
+			strRefNO = "";
+			dtTranDate = dtNull;
+			intPeriodNo = 0;
+			strPeriodDesc = "";
+			intNominalID1 = 0;
+			strNominalCode1 = "";
+			strNominalDesc1 = "";
+			intNominalID2 = 0;
+			strNominalCode2 = "";
+			strNominalDesc2 = "";
+			dblAmount = 0;
+			strNarration = "";
+			strHeaderNarration = "";
+			intCreatedBy = 0;
+			dtCreatedOn = dtNull;
+			intLastChangedBy = 0;
+			dtLastChangedOn = dtNull;
+			strErrMsg = "";
+			strErrType = "";
+			intCostCentreID = 0;
+			strCostCentreCode = "";
+			strCostCentreDesc = "";
 
 		}
 
