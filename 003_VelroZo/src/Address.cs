@@ -2816,18 +2816,18 @@ namespace VelroZo
             int recCount = 0;
             string strSql = "";
             string strTable="";
-            string st="";
+            string strRefType="";
             System.Collections.ArrayList al = new System.Collections.ArrayList();
             // The link types come from every AddressLink row for this address, so a type can
             // appear more than once. Each repeat runs the same count again.
             al=CheckRefType();
             for (int i = 0; i < al.Count; i++)
             {
-                 st= Convert.ToString(al[i]);
-                strTable=st;
+                 strRefType= Convert.ToString(al[i]);
+                strTable=strRefType;
                 // AddressLink rows typed "Officers" are checked against the Contact table, because
                 // no Officers table is queried here.
-                if(st=="Officers")
+                if(strRefType=="Officers")
                     strTable="Contact";
                 // For each link type, counts AddressLink rows that tie this address to a record
                 // whose own AddrID1 to AddrID3 columns do not already hold it. A link only counts
@@ -2846,7 +2846,7 @@ namespace VelroZo
                     objSQlComm.Parameters.Add(new SqlParameter("@AddressKey", System.Data.SqlDbType.Int));
                     objSQlComm.Parameters["@AddressKey"].Value = this.intID;
                     objSQlComm.Parameters.Add(new SqlParameter("@RefType", System.Data.SqlDbType.VarChar));
-                    objSQlComm.Parameters["@RefType"].Value = st;
+                    objSQlComm.Parameters["@RefType"].Value = strRefType;
 
                     objSQlComm.Connection.Open();
                     objSqlDr = objSQlComm.ExecuteReader();
