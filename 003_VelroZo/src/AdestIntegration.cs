@@ -100,12 +100,12 @@ namespace VelroZo {
             // An empty code returns AdestData as it stands, without querying the archive.
             if (ClientCode == "") return this.AdestData;
             string strSqlSt = "";
-            OleDbConnection FoxConnX = null;
+            OleDbConnection DBConn = null;
             OleDbCommand DBCmd = null;
             OleDbDataReader DBReader = null;
             strConnString = "Provider=MicroSoft.Jet.OLEDB.4.0; Data Source=" + this.AdestDataPath + " ";
             try {
-                FoxConnX = new OleDbConnection(strConnString);
+                DBConn = new OleDbConnection(strConnString);
                 // The table name is joined into the SQL text, not passed as a parameter, so
                 // AdestTable must hold a plain table name; only the client code is a parameter.
                 // Reference and DocType fill the ReferenceNumber and DocumentType columns by
@@ -115,17 +115,17 @@ namespace VelroZo {
                 DBCmd.CommandText = strSqlSt;
                 DBCmd.Parameters.Add(new OleDbParameter("@ClientCode", OleDbType.VarChar));
                 DBCmd.Parameters["@ClientCode"].Value = ClientCode;
-                DBCmd.Connection = FoxConnX;
+                DBCmd.Connection = DBConn;
                 DBCmd.Connection.Open();
                 DBReader = DBCmd.ExecuteReader();
-                string ClntName = "";
+                string strDate = "";
                 while (DBReader.Read()) {
-                    ClntName = "";
+                    strDate = "";
                     // A null date leaves the Date column as an empty string; otherwise it is
                     // reformatted, e.g. 7 March 2015 becomes "07/03/2015".
                     if (DBReader["Date"] != DBNull.Value) {
                         DateTime ApplnDate = Convert.ToDateTime(DBReader["Date"].ToString());
-                        ClntName = ApplnDate.ToString("dd/MM/yyyy");
+                        strDate = ApplnDate.ToString("dd/MM/yyyy");
                     }
                     // Rows are appended to the shared AdestData, so repeated calls add to the rows
                     // already there instead of replacing them.
@@ -133,7 +133,7 @@ namespace VelroZo {
                         new object[] {
                     Convert.ToInt32(DBReader["DocMasterID"].ToString()),
                     Convert.ToInt32(DBReader["LocationID"].ToString()),
-                    ClntName,
+                    strDate,
                     Convert.ToInt32(DBReader["Reference"].ToString()),
                     Convert.ToString(DBReader["DocType"].ToString()),
                     Convert.ToString(DBReader["FileType"].ToString()),
@@ -157,8 +157,8 @@ namespace VelroZo {
                         dr["DocumentPath"] = strPath;
                     }
                 }
-                FoxConnX.Close();
-                FoxConnX.Dispose();
+                DBConn.Close();
+                DBConn.Dispose();
                 DBCmd.Dispose();
                 return this.AdestData;
             } catch (OleDbException ex) {
