@@ -135,9 +135,9 @@ namespace VelroZo {
                     Convert.ToInt32(DBReader["LocationID"].ToString()),
                     strDate,
                     Convert.ToInt32(DBReader["Reference"].ToString()),
-                    Convert.ToString(DBReader["DocType"].ToString()),
-                    Convert.ToString(DBReader["FileType"].ToString()),
-                    Convert.ToString(DBReader["Status"].ToString()),
+                    DBReader["DocType"].ToString(),
+                    DBReader["FileType"].ToString(),
+                    DBReader["Status"].ToString(),
                     ""
                 }
                     );
