@@ -718,7 +718,7 @@ namespace VelroZo
 			if (NominalID==0)
 				return 0;
 			string strSQLQuery = "";
-			double dRiff = 0;
+			double dBalance = 0;
 			double dTempDebit = 0;
 			double dTempCredit = 0;
 			SqlDataReader dsNewBankReconcile = null;
@@ -864,25 +864,25 @@ namespace VelroZo
 							if (dSubTotal!=0)
 							{
 								if (dTempDebit!=0)
-									dRiff =  dRiff + dSubTotal;
+									dBalance =  dBalance + dSubTotal;
 								if (dTempCredit!=0)
-									dRiff =  dRiff - dSubTotal;							
+									dBalance =  dBalance - dSubTotal;							
 							}
 							else
 							{
 								if (dTempDebit!=0)
-									dRiff =  dRiff + dTempDebit;
+									dBalance =  dBalance + dTempDebit;
 								if (dTempCredit!=0)
-									dRiff =  dRiff - dTempCredit;													
+									dBalance =  dBalance - dTempCredit;													
 							}
 
 						}
 						else
 						{
 							if (dTempDebit!=0)
-								dRiff =  dRiff + dTempDebit;
+								dBalance =  dBalance + dTempDebit;
 							if (dTempCredit!=0)
-								dRiff =  dRiff - dTempCredit;
+								dBalance =  dBalance - dTempCredit;
 						}
 					}
 					else
@@ -892,9 +892,9 @@ namespace VelroZo
 						dTempDebit = SetDoubleValue(dsNewBankReconcile["Debit"]);
 						dTempCredit = SetDoubleValue(dsNewBankReconcile["Credit"]);
 						if (dTempDebit!=0)
-							dRiff =  dRiff + dTempDebit;
+							dBalance =  dBalance + dTempDebit;
 						if (dTempCredit!=0)
-							dRiff =  dRiff - dTempCredit;
+							dBalance =  dBalance - dTempCredit;
 					}
 				}
 				dsNewBankReconcile.Close();
@@ -902,7 +902,7 @@ namespace VelroZo
 				sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
-				return dRiff;
+				return dBalance;
 			}
 			catch (SqlException ErrorMessage)
 			{
