@@ -719,16 +719,16 @@ namespace VelroZo
             {
                 this.Connection.Open();
             }
-            SqlCommand cmdCurExcRate = new SqlCommand(sqlQry, this.Connection);
+            SqlCommand cmdPracticeCurrency = new SqlCommand(sqlQry, this.Connection);
             try
             {
-                SqlDataReader outCurExcRate = null;
-                outCurExcRate = cmdCurExcRate.ExecuteReader();
-                while (outCurExcRate.Read())
+                SqlDataReader outPracticeCurrency = null;
+                outPracticeCurrency = cmdPracticeCurrency.ExecuteReader();
+                while (outPracticeCurrency.Read())
                 {
                     try
                     {
-                        iCurrId = Convert.ToInt32(outCurExcRate["CurrencyID"].ToString());
+                        iCurrId = Convert.ToInt32(outPracticeCurrency["CurrencyID"].ToString());
                     }
                     catch
                     {
@@ -736,15 +736,15 @@ namespace VelroZo
                     // Stop after the first row even when Settings holds more.
                     break;
                 }
-                outCurExcRate.Close();
-                cmdCurExcRate.Dispose();
+                outPracticeCurrency.Close();
+                cmdPracticeCurrency.Dispose();
                 return iCurrId;
             }
             catch (SqlException err)
             {
                 Cursor.Current = Cursors.Default;
                 ErrorMsg = err.ToString();
-                cmdCurExcRate.Dispose();
+                cmdPracticeCurrency.Dispose();
                 return 0;
             }
         }
