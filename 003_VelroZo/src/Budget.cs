@@ -32,17 +32,14 @@ namespace VelroZo
 
         public void InitDatabaseFields()
         {
-            int intVal = 0;
-            string strVal = "";
-
-            intID = intVal;
-            strDescription = strVal;
-            strBudgetType = strVal;
-            strPeriod = strVal;
-            strAnalysis = strVal;
-            strBudgetBy = strVal;
-            intUserID = intVal;
-            strMode = strVal;
+            intID = 0;
+            strDescription = "";
+            strBudgetType = "";
+            strPeriod = "";
+            strAnalysis = "";
+            strBudgetBy = "";
+            intUserID = 0;
+            strMode = "";
         }
 
         public int ID
