@@ -1013,9 +1013,9 @@ namespace VelroZo
         /// </summary>
         private bool IsMultipleReceipt(string strDocNo)
         {
-            bool b = false;
+            bool boolMultRec = false;
             if (strDocNo == "")
-                return b;
+                return boolMultRec;
             string strSQL;
             DataSet ds = new DataSet();
             SqlConnection con = new SqlConnection(this.Connection.ConnectionString);
@@ -1043,11 +1043,11 @@ namespace VelroZo
                 int i = ds.Tables[0].Rows.Count;
                 // A single match does not count as multiple; at least two rows are needed.
                 if (i > 1)
-                    b = true;
+                    boolMultRec = true;
                 ds.Dispose();
                 cmd.Dispose();
                 con.Close();
-                return b;
+                return boolMultRec;
             }
             catch (SqlException err)
             {
@@ -1056,7 +1056,7 @@ namespace VelroZo
                 cmd.Dispose();
                 con.Close();
                 Cursor.Current = Cursors.Default;
-                return b;
+                return boolMultRec;
             }
         }
         double SetDoubleValue(object Val)
@@ -1075,26 +1075,26 @@ namespace VelroZo
         /// </summary>
         DateTime SetDateTimeValue(object Val)
         {
-            DateTime dblVal = new DateTime(1, 1, 1);
+            DateTime dtVal = new DateTime(1, 1, 1);
             try
             {
-                dblVal = Convert.ToDateTime(Val);
+                dtVal = Convert.ToDateTime(Val);
             }
             catch { }
-            return dblVal;
+            return dtVal;
         }
         /// <summary>
         /// Returns 0 when the value cannot be converted, including DBNull.
         /// </summary>
         int SetIntegerValue(object Val)
         {
-            int dblVal = 0;
+            int intVal = 0;
             try
             {
-                dblVal = Convert.ToInt32(Val);
+                intVal = Convert.ToInt32(Val);
             }
             catch { }
-            return dblVal;
+            return intVal;
         }
         /// <summary>
         /// Takes lock code "BT" with number 0 for UserID on the shared connection. Returns false
