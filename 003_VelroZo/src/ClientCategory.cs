@@ -66,16 +66,16 @@ namespace VelroZo
 		/// </summary>
 		private bool Validate()
 		{
-			bool i = true;
+			bool bRes = true;
 			if (Description.Trim() == "")
 			{
 				strErrMsg ="Category Name Missing";
-				i = false;
+				bRes = false;
 			}
 
-			if (i == false)
+			if (bRes == false)
 			{
-				return i;
+				return bRes;
 			}
 
 			SqlDataReader sqlRd = null;
@@ -102,14 +102,14 @@ namespace VelroZo
 					if(Convert.ToInt32(sqlRd["CNT"]) > 0)
 					{
 						strErrMsg ="This category already exists";
-						i = false;
+						bRes = false;
 					}
 				}
 			}
 			catch(SqlException se)
 			{
 				strErrMsg = se.Message;
-				i=false;
+				bRes=false;
 			}
 			finally
 			{
@@ -121,7 +121,7 @@ namespace VelroZo
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
 			}
-			return i;
+			return bRes;
 		}
 
 		/// <summary>
