@@ -424,7 +424,7 @@ namespace VelroZo
         /// </summary>
         public int GetMaxID()
         {
-            int intRecordCnt = 0;
+            int intMaxID = 0;
             if (sqlConn.State != ConnectionState.Closed)
             {
                 sqlConn.Close();
@@ -445,12 +445,12 @@ namespace VelroZo
                     while (sqlRS.Read())
                     {
                         if (sqlRS["CNT"] != DBNull.Value)
-                            intRecordCnt = Convert.ToInt32(sqlRS["CNT"].ToString());
+                            intMaxID = Convert.ToInt32(sqlRS["CNT"].ToString());
                     }
                     sqlRS.Close();
                     cmd.Dispose();
-                    if (intRecordCnt > 0)
-                        return intRecordCnt;
+                    if (intMaxID > 0)
+                        return intMaxID;
                     else
                         return -1;
                 }
@@ -468,7 +468,7 @@ namespace VelroZo
 
             }
             // Reached only if ExecuteReader returned null, in which case the value is still 0.
-            return intRecordCnt;
+            return intMaxID;
         }
 
     }
