@@ -52,9 +52,9 @@ namespace VelroZo
 					// The sign is flipped so that a debit of 150.00 becomes a debit change of
 					// -150.00 on that nominal, undoing the original posting.
 					if(myReader["TRANSUBTYPE"].ToString() == "Master Control")
-						Functions.UpdateNomAnalBalance(DeleteSQlComm, System.Convert.ToInt32(myReader["NOMINALID"].ToString()), 0, System.Convert.ToDouble(-1 * System.Convert.ToDouble(myReader["DEBIT"].ToString())));
+						Functions.UpdateNomAnalBalance(DeleteSQlComm, System.Convert.ToInt32(myReader["NOMINALID"].ToString()), 0, -1 * System.Convert.ToDouble(myReader["DEBIT"].ToString()));
 					if(myReader["TRANSUBTYPE"].ToString() == "Analysis")
-						Functions.UpdateNomAnalBalance(DeleteSQlComm, System.Convert.ToInt32(myReader["NOMINALID"].ToString()), System.Convert.ToDouble(-1 * System.Convert.ToDouble(myReader["CREDIT"].ToString())), 0);
+						Functions.UpdateNomAnalBalance(DeleteSQlComm, System.Convert.ToInt32(myReader["NOMINALID"].ToString()), -1 * System.Convert.ToDouble(myReader["CREDIT"].ToString()), 0);
 				}
 				myReader.Close();
 				objJournalSQlComm.Dispose();
