@@ -152,7 +152,7 @@ namespace VelroZo
        /// </summary>
        public bool CheckForDuplicateNode(string strName, int intParentFolderID, string strRefType, int intRefID)
        {
-           int rowsAffected = 0;
+           int intDuplicateCount = 0;
            using (SqlConnection conn = new SqlConnection(ConnStr))
            {
                try
@@ -171,13 +171,13 @@ namespace VelroZo
                    if (intRefID>0)AddIntParameter(objSQLCmd, "@RefID", intRefID);
                    try
                    {
-                       rowsAffected = (int)(objSQLCmd.ExecuteScalar());
+                       intDuplicateCount = (int)(objSQLCmd.ExecuteScalar());
                    }
                    catch (SqlException)
                    {
                        // A SqlException becomes -1, which is not 0, so the method reports a
                        // duplicate. Other exceptions leave the count at 0 and report no duplicate.
-                       rowsAffected=-1;
+                       intDuplicateCount=-1;
                    }
                }
                catch
@@ -186,7 +186,7 @@ namespace VelroZo
                }
                
            }
-           if (rowsAffected == 0) return false;
+           if (intDuplicateCount == 0) return false;
            else return true;
        }
        /// <summary>
@@ -389,10 +389,10 @@ namespace VelroZo
                strSql =strSql +" union all ";
                strSql = strSql + " select count(FolderID) as FolderID from CommunicationDtl where FolderID in (" + strIDToDelte + ")";
               
-               SqlDataAdapter objSQLcmd = new SqlDataAdapter(strSql, conn);
+               SqlDataAdapter objSQLDa = new SqlDataAdapter(strSql, conn);
                try
                {
-                   objSQLcmd.Fill(dtTable);
+                   objSQLDa.Fill(dtTable);
                }
                catch
                {
