@@ -1501,7 +1501,7 @@ namespace VelroZo
             // containing null values.  Test for this
             string strSQLString;
             int maxID = 0;
-            bool bRowExists = false;
+            bool bCounterIsNull = false;
 
             SqlDataReader objDataReader = null;
 
@@ -1519,17 +1519,16 @@ namespace VelroZo
 
             if (objDataReader.Read())
             {
-                // A NULL here means the counter has never been issued. The flag name reads the
-                // other way round: true means the column is still NULL and must be started at 1,
-                // not incremented.
+                // A NULL here means the counter has never been issued, so the column must be
+                // started at 1, not incremented.
                 if (objDataReader["MaxVal"] == DBNull.Value)
-                { bRowExists = true; }
+                { bCounterIsNull = true; }
             }
 
             objDataReader.Close();
 
             // If table was populated then increment the value
-            if (!bRowExists)
+            if (!bCounterIsNull)
             {
                 // The increment and the read-back run as one batch on the same command, so the
                 // caller gets the value just stored. For example, a column holding 41 becomes 42
