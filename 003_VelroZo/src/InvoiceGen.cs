@@ -457,7 +457,7 @@ public bool FetchData()
 				// zeros.
 				int intDocPrefixDigit = 0;
 				try{
-				intDocPrefixDigit = Convert.ToInt32(strPrefixDigit.ToString());
+				intDocPrefixDigit = Convert.ToInt32(strPrefixDigit);
 				}
 				catch
 				{}
