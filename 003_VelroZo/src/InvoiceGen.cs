@@ -307,7 +307,7 @@ public bool FetchData()
 				return false;
 			}		
 		}
-		private bool CheckJob(string strFieldName,int intJlntID)
+		private bool CheckJob(string strFieldName,int intJobID)
 		{
 			try{
 				intID = 0;
@@ -315,7 +315,7 @@ public bool FetchData()
 				objConnection.Open();
 				strSQL =  "SELECT " + strFieldName + " FROM JOB Where ID = @ID";
 				objCommand = new SqlCommand(strSQL,objConnection);
-				AddIntParameter(objCommand,"@ID",intJlntID);
+				AddIntParameter(objCommand,"@ID",intJobID);
 				objReader = objCommand.ExecuteReader();
 				if(objReader.Read())
 				{
