@@ -946,9 +946,9 @@ namespace VelroZo
                         {
                             if (strTimeUnitType == "Hours and Minutes")
                             {
-                                double days = Convert.ToDouble(objDataReader["UNITS"].ToString());
+                                double dblTime = Convert.ToDouble(objDataReader["UNITS"].ToString());
                                 dblCalChargeTime = ConvertToDecimalHours(dblCalChargeTime) +
-                                    ConvertToDecimalHours(days);
+                                    ConvertToDecimalHours(dblTime);
                                 dblCalChargeTime = ConvertToHoursMinutes(dblCalChargeTime);
                                 dblCalChargeable = dblCalChargeTime;
                             }
@@ -966,9 +966,9 @@ namespace VelroZo
                         {
                             if (strTimeUnitType == "Hours and Minutes")
                             {
-                                double days = Convert.ToDouble(objDataReader["UNITS"].ToString());
+                                double dblTime = Convert.ToDouble(objDataReader["UNITS"].ToString());
                                 dblCalNonChargeTime = ConvertToDecimalHours(dblCalNonChargeTime) +
-                                    ConvertToDecimalHours(days);
+                                    ConvertToDecimalHours(dblTime);
                                 dblCalNonChargeTime = ConvertToHoursMinutes(dblCalNonChargeTime);
                                 dblCalNonChargeable = dblCalNonChargeTime;
                             }
@@ -4372,21 +4372,21 @@ namespace VelroZo
         internal static double ConvertToDecimalHours(double dblTime)
         {
             if (dblTime == 0) return 0;
-            double days = Math.Floor(Math.Abs(dblTime));
-            double hrs = Math.Abs(dblTime) - days;
-            hrs = Convert.ToDouble(hrs.ToString("f"));
-            if (hrs != 0)
+            double dblHours = Math.Floor(Math.Abs(dblTime));
+            double dblFraction = Math.Abs(dblTime) - dblHours;
+            dblFraction = Convert.ToDouble(dblFraction.ToString("f"));
+            if (dblFraction != 0)
             {
-                days = days + ((hrs / 60) * 100);
+                dblHours = dblHours + ((dblFraction / 60) * 100);
                 if (dblTime < 0)
-                    days = -1 * days;
-                return days;
+                    dblHours = -1 * dblHours;
+                return dblHours;
             }
             else
             {
                 if (dblTime < 0)
-                    days = -1 * days;
-                return days;
+                    dblHours = -1 * dblHours;
+                return dblHours;
             }
         }
 
@@ -4394,21 +4394,21 @@ namespace VelroZo
         {
             if (dblTime == 0) return 0;
 
-            double days = Math.Floor(Math.Abs(dblTime));
-            double hrs = Math.Abs(dblTime) - days;
-            hrs = Convert.ToDouble(hrs.ToString("f"));
-            if (hrs != 0)
+            double dblHours = Math.Floor(Math.Abs(dblTime));
+            double dblFraction = Math.Abs(dblTime) - dblHours;
+            dblFraction = Convert.ToDouble(dblFraction.ToString("f"));
+            if (dblFraction != 0)
             {
-                days = days + ((hrs / 100) * 60);
+                dblHours = dblHours + ((dblFraction / 100) * 60);
                 if (dblTime < 0)
-                    days = -1 * days;
-                return days;
+                    dblHours = -1 * dblHours;
+                return dblHours;
             }
             else
             {
                 if (dblTime < 0)
-                    days = -1 * days;
-                return days;
+                    dblHours = -1 * dblHours;
+                return dblHours;
             }
         }
     }
