@@ -76,10 +76,10 @@ string selectSql = "Select WA.WIPID,WA.WIPTranType,WA.WIPTranDate,WA.AdjID,WA.Ad
                         }
                         else {
 
-                        string insertssql = "";
+                        string strSQL = "";
                         // Every column comes from the input row, including the created and
                         // last-changed audit values.
-                        insertssql =" INSERT INTO dbo.WIPAllocation (" +
+                        strSQL =" INSERT INTO dbo.WIPAllocation (" +
                             "\t\t\t\tWIPID" +
                             "\t\t,\tWIPTranType" +
                             "\t\t,\tWIPTranDate" +
@@ -109,35 +109,35 @@ string selectSql = "Select WA.WIPID,WA.WIPTranType,WA.WIPTranDate,WA.AdjID,WA.Ad
                             "\t\t,\t@LastChangedOn" +
                             "\t\t)";
 
-                        SqlCommand inscmd = new SqlCommand(insertssql, con );
-                        inscmd.Parameters.Add("@WIPID", SqlDbType.Int, 4, "WIPID");
-                        inscmd.Parameters.Add("@WIPTranType", SqlDbType.VarChar, 15, "WIPTranType");
-                        inscmd.Parameters.Add("@WIPTranDate", SqlDbType.DateTime, 8, "WIPTranDate");
-                        inscmd.Parameters.Add("@AdjID", SqlDbType.Int, 4, "AdjID");
-                        inscmd.Parameters.Add("@AdjTranType", SqlDbType.VarChar, 15, "AdjTranType");
-                        inscmd.Parameters.Add("@AdjTranDate", SqlDbType.DateTime, 8, "AdjTranDate");
-                        inscmd.Parameters.Add("@Amount", SqlDbType.Decimal, 9, "Amount");
-                        inscmd.Parameters.Add("@StaffID", SqlDbType.Int, 4, "StaffID");
-                        inscmd.Parameters.Add("@CreatedBy", SqlDbType.Int, 4, "CreatedBy");
-                        inscmd.Parameters.Add("@CreatedOn", SqlDbType.DateTime, 8, "CreatedOn");
-                        inscmd.Parameters.Add("@LastChangedBy", SqlDbType.Int, 4, "LastChangedBy");
-                        inscmd.Parameters.Add("@LastChangedOn", SqlDbType.DateTime, 8, "LastChangedOn");
+                        SqlCommand insertCmd = new SqlCommand(strSQL, con );
+                        insertCmd.Parameters.Add("@WIPID", SqlDbType.Int, 4, "WIPID");
+                        insertCmd.Parameters.Add("@WIPTranType", SqlDbType.VarChar, 15, "WIPTranType");
+                        insertCmd.Parameters.Add("@WIPTranDate", SqlDbType.DateTime, 8, "WIPTranDate");
+                        insertCmd.Parameters.Add("@AdjID", SqlDbType.Int, 4, "AdjID");
+                        insertCmd.Parameters.Add("@AdjTranType", SqlDbType.VarChar, 15, "AdjTranType");
+                        insertCmd.Parameters.Add("@AdjTranDate", SqlDbType.DateTime, 8, "AdjTranDate");
+                        insertCmd.Parameters.Add("@Amount", SqlDbType.Decimal, 9, "Amount");
+                        insertCmd.Parameters.Add("@StaffID", SqlDbType.Int, 4, "StaffID");
+                        insertCmd.Parameters.Add("@CreatedBy", SqlDbType.Int, 4, "CreatedBy");
+                        insertCmd.Parameters.Add("@CreatedOn", SqlDbType.DateTime, 8, "CreatedOn");
+                        insertCmd.Parameters.Add("@LastChangedBy", SqlDbType.Int, 4, "LastChangedBy");
+                        insertCmd.Parameters.Add("@LastChangedOn", SqlDbType.DateTime, 8, "LastChangedOn");
                         // Convert.ToInt32 and Convert.ToDateTime throw on DBNull, so a row with an
                         // empty key, date or audit column fails here and ends up in the catch
                         // below.
-                        inscmd.Parameters["@WIPID"].Value = Convert.ToInt32( dr1[ "WIPID"]);
-                        inscmd.Parameters["@WIPTranType"].Value = Convert.ToString( dr1[ "WIPTranType"]);
-                        inscmd.Parameters["@WIPTranDate"].Value = Convert.ToDateTime( dr1[ "WIPTranDate"]);
-                        inscmd.Parameters["@AdjID"].Value = Convert.ToInt32( dr1[ "AdjID"]);
-                        inscmd.Parameters["@AdjTranType"].Value = Convert.ToString( dr1[ "AdjTranType"]);
-                        inscmd.Parameters["@AdjTranDate"].Value = Convert.ToDateTime( dr1[ "AdjTranDate"]);
-                        inscmd.Parameters["@Amount"].Value = Convert.ToDecimal( dr1[ "Amount"]);
-                        inscmd.Parameters["@StaffID"].Value = Convert.ToInt32( dr1[ "StaffID"]);
-                        inscmd.Parameters["@CreatedBy"].Value = Convert.ToInt32( dr1[ "CreatedBy"]);
-                        inscmd.Parameters["@CreatedOn"].Value = Convert.ToDateTime( dr1[ "CreatedOn"]);
-                        inscmd.Parameters["@LastChangedBy"].Value = Convert.ToInt32( dr1[ "LastChangedBy"]);
-                        inscmd.Parameters["@LastChangedOn"].Value = Convert.ToDateTime( dr1[ "LastChangedOn"]);
-                        inscmd.ExecuteNonQuery();
+                        insertCmd.Parameters["@WIPID"].Value = Convert.ToInt32( dr1[ "WIPID"]);
+                        insertCmd.Parameters["@WIPTranType"].Value = Convert.ToString( dr1[ "WIPTranType"]);
+                        insertCmd.Parameters["@WIPTranDate"].Value = Convert.ToDateTime( dr1[ "WIPTranDate"]);
+                        insertCmd.Parameters["@AdjID"].Value = Convert.ToInt32( dr1[ "AdjID"]);
+                        insertCmd.Parameters["@AdjTranType"].Value = Convert.ToString( dr1[ "AdjTranType"]);
+                        insertCmd.Parameters["@AdjTranDate"].Value = Convert.ToDateTime( dr1[ "AdjTranDate"]);
+                        insertCmd.Parameters["@Amount"].Value = Convert.ToDecimal( dr1[ "Amount"]);
+                        insertCmd.Parameters["@StaffID"].Value = Convert.ToInt32( dr1[ "StaffID"]);
+                        insertCmd.Parameters["@CreatedBy"].Value = Convert.ToInt32( dr1[ "CreatedBy"]);
+                        insertCmd.Parameters["@CreatedOn"].Value = Convert.ToDateTime( dr1[ "CreatedOn"]);
+                        insertCmd.Parameters["@LastChangedBy"].Value = Convert.ToInt32( dr1[ "LastChangedBy"]);
+                        insertCmd.Parameters["@LastChangedOn"].Value = Convert.ToDateTime( dr1[ "LastChangedOn"]);
+                        insertCmd.ExecuteNonQuery();
                         }
                     }
                     catch (Exception) {
