@@ -26,7 +26,7 @@ namespace VelroZo
 		private SqlConnection sqlConn;
 		private string strErrMsg;
 		private SqlCommand objCommand;
-		private string s;
+		private string strConnStr;
 
 		public string ErrorMsg
 		{
@@ -35,8 +35,8 @@ namespace VelroZo
 		}
 		public string ConnStr
 		{
-			get {return s;}
-			set{s = value;}
+			get {return strConnStr;}
+			set{strConnStr = value;}
 		}
 
 		private bool found = false;
