@@ -231,7 +231,7 @@ namespace VelroZo
         public Boolean SetLogonUserLock()
         {
             Boolean blnLocked;
-            String s1;
+            String strMachineName;
             String strStaffName="";
             try
             {
@@ -240,10 +240,10 @@ namespace VelroZo
                 lck.UserID = LastChangedBy;
                 lck.LockCode = "LS";
                 lck.LockUNO = ID;
-                s1 = lck.GetMachineName();
+                strMachineName = lck.GetMachineName();
                 // Stale logon locks for this staff ID are cleared first, so the insert fails only
                 // when another live session holds the lock.
-                lck.RemoveUnNecessaryLock(s1, ID);
+                lck.RemoveUnNecessaryLock(strMachineName, ID);
                 blnLocked = lck.Insertlock();
                 strStaffName = GetStaffName(ID);
                 if(! blnLocked)
@@ -285,7 +285,7 @@ namespace VelroZo
         public Boolean ReleaseLogonUserLock()
         {
             Boolean blnReleased;
-            String s1 = "";
+            String strMachineName = "";
             try
             {
                 UserLock lck = new UserLock();
@@ -293,10 +293,10 @@ namespace VelroZo
                 lck.UserID = LastChangedBy;
                 lck.LockCode = "LS";
                 lck.LockUNO = ID;
-                s1 = lck.GetMachineName();
+                strMachineName = lck.GetMachineName();
                 // Stale locks are cleared before the release here as well, matching
                 // SetLogonUserLock.
-                lck.RemoveUnNecessaryLock(s1, ID);
+                lck.RemoveUnNecessaryLock(strMachineName, ID);
                 blnReleased = lck.Releaselock();
                 return blnReleased;
             }
