@@ -120,7 +120,7 @@ namespace VelroZo
             string strSQL;
             DataTable dtbl = null;
             SqlDataReader sqlRdr = null;
-            object dt1, dt2, dt3, dt4;
+            object objPlanStartDate, objPlanFinishDate, objActStartDate, objActFinishDate;
             double dblActWIPVal = 0;
             Cursor.Current = Cursors.WaitCursor;
 
@@ -174,14 +174,14 @@ namespace VelroZo
                 while (sqlRdr.Read())
                 {
                     // NULL dates become null and leave the cell empty.
-                    if (sqlRdr["PlanStartDate"] == System.DBNull.Value) dt1 = null;
-                    else dt1 = Convert.ToDateTime(sqlRdr["PlanStartDate"]);
-                    if (sqlRdr["PlanFinishDate"] == System.DBNull.Value) dt2 = null;
-                    else dt2 = Convert.ToDateTime(sqlRdr["PlanFinishDate"]);
-                    if (sqlRdr["ActStartDate"] == System.DBNull.Value) dt3 = null;
-                    else dt3 = Convert.ToDateTime(sqlRdr["ActStartDate"]);
-                    if (sqlRdr["ActFinishDate"] == System.DBNull.Value) dt4 = null;
-                    else dt4 = Convert.ToDateTime(sqlRdr["ActFinishDate"]);
+                    if (sqlRdr["PlanStartDate"] == System.DBNull.Value) objPlanStartDate = null;
+                    else objPlanStartDate = Convert.ToDateTime(sqlRdr["PlanStartDate"]);
+                    if (sqlRdr["PlanFinishDate"] == System.DBNull.Value) objPlanFinishDate = null;
+                    else objPlanFinishDate = Convert.ToDateTime(sqlRdr["PlanFinishDate"]);
+                    if (sqlRdr["ActStartDate"] == System.DBNull.Value) objActStartDate = null;
+                    else objActStartDate = Convert.ToDateTime(sqlRdr["ActStartDate"]);
+                    if (sqlRdr["ActFinishDate"] == System.DBNull.Value) objActFinishDate = null;
+                    else objActFinishDate = Convert.ToDateTime(sqlRdr["ActFinishDate"]);
                     // A NULL WIP value reads as 0.
                     dblActWIPVal = SetDoubleValue(sqlRdr["ActWIPValue"]);
 
@@ -195,10 +195,10 @@ namespace VelroZo
                         Convert.ToString(sqlRdr["ActivityDesc"]),
 					    Convert.ToInt32(sqlRdr["AnalID"]),
                         Convert.ToString(sqlRdr["WIPAnalDesc"]),
-                        dt1,dt2,
+                        objPlanStartDate,objPlanFinishDate,
                         Convert.ToDouble(sqlRdr["PlanTotUnits"]),
                         Convert.ToInt32(sqlRdr["Rate"]),
-                        dt3,dt4,
+                        objActStartDate,objActFinishDate,
                         Convert.ToDouble(sqlRdr["ActTotUnits"]),
                         dblActWIPVal,
                         Convert.ToDouble(sqlRdr["EstmToComplete"]),
