@@ -1104,7 +1104,7 @@ namespace VelroZo
                                 {
                                     dtEnd = dtStart;
                                 }
-                                dr["FinishDate"] = Convert.ToDateTime(dtEnd);
+                                dr["FinishDate"] = dtEnd;
                                 boolFound = true;
                                 break;
                             }
