@@ -3146,7 +3146,7 @@ namespace VelroZo
 		{
 			if (Mode=="Edit"||Mode=="Alloc")
 				return false;
-			bool bln = false;
+			bool boolDuplicate = false;
 			string strSql="";
 			strSql="SELECT COUNT(*) AS CNT FROM JOURNAL WHERE TRANTYPE='Purchase Credit Note' AND TRANSUBTYPE='Master Control' ";
 			strSql=strSql +"AND DOCNO = @DOCNO";
@@ -3168,7 +3168,7 @@ namespace VelroZo
 					{
 						if(int.Parse(dr["CNT"].ToString())>0)
 						{
-							bln  = true;
+							boolDuplicate  = true;
 							break;
 						}
 					}
@@ -3176,7 +3176,7 @@ namespace VelroZo
 				dr.Close();
 				objcmd.Dispose();
 				objcmd=null;
-				return bln;
+				return boolDuplicate;
 			}
 			catch (SqlException er)
 			{
