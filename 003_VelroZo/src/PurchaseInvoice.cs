@@ -3170,7 +3170,7 @@ namespace VelroZo
         public bool IsPurchaseInvoiceDuplicate(string Mode, string DocumentNo)
         {
             if (Mode == "Edit" || Mode == "View") return false;
-            bool dubDoc = false;
+            bool boolDuplicate = false;
 
             string strSelect = "";
 
@@ -3197,7 +3197,7 @@ namespace VelroZo
                     {
                         if (int.Parse(objReader["CNT"].ToString()) > 0)
                         {
-                            dubDoc = true;
+                            boolDuplicate = true;
                             break;
                         }
                     }
@@ -3205,7 +3205,7 @@ namespace VelroZo
                 objReader.Close();
                 objCommand.Dispose();
                 objCommand = null;
-                return dubDoc;
+                return boolDuplicate;
             }
             catch (SqlException e)
             {
