@@ -3104,9 +3104,9 @@ namespace VelroZo
 			dblVal=Math.Abs(dblVal);
 			if (dblVal.ToString().Length == 0) return 0; else if (dblVal == 0) return 0; else
 			{
-				double dblOrigVal=0, tmp;
-				int val1=0;
-				double val2=0;
+				double dblOrigVal=0, dblResult;
+				int intWhole=0;
+				double dblFraction=0;
 				string strtmp="", strRound=".";
 				string strFinalRound="";
 				// Builds the half-unit as text: for intDigit 2 the loop gives ".00" and the next
@@ -3117,11 +3117,11 @@ namespace VelroZo
 				}
 				strRound = strRound + '5';
 				dblOrigVal = dblVal + Convert.ToDouble(strRound);
-				val1 = Convert.ToInt32(Math.Floor(dblOrigVal));
-				val2 = dblOrigVal - val1;
+				intWhole = Convert.ToInt32(Math.Floor(dblOrigVal));
+				dblFraction = dblOrigVal - intWhole;
 				// When the fraction is exactly zero its text is "0" and nothing is appended, so
 				// 3.0 rounds to "3" rather than "3.00".
-				strtmp = val2.ToString();
+				strtmp = dblFraction.ToString();
 				if (strtmp != "0")
 				{
 					strtmp = strtmp + "000";
@@ -3130,10 +3130,10 @@ namespace VelroZo
 					// "0.5".
 					strtmp = strtmp.Substring(1, intDigit + 1);
 				}
-				strFinalRound = val1.ToString() + strtmp;
-				tmp = Convert.ToDouble(strFinalRound);
-				if(!boolPositive) tmp = -tmp;
-				return tmp;
+				strFinalRound = intWhole.ToString() + strtmp;
+				dblResult = Convert.ToDouble(strFinalRound);
+				if(!boolPositive) dblResult = -dblResult;
+				return dblResult;
 			}
 		}
 
