@@ -1713,24 +1713,24 @@ namespace VelroZo
 					int intINVNO=0;
 					if(dr["INVNO"].ToString()!="")
 						intINVNO=Convert.ToInt32(dr["INVNO"].ToString());
-					double dblTA=0;
+					double dblAllocAmt=0;
 					if(dr["THISALLOC"].ToString()!="")
-						dblTA=Convert.ToDouble(dr["THISALLOC"].ToString());
-					double dblD=0;
+						dblAllocAmt=Convert.ToDouble(dr["THISALLOC"].ToString());
+					double dblDisc=0;
 					if(dr["DISCOUNT"].ToString()!="")
-						dblD=Convert.ToDouble(dr["DISCOUNT"].ToString());
-					double dblU=0;
+						dblDisc=Convert.ToDouble(dr["DISCOUNT"].ToString());
+					double dblUnAlloc=0;
 					dtblGrid.Rows.Add(new object[] { dr["ID"].ToString(), dr["JOURNALID"].ToString(),
 													   dr["DOCNO"].ToString(), dr["REFNO"].ToString(), intINVNO.ToString(),
 													   dtDocDate1, dr["TRANTYPE"].ToString(),dr["TRANSUBTYPE"].ToString(), 
 													   Convert.ToDouble(dr["GROSSAMOUNT"].ToString()),
 													   Convert.ToDouble(dr["DISCAMOUNT"].ToString()),
 													   Convert.ToDouble(dr["ALLOCAMOUNT"].ToString()),
-														dblU,
-														dblD,
-														dblTA,
-														dblD,
-														dblTA}); 
+														dblUnAlloc,
+														dblDisc,
+														dblAllocAmt,
+														dblDisc,
+														dblAllocAmt}); 
 				}
 				dr.Close();
 				System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.Default;
