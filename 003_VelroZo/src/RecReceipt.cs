@@ -1212,7 +1212,7 @@ namespace VelroZo
 		private bool UpdateControlAnalysisID(SqlCommand objSQlComm)
 		{
 			int intNomID=0;
-			int iT=0;
+			int intCount=0;
 			if(dblSplitDataTable == null)
 				return true;
 			foreach (DataRow dr in dblSplitDataTable.Rows)
@@ -1223,10 +1223,10 @@ namespace VelroZo
 				{
 					if( dr["NomID"].ToString()!="")
 						intNomID=Convert.ToInt32(dr["NomID"]);
-					iT++;
+					intCount++;
 				}
 			}
-			if(iT > 1)
+			if(intCount > 1)
 				intNomID=0;
 			
 			objSQlComm.Parameters.Clear();
@@ -1414,7 +1414,7 @@ namespace VelroZo
 				objSQlComm.Parameters["@DISCAMOUNT"].Value=0;
 				objSQlComm.ExecuteNonQuery();
 				objSQlComm.Parameters.Clear();
-				int j_id=0;
+				int intVATRefID=0;
 
 				string strMaxSQL;
 				// The VAT row's ID is taken as the highest Receipt VAT row ID in the table rather
@@ -1426,7 +1426,7 @@ namespace VelroZo
 				SqlDataReader dr=null;
 				dr=objSQlComm.ExecuteReader();
 				while (dr.Read())
-					j_id=int.Parse(dr["MAXID"].ToString());
+					intVATRefID=int.Parse(dr["MAXID"].ToString());
 				dr.Close();
 				
 				objSQlComm.Parameters.Clear();
@@ -1473,7 +1473,7 @@ namespace VelroZo
 				objSQlComm.Parameters["@NARRATION"].Value=Narr;
 				// VATREFID links the Analysis row to its VAT row. TransferTojournal copies it
 				// unchanged into JOURNAL.
-				objSQlComm.Parameters["@VATREFID"].Value=j_id;
+				objSQlComm.Parameters["@VATREFID"].Value=intVATRefID;
 				objSQlComm.Parameters["@VATID"].Value=VATID;
 				objSQlComm.Parameters["@VATCODE"].Value=VATCode;
 				objSQlComm.Parameters["@VATRATE"].Value=VATRate;
@@ -3351,7 +3351,7 @@ namespace VelroZo
 		/// </summary>
 		private bool LodgementExists(SqlCommand objSQlComm, string intLodgDoc)
 		{
-			bool aPres=false;
+			bool boolExists=false;
 			objSQlComm.Parameters.Clear();
 			System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.WaitCursor;
 			string sSQLString;
@@ -3365,11 +3365,11 @@ namespace VelroZo
 				dr=objSQlComm.ExecuteReader();
 				while (dr.Read())
 				{
-					aPres=true;
+					boolExists=true;
 				}
 				dr.Close();
 				System.Windows.Forms.Cursor.Current=System.Windows.Forms.Cursors.Default;
-				return aPres;
+				return boolExists;
 			}
 			catch(SqlException err)
 			{
