@@ -3349,7 +3349,7 @@ namespace VelroZo
 		/// <summary>
 		/// True when any current-year Receipt in JOURNAL already uses this DOCNO.
 		/// </summary>
-		private bool LodgementExists(SqlCommand objSQlComm, string intLodgDoc)
+		private bool LodgementExists(SqlCommand objSQlComm, string strLodgDoc)
 		{
 			bool boolExists=false;
 			objSQlComm.Parameters.Clear();
@@ -3360,7 +3360,7 @@ namespace VelroZo
 			{
 				objSQlComm.CommandText=sSQLString;
 				objSQlComm.Parameters.Add(new SqlParameter("@DOCNO",SqlDbType.VarChar));
-				objSQlComm.Parameters["@DOCNO"].Value=intLodgDoc;
+				objSQlComm.Parameters["@DOCNO"].Value=strLodgDoc;
 				SqlDataReader dr=null;
 				dr=objSQlComm.ExecuteReader();
 				while (dr.Read())
