@@ -501,9 +501,9 @@ namespace VelroZo
                 {
                     // Convert.ToDateTime(null) gives DateTime.MinValue. A row with no date
                     // therefore shows that value rather than failing.
-                    DateTime dblDate = Convert.ToDateTime(null);
+                    DateTime dtTranDate = Convert.ToDateTime(null);
                     if (objSQLDR["TRANDATE"].ToString().Length > 0)
-                        dblDate = Convert.ToDateTime(objSQLDR["TRANDATE"].ToString());
+                        dtTranDate = Convert.ToDateTime(objSQLDR["TRANDATE"].ToString());
                     int intInvNo=0;
                     if (objSQLDR["INVNO"].ToString()!="")
                         intInvNo=Convert.ToInt32(objSQLDR["INVNO"].ToString());
@@ -522,7 +522,7 @@ namespace VelroZo
                     // rows add nothing.
                     dblAllocTable.Rows.Add(objSQLDR["ID"].ToString(), objSQLDR["JOURNALID"].ToString(),
                         objSQLDR["DOCNO"].ToString(), objSQLDR["REFNO"].ToString(), intInvNo.ToString(),
-                        dblDate, objSQLDR["TRANTYPE"].ToString(), objSQLDR["TRANSUBTYPE"].ToString(),
+                        dtTranDate, objSQLDR["TRANTYPE"].ToString(), objSQLDR["TRANSUBTYPE"].ToString(),
                         Convert.ToDouble(objSQLDR["GROSSAMOUNT"].ToString()),
                         Convert.ToDouble(objSQLDR["DISCAMOUNT"].ToString()),
                         Convert.ToDouble(objSQLDR["ALLOCAMOUNT"].ToString()),
@@ -1784,11 +1784,11 @@ namespace VelroZo
         /// </summary>
         public static double Round(double dblVal, int intDigit)
         {
-            double sum = System.Convert.ToDouble(System.Convert.ToString(dblVal * Math.Pow(10, intDigit)));
+            double dblTemp = System.Convert.ToDouble(System.Convert.ToString(dblVal * Math.Pow(10, intDigit)));
             // Math.Sign reapplies the sign that Math.Abs strips. A value that floors to 0 returns
             // 0 whatever its sign.
-            sum = Math.Sign(sum) * Math.Abs(Math.Floor(sum + 0.5));
-            return (sum / Math.Pow(10, intDigit));
+            dblTemp = Math.Sign(dblTemp) * Math.Abs(Math.Floor(dblTemp + 0.5));
+            return (dblTemp / Math.Pow(10, intDigit));
         }
         #endregion
         #region Journal
@@ -2286,7 +2286,7 @@ namespace VelroZo
             }
         }
 
-        private bool LodgementExists(SqlCommand objSQlComm, string intLodgDoc)
+        private bool LodgementExists(SqlCommand objSQlComm, string strLodgDoc)
         {
             bool blnFlag = false;
             objSQlComm.Parameters.Clear();
@@ -2296,7 +2296,7 @@ namespace VelroZo
             {
                 objSQlComm.CommandText = strSQL;
                 objSQlComm.Parameters.Add(new SqlParameter("@DOCNO", SqlDbType.VarChar));
-                objSQlComm.Parameters["@DOCNO"].Value = intLodgDoc;
+                objSQlComm.Parameters["@DOCNO"].Value = strLodgDoc;
                 SqlDataReader objSQLDR = null;
                 objSQLDR = objSQlComm.ExecuteReader();
                 while (objSQLDR.Read())
