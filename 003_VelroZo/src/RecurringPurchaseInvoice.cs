@@ -645,12 +645,12 @@ namespace VelroZo
             string strSQLComm;
             SqlDataReader dtrRead = null;
             Cursor.Current = Cursors.WaitCursor;
-            double intMarkUpAmount = 0;
-            double dblMarkupAmount=0;
+            double dblMarkupAmount = 0;
+            double dblMarkedUpAmount=0;
             // Marked-up amount is cost plus the percentage of cost. Example: 100 at 15 gives 115,
             // and the markup alone is 115 - 100 = 15.
-            dblMarkupAmount = Amount + ((Amount * dblDefaultMarkupPercent) * 0.01);
-            intMarkUpAmount = dblMarkupAmount - Amount;
+            dblMarkedUpAmount = Amount + ((Amount * dblDefaultMarkupPercent) * 0.01);
+            dblMarkupAmount = dblMarkedUpAmount - Amount;
             try
             {
 
@@ -745,7 +745,7 @@ namespace VelroZo
                 sqlComm.Parameters["@Rate"].Value = 0; 
                 // NetAmount carries the marked-up figure. GrossAmount and the Cost columns keep
                 // the supplier cost, and FetchLinkedOutlayData returns NetAmount as Amount.
-                sqlComm.Parameters["@NetAmount"].Value = dblMarkupAmount;
+                sqlComm.Parameters["@NetAmount"].Value = dblMarkedUpAmount;
                 sqlComm.Parameters["@GrossAmount"].Value = Amount;
                 // SqlParameterCollection matches names without regard to case, so "@VatCode" finds
                 // the "@VATCode" parameter added above.
@@ -767,7 +767,7 @@ namespace VelroZo
                 sqlComm.Parameters["@CostNetAmount"].Value = Amount;
                 sqlComm.Parameters["@CostVATAmount"].Value = 0;
                 sqlComm.Parameters["@MarkupPercent"].Value = dblDefaultMarkupPercent;
-                sqlComm.Parameters["@MarkupAmount"].Value = intMarkUpAmount;
+                sqlComm.Parameters["@MarkupAmount"].Value = dblMarkupAmount;
                 sqlComm.ExecuteNonQuery();
 
                 if (!boolInTran)
@@ -2256,8 +2256,8 @@ namespace VelroZo
                         // recurring outlay is not used. A NULL rate means no markup.
                         if (!(dtrLink["DefaultMarkupPercent"] == System.DBNull.Value))
                             Rate = Convert.ToDouble(dtrLink["DefaultMarkupPercent"].ToString());
-                        double dbllAmt = 0;
-                        double dbllVatAmt = 0;
+                        double dblMarkedUpAmount = 0;
+                        double dblMarkupAmount = 0;
                         double dblCostAmt = 0;
                         // Every row converts its stored cost with the currency factor and rounds to 2
                         // places. For example, 80 at a factor of 1.1 gives 88.00.
@@ -2265,8 +2265,8 @@ namespace VelroZo
                         // Markup is applied on cost. A cost of 200 at 12.5 gives 200 + 25 =
                         // 225. That 225 becomes NetAmount and GrossAmount, and the 25 goes to
                         // MarkupAmount.
-                        dbllAmt = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
-                        dbllVatAmt = dbllAmt - dblCostAmt;
+                        dblMarkedUpAmount = dblCostAmt + ((dblCostAmt * Rate) * 0.01);
+                        dblMarkupAmount = dblMarkedUpAmount - dblCostAmt;
                         strSQLComm = "INSERT INTO WIP (TranType, TranSubType, BatchID, BatchNo, YrPrefix, StaffID, ";
                         strSQLComm += "PostDate, RefNo, BatchTotal, CheckTotal, ChequeNo, Narration, ";
                         strSQLComm += "TranDate, ClientID, JobID, CostCentreID, WIPDrID, WIPCrID, Units, Rate,  ";
@@ -2339,8 +2339,8 @@ namespace VelroZo
                         sqlComm.Parameters["@WIPCrID"].Value = Convert.ToInt32(dtrLink["WIPOutLayContID"]);
                         sqlComm.Parameters["@Units"].Value = 0;
                         sqlComm.Parameters["@Rate"].Value = 0;
-                        sqlComm.Parameters["@NetAmount"].Value = dbllAmt;
-                        sqlComm.Parameters["@GrossAmount"].Value = dbllAmt;
+                        sqlComm.Parameters["@NetAmount"].Value = dblMarkedUpAmount;
+                        sqlComm.Parameters["@GrossAmount"].Value = dblMarkedUpAmount;
                         sqlComm.Parameters["@VatCode"].Value = "";
                         sqlComm.Parameters["@VATRate"].Value = 0;
                         sqlComm.Parameters["@VATAmount"].Value = 0;
@@ -2360,17 +2360,17 @@ namespace VelroZo
                         sqlComm.Parameters["@CostNetAmount"].Value = dblCostAmt;
                         sqlComm.Parameters["@CostVATAmount"].Value = 0;
                         sqlComm.Parameters["@MarkupPercent"].Value = Rate;
-                        sqlComm.Parameters["@MarkupAmount"].Value = dbllVatAmt;
+                        sqlComm.Parameters["@MarkupAmount"].Value = dblMarkupAmount;
                         sqlComm.ExecuteNonQuery();
                                                     
                         // Client and job WIP balances grow by the marked-up amount, not by the
                         // cost.
-                        Functions.UpdateClientWIPBalance(sqlComm, Convert.ToInt32(dtrLink["ClientID"]), dbllAmt);
-                        Functions.UpdateJobWIPBalance(sqlComm, Convert.ToInt32(dtrLink["JobID"]), dbllAmt);
+                        Functions.UpdateClientWIPBalance(sqlComm, Convert.ToInt32(dtrLink["ClientID"]), dblMarkedUpAmount);
+                        Functions.UpdateJobWIPBalance(sqlComm, Convert.ToInt32(dtrLink["JobID"]), dblMarkedUpAmount);
                         // The debit WIP code and the outlay control receive the same amount,
                         // in opposite argument positions of UpdateWIPAnalBalance.
-                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPID"]), 0, dbllAmt);
-                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPOutLayContID"]), dbllAmt, 0);
+                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPID"]), 0, dblMarkedUpAmount);
+                        Functions.UpdateWIPAnalBalance(sqlComm, Convert.ToInt32(dtrLink["WIPOutLayContID"]), dblMarkedUpAmount, 0);
                     }
                 }
 
