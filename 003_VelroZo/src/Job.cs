@@ -4664,7 +4664,7 @@ namespace VelroZo
             // none match and null on a SqlException. Example: prefix "AB" (length 2) reads
             // SUBSTRING(Code,3,10); with codes AB7 and AB12 it returns "12". A client ID > 0
             // restricts the search to that client.
-            string intCodeVal = "0";
+            string strCodeVal = "0";
             int intPrefixLen = 0;
             int intStart = 0;
             intPrefixLen = strPrefix.Length;
@@ -4696,10 +4696,10 @@ namespace VelroZo
                 {
                     if (oReader["MaxJobNo"].ToString().Trim().Length > 0)
                     {
-                        intCodeVal = oReader["MaxJobNo"].ToString();
+                        strCodeVal = oReader["MaxJobNo"].ToString();
                     }
                     else
-                        intCodeVal = "0";
+                        strCodeVal = "0";
                 }
                 objCommand.Connection.Close();
                 objCommand.Dispose();
@@ -4709,14 +4709,14 @@ namespace VelroZo
                 objCommand.Connection.Close();
                 objCommand.Dispose();
                 this.ErrorMsg = e.Message.ToString();
-                intCodeVal = null;
+                strCodeVal = null;
             }
 
             finally
             {
                 //nothing here
             }
-            return intCodeVal;
+            return strCodeVal;
         }
         #endregion
         #region GetMonthName from month int
