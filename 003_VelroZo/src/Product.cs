@@ -982,10 +982,10 @@ namespace VelroZo
         /// The double goes into a Decimal parameter, so the server converts it to the column's
         /// precision and scale.
         /// </summary>
-        private void AddDecimalParameter(SqlCommand objCmd, string strParameterName, double strValue)
+        private void AddDecimalParameter(SqlCommand objCmd, string strParameterName, double dblValue)
 		{
 			objCmd.Parameters.Add(new SqlParameter(strParameterName, SqlDbType.Decimal));
-			objCmd.Parameters[strParameterName].Value = strValue;
+			objCmd.Parameters[strParameterName].Value = dblValue;
 		}
 		/// <summary>
 		/// This method inserts data in a transction.
