@@ -129,10 +129,10 @@ namespace VelroZo
 			objCmd.Parameters.Add(new SqlParameter(strParameterName,System.Data.SqlDbType.Int));
 			objCmd.Parameters[strParameterName].Value=intValue;
 		}
-		private void AddDecimalParameter(SqlCommand objCmd,string strParameterName,double strValue)
+		private void AddDecimalParameter(SqlCommand objCmd,string strParameterName,double dblValue)
 		{		
 			objCmd.Parameters.Add(new SqlParameter(strParameterName,System.Data.SqlDbType.Decimal));
-			objCmd.Parameters[strParameterName].Value=strValue;
+			objCmd.Parameters[strParameterName].Value=dblValue;
 		}
 
 		#region Use-Defined Functions
