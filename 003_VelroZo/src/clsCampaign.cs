@@ -238,7 +238,7 @@ namespace VelroZo
 		{			
 			Cursor.Current = Cursors.WaitCursor;
 
-			int inContactID = 0;
+			int intContactID = 0;
 			// The contact lookup has to run before the connection is opened below.
 			// GetIDFromContactName closes the shared connection, so calling it inside the
 			// transaction would end that connection.
@@ -246,7 +246,7 @@ namespace VelroZo
 			{
 				// The contact is found by name and by ClientID, so ClientID must be set before
 				// this call. If there is no match, the ContactID is stored as 0.
-				inContactID = GetIDFromContactName(strAttendeeName);
+				intContactID = GetIDFromContactName(strAttendeeName);
 			}
 			
 			if ((this.sqlConn.State == ConnectionState.Closed)==false) 
@@ -360,7 +360,7 @@ namespace VelroZo
 					// For attendees and documents, ID is the owning campaign's ID, not the ID of
 					// the row being inserted.
 					sqlCmd.Parameters["@CampaignID"].Value=this.ID;
-					sqlCmd.Parameters["@ContactID"].Value=inContactID;
+					sqlCmd.Parameters["@ContactID"].Value=intContactID;
 					sqlCmd.Parameters["@ClientID"].Value=this.intClientID;
 					sqlCmd.Parameters["@Notes"].Value=this.AttendeeNotes;
 					sqlCmd.Parameters["@Status"].Value=this.AttendeeStatus;
@@ -423,11 +423,11 @@ namespace VelroZo
 		{
 			Cursor.Current = Cursors.WaitCursor;
 
-			int inContactID = 0;
+			int intContactID = 0;
 			if (strTable.ToUpper() == "CAMPAIGNATTENDEES") 
 			{
 				// This runs before the connection is opened, for the same reason as in InsertData.
-				inContactID = GetIDFromContactName(strAttendeeName);
+				intContactID = GetIDFromContactName(strAttendeeName);
 			}
 			if ((this.sqlConn.State == ConnectionState.Closed)==false) {this.sqlConn.Close ( );}	
 			string strSQL;
@@ -524,7 +524,7 @@ namespace VelroZo
 					sqlCmd.Parameters["@ID"].Value=this.ID;
 					sqlCmd.Parameters["@Notes"].Value=this.AttendeeNotes;
 					sqlCmd.Parameters["@Status"].Value=this.AttendeeStatus;
-					sqlCmd.Parameters["@ContactID"].Value=inContactID;
+					sqlCmd.Parameters["@ContactID"].Value=intContactID;
 					sqlCmd.Parameters["@ClientID"].Value=this.intClientID;
 					sqlCmd.Parameters["@LastChangedBy"].Value=this.UserID;
 					sqlCmd.Parameters["@LastChangedOn"].Value=DateTime.Now;
@@ -1234,7 +1234,7 @@ namespace VelroZo
 			string strSQL="";
 			string strStaffCode="";
 			string strStaffName="";
-			string strStaffCodeNAme="";
+			string strStaffCodeName="";
 		
 			strSQL = "SELECT Code,Name from Staff where ID = @ID";
 			SqlCommand sqlCmd=new SqlCommand();
@@ -1258,7 +1258,7 @@ namespace VelroZo
 						strStaffName=sqlRdr["Name"].ToString();
 						// The code and name are joined with four spaces, so code "S01" and name
 						// "Name" give "S01    Name". No match gives an empty string.
-						strStaffCodeNAme = strStaffCode.Trim() + "    " + strStaffName.Trim();
+						strStaffCodeName = strStaffCode.Trim() + "    " + strStaffName.Trim();
 					}
 				}
 				sqlRdr.Close();
@@ -1268,7 +1268,7 @@ namespace VelroZo
 			{
 				ErrorMsg = ex.ToString();
 			}
-			return strStaffCodeNAme;
+			return strStaffCodeName;
 		}
 
 		//function to get ID from its values
