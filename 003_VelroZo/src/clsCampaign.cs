@@ -814,11 +814,11 @@ namespace VelroZo
 					// 1.
 					if(sqlRdr["StartDate"].ToString().Trim() != "")
 					{
-						this.StartDate=(DateTime)sqlRdr.GetDateTime(sqlRdr.GetOrdinal("StartDate"));
+						this.StartDate=sqlRdr.GetDateTime(sqlRdr.GetOrdinal("StartDate"));
 					}
 					if(sqlRdr["FinishDate"].ToString().Trim() != "")
 					{
-						this.FinishDate=(DateTime)sqlRdr.GetDateTime(sqlRdr.GetOrdinal("FinishDate"));
+						this.FinishDate=sqlRdr.GetDateTime(sqlRdr.GetOrdinal("FinishDate"));
 					}
 					this.TargetVal=Convert.ToDouble(sqlRdr["TargetVal"].ToString());
 					this.TargetNo=Convert.ToInt32(sqlRdr["TargetNo"].ToString());
