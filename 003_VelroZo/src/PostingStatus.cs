@@ -111,7 +111,7 @@ namespace VelroZo
 		/// </summary>
 		private string GetStaffPostingStatus(int intStaff)
 		{
-			string ErrMsg ="";
+			string strStatus ="";
 			Cursor.Current = Cursors.WaitCursor;
 			string strSQL = "SELECT T.POSTFLAG, T.DESCRIPTION, T.LASTCHANGEDBY, T.LASTCHANGEDON  FROM STAFFSTATUS T,  STAFF S WHERE  T.ID = S.STATUSID AND S.ID = @ID ";
 			SqlCommand sqlComm = new SqlCommand(strSQL, this.Connection);
@@ -137,7 +137,7 @@ namespace VelroZo
 					// catch.
 					this.intLastChangedByID = Convert.ToInt32(dtrSet["LASTCHANGEDBY"].ToString()); 
 					this.dtLastChangedOn = Convert.ToDateTime(dtrSet["LASTCHANGEDON"].ToString());
-					ErrMsg = this.strPostFlag;
+					strStatus = this.strPostFlag;
 				}
 				}
 				finally
@@ -147,7 +147,7 @@ namespace VelroZo
 
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
-				return ErrMsg;
+				return strStatus;
 			}
 			catch(SqlException sqlExc)
 			{
@@ -155,7 +155,7 @@ namespace VelroZo
 				strErrMsg = sqlExc.Message;
 				this.Connection.Close();
 				sqlComm.Dispose();
-				return ErrMsg;
+				return strStatus;
 			}
 		}
 
@@ -164,7 +164,7 @@ namespace VelroZo
 		/// </summary>
 		private string GetStaffName(int intStaff)
 		{
-			string ErrMsg ="";
+			string strStaffName ="";
 			Cursor.Current = Cursors.WaitCursor;
 			string strSQL = "SELECT NAME FROM STAFF WHERE ID = @ID";
 			SqlCommand sqlComm = new SqlCommand(strSQL, this.Connection);
@@ -181,12 +181,12 @@ namespace VelroZo
 				dtrSet = sqlComm.ExecuteReader();
 				while (dtrSet.Read()) 
 				{
-					ErrMsg = dtrSet["NAME"].ToString();
+					strStaffName = dtrSet["NAME"].ToString();
 				}
 				dtrSet.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
-				return ErrMsg;
+				return strStaffName;
 			}
 			catch(SqlException sqlExc)
 			{
@@ -194,7 +194,7 @@ namespace VelroZo
 				strErrMsg = sqlExc.Message;
 				this.Connection.Close();
 				sqlComm.Dispose();
-				return ErrMsg;
+				return strStaffName;
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace VelroZo
 
 		private string GetClientPostingStatus(int intClient)
 		{
-			string ErrMsg ="";
+			string strStatus ="";
 			Cursor.Current = Cursors.WaitCursor;
 			string strSQL = "SELECT T.POSTFLAG, T.DESCRIPTION, C.SETBYID, C.DATESET  FROM CLIENTSTATUS T,  CLIENT C WHERE  T.ID = C.STATUSID AND C.ID = @ID ";
 			SqlCommand sqlComm = new SqlCommand(strSQL, this.Connection);
@@ -246,13 +246,13 @@ namespace VelroZo
 					this.intLastChangedByID = 0; 
 					if(dtrSet["SETBYID"].ToString() != "") this.intLastChangedByID = Convert.ToInt32(dtrSet["SETBYID"].ToString());
 					if(dtrSet["DATESET"].ToString() != "") this.dtLastChangedOn = Convert.ToDateTime(dtrSet["DATESET"].ToString());
-					ErrMsg = this.strPostFlag;
+					strStatus = this.strPostFlag;
 				}
 				dtrSet.Close();
 
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
-				return ErrMsg;
+				return strStatus;
 			}
 			catch(SqlException sqlExc)
 			{
@@ -260,7 +260,7 @@ namespace VelroZo
 				strErrMsg = sqlExc.Message;
 				this.Connection.Close();
 				sqlComm.Dispose();
-				return ErrMsg;
+				return strStatus;
 			}
 		}
 
@@ -286,7 +286,7 @@ namespace VelroZo
 
 		private string GetJobPostingStatus(int intJob)
 		{
-			string ErrMsg ="";
+			string strStatus ="";
 			Cursor.Current = Cursors.WaitCursor;
 			string strSQL = "SELECT T.POSTFLAG, T.DESCRIPTION, J.SETBYID, J.DATESET  FROM JOBSTATUS T,  JOB J WHERE  T.ID = J.STATUSID AND J.ID = @ID ";
 			SqlCommand sqlComm = new SqlCommand(strSQL, this.Connection);
@@ -315,13 +315,13 @@ namespace VelroZo
 					{
 						this.dtLastChangedOn = Convert.ToDateTime(dtrSet["DATESET"].ToString());
 					}
-					ErrMsg = this.strPostFlag;
+					strStatus = this.strPostFlag;
 				}
 				dtrSet.Close();
 
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
-				return ErrMsg;
+				return strStatus;
 			}
 			catch(SqlException sqlExc)
 			{
@@ -329,7 +329,7 @@ namespace VelroZo
 				strErrMsg = sqlExc.Message;
 				this.Connection.Close();
 				sqlComm.Dispose();
-				return ErrMsg;
+				return strStatus;
 			}
 		}
 
