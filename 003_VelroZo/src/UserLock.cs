@@ -85,7 +85,7 @@ namespace VelroZo
             {
                 string strHostName = System.Net.Dns.GetHostName();
                 string strMachineName = Environment.MachineName.ToString() + "\\" + Environment.UserName.ToString();
-                return strMachineName.ToString();
+                return strMachineName;
             }
             catch
             {
