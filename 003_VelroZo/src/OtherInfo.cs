@@ -1621,7 +1621,7 @@ namespace VelroZo
 						if (strType!="Group" && strType != "Tab Page" && strType!="Table")
 						{
 							strSql = "ALTER TABLE " + strOITable + " ";
-							strSql = strSql + "DROP COLUMN " + strFieldName.ToString();
+							strSql = strSql + "DROP COLUMN " + strFieldName;
 							sqlComm.CommandText = strSql;
 							sqlComm.Parameters.Clear();
 							sqlComm.ExecuteNonQuery();
