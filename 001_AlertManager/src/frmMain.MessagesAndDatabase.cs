@@ -319,7 +319,7 @@ namespace AlertManager
 		
 			try
 			{									
-				// A failed lookup falls back to the local default instance, and line 282 falls
+				// A failed lookup falls back to the local default instance, and the catch below falls
 				// back to the database name "DRIVE". An empty string returned without an exception
 				// is handled by the blank check below.
 				strServerName = RelateFunctions.GetServerName();

@@ -145,7 +145,7 @@ namespace VelroZo
 				if (strIDType != "Staff")
 					strStaff = strStaff.Trim().Substring(3);
 				strWhere = strWhere + strStaff;
-				// strStaff is cleared once merged so that line 338 does not add it a second time
+				// strStaff is cleared once merged so that building strSQL does not add it a second time
 				// after the joins.
 				strStaff = "";
 			}
@@ -167,7 +167,7 @@ namespace VelroZo
 			
 			strWhere1 = "";
             // The fixed columns are always selected whatever the layout. Every appended column
-            // ends in ", " and the final comma is stripped at line 336.
+            // ends in ", " and the final comma is stripped once the columns are added.
             strActSQL = "SELECT C.ID, C.StaffID,C.AssignToID, C.ClientID, C.JobID,  "
                 + "C.CampaignID, C.CampaignValue,C.StartDate as SDate, "
                 + "C.SupplierID, C.MessageID, C.Direction, C.Priority, C.HasAttachment, C.CommType,C.IncidentNo,C.IncidentDescription, AddTOKB , ";
