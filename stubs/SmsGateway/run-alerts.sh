@@ -10,7 +10,7 @@ here="$(cd "$(dirname "$0")" && pwd)"; root="$(cd "$here/../.." && pwd)"
 bash "$root/stubs/SqlServer/start.sh"
 sed -e "s/{DAY}/$(date -d "${AT:-now}" +%F)/g" -e "s/{FREQ}/${FREQ:-Just Once}/g" "$here/alert-rows.sql" > /tmp/am-rows.sql
 (cd "$here" && SQLFILE=/tmp/am-rows.sql csharp -r:System.Data sqlbatch.cs)
-log="$root/001_AlertManager/bin/Debug/net48/AlertManagerLog.txt"
+log="$root/AlertManager/bin/Debug/net48/AlertManagerLog.txt"
 start=$(wc -l < "$log" 2>/dev/null || echo 0)
 DISPLAY= setsid "$here/start-alertmanager.sh" ${AT:+faketime -f "@$AT"} > /dev/null & am=$!
 for i in $(seq 180); do tail -n +"$((start + 1))" "$log" 2>/dev/null | grep -q "Fetch Quotes data ended" && break; sleep 1; done

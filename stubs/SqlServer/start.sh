@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the SQL Server stand-in: PostgreSQL 15, a fresh RelateCRM database (PostgreSQL "relatecrm") and a
 # master database (for logins that list databases), each with the T-SQL built-ins of setup.sql, the TDS
-# endpoint on 127.0.0.1:1433, then the schema 003_VelroZo/db/*.sql loaded through the endpoint. Does nothing
+# endpoint on 127.0.0.1:1433, then the schema VelroZo/db/*.sql loaded through the endpoint. Does nothing
 # when the endpoint already answers on port 1433; `start.sh restart` stops that endpoint first (fresh
 # database, rebuilt endpoint).
 set -e
@@ -43,7 +43,7 @@ for i in $(seq 100); do port_open && break; sleep 0.2; done
 port_open || { echo "endpoint did not start; see /tmp/sqlserver-standin.log"; exit 1; }
 
 shopt -s nullglob
-schema=("$root"/003_VelroZo/db/*.sql)
+schema=("$root"/VelroZo/db/*.sql)
 if [ ${#schema[@]} -gt 0 ] && ! dotnet "$dll" load RelateCRM "${schema[@]}"; then
   stop_endpoint; echo "schema did not load; endpoint stopped"; exit 1
 fi

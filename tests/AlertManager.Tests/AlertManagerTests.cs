@@ -18,7 +18,7 @@ namespace AlertManager.Tests
     public class StartFixture : IDisposable
     {
         public const string Conn = "data source=127.0.0.1;initial catalog=RelateCRM;user id=relate;password=relate;persist security info=True";
-        public static readonly string Dir = Path.GetFullPath(Path.Combine(Source(), "../../../001_AlertManager"));   // found from this file, as --artifacts-path moves the build
+        public static readonly string Dir = Path.GetFullPath(Path.Combine(Source(), "../../../AlertManager"));   // found from this file, as --artifacts-path moves the build
         private static string Source([System.Runtime.CompilerServices.CallerFilePath] string file = "") => file;
         public readonly SimpleSmtpServer Smtp;
         public readonly frmMain Main;

@@ -1,4 +1,4 @@
--- RelateCRM schema: the tables and columns that the SQL of 003_VelroZo and 001_AlertManager reads and
+-- RelateCRM schema: the tables and columns that the SQL of VelroZo and AlertManager reads and
 -- writes, typed as the code binds and reads them. Plain T-SQL; loaded as is by stubs/SqlServer.
 -- AlertManager's UpdateDB ALTERs AlertData, TimesheetAlertData and AlertManagerSettings inside its own
 -- try/catch blocks; the columns it adds are already here, so those ALTERs fail harmlessly and are skipped.
