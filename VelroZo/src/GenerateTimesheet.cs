@@ -4141,7 +4141,7 @@ namespace VelroZo
                 return true;
 
             if (AccessType == "Just Me")
-                return true;
+                return false;
 
             if (AccessType == "All Staff where I am the Manager")
             {

@@ -555,6 +555,7 @@ namespace VelroZo.Tests
             Assert.True(g.CheckStaffAccess(other, boss, "All Staff where I am the Partner"));
             Assert.True(g.CheckStaffAccess(staff, boss, "All Staff in my Department"));
             Assert.True(g.CheckStaffAccess(staff, boss, "All Staff in my Office"));
+            Assert.False(g.CheckStaffAccess(staff, boss, "Just Me"));
         }
 
         [Fact]
