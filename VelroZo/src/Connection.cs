@@ -19,8 +19,8 @@ namespace VelroZo
 			Initialize();
 			strDBType = "SQLSERVER";
 			strServerName = "sqlserver.example";
-			strUserID = "sa";
-			strPassword = "";
+			strUserID = System.Configuration.ConfigurationManager.AppSettings["UserID"];
+			strPassword = System.Configuration.ConfigurationManager.AppSettings["Password"];
 			
 			CreateConnString();
 			sqlConn = new SqlConnection(strConn);
