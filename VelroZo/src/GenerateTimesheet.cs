@@ -3347,7 +3347,7 @@ namespace VelroZo
         public double GetWIPAllocAmount(int intStaff, int intBatch, int intYear)
         {
             double dblLimit = 0;
-            string strSQL = "SELECT  SUM (WIPID) AS ALLOCAMT " +
+            string strSQL = "SELECT  SUM (AMOUNT) AS ALLOCAMT " +
                 "FROM WIPALLOCATION WHERE WIPID IN (SELECT ID FROM WIP WHERE STAFFID = @STAFFID " +
                 " AND BATCHID = @BATCHID AND YRPREFIX = @YRPREFIX AND TRANTYPE = @TRANTYPE AND " +
                 "YEARFLAG = 'C')";
@@ -3396,7 +3396,7 @@ namespace VelroZo
         public double GetWIPAllocAmount(int intWIPID)
         {
             double dblLimit = 0;
-            string strSQL = "SELECT  SUM (WIPID) AS ALLOCAMT " +
+            string strSQL = "SELECT  SUM (AMOUNT) AS ALLOCAMT " +
                 "FROM WIPALLOCATION WHERE WIPID = @ID ";
             SqlCommand objCommand = new SqlCommand(strSQL, Connection);
             objCommand.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));

@@ -494,7 +494,7 @@ namespace VelroZo.Tests
             int staff = NewStaff();
             var c = NewClient();
             var t = Entry(staff, c.ID, 6, new DateTime(2026, 2, 3), 2);
-            Db.Scalar("INSERT INTO WIPAllocation (WIPID) VALUES (@p0)", t.ID);
+            Db.Scalar("INSERT INTO WIPAllocation (WIPID, Amount) VALUES (@p0, 100)", t.ID);
             t.GrossAmount = 999; t.Narration = "kept";
             Assert.True(t.UpdateData(), t.ErrorMsg);
             Assert.Equal(100.0, Convert.ToDouble(Get("WIP", "GrossAmount", t.ID)));
@@ -570,8 +570,8 @@ namespace VelroZo.Tests
             Assert.Equal(80, t.GetOriginalRateAmount());
             Assert.Equal(cc, t.FetchNewBatchData("dd/MM/yyyy", "C", "No").Rows[0]["CostCode"]);
             Assert.Equal(0, t.GetWIPAllocAmount(t.ID));
-            Db.Scalar("INSERT INTO WIPAllocation (WIPID) VALUES (@p0)", t.ID);
-            Assert.True(t.GetWIPAllocAmount(t.ID) > 0);
+            Db.Scalar("INSERT INTO WIPAllocation (WIPID, Amount) VALUES (@p0, 25), (@p0, 15)", t.ID);
+            Assert.Equal(40, t.GetWIPAllocAmount(t.ID));
         }
     }
 }
