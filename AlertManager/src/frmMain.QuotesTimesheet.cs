@@ -71,7 +71,7 @@ namespace AlertManager
                     //Partner
                     if (strPartner == "Yes")
                     {
-                        intPartnerid = System.Convert.ToInt32(dr["PartnerID"]);
+                        intPartnerid = dr.IsNull("PartnerID") ? 0 : System.Convert.ToInt32(dr["PartnerID"]);
                         if (!dtPartners.Contains(intPartnerid))
                         {
                             if (intPartnerid > 0)
@@ -81,7 +81,7 @@ namespace AlertManager
                     //Manager
                     if (strManager == "Yes")
                     {
-                        intManagerid = System.Convert.ToInt32(dr["ManagerID"]);
+                        intManagerid = dr.IsNull("ManagerID") ? 0 : System.Convert.ToInt32(dr["ManagerID"]);
                         if (!dtManagers.Contains(intManagerid))
                         {
                             if (intManagerid > 0)
@@ -216,7 +216,7 @@ namespace AlertManager
                     //Partner
                     if (strPartner == "Yes")
                     {
-                        intPartnerid = System.Convert.ToInt32(dr["PartnerID"]);
+                        intPartnerid = dr.IsNull("PartnerID") ? 0 : System.Convert.ToInt32(dr["PartnerID"]);
                         if (!dtPartners.Contains(intPartnerid))
                         {
                             if (intPartnerid > 0)
@@ -226,7 +226,7 @@ namespace AlertManager
                     //Manager
                     if (strManager == "Yes")
                     {
-                        intManagerid = System.Convert.ToInt32(dr["ManagerID"]);
+                        intManagerid = dr.IsNull("ManagerID") ? 0 : System.Convert.ToInt32(dr["ManagerID"]);
                         if (!dtManagers.Contains(intManagerid))
                         {
                             if (intManagerid > 0)
@@ -345,8 +345,8 @@ namespace AlertManager
                 string strManagerEmail = "";
                 string strManagerMobile = "";
 
-                intPartnerid = System.Convert.ToInt32(dr.Field<int>("PartnerID"));
-                intManagerid = System.Convert.ToInt32(dr.Field<int>("ManagerID"));
+                intPartnerid = System.Convert.ToInt32(dr.Field<int?>("PartnerID") ?? 0);
+                intManagerid = System.Convert.ToInt32(dr.Field<int?>("ManagerID") ?? 0);
 
                 if (intManagerid > 0)
                 {
@@ -477,8 +477,8 @@ namespace AlertManager
                     string cellphoneManager = "";
                     string cellemailManager = "";
 
-                    intPartnerid = System.Convert.ToInt32(dr.Field<int>("PartnerID"));
-                    intManagerid = System.Convert.ToInt32(dr.Field<int>("ManagerID"));
+                    intPartnerid = System.Convert.ToInt32(dr.Field<int?>("PartnerID") ?? 0);
+                    intManagerid = System.Convert.ToInt32(dr.Field<int?>("ManagerID") ?? 0);
 
                     if (intManagerid > 0)
                     {

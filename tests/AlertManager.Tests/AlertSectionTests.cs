@@ -235,6 +235,26 @@ namespace AlertManager.Tests
             Delivered("pm", w.Client + " has a Quotation of 1200");
         }
 
+        // A second quote on a client with no partner, kept by the left joins: its NULL PartnerID means no
+        // partner, and the run goes on. Called straight, as Pass would make the NULL a 0.
+        [Fact]
+        public void Quotes_ClientWithNoPartner_DoesNotStopTheRun()
+        {
+            int c2 = World.Id("INSERT INTO Client (NameID, PartnerID, ManagerID) VALUES (@p0, NULL, @p1)", World.Sql("SELECT NameID FROM Client WHERE ID = @p0", w.C), w.M);
+            World.Sql("INSERT INTO Quote (ClientID, QuoteDate, Amount) VALUES (@p0, @p1, 300)", c2, DateTime.Today);
+            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
+            File.WriteAllText(fx.SmsFile, "");
+            try
+            {
+                StartFixture.Call(fx.Start.Main, "FetchQuotesJustOnce", "Yes", "Yes", "", "No", "Yes");
+                Assert.True(Texted('p', "Quotation of 1200") && Texted('m', "Quotation of 1200") && Texted('m', "Quotation of 300"));
+            }
+            finally
+            {
+                World.Sql("DELETE FROM AlertData WHERE ClientID = @p0 DELETE FROM Quote WHERE ClientID = @p0 DELETE FROM Client WHERE ID = @p0", c2);
+            }
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
