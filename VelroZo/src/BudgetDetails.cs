@@ -193,10 +193,11 @@ namespace VelroZo
 
                 // Only clients or prospects with a non-blank code, and not suspended or closed,
                 // get a budget line. The analysis filter that follows depends on the trailing
-                // "and".
+                // "and"; with AnalysisByID 0 (all items) "1 = 1" completes it instead.
                 strSQL += "where CL.clienttype in ('Client','Prospect') and (CL.Code<>'' and CL.Code is not null) and ";
                 strSQL += " (CL.StatusID not in (Select ID from ClientStatus where Description in ('Suspend','Suspend (Override)','Closed'))) and "; 
-                if(BudgetAnalysis == "Partner") strSQL += "CL.PartnerID=@ID ";
+                if (AnalysisByID <= 0) strSQL += "1 = 1 ";
+                else if(BudgetAnalysis == "Partner") strSQL += "CL.PartnerID=@ID ";
                 else if(BudgetAnalysis == "Manager") strSQL += "CL.ManagerID=@ID ";
                 else if(BudgetAnalysis == "Lead Staff") strSQL += "CL.LeadStaffID=@ID ";
                 else if(BudgetAnalysis == "Office") strSQL += "CL.OfficeID=@ID ";
@@ -211,7 +212,8 @@ namespace VelroZo
                 strSQL += "Inner Join Job on CL.ID=Job.clientID ";
                 strSQL += "where ";
                 strSQL += " (Job.StatusID not in (Select ID from JobStatus where Description in ('Suspend','Suspend (Override)','Closed'))) and ";
-                if (BudgetAnalysis == "Partner") strSQL += "Job.PartnerID=@ID ";
+                if (AnalysisByID <= 0) strSQL += "1 = 1 ";
+                else if (BudgetAnalysis == "Partner") strSQL += "Job.PartnerID=@ID ";
                 else if (BudgetAnalysis == "Manager") strSQL += "Job.ManagerID=@ID ";
                 else if (BudgetAnalysis == "Lead Staff") strSQL += "Job.LeadStaffID=@ID ";
                 else if (BudgetAnalysis == "Office") strSQL += "Job.OfficeID=@ID ";

@@ -224,6 +224,21 @@ namespace VelroZo.Tests
 			Assert.True(bd.SaveBudgetData(dt), bd.ErrorMsg);
 			Assert.Equal(new[] { 80.0, 0 }, new[] { "Total", "Period12" }.Select(f => NsFx.Num("SELECT " + f + " FROM BudgetDetails WHERE BudgetID=@p0 AND JobID=@p1", budget, job)));
 		}
+
+		[Fact]
+		public void AllPartnersListsTheClientsAndJobsOfEveryPartner()
+		{
+			int c1 = NsFx.Client(NsFx.Staff(), out _), c2 = NsFx.Client(NsFx.Staff(), out _);
+			int budget = Db.Insert("INSERT INTO BudgetHeader(Description) VALUES(@p0)", Db.Unique("B"));
+			foreach (string by in new[] { "Client", "Job" })
+			{
+				var bd = Details(budget, 0, by);
+				var dt = NsFx.Grid("ID", "Code", "Name", "JobID", "JobCode", "JobName");
+				bd.FetchBudgetData(dt);
+				Assert.Equal("", bd.ErrorMsg);
+				Assert.Equal(2, dt.Rows.Cast<DataRow>().Count(r => (int)r["ID"] == c1 || (int)r["ID"] == c2));
+			}
+		}
 	}
 
 	public class NominalBudgetTests
