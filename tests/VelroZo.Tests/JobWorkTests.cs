@@ -105,6 +105,19 @@ namespace VelroZo.Tests
 			Assert.Null(Db.Scalar("SELECT ID FROM Job WHERE ID=@p0", other.ID));
 			Assert.Null(Db.Scalar("SELECT ID FROM Address WHERE ID=@p0", addr.ID));
 		}
+
+		[Fact]
+		public void GridOverloadsWithArchitectKeepOnlyTheFilteredJobs()
+		{
+			int client = NewRef(), manager = NewRef();
+			var mine = NewJob(client, Db.Unique("G"));
+			NewJob(client, Db.Unique("G"));
+			mine.ManagerID = manager;
+			Assert.True(mine.UpdateData(), mine.ErrorMsg);
+			var grid = new Job { Connection = Db.Open() };
+			foreach (DataTable dt in new[] { grid.FetchGridData("Managerwise", manager, ""), grid.FetchGridData("Managerwise", manager, "", 0) })
+				Assert.Equal(new[] { mine.ID.ToString() }, dt.Select("ClientID = '" + client + "'").Select(r => r["ID"].ToString()));
+		}
 	}
 
 	public class JobTypeCategoryTests
