@@ -1261,7 +1261,8 @@ namespace VelroZo
         /// <summary>
         /// Replaces a client's plan for the job with a fresh plan built from PrevYearJobID. The
         /// plan header, its lines and their tasks are deleted, and a new header is created only if
-        /// last year has any time. Everything runs in one transaction that this method commits.
+        /// last year has any time. Everything runs in one transaction that this method commits, or
+        /// rolls back when the new plan cannot be built.
         /// </summary>
         public void CreateScheduleForClient(string PlanType, double IncInWIPPercent, 
             double IncInFeesPercent, int ClientID, int JobID, DateTime StartDate, 
@@ -1413,9 +1414,17 @@ namespace VelroZo
                     // The lines created next are attached to the new header's identity.
                     WorkScheduleID = intWorkScheduleID;
                     this.JobID = intJobID;
-                    CreatePlanFromLastYearData(PlanType, IncInWIPPercent, IncInFeesPercent,
+                    // A plan that fails part way is rolled back, so the old plan stays as it was.
+                    if (CreatePlanFromLastYearData(PlanType, IncInWIPPercent, IncInFeesPercent,
                         intClientID, intPrevYearJobID, StartDate, intDepartmentID,
-                        intPartnerID, intManagerID);
+                        intPartnerID, intManagerID) == false)
+                    {
+                        sqlTran.Rollback();
+                        sqlTran.Dispose();
+                        sqlConn.Close();
+                        sqlComm.Dispose();
+                        return;
+                    }
                 }
                 sqlTran.Commit();
                 sqlTran.Dispose();

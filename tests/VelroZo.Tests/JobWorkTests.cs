@@ -359,6 +359,22 @@ namespace VelroZo.Tests
 			line.Connection = Db.Down();
 			Assert.False(line.InsertData() || line.UpdateData() || line.DeleteData());
 		}
+
+		[Fact]
+		public void ScheduleForClientThatFailsPartWayKeepsTheOldPlan()
+		{
+			int client = JobTests.NewRef();
+			var job = JobTests.NewJob(client, Db.Unique("P"));
+			int prev = JobTests.NewJob(client, Db.Unique("Q")).ID;
+			var old = new WorkSchedule { Connection = Db.Open(), ClientID = client, JobID = job.ID, Description = "Old plan", UserID = 1 };
+			Assert.True(old.InsertData(), old.ErrorMsg);
+			int graded = AddressTests.NewStaff(Db.Unique("W")), ungraded = AddressTests.NewStaff(Db.Unique("W"));
+			Db.Scalar("UPDATE Staff SET GradeID=1 WHERE ID=@p0", graded);
+			// The staff member with no grade makes one of the two new lines fail.
+			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 12, 600, 'Yes', 'L'), (@p0, @p1, @p3, 'Time', 5, 250, 'Yes', 'L')", client, prev, graded, ungraded);
+			new WorkScheduleDetail { Connection = Db.Open(), UserID = 1 }.CreateScheduleForClient("Staff", 0, 0, client, job.ID, new DateTime(2026, 1, 1), 0, 0, 0, prev);
+			Assert.Equal(old.WorkScheduleID, Convert.ToInt32(Db.Scalar("SELECT MAX(ID) FROM WorkSchedule WHERE ClientID=@p0 AND JobID=@p1", client, job.ID)));
+		}
 	}
 
 	public class RatesExpenseTests
