@@ -2047,10 +2047,10 @@ namespace VelroZo
                 {
                     objCommand.Connection.Close();
                 }
-                // @ClientID is always bound from this.ClientID, even when the query has no client
+                // @ClientID is always bound from intClientID, even when the query has no client
                 // condition. An unused parameter is ignored by the server.
                 objCommand.Parameters.Add(new SqlParameter("@ClientID", SqlDbType.Int));
-                objCommand.Parameters["@ClientID"].Value = this.ClientID;
+                objCommand.Parameters["@ClientID"].Value = intClientID;
                 if (intFilterID > 0)
                 {
                     objCommand.Parameters.Add(new SqlParameter("@FilterID", SqlDbType.Int));

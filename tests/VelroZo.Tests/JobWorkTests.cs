@@ -117,6 +117,7 @@ namespace VelroZo.Tests
 			var grid = new Job { Connection = Db.Open() };
 			foreach (DataTable dt in new[] { grid.FetchGridData("Managerwise", manager, ""), grid.FetchGridData("Managerwise", manager, "", 0) })
 				Assert.Equal(new[] { mine.ID.ToString() }, dt.Select("ClientID = '" + client + "'").Select(r => r["ID"].ToString()));
+			Assert.Equal(2, grid.FetchGridData("", 0, "", client).Rows.Count);
 		}
 	}
 
