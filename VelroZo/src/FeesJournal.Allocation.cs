@@ -380,9 +380,9 @@ namespace VelroZo
                 {
                     strSql = "UPDATE WIP SET AllocAmount = (AllocAmount-@AllocAmt), ";
                     // In an UPDATE statement, SQL Server evaluates every right-hand side against
-                    // the row's values from before the update. So Balance is computed from the
-                    // AllocAmount as it was before this subtraction.
-                    strSql += "Balance = (GrossAmount-AllocAmount),";
+                    // the row's values from before the update. So Balance takes the subtraction
+                    // itself, to match the AllocAmount left after it.
+                    strSql += "Balance = (GrossAmount-(AllocAmount-@AllocAmt)),";
                     strSql += "AllocDisc = (AllocDisc-@Discount) Where JournalID = @ID ";
                     strSql += "AND ClientID = @ClientID AND JobID = @JobID AND ";
                     strSql += "TranSubType = 'Bills Raised' ";

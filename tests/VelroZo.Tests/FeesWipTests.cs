@@ -498,6 +498,23 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void DeleteGivesEachBillItsBalanceBack()
+		{
+			int client = R.Client(), job = R.Job(client), tran;
+			int bill1 = R.Jnl(client, job, "Sales Invoice", 150), bill2 = R.Jnl(client, job, "Sales Invoice", 100);
+			int w1 = R.Wip(client, job, "Bill", "Bills Raised", 150, 0, bill1), w2 = R.Wip(client, job, "Bill", "Bills Raised", 100, 0, bill2);
+			FeesJournal f = Journal(client, job, "Write-Off Bad Debts", 100, 0, out tran);
+			f.AllocationDataTable = R.Alloc(R.Alloc(f.FetchAllocGridData(client, job, 0, false), bill1, 60), bill2, 40);
+			Post(f);
+			Assert.Equal(90, R.Get("WIP.Balance", w1));
+			f.BeginTransaction();
+			f.UpdateAllocatedAmount("Delete");
+			f.EndTransaction();
+			Assert.Equal(150, R.Get("WIP.Balance", w1));
+			Assert.Equal(100, R.Get("WIP.Balance", w2));
+		}
+
+		[Fact]
 		public void EditRewritesLinesAndCurrencyAdjustmentIsSeparate()
 		{
 			int client = R.Client(), job = R.Job(client), tran;
