@@ -1619,7 +1619,8 @@ namespace VelroZo
                 if(!boolInTran)
                 {
                     sqlTran.Rollback();
-                    SQLReader.Close();
+                    if(SQLReader != null)
+                        SQLReader.Close();
                     sqlComm.Dispose();
                     sqlConn.Close();
                 }
@@ -1794,7 +1795,8 @@ namespace VelroZo
                 if(!boolInTran)
                 {
                     sqlTran.Rollback();
-                    SQLReader.Close();
+                    if(SQLReader != null)
+                        SQLReader.Close();
 
                     sqlComm.Dispose();
                     sqlConn.Close();

@@ -404,6 +404,17 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void FailedCountQueryGivesFalseAndClosesTheConnection()
+		{
+			// The master database has no Allocation table, so the first query fails.
+			var f = new FeesStandaloneAlloc { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			Assert.False(f.InsertAllocationData(1, 2, 1, "Bill", DateTime.Today, 2, "Receipt", DateTime.Today, 50));
+			Assert.Contains("Allocation", f.ErrorMsg);
+			Assert.False(f.DeleteAllocationData(1, 2, 1, "Bill", DateTime.Today, 2, "Receipt", DateTime.Today, 50));
+			Assert.Equal(ConnectionState.Closed, f.Connection.State);
+		}
+
+		[Fact]
 		public void ClientLockIsSharedByFeesAllocationAndJournals()
 		{
 			int client = R.Client();
