@@ -12,9 +12,10 @@ namespace VelroZo
 
 		/// <summary>
 		/// Rebuilds allocation totals for one client and job. Every statement runs on the shared
-		/// Connection inside SQLTran. Any exception ends the method without reporting it.
+		/// Connection inside SQLTran. On a SqlException it leaves the message in ErrorMsg, rolls
+		/// SQLTran back and returns false.
 		/// </summary>
-		public void RecalculateJournalAllocAmount(int intPCID,int intCID,int intJID)
+		public bool RecalculateJournalAllocAmount(int intPCID,int intCID,int intJID)
 		{
 			try
 			{
@@ -211,10 +212,16 @@ namespace VelroZo
                 cmd.CommandText = strSQL;
                 cmd.ExecuteNonQuery();
 
+                return true;
 
 
 			}
-			catch{}
+			catch (SqlException ex)
+			{
+				ErrorMsg = ex.ToString();
+				SQLTran.Rollback();
+				return false;
+			}
 
 		}
 

@@ -600,6 +600,23 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void RebuildThatFailsPartWaySaysSoAndUndoesItsWork()
+		{
+			// Two allocations whose sum is too large for the work table make a statement fail.
+			int client = R.Client(), job = R.Job(client), billJ = R.Jnl(client, job, "Sales Invoice", 150);
+			int billW = R.Wip(client, job, "Bill", "Bills Raised", 150, 0, billJ);
+			Db.Scalar("UPDATE WIP SET AllocAmount=70 WHERE ID=@p0", billW);
+			string alloc = "INSERT INTO Allocation (DocID, DocTranType, AdjID, AdjTranType, Amount, Discount, ClientID, JobID) VALUES (@p0, 'Bill', @p1, 'Receipt', 60000000000000, 0, @p2, @p3)";
+			Db.Scalar(alloc, billJ, R.Ref(), client, job);
+			Db.Scalar(alloc, billJ, R.Ref(), client, job);
+			var f = new FeesJournal { Connection = Db.Open() };
+			f.BeginTransaction();
+			Assert.False(f.RecalculateJournalAllocAmount(client, client, job));
+			Assert.Contains("overflow", f.ErrorMsg);
+			Assert.Equal(70, R.Get("WIP.AllocAmount", billW));
+		}
+
+		[Fact]
 		public void ListShowsAStoredCreditOpeningBalanceAsACredit()
 		{
 			int client = R.Client(), job = R.Job(client), tran;
