@@ -149,6 +149,10 @@ namespace VelroZo
 	    		strTaskParameter = GetTaskAccessRightSQL(intLogonUserID);
 	    		if(strTaskParameter !="") strTaskParameter = "("+strTaskParameter+")";
     			strTaskWhere =strTaskSelect + " From Task T " + strLeftJoin + " WHERE T.TaskType = @CommType";
+    			// Staff takes the staff member's own tasks and, with All Communications, the task
+    			// access right here; Client, Job and Supplier add theirs with their ID below.
+    			if(strIDType == "Staff") strTaskWhere = strTaskWhere + " AND T.StaffID = @SelectionID";
+    			if((strIDType == "Staff" || strIDType == "All Communications") && strTaskParameter.Length> 0) strTaskWhere = strTaskWhere + " AND " + strTaskParameter;
 	    		strParameter = "";
 	    		strTaskSelect = "";
 	    		strLeftJoin = "";

@@ -166,6 +166,10 @@ namespace VelroZo
                 // The selected type filters task rows here. Later ID and status filters are
                 // appended with " AND ", so this WHERE must come first.
                 strTaskUnionSQL = strTaskUnionSQL + " From Task T " + strBaseTask4SQL + " WHERE T.TaskType = @CommType";
+                // Staff takes the staff member's own tasks and, with All Communications, the task
+                // access right here; Client, Job and Supplier add theirs with their ID below.
+                if (strIDType == "Staff") strTaskUnionSQL = strTaskUnionSQL + " AND T.StaffID = @SelectionID";
+                if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskAccessRightSQL.Length > 0) strTaskUnionSQL = strTaskUnionSQL + " AND " + strTaskAccessRightSQL;
 
                 strBaseTask3SQL = "";
                 strBaseTask4SQL = "";

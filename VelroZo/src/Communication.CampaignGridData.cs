@@ -271,6 +271,10 @@ namespace VelroZo
                     if (strTaskFilter != "") strTaskFilter = "(" + strTaskFilter + ")";
 
                     strTaskSQL = strUnion + " From Task T " + strTemp4 + " WHERE T.TaskType = @CommType";
+                    // Staff takes the staff member's own tasks and, with All Communications, the task
+                    // access right here; Client, Job and Supplier add theirs with their ID below.
+                    if (strIDType == "Staff") strTaskSQL = strTaskSQL + " AND T.StaffID = @SelectionID";
+                    if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskFilter.Length > 0) strTaskSQL = strTaskSQL + " AND " + strTaskFilter;
                     // strUnion is cleared so that only strTaskSQL is chosen at the end.
                     strTemp3 = ""; strUnion = ""; strTemp4 = "";
             

@@ -478,6 +478,10 @@ namespace VelroZo
                 // The query ends in a WHERE clause so that the Client, Job and Supplier branches
                 // can append " AND ..." conditions.
                 strTaskQuery = strTaskTable + " From Task T " + strAlsoTable + " WHERE T.TaskType = @CommType";
+                // Staff takes the staff member's own tasks and, with All Communications, the task
+                // access right here; Client, Job and Supplier add theirs with their ID below.
+                if (strIDType == "Staff") strTaskQuery = strTaskQuery + " AND T.StaffID = @SelectionID";
+                if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskAccessRight.Length > 0) strTaskQuery = strTaskQuery + " AND " + strTaskAccessRight;
                 strDSQL = "";
                 strTaskTable = "";
                 strAlsoTable = "";

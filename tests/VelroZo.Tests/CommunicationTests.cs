@@ -420,6 +420,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ListsAndGivesATaskTypeForAStaffMemberAndAllCommunicationsUnderTheTaskAccessRight()
+		{
+			CmFx f = new CmFx(), o = new CmFx();
+			Db.Scalar("INSERT INTO AccessRight(AccessGroupID, AccessType, SectionName, OptionName, FunctionName, Ticked) VALUES(@p0, 'Special', 'Data Selection', 'DiaryData', 'Just My Events/Tasks/Meetings', 'Yes')", f.Staff);
+			string sql = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)";
+			int mine = Db.Insert(sql, f.Staff, f.Client, DateTime.Now), theirs = Db.Insert(sql, o.Staff, o.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "Task", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			foreach (var scope in new[] { "Staff", "All Communications" })
+				foreach (var t in new[] { g.FetchGridData(scope, f.Staff, f.Staff, false, false, false), g.FetchBodyText(scope, f.Staff, f.Staff, false, false), g.FetchGridData(scope, f.Staff, f.Staff, false, 0, false), g.FetchBodyText(scope, f.Staff, f.Staff, false, 0, false) })
+					Assert.True(CmFx.Has(t, mine) && !CmFx.Has(t, theirs), scope + " " + g.ErrorMsg);
+		}
+
+		[Fact]
 		public void GivesTheCampaignBodyTextWithTasksAndTheDepartmentColumn()
 		{
 			var f = new CmFx();
