@@ -266,6 +266,8 @@ namespace VelroZo
                         strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) and ";
                     else
                         strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
+                    // With tasks unioned in, the task half takes only this staff member's tasks.
+                    if (strBaseTask1SQL.Length > 0) strBaseTask1SQL = strBaseTask1SQL + " Where T.StaffID = @SelectionID";
                 } 
                 if (strIDType == "Client") {
                     strClauseWhere +=" (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) and ";

@@ -431,6 +431,9 @@ namespace VelroZo.Tests
 			foreach (var scope in new[] { "Staff", "All Communications" })
 				foreach (var t in new[] { g.FetchGridData(scope, f.Staff, f.Staff, false, false, false), g.FetchBodyText(scope, f.Staff, f.Staff, false, false), g.FetchGridData(scope, f.Staff, f.Staff, false, 0, false), g.FetchBodyText(scope, f.Staff, f.Staff, false, 0, false) })
 					Assert.True(CmFx.Has(t, mine) && !CmFx.Has(t, theirs), scope + " " + g.ErrorMsg);
+			g.CommType = "";
+			var union = g.FetchBodyText("Staff", f.Staff, f.Staff, true, 0, false);
+			Assert.True(CmFx.Has(union, mine) && !CmFx.Has(union, theirs), g.ErrorMsg);
 		}
 
 		[Fact]
