@@ -435,7 +435,7 @@ namespace AlertManager
                 {
                     if (strPartner == "Yes")
                     {
-                        intPartnerID = Convert.ToInt32(drWorkSheet["PartnerID"]);
+                        intPartnerID = drWorkSheet.IsNull("PartnerID") ? 0 : Convert.ToInt32(drWorkSheet["PartnerID"]);
                         if (arPartner.Contains(intPartnerID) == false)
                         {
                             if (intPartnerID > 0)
@@ -444,7 +444,7 @@ namespace AlertManager
                     }
                     if (strManager == "Yes")
                     {
-                        intManagerID = Convert.ToInt32(drWorkSheet["ManagerID"]);
+                        intManagerID = drWorkSheet.IsNull("ManagerID") ? 0 : Convert.ToInt32(drWorkSheet["ManagerID"]);
                         if (arManager.Contains(intManagerID) == false)
                         {
                             if (intManagerID > 0)
@@ -770,8 +770,8 @@ namespace AlertManager
                     // dates.
                     dtFollowupDate = Convert.ToDateTime(drNewData.Field<DateTime>("MaxFollowupDate"));
                     strName = Convert.ToString(drNewData.Field<string>("Name"));
-                    PartnerID = Convert.ToInt32(drNewData.Field<int>("PartnerID"));
-                    ManagerID = Convert.ToInt32(drNewData.Field<int>("ManagerID"));
+                    PartnerID = Convert.ToInt32(drNewData.Field<int?>("PartnerID") ?? 0);
+                    ManagerID = Convert.ToInt32(drNewData.Field<int?>("ManagerID") ?? 0);
                     strPartnerEmail = "";
                     strPartnerSMS = "";
                     strManagerEmail = "";
@@ -779,8 +779,8 @@ namespace AlertManager
                     strPartnerName = "";
                     strManagerName = "";
                     strFirstName = "";
-                    PartnerID = Convert.ToInt32(drNewData.Field<int>("PartnerID"));
-                    ManagerID = Convert.ToInt32(drNewData.Field<int>("ManagerID"));
+                    PartnerID = Convert.ToInt32(drNewData.Field<int?>("PartnerID") ?? 0);
+                    ManagerID = Convert.ToInt32(drNewData.Field<int?>("ManagerID") ?? 0);
                     if (ManagerID > 0)
                     {
                         GetContactDetails(ManagerID, ref strManagerSMS, ref strManagerEmail, ref strManagerName);

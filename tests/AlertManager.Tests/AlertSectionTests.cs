@@ -255,6 +255,27 @@ namespace AlertManager.Tests
             }
         }
 
+        // A second follow-up on a client with no manager, kept by the left join to Client: its NULL ManagerID
+        // means no manager, and the run goes on. Called straight, as Pass would make the NULL a 0.
+        [Fact]
+        public void CreditControl_ClientWithNoManager_DoesNotStopTheRun()
+        {
+            int n2 = World.Id("INSERT INTO Name (Name) VALUES (@p0)", w.Client + " B");
+            int c2 = World.Id("INSERT INTO Client (NameID, PartnerID, ManagerID) VALUES (@p0, @p1, NULL)", n2, w.P);
+            World.Sql("INSERT INTO Communication (ClientID, CommType, CallTypeID, StatusID, FollowupDate) SELECT @p0, CommType, CallTypeID, StatusID, FollowupDate FROM Communication WHERE ClientID = @p1", c2, w.C);
+            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
+            File.WriteAllText(fx.SmsFile, "");
+            try
+            {
+                StartFixture.Call(fx.Start.Main, "FetchCreditControlDataJustOnce", "Yes", "Yes", "", "No", "Yes");
+                Assert.True(Texted('p', w.Client + " on") && Texted('p', w.Client + " B on") && Texted('m', w.Client + " on"));
+            }
+            finally
+            {
+                World.Sql("DELETE FROM AlertData WHERE ClientID = @p0 DELETE FROM Communication WHERE ClientID = @p0 DELETE FROM Client WHERE ID = @p0 DELETE FROM Name WHERE ID = @p1", c2, n2);
+            }
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
