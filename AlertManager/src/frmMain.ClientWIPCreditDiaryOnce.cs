@@ -614,7 +614,7 @@ namespace AlertManager
                     }
                     if (strPartner == "Yes")
                     {
-                        intPartnerID = Convert.ToInt32(drWorkSheet["PartnerID"]);
+                        intPartnerID = drWorkSheet.IsNull("PartnerID") ? 0 : Convert.ToInt32(drWorkSheet["PartnerID"]);
                         if (arPartner.Contains(intPartnerID) == false)
                         {
                             if (intPartnerID > 0)
@@ -623,7 +623,7 @@ namespace AlertManager
                     }
                     if (strManager == "Yes")
                     {
-                        intManagerID = Convert.ToInt32(drWorkSheet["ManagerID"]);
+                        intManagerID = drWorkSheet.IsNull("ManagerID") ? 0 : Convert.ToInt32(drWorkSheet["ManagerID"]);
                         if (arManager.Contains(intManagerID) == false)
                         {
                             if (intManagerID > 0)

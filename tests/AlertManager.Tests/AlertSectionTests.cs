@@ -276,6 +276,19 @@ namespace AlertManager.Tests
             }
         }
 
+        // A second task with no staff member, kept by the left join to Staff: its NULL PartnerID and ManagerID
+        // mean no one, and the run goes on. Called straight, as Pass would make the NULLs 0.
+        [Theory]
+        [InlineData("FetchDiaryDataOnce")]
+        public void Diary_TaskWithNoStaff_DoesNotStopTheRun(string pass)
+        {
+            World.Sql("INSERT INTO Task (TaskType, ClientID, StartDateTime, TaskStatus, TaskDesc) SELECT TaskType, ClientID, StartDateTime, TaskStatus, 'Other' FROM Task WHERE ClientID = @p0", w.C);
+            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
+            File.WriteAllText(fx.SmsFile, "");
+            StartFixture.Call(fx.Start.Main, pass, "Yes", "Yes", "", "No", "Yes");
+            Assert.True(Texted('p', "Review " + w.T) && Texted('m', "Review " + w.T));
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
