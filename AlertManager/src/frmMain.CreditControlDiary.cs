@@ -451,7 +451,7 @@ namespace AlertManager
                     }
                     if (strPartner == "Yes")
                     {
-                        intTempPartID = Convert.ToInt32(dr["PartnerID"]);
+                        intTempPartID = dr.IsNull("PartnerID") ? 0 : Convert.ToInt32(dr["PartnerID"]);
                         if (!arrPartner.Contains(intTempPartID))
                         {
                             if (intTempPartID > 0) arrPartner.Add(intTempPartID);
@@ -459,7 +459,7 @@ namespace AlertManager
                     }
                     if (strManager == "Yes")
                     {
-                        intTempManID = Convert.ToInt32(dr["ManagerID"]);
+                        intTempManID = dr.IsNull("ManagerID") ? 0 : Convert.ToInt32(dr["ManagerID"]);
                         if (!arrManager.Contains(intTempManID))
                         {
                             if (intTempManID > 0) arrManager.Add(intTempManID);

@@ -280,6 +280,7 @@ namespace AlertManager.Tests
         // mean no one, and the run goes on. Called straight, as Pass would make the NULLs 0.
         [Theory]
         [InlineData("FetchDiaryDataOnce")]
+        [InlineData("FetchDiaryData")]
         public void Diary_TaskWithNoStaff_DoesNotStopTheRun(string pass)
         {
             World.Sql("INSERT INTO Task (TaskType, ClientID, StartDateTime, TaskStatus, TaskDesc) SELECT TaskType, ClientID, StartDateTime, TaskStatus, 'Other' FROM Task WHERE ClientID = @p0", w.C);
