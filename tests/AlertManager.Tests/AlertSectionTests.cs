@@ -290,6 +290,19 @@ namespace AlertManager.Tests
             Assert.True(Texted('p', "Review " + w.T) && Texted('m', "Review " + w.T));
         }
 
+        // A second deadline with no staff member, kept by the left join to Staff: its NULL PartnerID and ManagerID
+        // mean no one, and the run goes on. Called straight, as Pass would make the NULLs 0.
+        [Theory]
+        [InlineData("FetchDeadLineDataJustOnce")]
+        public void Deadlines_DeadlineWithNoStaff_DoesNotStopTheRun(string pass)
+        {
+            World.Sql("INSERT INTO ClientDeadlineDates (ClientID, DateDescID, DeadlineDate, StatusID) SELECT ClientID, DateDescID, DeadlineDate, StatusID FROM ClientDeadlineDates WHERE ClientID = @p0", w.C);
+            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
+            File.WriteAllText(fx.SmsFile, "");
+            StartFixture.Call(fx.Start.Main, pass, "Yes", "Yes", "", "No", "Yes");
+            Assert.True(Texted('p', w.Client) && Texted('m', w.Client));
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
