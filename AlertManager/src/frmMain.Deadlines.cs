@@ -514,7 +514,7 @@ namespace AlertManager
                     }
                     if (strPartner == "Yes")
                     {
-                        intPartner = Convert.ToInt32(dr["PartnerID"]);
+                        intPartner = dr.IsNull("PartnerID") ? 0 : Convert.ToInt32(dr["PartnerID"]);
                         if (!arrPartner.Contains(intPartner))
                         {
                             if (intPartner > 0) arrPartner.Add(intPartner);
@@ -522,7 +522,7 @@ namespace AlertManager
                     }
                     if (strManager == "Yes")
                     {
-                        intManager = Convert.ToInt32(dr["ManagerID"]);
+                        intManager = dr.IsNull("ManagerID") ? 0 : Convert.ToInt32(dr["ManagerID"]);
                         if (!arrManager.Contains(intManager))
                         {
                             if (intManager > 0) arrManager.Add(intManager);

@@ -294,6 +294,7 @@ namespace AlertManager.Tests
         // mean no one, and the run goes on. Called straight, as Pass would make the NULLs 0.
         [Theory]
         [InlineData("FetchDeadLineDataJustOnce")]
+        [InlineData("FetchDeadLineData")]
         public void Deadlines_DeadlineWithNoStaff_DoesNotStopTheRun(string pass)
         {
             World.Sql("INSERT INTO ClientDeadlineDates (ClientID, DateDescID, DeadlineDate, StatusID) SELECT ClientID, DateDescID, DeadlineDate, StatusID FROM ClientDeadlineDates WHERE ClientID = @p0", w.C);
