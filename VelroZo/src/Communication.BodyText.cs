@@ -106,6 +106,9 @@ namespace VelroZo
 		    		// neighbouring ANDs.
 		    		if(strTaskParameter !="") strTaskParameter = "("+strTaskParameter+")";
 		    		strSelect = strTaskSelect + " From Task T " + strLeftJoin;
+		    		// All Communications and Communications History take the task access right
+		    		// here; Staff, Client, Job and Supplier add it after their ID below.
+		    		if((strIDType == "All Communications" || strIDType == "Communications History") && strTaskParameter.Length> 0) strSelect = strSelect + " Where " + strTaskParameter;
 	
 		    		strTaskSelect = "";
 		    		strLeftJoin = "";
@@ -149,10 +152,11 @@ namespace VelroZo
 	    		strTaskParameter = GetTaskAccessRightSQL(intLogonUserID);
 	    		if(strTaskParameter !="") strTaskParameter = "("+strTaskParameter+")";
     			strTaskWhere =strTaskSelect + " From Task T " + strLeftJoin + " WHERE T.TaskType = @CommType";
-    			// Staff takes the staff member's own tasks and, with All Communications, the task
-    			// access right here; Client, Job and Supplier add theirs with their ID below.
+    			// Staff takes the staff member's own tasks and, with All Communications and
+    			// Communications History, the task access right here; Client, Job and Supplier add
+    			// theirs with their ID below.
     			if(strIDType == "Staff") strTaskWhere = strTaskWhere + " AND T.StaffID = @SelectionID";
-    			if((strIDType == "Staff" || strIDType == "All Communications") && strTaskParameter.Length> 0) strTaskWhere = strTaskWhere + " AND " + strTaskParameter;
+    			if((strIDType == "Staff" || strIDType == "All Communications" || strIDType == "Communications History") && strTaskParameter.Length> 0) strTaskWhere = strTaskWhere + " AND " + strTaskParameter;
 	    		strParameter = "";
 	    		strTaskSelect = "";
 	    		strLeftJoin = "";

@@ -111,6 +111,9 @@ namespace VelroZo
                 // Because of the Trim above, this string starts with "UNION Select ... From Task
                 // T". It is later appended straight onto the communication query.
                 strBaseTask1SQL = strTaskUnionSQL + " From Task T " + strBaseTask2SQL;
+                // All Communications, Communications History and Campaign take the task access
+                // right here; Staff, Client, Job and Supplier add it after their ID below.
+                if ((strIDType == "All Communications" || strIDType == "Communications History" || strIDType == "Campaign") && strTaskAccessRightSQL.Length > 0) strBaseTask1SQL = strBaseTask1SQL + " Where " + strTaskAccessRightSQL;
 
                 // A non-empty strTaskUnionSQL means "tasks only" and replaces the whole
                 // communication query at the end, so it is cleared here. Otherwise union mode
@@ -166,10 +169,11 @@ namespace VelroZo
                 // The selected type filters task rows here. Later ID and status filters are
                 // appended with " AND ", so this WHERE must come first.
                 strTaskUnionSQL = strTaskUnionSQL + " From Task T " + strBaseTask4SQL + " WHERE T.TaskType = @CommType";
-                // Staff takes the staff member's own tasks and, with All Communications, the task
-                // access right here; Client, Job and Supplier add theirs with their ID below.
+                // Staff takes the staff member's own tasks and, with All Communications,
+                // Communications History and Campaign, the task access right here; Client, Job and
+                // Supplier add theirs with their ID below.
                 if (strIDType == "Staff") strTaskUnionSQL = strTaskUnionSQL + " AND T.StaffID = @SelectionID";
-                if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskAccessRightSQL.Length > 0) strTaskUnionSQL = strTaskUnionSQL + " AND " + strTaskAccessRightSQL;
+                if ((strIDType == "Staff" || strIDType == "All Communications" || strIDType == "Communications History" || strIDType == "Campaign") && strTaskAccessRightSQL.Length > 0) strTaskUnionSQL = strTaskUnionSQL + " AND " + strTaskAccessRightSQL;
 
                 strBaseTask3SQL = "";
                 strBaseTask4SQL = "";
@@ -266,8 +270,10 @@ namespace VelroZo
                         strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and C.History='Yes') or (C.AssignToID = " + intSelectionID.ToString() + "  and C.AssignToHistory='Yes')) and ";
                     else
                         strClauseWhere = strClauseWhere + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
-                    // With tasks unioned in, the task half takes only this staff member's tasks.
+                    // With tasks unioned in, the task half takes only this staff member's tasks,
+                    // under the task access right.
                     if (strBaseTask1SQL.Length > 0) strBaseTask1SQL = strBaseTask1SQL + " Where T.StaffID = @SelectionID";
+                    if (strBaseTask1SQL.Length > 0 && strTaskAccessRightSQL.Length > 0) strBaseTask1SQL = strBaseTask1SQL + " AND " + strTaskAccessRightSQL;
                 } 
                 if (strIDType == "Client") {
                     strClauseWhere +=" (CDtl.LinkID = @SelectionID or C.ClientID = @SelectionID) and ";

@@ -168,6 +168,9 @@ namespace VelroZo
                     if (strTaskFilter != "") strTaskFilter = "(" + strTaskFilter + ")";
 
                     strUnion = strUnion + " From Task T " + strTemp4;
+                    // All Communications, Communications History and Campaign take the task access
+                    // right here; Staff, Client, Job and Supplier add it after their ID below.
+                    if ((strIDType == "All Communications" || strIDType == "Communications History" || strIDType == "Campaign") && strTaskFilter.Length > 0) strUnion = strUnion + " Where " + strTaskFilter;
                     // Cleared so these Task joins cannot be appended to any later select.
                     strTemp4 = "";
                 }
@@ -271,10 +274,11 @@ namespace VelroZo
                     if (strTaskFilter != "") strTaskFilter = "(" + strTaskFilter + ")";
 
                     strTaskSQL = strUnion + " From Task T " + strTemp4 + " WHERE T.TaskType = @CommType";
-                    // Staff takes the staff member's own tasks and, with All Communications, the task
-                    // access right here; Client, Job and Supplier add theirs with their ID below.
+                    // Staff takes the staff member's own tasks and, with All Communications,
+                    // Communications History and Campaign, the task access right here; Client, Job
+                    // and Supplier add theirs with their ID below.
                     if (strIDType == "Staff") strTaskSQL = strTaskSQL + " AND T.StaffID = @SelectionID";
-                    if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskFilter.Length > 0) strTaskSQL = strTaskSQL + " AND " + strTaskFilter;
+                    if ((strIDType == "Staff" || strIDType == "All Communications" || strIDType == "Communications History" || strIDType == "Campaign") && strTaskFilter.Length > 0) strTaskSQL = strTaskSQL + " AND " + strTaskFilter;
                     // strUnion is cleared so that only strTaskSQL is chosen at the end.
                     strTemp3 = ""; strUnion = ""; strTemp4 = "";
             
@@ -368,6 +372,7 @@ namespace VelroZo
                     else
                         strFilter = strFilter + " ((C.StaffID = @SelectionID and (C.History <> 'Yes' or C.History is null)) or (C.AssignToID = " + intSelectionID.ToString() + " and C.StaffId<>C.AssignToID and C.AssignToID<>0 and (C.AssignToHistory <> 'Yes' or C.AssignToHistory is null))) and ";
                     if (strUnion.Length > 0) strUnion = strUnion + " Where T.StaffID = @SelectionID";
+                    if (strUnion.Length > 0 && strTaskFilter.Length > 0) strUnion = strUnion + " AND " + strTaskFilter;
                 }
 
                 if (strIDType == "Client")

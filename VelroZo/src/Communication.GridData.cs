@@ -273,6 +273,9 @@ namespace VelroZo
                     // escape the AND it is attached with.
                     if (strTaskAccessRight != "") strTaskAccessRight = "(" + strTaskAccessRight + ")";
                     strSQLQry = strTaskTable + " From Task T " + strAlsoTable;
+                    // All Communications and Communications History take the task access right
+                    // here; Staff, Client, Job and Supplier add it after their ID below.
+                    if ((strIDType == "All Communications" || strIDType == "Communications History") && strTaskAccessRight.Length > 0) strSQLQry = strSQLQry + " Where " + strTaskAccessRight;
                     // These buffers are reused for the next SELECT, so they are cleared here.
                     strTaskTable = "";
                     strAlsoTable = "";
@@ -478,10 +481,11 @@ namespace VelroZo
                 // The query ends in a WHERE clause so that the Client, Job and Supplier branches
                 // can append " AND ..." conditions.
                 strTaskQuery = strTaskTable + " From Task T " + strAlsoTable + " WHERE T.TaskType = @CommType";
-                // Staff takes the staff member's own tasks and, with All Communications, the task
-                // access right here; Client, Job and Supplier add theirs with their ID below.
+                // Staff takes the staff member's own tasks and, with All Communications and
+                // Communications History, the task access right here; Client, Job and Supplier add
+                // theirs with their ID below.
                 if (strIDType == "Staff") strTaskQuery = strTaskQuery + " AND T.StaffID = @SelectionID";
-                if ((strIDType == "Staff" || strIDType == "All Communications") && strTaskAccessRight.Length > 0) strTaskQuery = strTaskQuery + " AND " + strTaskAccessRight;
+                if ((strIDType == "Staff" || strIDType == "All Communications" || strIDType == "Communications History") && strTaskAccessRight.Length > 0) strTaskQuery = strTaskQuery + " AND " + strTaskAccessRight;
                 strDSQL = "";
                 strTaskTable = "";
                 strAlsoTable = "";

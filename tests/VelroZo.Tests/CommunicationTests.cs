@@ -437,6 +437,30 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ListsAndGivesAllCommunicationsWithTasksMergedInUnderTheTaskAccessRight()
+		{
+			CmFx f = new CmFx(), o = new CmFx();
+			Db.Scalar("INSERT INTO AccessRight(AccessGroupID, AccessType, SectionName, OptionName, FunctionName, Ticked) VALUES(@p0, 'Special', 'Data Selection', 'DiaryData', 'Just My Events/Tasks/Meetings', 'Yes')", f.Staff);
+			string sql = "INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskNotes, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', @p2, @p2, 'Open', 'Actual', @p3, 0)";
+			string mine = Db.Unique("Mine "), theirs = Db.Unique("Theirs ");
+			Db.Insert(sql, f.Staff, f.Client, mine, DateTime.Now); Db.Insert(sql, o.Staff, o.Client, theirs, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Subject", "StartDate" });
+			// The task's description or notes is the Subject or BodyText of its row.
+			Func<DataTable, string, bool> has = (t, text) => t.Rows.Cast<DataRow>().Any(r => r.ItemArray.Contains(text));
+			foreach (var type in new[] { "", "Task" })
+			{
+				g.CommType = type;
+				foreach (var scope in new[] { "All Communications", "Communications History", "Campaign" })
+					foreach (var t in scope == "Campaign" ? new[] { g.FetchGridData(scope, 0, f.Staff, true, 0, false), g.FetchBodyText(scope, 0, f.Staff, true, 0, false) }
+						: new[] { g.FetchGridData(scope, 0, f.Staff, true, false, false), g.FetchBodyText(scope, 0, f.Staff, true, false), g.FetchGridData(scope, 0, f.Staff, true, 0, false), g.FetchBodyText(scope, 0, f.Staff, true, 0, false) })
+						Assert.True(has(t, mine) && !has(t, theirs), type + " " + scope + " " + g.ErrorMsg);
+				foreach (var t in new[] { g.FetchGridData("Staff", o.Staff, f.Staff, true, 0, false), g.FetchBodyText("Staff", o.Staff, f.Staff, true, 0, false) })
+					Assert.False(has(t, theirs), g.ErrorMsg);
+			}
+		}
+
+		[Fact]
 		public void GivesTheCampaignBodyTextWithTasksAndTheDepartmentColumn()
 		{
 			var f = new CmFx();
