@@ -1584,6 +1584,8 @@ namespace VelroZo
 				objSQlComm.CommandText = strSQLComm;
 				objSQlComm.Parameters.Add(new SqlParameter("@ANALYSISID",SqlDbType.Int));
 				objSQlComm.Parameters["@ANALYSISID"].Value=intAnalysisID;
+				objSQlComm.Parameters.Add(new SqlParameter("@TRANID",SqlDbType.Int));
+				objSQlComm.Parameters["@TRANID"].Value=intTranID;
 				objSQlComm.ExecuteNonQuery();
 				return true;
 			}

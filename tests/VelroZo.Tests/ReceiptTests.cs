@@ -363,6 +363,19 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void ASplitTemplateOverTwoNominalsKeepsItsAnalysisOnTheMasterRow()
+		{
+			int tid = RcFx.TranID();
+			var r = Template(0, 0, tid, Db.Unique("RR"));
+			r.SplitDataTable = new DataTable();
+			foreach (string col in "GROSS VATID VATRate VATAmt NomID COSTCENTREID DiscountNet VATCode Narr".Split(' ')) r.SplitDataTable.Columns.Add(col);
+			r.SplitDataTable.Rows.Add(30, 0, 0, 0, RcFx.Nominal(), 1, "", "", "Rent");
+			r.SplitDataTable.Rows.Add(20, 0, 0, 0, RcFx.Nominal(), 1, "", "", "Rates");
+			Assert.True(r.InsertData(), r.ErrorMsg);
+			Assert.Equal(r.AnalysisID, RcFx.Num("SELECT ANALYSISID FROM RECURRINGJOURNAL WHERE TRANID=@p0 AND TRANSUBTYPE='Master Control'", tid));
+		}
+
+		[Fact]
 		public void LocksTheTemplate()
 		{
 			var r = new RecReceipt { Connection = new SqlConnection(Db.ConnectionString), UserID = 1, ID = RcFx.TranID() };
