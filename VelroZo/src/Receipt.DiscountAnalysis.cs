@@ -460,7 +460,8 @@ namespace VelroZo
                     {
                         str_PayType = "";
                     }
-                    dt_DocDate = Convert.ToDateTime(DR["DocDate"].ToString());
+                    if (DR["DocDate"].ToString() != "")
+                        dt_DocDate = Convert.ToDateTime(DR["DocDate"].ToString());
                     dt_TranDate = Convert.ToDateTime(DR["TRANDATE"].ToString());
                     int_PeriodNo = SetIntegerValue(DR["PeriodNo"].ToString());
                     dbl_HeaderTotal = SetDoubleValue(DR["HeaderTotal"].ToString().Trim());
@@ -557,7 +558,8 @@ namespace VelroZo
                     {
                         str_PayType = "";
                     }
-                    dt_DocDate = Convert.ToDateTime(DR["DocDate"].ToString());
+                    if (DR["DocDate"].ToString() != "")
+                        dt_DocDate = Convert.ToDateTime(DR["DocDate"].ToString());
                     dt_TranDate = Convert.ToDateTime(DR["TRANDATE"].ToString());
                     int_PeriodNo = SetIntegerValue(DR["PeriodNo"].ToString());
                     dbl_HeaderTotal = SetDoubleValue(DR["HeaderTotal"].ToString().Trim());

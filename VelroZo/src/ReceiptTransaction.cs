@@ -49,10 +49,9 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@DocNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@REFNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@PayType", SqlDbType.VarChar));
-                // Convert.ToDateTime(null) is DateTime.MinValue. @DOCDATE is only added and filled
-                // when the date differs from that value.
-                if (dt_DocDate != Convert.ToDateTime(null))
-                    objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
+                // Convert.ToDateTime(null) is DateTime.MinValue. @DOCDATE is filled with the date
+                // only when it differs from that value, and is NULL otherwise.
+                objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@PERIODNO", SqlDbType.Int));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANTYPE", SqlDbType.VarChar));
@@ -88,6 +87,8 @@ namespace VelroZo
                 objSQlComm.Parameters["@PayType"].Value = str_PayType;
                 if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters["@DOCDATE"].Value = dt_DocDate;
+                else
+                    objSQlComm.Parameters["@DOCDATE"].Value = DBNull.Value;
                 objSQlComm.Parameters["@TRANDATE"].Value = dt_TranDate;
                 objSQlComm.Parameters["@PERIODNO"].Value = int_PeriodNo;
                 objSQlComm.Parameters["@TRANTYPE"].Value = "Receipt";
@@ -166,8 +167,7 @@ namespace VelroZo
                 objSQlComm.Parameters.Add(new SqlParameter("@DocNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@REFNO", SqlDbType.VarChar));
                 objSQlComm.Parameters.Add(new SqlParameter("@PayType", SqlDbType.VarChar));
-                if (dt_DocDate != Convert.ToDateTime(null))
-                    objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
+                objSQlComm.Parameters.Add(new SqlParameter("@DOCDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANDATE", SqlDbType.DateTime));
                 objSQlComm.Parameters.Add(new SqlParameter("@PERIODNO", SqlDbType.Int));
                 objSQlComm.Parameters.Add(new SqlParameter("@TRANTYPE", SqlDbType.VarChar));
@@ -201,6 +201,8 @@ namespace VelroZo
                 objSQlComm.Parameters["@PayType"].Value = str_PayType;
                 if (dt_DocDate != Convert.ToDateTime(null))
                     objSQlComm.Parameters["@DOCDATE"].Value = dt_DocDate;
+                else
+                    objSQlComm.Parameters["@DOCDATE"].Value = DBNull.Value;
                 objSQlComm.Parameters["@TRANDATE"].Value = dt_TranDate;
                 objSQlComm.Parameters["@PERIODNO"].Value = int_PeriodNo;
                 objSQlComm.Parameters["@TRANTYPE"].Value = "Receipt";

@@ -282,6 +282,18 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void RepairsTheDiscountJournalOfAReceiptWithoutADocumentDate()
+		{
+			int c = RcFx.Client(out int j), discount = RcFx.Nominal();
+			var r = RcFx.Post(c, j, out _, out _, 90, 10, discount);
+			Db.Scalar("UPDATE JOURNAL SET DOCDATE=NULL WHERE ID=@p0", r.ID);
+			var fix = new Receipt { Connection = new SqlConnection(Db.ConnectionString), DiscountID = discount, DefaultCostID = 1, CurrencyFactor = 1 };
+			fix.ClearDiscountJournal(r.ID);
+			fix.InsertDiscountAnalysis(c);
+			Assert.Equal(2, RcFx.Count("JOURNAL WHERE DOCNO=@p0 AND TRANSUBTYPE='Analysis' AND (NOMINALID=@p1 OR ANALYSISID=@p1) AND DOCDATE IS NULL", r.DocNo, discount));
+		}
+
+		[Fact]
 		public void LocksTheReceiptAndItsClient()
 		{
 			int c = RcFx.Client(out int j);
