@@ -136,7 +136,7 @@ namespace VelroZo
                     // Balances are not touched for period 9999 or for year flag "L". They are also
                     // left alone unless boolRelateUser is set.
                     if (intPeriodNo != 9999 && strYearFlag != "L") // only update nomanal and analbalance in the relationship is user to user
-                        Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dblNetAmount, 0.00);
+                        Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dblGrossAmount, 0.00);
                 }
 
 
@@ -307,13 +307,13 @@ namespace VelroZo
                 // The working table is only needed to build the lines and is released once they
                 // are written.
                 dblTable.Dispose();
-                // The balance is updated once for the whole receipt using dblNetAmount, not once
-                // per line. The journal lines themselves carry the gross amounts.
+                // The balance is updated once for the whole receipt using dblGrossAmount, not once
+                // per line, as the journal lines themselves carry the gross amounts.
                 if (boolRelateUser)
                 {
 
                     if (intPeriodNo != 9999 && strYearFlag != "L") // only update nomanal and analbalance in the relationship is user to user
-                        Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dblNetAmount, 0.00);
+                        Functions.UpdateNomAnalBalance(objSQlComm, intAnalysisID, dblGrossAmount, 0.00);
                 }
                 return true;
             }

@@ -131,10 +131,10 @@ namespace VelroZo
                 if (boolRelateUser)
                 {
                     // Rows with period 9999 or year flag "L" are still written to the journal but
-                    // leave nominal balances unchanged. Note that the balance moves by the net
-                    // amount, while the row itself debits the gross.
+                    // leave nominal balances unchanged. The balance moves by the gross amount that
+                    // the row debits.
                     if (intPeriodNo != 9999 && strYearFlag != "L")
-                        Functions.UpdateNomAnalBalance(objSQlComm, intNominalID, 0.0, dblNetAmount);
+                        Functions.UpdateNomAnalBalance(objSQlComm, intNominalID, 0.0, dblGrossAmount);
 
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Reflection;
 using VelroZo;
 using Xunit;
 
@@ -103,6 +104,23 @@ namespace VelroZo.Tests
 				ConnectionString = Db.ConnectionString, RelateUser = true, VATControlID = vat };
 			Assert.True(d.DeleteData(r.ID, r.TranID, 0, 0, r.DocNo), d.ErrorMsg);
 			Assert.Equal(0, RcFx.Num("SELECT Credit FROM NominalAnalysis WHERE ID=@p0", vat));
+		}
+
+		[Fact]
+		public void MovesTheBankAndDebtorsBalancesByTheGrossThatTheirRowsCarry()
+		{
+			int c = RcFx.Client(out int j), bank = RcFx.Nominal("Yes"), debtors = RcFx.Nominal();
+			var r = RcFx.NewReceipt(c, j, bank, debtors, Db.Unique("L"), 120);
+			r.NetAmount = 100;
+			r.BeginTransaction();
+			Assert.True(r.InsertData(), r.ErrorMsg);
+			r.EndTransaction();
+			// The single Control row writer has no caller in the library, so it is run on its own.
+			var control = typeof(Receipt).GetMethod("InsertControlReceipt", BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.True((bool)control.Invoke(r, new object[] { new SqlCommand(" ", Db.Open()) }), r.ErrorMsg);
+			Assert.Equal(120, RcFx.Num("SELECT DEBIT FROM JOURNAL WHERE DOCNO=@p0 AND TRANSUBTYPE='Control'", r.DocNo));
+			Assert.Equal(120, RcFx.Num("SELECT Debit FROM NominalAnalysis WHERE ID=@p0", bank));
+			Assert.Equal(120, RcFx.Num("SELECT Credit FROM NominalAnalysis WHERE ID=@p0", debtors));
 		}
 
 		[Fact]
