@@ -147,6 +147,14 @@ namespace AlertManager.Tests
             }
         }
 
+        // One SMS pass to partners and managers, called straight so that the NULL ids a test made stay NULL.
+        private void SmsPassKeepingNulls(string method)
+        {
+            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
+            File.WriteAllText(fx.SmsFile, "");
+            StartFixture.Call(fx.Start.Main, method, "Yes", "Yes", "", "No", "Yes");
+        }
+
         private bool Mailed(char who, string text) => fx.Start.Smtp.ReceivedEmail.Any(m => m.ToAddresses.Any(a => a.Address == w.Mail(who)) && (m.Subject + m.MessageParts[0].BodyData).Contains(text));
 
         private bool Texted(char who, string text) => File.ReadAllLines(fx.SmsFile).Any(l => l.Contains("\"to\": \"" + w.Phone(who) + "\"") && l.Contains(text));
@@ -242,11 +250,9 @@ namespace AlertManager.Tests
         {
             int c2 = World.Id("INSERT INTO Client (NameID, PartnerID, ManagerID) VALUES (@p0, NULL, @p1)", World.Sql("SELECT NameID FROM Client WHERE ID = @p0", w.C), w.M);
             World.Sql("INSERT INTO Quote (ClientID, QuoteDate, Amount) VALUES (@p0, @p1, 300)", c2, DateTime.Today);
-            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
-            File.WriteAllText(fx.SmsFile, "");
             try
             {
-                StartFixture.Call(fx.Start.Main, "FetchQuotesJustOnce", "Yes", "Yes", "", "No", "Yes");
+                SmsPassKeepingNulls("FetchQuotesJustOnce");
                 Assert.True(Texted('p', "Quotation of 1200") && Texted('m', "Quotation of 1200") && Texted('m', "Quotation of 300"));
             }
             finally
@@ -263,11 +269,9 @@ namespace AlertManager.Tests
             int n2 = World.Id("INSERT INTO Name (Name) VALUES (@p0)", w.Client + " B");
             int c2 = World.Id("INSERT INTO Client (NameID, PartnerID, ManagerID) VALUES (@p0, @p1, NULL)", n2, w.P);
             World.Sql("INSERT INTO Communication (ClientID, CommType, CallTypeID, StatusID, FollowupDate) SELECT @p0, CommType, CallTypeID, StatusID, FollowupDate FROM Communication WHERE ClientID = @p1", c2, w.C);
-            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
-            File.WriteAllText(fx.SmsFile, "");
             try
             {
-                StartFixture.Call(fx.Start.Main, "FetchCreditControlDataJustOnce", "Yes", "Yes", "", "No", "Yes");
+                SmsPassKeepingNulls("FetchCreditControlDataJustOnce");
                 Assert.True(Texted('p', w.Client + " on") && Texted('p', w.Client + " B on") && Texted('m', w.Client + " on"));
             }
             finally
@@ -284,9 +288,7 @@ namespace AlertManager.Tests
         public void Diary_TaskWithNoStaff_DoesNotStopTheRun(string pass)
         {
             World.Sql("INSERT INTO Task (TaskType, ClientID, StartDateTime, TaskStatus, TaskDesc) SELECT TaskType, ClientID, StartDateTime, TaskStatus, 'Other' FROM Task WHERE ClientID = @p0", w.C);
-            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
-            File.WriteAllText(fx.SmsFile, "");
-            StartFixture.Call(fx.Start.Main, pass, "Yes", "Yes", "", "No", "Yes");
+            SmsPassKeepingNulls(pass);
             Assert.True(Texted('p', "Review " + w.T) && Texted('m', "Review " + w.T));
         }
 
@@ -298,9 +300,7 @@ namespace AlertManager.Tests
         public void Deadlines_DeadlineWithNoStaff_DoesNotStopTheRun(string pass)
         {
             World.Sql("INSERT INTO ClientDeadlineDates (ClientID, DateDescID, DeadlineDate, StatusID) SELECT ClientID, DateDescID, DeadlineDate, StatusID FROM ClientDeadlineDates WHERE ClientID = @p0", w.C);
-            RelateCommon.Functions.RelateVariables.SMSGateway = fx.Gateway;
-            File.WriteAllText(fx.SmsFile, "");
-            StartFixture.Call(fx.Start.Main, pass, "Yes", "Yes", "", "No", "Yes");
+            SmsPassKeepingNulls(pass);
             Assert.True(Texted('p', w.Client) && Texted('m', w.Client));
         }
 
