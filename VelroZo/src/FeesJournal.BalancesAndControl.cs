@@ -46,9 +46,11 @@ namespace VelroZo
                 ReverseClientFeesBalance(intClientID, 0 - dblAmt);
 
             }
-            catch
+            catch (Exception ex)
             {
-                Dr.Close();
+                ErrorMsg = ex.ToString();
+                if (Dr != null)
+                    Dr.Close();
                 Comm.Dispose();
             }
         }
@@ -93,9 +95,11 @@ namespace VelroZo
                 ReverseJobFeesBalance(intJobID, 0 - dblGrossAmt);
 
             }
-            catch
+            catch (Exception ex)
             {
-                Dr.Close();
+                ErrorMsg = ex.ToString();
+                if (Dr != null)
+                    Dr.Close();
                 Comm.Dispose();
             }
         }
@@ -141,7 +145,8 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 Cursor.Current = Cursors.Default;
-                Dr.Close();
+                if (Dr != null)
+                    Dr.Close();
                 Comm.Dispose();
 
                 ErrorMsg = ex.ToString(); 
@@ -543,7 +548,8 @@ namespace VelroZo
             {
                 Cursor.Current = Cursors.Default;
                 strErrMsg = ex.Message;
-                Dr.Close();
+                if (Dr != null)
+                    Dr.Close();
                 return null;
             }
 

@@ -617,6 +617,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void FailedBalanceQueriesLeaveTheirErrorInErrorMsg()
+		{
+			// The master database has no Journal table, so each query fails.
+			var f = new FeesJournal { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			f.Connection.Open();
+			f.UpdateClientFeesBalance();
+			Assert.Contains("Journal", f.ErrorMsg);
+			f.ErrorMsg = "";
+			f.UpdateJobFeesBalance();
+			Assert.Contains("Journal", f.ErrorMsg);
+			Assert.False(f.IsBillAdjust());
+		}
+
+		[Fact]
 		public void ListShowsAStoredCreditOpeningBalanceAsACredit()
 		{
 			int client = R.Client(), job = R.Job(client), tran;
