@@ -255,9 +255,9 @@ namespace VelroZo
                     if (dtrTrans["FinishTime"].ToString().Length > 0)
                         dtmFinishTime = Convert.ToDateTime(dtrTrans["FinishTime"].ToString());
 
-                    // Units, Rate, NetAmount and GrossAmount are converted without a null check. A
-                    // null in any of them throws FormatException, which the SqlException handler
-                    // does not catch.
+                    // Units is the null-checked dblUnits. Rate, NetAmount and GrossAmount are
+                    // converted without a null check. A null in any of them throws FormatException,
+                    // which the SqlException handler does not catch.
                     dtb.Rows.Add(new object[] {
                         dtrTrans["ID"].ToString(),
                         dtrTrans["BatchID"].ToString(),
@@ -277,7 +277,7 @@ namespace VelroZo
                         dtrTrans["WIPDrCode"].ToString(),
                         dtrTrans["WIPDrDesc"].ToString(),
                         dtrTrans["ActivityCode"].ToString(),
-                        Convert.ToDouble(dtrTrans["Units"].ToString()),
+                        dblUnits,
                         dtrTrans["RateID"].ToString(),
                         Convert.ToDouble(dtrTrans["Rate"].ToString()),
                         dclMon,

@@ -423,6 +423,17 @@ namespace VelroZo.Tests
         }
 
         [Fact]
+        public void BatchListsAnEntryWithoutUnitsAsNoUnits()
+        {
+            int staff = NewStaff();
+            var t = Entry(staff, 0, 6, new DateTime(2026, 2, 3), 1);
+            Entry(staff, 0, 6, new DateTime(2026, 2, 3), 2);
+            Db.Scalar("UPDATE WIP SET Units = NULL WHERE ID = @p0", t.ID);
+            var rows = t.FetchNewBatchData("dd/MM/yyyy", "C", "No").Rows;
+            Assert.Equal(new object[] { 0.0, 2.0 }, new[] { rows[0]["Units"], rows[1]["Units"] });
+        }
+
+        [Fact]
         public void GridsAndTimeManagerAddUpTheWeek()
         {
             int staff = NewStaff();
