@@ -1172,6 +1172,7 @@ namespace VelroZo
                         {
                             sqlTran.Rollback();
                             sqlTran.Dispose();
+                            boolInTran = false;
                             sqlConn.Close();
                             sqlComm.Dispose();
                         }
@@ -1223,6 +1224,7 @@ namespace VelroZo
                             {
                                 sqlTran.Rollback();
                                 sqlTran.Dispose();
+                                boolInTran = false;
                                 sqlConn.Close();
                                 sqlComm.Dispose();
                             }
@@ -1236,6 +1238,7 @@ namespace VelroZo
                 {
                     sqlTran.Commit();
                     sqlTran.Dispose();
+                    boolInTran = false;
                     sqlRdr.Close();
                     sqlConn.Close();
                     sqlComm.Dispose();
@@ -1250,6 +1253,7 @@ namespace VelroZo
                 {
                     sqlTran.Rollback();
                     sqlTran.Dispose();
+                    boolInTran = false;
                     sqlConn.Close();
                     sqlComm.Dispose();
                 }
@@ -1421,6 +1425,7 @@ namespace VelroZo
                     {
                         sqlTran.Rollback();
                         sqlTran.Dispose();
+                        boolInTran = false;
                         sqlConn.Close();
                         sqlComm.Dispose();
                         return;
@@ -1428,6 +1433,7 @@ namespace VelroZo
                 }
                 sqlTran.Commit();
                 sqlTran.Dispose();
+                boolInTran = false;
                 sqlConn.Close();
                 sqlComm.Dispose();
             }
@@ -1436,6 +1442,7 @@ namespace VelroZo
                 string strMsg = err.Message.ToString();
                 sqlTran.Rollback();
                 sqlTran.Dispose();
+                boolInTran = false;
                 sqlConn.Close();
                 sqlComm.Dispose();
             }

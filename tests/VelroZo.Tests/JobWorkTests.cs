@@ -340,11 +340,14 @@ namespace VelroZo.Tests
 			Assert.Equal(12.0, Convert.ToDouble(Db.Scalar("SELECT PlanTotUnits FROM WorkScheduleDtl WHERE WorkScheduleID=@p0 AND StaffID=@p1", ws.WorkScheduleID, staff)));
 			string taskJob = "SELECT T.JobID FROM Task T, WorkScheduleDtl D WHERE T.PlanID = D.ID AND D.WorkScheduleID = @p0";
 			Assert.Equal(job.ID, Db.Scalar(taskJob, ws.WorkScheduleID));
+			// The same object saves a line of its own once each plan call has ended its transaction.
+			Assert.True(plan.InsertData(), plan.ErrorMsg);
 			// A plan for the client with no job, from the previous year's job alone.
 			plan.CreateScheduleForClient("Staff", 0, 0, client, 0, new DateTime(2026, 1, 1), 0, 0, 0, prev);
 			int sched = Convert.ToInt32(Db.Scalar("SELECT ID FROM WorkSchedule WHERE ClientID=@p0 AND JobID=0", client));
 			Assert.Equal(12.0, Convert.ToDouble(Db.Scalar("SELECT PlanTotUnits FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", sched)));
 			Assert.Equal(0, Db.Scalar(taskJob, sched));
+			Assert.True(plan.InsertData(), plan.ErrorMsg);
 
 			Assert.True(ws.SetLock(), ws.ErrorMsg);
 			Assert.False(new WorkSchedule { Connection = Db.Open(), WorkScheduleID = ws.WorkScheduleID, UserID = 2 }.SetLock());
