@@ -112,10 +112,8 @@ namespace VelroZo
                 objSQLComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                 objSQLComm.Parameters["@ID"].Value = VATID;
                 objDataReader = objSQLComm.ExecuteReader();
-                // VATID is cleared after the lookup has been run with it, so on return VATID is
-                // always 0 whether or not a row was found, while VATCode and VATRate keep whatever
-                // was read last.
-                VATID = 0;
+                // VATID keeps the ID looked up; if no row is found, VATCode and VATRate keep
+                // their previous values.
                 while (objDataReader.Read())
                 {
                     VATCode = objDataReader["VATCODE"].ToString().Trim();

@@ -547,9 +547,10 @@ namespace VelroZo.Tests
 			Assert.True(rb.SetLock(), rb.ErrorMsg);
 			Assert.False(new RecurringBill { Connection = Db.Open(), ID = rb.ID, LastChangedBy = 2 }.SetLock());
 			rb.ReleaseLock();
-			var v = new RecurringBill { Connection = Db.Open(), VATID = Db.Insert("INSERT INTO VATRate (Code, Rate) VALUES (@p0, 20)", doc) };
+			int vat = Db.Insert("INSERT INTO VATRate (Code, Rate) VALUES (@p0, 20)", doc);
+			var v = new RecurringBill { Connection = Db.Open(), VATID = vat };
 			v.SetVATCodeRate();
-			Assert.Equal((doc, 20.0), (v.VATCode, v.VATRate));
+			Assert.Equal((vat, doc, 20.0), (v.VATID, v.VATCode, v.VATRate));
 		}
 
 		[Fact]
