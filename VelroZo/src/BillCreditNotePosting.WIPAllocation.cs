@@ -383,8 +383,10 @@ namespace VelroZo
 					intCnt = Convert.ToInt32(dtrd["TCNT"].ToString());
 				dtrd.Close();
 							
-				// When the count is zero, the lookup below reads the same key. Each field keeps
-				// its empty or zero default unless a row is returned.
+				// When the count is zero, the new line takes its document, reference, parent
+				// client and proforma values from the credit note's "Bills Raised" row of the same
+				// journal, client and job. Each field keeps its empty or zero default unless a
+				// row is returned.
 				if (intCnt <= 0)
 				{
 					string strDocNo="";
@@ -399,7 +401,7 @@ namespace VelroZo
 					oInsertCommand.Parameters.Add( new SqlParameter("@CLIENTID", SqlDbType.Int));
 					oInsertCommand.Parameters.Add( new SqlParameter("@JOBID", SqlDbType.Int));
 					oInsertCommand.Parameters["@JOURNALID"].Value = JournalID;
-					oInsertCommand.Parameters["@TRANSUBTYPE"].Value = TRANSUBTYPE;
+					oInsertCommand.Parameters["@TRANSUBTYPE"].Value = "Bills Raised";
 					oInsertCommand.Parameters["@CLIENTID"].Value = CLIENTID;
 					oInsertCommand.Parameters["@JOBID"].Value = JOBID;
 					dtrd.Close();

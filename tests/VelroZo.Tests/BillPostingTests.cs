@@ -353,6 +353,8 @@ namespace VelroZo.Tests
 			c.EndTransaction();
 			Assert.Equal(36, R.Num("SELECT Balance FROM Journal WHERE TranID=@p0 AND TranSubType='Analysis' AND NetAmount=30", c.TranID));
 			Assert.Equal(20, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP' AND WIPDrID=@p1", c.ID, code));
+			// The new line takes the credit note's document number and parent client.
+			Assert.Equal(client, R.Num("SELECT ParentClientID FROM WIP WHERE JournalID=@p0 AND TranSubType='Accrued WIP' AND DocNo=@p1", c.ID, c.DocNo));
 
 			int vat = Db.Insert("INSERT INTO VATRate (Code, Rate) VALUES (@p0, 20)", Db.Unique("V"));
 			var v = new BillCreditNotePosting { Connection = Db.Open(), VATID = vat };
