@@ -9,6 +9,7 @@ namespace VelroZo {
 public class WIPAllocationData {
 public SqlConnection con = null;
 public DataTable dtblInput = null;
+public string ErrorMsg = "";
 public WIPAllocationData() {
 }
 /// <summary>
@@ -140,7 +141,8 @@ string selectSql = "Select WA.WIPID,WA.WIPTranType,WA.WIPTranDate,WA.AdjID,WA.Ad
                         insertCmd.ExecuteNonQuery();
                         }
                     }
-                    catch (Exception) {
+                    catch (Exception e) {
+                        ErrorMsg = e.ToString();
                         return false;
                     }
                 }

@@ -102,6 +102,10 @@ namespace VelroZo.Tests
 			Assert.False(p.Process1(R.Client(), 0));
 			t.Rows.Clear();
 			Assert.False(p.Process1(client, job));
+			// A row without a CreatedOn date fails, and ErrorMsg says why.
+			t.Rows.Add(wip, R.Ref(), 0, 1, 1, "Time", "Bill", d, d, null, d, 1m);
+			Assert.False(p.Process1(client, job));
+			Assert.Contains("InvalidCast", p.ErrorMsg);
 		}
 	}
 
