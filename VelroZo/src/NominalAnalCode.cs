@@ -655,11 +655,11 @@ namespace VelroZo
             {
                 Cursor.Current = Cursors.Default;
                 //Rollback the transaction
-                MyTrans.Rollback();
+                if (MyTrans != null) MyTrans.Rollback();
                 ErrorMsg = sqlEx.Message;
                 if (sqlReader != null && !sqlReader.IsClosed) sqlReader.Close();
                 objSqlComm.Dispose();
-                MyTrans.Dispose();
+                if (MyTrans != null) MyTrans.Dispose();
                 return false;
             }
         }
@@ -863,18 +863,17 @@ namespace VelroZo
             catch (SqlException sqlEx)
             {
                 //Rollback the transaction
-                MyTrans.Rollback();
+                if (MyTrans != null) MyTrans.Rollback();
                 ErrorMsg = sqlEx.Message;
                 objSqlComm.Dispose();
-                MyTrans.Dispose();
+                if (MyTrans != null) MyTrans.Dispose();
                 return false;
             }
             finally
             {
                 objSqlComm.Dispose();
-                // When Open or BeginTransaction fails, MyTrans is still null. Rollback and Dispose
-                // on it then raise NullReferenceException.
-                MyTrans.Dispose();
+                // When Open or BeginTransaction fails, MyTrans is still null.
+                if (MyTrans != null) MyTrans.Dispose();
                 Cursor.Current = Cursors.Default;
             }
             // Levels are recalculated only after a successful commit, and they use the LevelID
@@ -950,16 +949,16 @@ namespace VelroZo
             }
             catch (SqlException sqlEx)
             {
-                MyTrans.Rollback();
+                if (MyTrans != null) MyTrans.Rollback();
                 ErrorMsg = sqlEx.Message;
                 objSqlComm.Dispose();
-                MyTrans.Dispose();
+                if (MyTrans != null) MyTrans.Dispose();
                 return false;
             }
             finally
             {
                 objSqlComm.Dispose();
-                MyTrans.Dispose();
+                if (MyTrans != null) MyTrans.Dispose();
                 Cursor.Current = Cursors.Default;
             }
             UpdateLevel();
@@ -1006,17 +1005,17 @@ namespace VelroZo
             }
             catch (SqlException sqlEx)
             {
-                MyTran.Rollback();
+                if (MyTran != null) MyTran.Rollback();
                 Cursor.Current = Cursors.Default;
                 ErrorMsg = sqlEx.Message;
                 objSqlComm.Dispose();
-                MyTran.Dispose();
+                if (MyTran != null) MyTran.Dispose();
                 return false;
             }
             finally
             {
                 objSqlComm.Dispose();
-                MyTran.Dispose();
+                if (MyTran != null) MyTran.Dispose();
             }
             return true;
         }

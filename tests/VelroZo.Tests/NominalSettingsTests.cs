@@ -122,6 +122,15 @@ namespace VelroZo.Tests
 			Assert.Equal(0, q.GetNominalID(Db.Unique("NONE")));
 			Assert.Equal(" ", q.GetDescription(-1, false));
 		}
+
+		[Fact]
+		public void UnreachableServerGivesFalseWithTheError()
+		{
+			var n = NsFx.Nac(Db.Unique("NA"));
+			n.Connection = Db.Down();
+			Assert.False(n.InsertData() || n.UpdateData() || n.DeleteData());
+			Assert.False(string.IsNullOrEmpty(n.ErrorMsg));
+		}
 	}
 
 	public class NominalCodeRuleTests
