@@ -49,6 +49,7 @@ namespace VelroZo
 		int intLastChangedBy;
 		DateTime dtLastChangedOn;
 		string strConnStr;
+		string strErrMsg;
 		public int RefID { get {return intRefID;} set {intRefID = value;}}
 		public string RefType { get {return strRefType;} set {strRefType = value;}}
 		public DateTime RateStartDate { get {return dtRateStartDate;} set {dtRateStartDate = value;}}
@@ -87,6 +88,7 @@ namespace VelroZo
 		public int LastChangedBy { get {return intLastChangedBy;} set {intLastChangedBy = value;}}
 		public DateTime LastChangedOn { get {return dtLastChangedOn;} set {dtLastChangedOn = value;}}
 		public string ConnStr { get {return strConnStr;} set {strConnStr = value;}}
+		public string ErrorMsg { get {return strErrMsg;} set {strErrMsg = value;}}
 		// Functions follow
 		private static string CleanTableName(string strTableName)
 		{
@@ -157,8 +159,9 @@ namespace VelroZo
                     objCommand.Fill(objDataTable);
                     objAddCommand.Dispose();
                 }
-                catch
+                catch (Exception ex)
                 {
+                    strErrMsg = ex.Message;
                 }
             }
 			return objDataTable;	

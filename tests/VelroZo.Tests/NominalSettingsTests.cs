@@ -648,6 +648,17 @@ namespace VelroZo.Tests
 		}
 	}
 
+	public class ChargeoutRatesTests
+	{
+		[Fact]
+		public void FailedRateGridQueryLeavesTheError()
+		{
+			var r = new ChargeoutRates { ConnStr = Db.ConnectionString };
+			Assert.Empty(r.FetchGridData(1, "Staff", "NoSuchRates").Rows);
+			Assert.Contains("nosuchrates", r.ErrorMsg.ToLower());
+		}
+	}
+
 	public class ConnectionTests
 	{
 		[Fact]
