@@ -170,7 +170,7 @@ namespace VelroZo
 				valid = false;
 			}
 			finally {
-				dataReader.Close();
+				if (dataReader != null) dataReader.Close();
 				sqlConn.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
@@ -347,7 +347,7 @@ namespace VelroZo
 				valid = false;
 			}
 			finally {
-				dataReader.Close();
+				if (dataReader != null) dataReader.Close();
 				sqlConn.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
@@ -480,7 +480,7 @@ namespace VelroZo
 				valid = false;
 			}
 			finally {
-				dataReader.Close();
+				if (dataReader != null) dataReader.Close();
 				sqlConn.Close();
 				sqlComm.Dispose();
 				Cursor.Current = Cursors.Default;
@@ -664,7 +664,7 @@ namespace VelroZo
 				Cursor.Current = Cursors.Default;
 			}
 			catch(SqlException SqlEx) {
-				sqlTran.Rollback();
+				if (sqlTran != null) sqlTran.Rollback();
 				strErrMsg = SqlEx.Message;
 				valid = false;
 				Cursor.Current = Cursors.Default;
@@ -859,7 +859,7 @@ namespace VelroZo
 				Cursor.Current = Cursors.Default;
 			}
 			catch(SqlException SqlEx) {
-				sqlTran.Rollback();
+				if (sqlTran != null) sqlTran.Rollback();
 				strErrMsg = SqlEx.Message;
 				Cursor.Current = Cursors.Default;
 			}

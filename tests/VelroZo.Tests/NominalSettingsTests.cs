@@ -330,6 +330,19 @@ namespace VelroZo.Tests
 			Nb(0, cc, year).FetchComparativeData(dt);
 			Assert.Equal(30.0, dt.Rows.Cast<DataRow>().Single(r => (int)r["NominalID"] == nom)["Amt5"]);
 		}
+
+		[Fact]
+		public void UnreachableServerGivesFalseWithTheError()
+		{
+			var nb = Nb(1, 1, 2200);
+			nb.Connection = Db.Down();
+			nb.CompYearID = 2;
+			var dt = NsFx.Grid("NominalID", "Code", "Description");
+			Assert.False(nb.FetchBudgetData() || nb.FetchComparativeData() || nb.SaveBudgetData() || nb.SaveBudgetData(dt));
+			nb.ErrorMsg = "";
+			nb.SaveComparativeData(dt);
+			Assert.False(string.IsNullOrEmpty(nb.ErrorMsg));
+		}
 	}
 
 	public class VatTests
