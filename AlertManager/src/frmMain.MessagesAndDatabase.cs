@@ -428,7 +428,15 @@ namespace AlertManager
 			// Lets the form repaint before the long-running TransferAll blocks the UI thread.
 			Application.DoEvents(); // Needed for refresh of Button status...
 
-			TransferAll();
+			// The timer that TransferAll switches off is switched back on even when the pass throws.
+			try
+			{
+				TransferAll();
+			}
+			finally
+			{
+				RemTimer.Enabled = true;
+			}
 
 			Application.DoEvents(); // Needed for refresh of Button status...
 

@@ -877,12 +877,20 @@ namespace AlertManager
         /// <summary>
         /// DoEvents before and after the run lets the form repaint and handle input around what can
         /// be a long synchronous run. The progress bar is then set full to show the pass is
-        /// finished.
+        /// finished. The timer that TransferAll switches off is switched back on even when the
+        /// pass throws, so the next tick still comes.
         /// </summary>
         private void RemTimer_Tick(object sender, EventArgs e)
         {
             Application.DoEvents();
-            TransferAll();
+            try
+            {
+                TransferAll();
+            }
+            finally
+            {
+                RemTimer.Enabled = true;
+            }
             Application.DoEvents();
             pbrMail.Value = 100;
         }

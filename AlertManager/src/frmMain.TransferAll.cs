@@ -17,7 +17,8 @@ namespace AlertManager
             RelateFunctions.WriteToLogFile("Transfer All Started");
             // The timer is switched off so that no tick can start a second pass while this one
             // runs. Application.DoEvents below pumps messages, so timer ticks would otherwise be
-            // handled mid-pass. It is switched back on at the end of either branch.
+            // handled mid-pass. It is switched back on at the end of either branch, and by the
+            // tick and Start Transfer handlers when a pass throws.
             RemTimer.Enabled = false;
             string lsError = "";
             string lsUserLike = "";

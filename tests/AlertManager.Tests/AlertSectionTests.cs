@@ -356,6 +356,16 @@ namespace AlertManager.Tests
             }
         }
 
+        // A pass that throws (here on a staff member's NULL PartnerID) leaves the timer on for the next tick.
+        [Fact]
+        public void TimerTick_PassThatThrows_LeavesTheTimerOn()
+        {
+            World.Sql("UPDATE MailSettings SET SMTPServer = '127.0.0.1', SMTPPort = @p0 WHERE StaffID = 0 UPDATE Staff SET PartnerID = NULL WHERE ID = @p1", fx.Start.Smtp.Configuration.Port, w.S);
+            World.Settings("Timesheet", null, "Just Once", null);
+            Assert.Throws<System.Reflection.TargetInvocationException>(() => StartFixture.Click(fx.Start.Main, "RemTimer_Tick"));
+            Assert.True(StartFixture.Field<System.Windows.Forms.Timer>(fx.Start.Main, "RemTimer").Enabled);
+        }
+
         // The settings choose the recipients and the channels.
         [Fact]
         public void Recipients_AndChannels_FollowTheSettings()
