@@ -371,7 +371,7 @@ namespace AlertManager
             string strType = "";
             // Partner takes priority over Manager, and Staff overrides both. The single resulting
             // type decides which recorded alerts the query leaves out, even when several recipient
-            // kinds are switched on.
+            // kinds are switched on, so the partner and manager alerts are recorded under it too.
             if (strPartner == "Yes")
                 strType = "Partner";
             else
@@ -479,7 +479,7 @@ namespace AlertManager
                     // The last argument is the recipient type stored with the alert record. It
                     // must match the @SendTo value used when filtering, or the same follow-up will
                     // be alerted again.
-                    ConstructCreditControlDataJustOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Partner");
+                    ConstructCreditControlDataJustOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, strType);
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
@@ -513,7 +513,7 @@ namespace AlertManager
                     GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
                     
                     int recCount = dt3.Rows.Count;
-                    ConstructCreditControlDataJustOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Manager");
+                    ConstructCreditControlDataJustOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, strType);
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
@@ -547,7 +547,7 @@ namespace AlertManager
                 if (strManager == "Yes")
                     strType = "Manager";
             // The Staff flag overrides Partner and Manager here as well. Rows are then filtered
-            // against alerts recorded under that one type only.
+            // against alerts recorded under that one type only, which every group below records.
             if (strStaff == "Yes")
                 strType = "Staff";
 
@@ -691,7 +691,7 @@ namespace AlertManager
                     GetContactDetails(Convert.ToInt32(PartnerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
 
                     int recCount = dt3.Rows.Count;
-                    ConstructDiaryDataOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, "Partner");
+                    ConstructDiaryDataOnce(dt3, strPartner, "", "", ByEmail, BySMS, recCount, ref strSubject, ref strPartnerEmail, ref strPartnerSMS, strType);
                     if (recCount > 1 && strPartnerEmail.Trim() != "")
                     {
                         strPartnerEmail = "Dear " + strManagerName + ",\n\n" + strPartnerEmail;
@@ -726,7 +726,7 @@ namespace AlertManager
 
                     GetContactDetails(Convert.ToInt32(ManagerID), ref strManagerSMS, ref strManagerEmail, ref strManagerName);
                     int recCount = dt3.Rows.Count;
-                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strEmailBody, ref strSMSBody, "Manager");
+                    ConstructDiaryDataOnce(dt3, "", strManager, "", ByEmail, BySMS, recCount, ref strSubject, ref strEmailBody, ref strSMSBody, strType);
                     if (recCount > 1 && strEmailBody.Trim() != "")
                     {
                         strEmailBody = "Dear " + strManagerName + ",\n\n" + strEmailBody;

@@ -198,7 +198,7 @@ namespace AlertManager
                     j = dtDeadLineData.Rows.Count;
                     // Only strPartner is passed, so in the email section only the partner text can
                     // be added for these rows.
-                    ConstructDeadlineDataJustOnce(dtDeadLineData, strPartner, "", "", ByEmail, BySMS, j, ref strSubject, ref strEmailBody, ref strSMSBody, "Partner");
+                    ConstructDeadlineDataJustOnce(dtDeadLineData, strPartner, "", "", ByEmail, BySMS, j, ref strSubject, ref strEmailBody, ref strSMSBody, strSendTo);
                     if (j > 1 && strEmailBody.Trim() != "")
                     {
                         strEmailBody = "Dear " + strContactPhone + ",\n\n" + strEmailBody;
@@ -238,7 +238,7 @@ namespace AlertManager
                     strSMSBody = "";
                     GetContactDetails(Convert.ToInt32(obManager), ref strContactName, ref strContactEmail, ref strContactPhone);
                     j = dtDeadLineData.Rows.Count;
-                    ConstructDeadlineDataJustOnce(dtDeadLineData, "", strManager, "", ByEmail, BySMS, j, ref strSubject, ref strEmailBody, ref strSMSBody, "Manager");
+                    ConstructDeadlineDataJustOnce(dtDeadLineData, "", strManager, "", ByEmail, BySMS, j, ref strSubject, ref strEmailBody, ref strSMSBody, strSendTo);
                     if (j > 1 && strEmailBody.Trim() != "")
                     {
                         strEmailBody = "Dear " + strContactPhone + ",\n\n" + strEmailBody;

@@ -304,6 +304,21 @@ namespace AlertManager.Tests
             Assert.True(Texted('p', w.Client) && Texted('m', w.Client));
         }
 
+        // Partner and manager on, and no partner: what the manager was sent is recorded under the type the next run
+        // leaves out, so that run is silent.
+        [Theory]
+        [InlineData("FetchCreditControlDataJustOnce")]
+        [InlineData("FetchDiaryDataOnce")]
+        [InlineData("FetchDeadLineDataJustOnce")]
+        public void JustOnce_NoPartner_ManagerIsNotAlertedAgain(string pass)
+        {
+            World.Sql("UPDATE Client SET PartnerID = 0 WHERE ID = @p0 UPDATE Staff SET PartnerID = 0 WHERE ID = @p1", w.C, w.S);
+            SmsPassKeepingNulls(pass);
+            Assert.True(Texted('m', w.T));
+            SmsPassKeepingNulls(pass);
+            Assert.False(Texted('m', w.T));
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
