@@ -28,8 +28,10 @@ namespace AlertManager
             // Lists quotes whose net billed total is more than 1 below the quoted amount, or that
             // have nothing billed at all. Example: a quote of 500.00 with 499.50 billed is left
             // out, but 498.00 billed is included. Left joins keep quotes with no links, journals
-            // or client.
-            string strsql = @"select Q.ID,Q.QuoteDate,Q.Amount,sum(J.Netamount) Actual,sum(J.Grossamount) Gross,Q.ClientID,C.PartnerID,C.ManagerID,N.Name from Quote Q ";
+            // or client. These quotes are then summed per client, as AlertData keeps one
+            // difference per client and recipient type.
+            string strsql = @"select ClientID,PartnerID,ManagerID,Name,sum(Amount) Amount,sum(Actual) Actual from (";
+            strsql = strsql + @"select Q.ID,Q.QuoteDate,Q.Amount,sum(J.Netamount) Actual,sum(J.Grossamount) Gross,Q.ClientID,C.PartnerID,C.ManagerID,N.Name from Quote Q ";
             strsql = strsql + @" Left Join QuoteLink QL on Q.ID=QL.QuoteID ";
             strsql = strsql + @" Left Join Journal J on QL.JournalID=J.ID ";
             strsql = strsql + @" Left Join Client C on Q.ClientID=C.ID ";
@@ -38,6 +40,7 @@ namespace AlertManager
             // The "is null" test is required. Without it, sum() over no journal rows is null, and
             // quotes that were never billed would fail the comparison and drop out.
             strsql = strsql + @" having (sum(J.NetAmount) <Q.Amount - 1 or sum(J.NetAmount) is null) ";
+            strsql = strsql + @") QC group by ClientID,PartnerID,ManagerID,Name ";
 
             SqlCommand objComm = new SqlCommand(strsql, objConnection);
             SqlDataAdapter objDataAdapt = new SqlDataAdapter(objComm);
@@ -171,9 +174,9 @@ namespace AlertManager
             }
         }
         /// <summary>
-        /// Same query and grouping as FetchQuotesJustOnce, but builds alerts for every open quote
-        /// each time, with no AlertData check. Whether it repeats is left to the caller's
-        /// scheduling.
+        /// Same per-quote query as FetchQuotesJustOnce, without its sum per client, but builds
+        /// alerts for every open quote each time, with no AlertData check. Whether it repeats is
+        /// left to the caller's scheduling.
         /// </summary>
         private void FetchQuotesData(string strPartner, string strManager, string strStaff, string ByEmail, string BySMS)
         {
@@ -432,7 +435,7 @@ namespace AlertManager
                 int intPartnerid = 0;
                 int intManagerid = 0;
 
-                // Both amounts are rounded to 2 places before subtracting, so the difference is
+                // Both amounts and their difference are rounded to 2 places, so the difference is
                 // compared with the stored AmountDue, which is also rounded. Without this,
                 // floating-point noise could make equal amounts look different and resend the
                 // alert every tick.
@@ -442,7 +445,7 @@ namespace AlertManager
                 // Example: Amount 1000.00 with 400.00 billed gives a difference of 600.00. If
                 // AlertData already holds 600.00, nothing is sent. After a further 250.00 is
                 // billed the difference becomes 350.00, so it is stored and alerted again.
-                double dblDiff = dblSumAmount - dblTransAmount;
+                double dblDiff = Math.Round(dblSumAmount - dblTransAmount, 2);
 
                 // Staff takes priority over Partner and Manager because it is checked last. The
                 // same recipient type must be used for both the lookup and the insert, or the

@@ -319,6 +319,27 @@ namespace AlertManager.Tests
             Assert.False(Texted('m', w.T));
         }
 
+        // Two quotes of one client, one part billed (300.10 less 0.20): AlertData keeps the client's rounded
+        // difference, so the next run is silent.
+        [Fact]
+        public void Quotes_JustOnce_TwoQuotesOfOneClient_AreNotAlertedAgain()
+        {
+            int q = World.Id("INSERT INTO Quote (ClientID, QuoteDate, Amount) VALUES (@p0, @p1, 300.10)", w.C, DateTime.Today);
+            int j = World.Id("INSERT INTO Journal (NetAmount) VALUES (0.20)");
+            World.Sql("INSERT INTO QuoteLink (QuoteID, JournalID) VALUES (@p0, @p1)", q, j);
+            try
+            {
+                SmsPassKeepingNulls("FetchQuotesJustOnce");
+                Assert.True(Texted('p', w.Client));
+                SmsPassKeepingNulls("FetchQuotesJustOnce");
+                Assert.False(Texted('p', w.Client));
+            }
+            finally
+            {
+                World.Sql("DELETE FROM QuoteLink WHERE QuoteID = @p0 DELETE FROM Journal WHERE ID = @p1", q, j);
+            }
+        }
+
         // Just once: AlertData keeps the overrun sent, so the next pass is silent until the overrun changes.
         [Fact]
         public void JustOnce_AlertDataStopsTheRepeat_UntilTheAmountChanges()
