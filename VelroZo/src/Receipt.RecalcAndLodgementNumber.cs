@@ -338,7 +338,8 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 this.ErrorMsg = ex.ToString();
-                sqlR.Close();
+                if (sqlR != null)
+                    sqlR.Close();
                 Cursor.Current = Cursors.Default;
             }
         }
@@ -607,8 +608,11 @@ namespace VelroZo
             catch (SqlException ex)
             {
                 strErrMsg = ex.Message;
-                objTran.Rollback("SampleTransaction");
-                objTran.Dispose();
+                if (objTran != null)
+                {
+                    objTran.Rollback("SampleTransaction");
+                    objTran.Dispose();
+                }
                 SaveComm.Dispose();
                 sqlConn.Close();
                 return "";

@@ -137,6 +137,17 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void AFailedFirstQueryOrConnectionReportsItsError()
+		{
+			// The master database has no Journal table, so the first query fails; on Db.Down() the open fails.
+			var r = new Receipt { Connection = new SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			r.Connection.Open();
+			r.RecalculateConvertedAmount(1);
+			Assert.Contains("journal", r.ErrorMsg.ToLower());
+			Assert.Equal("", new Receipt { Connection = Db.Down() }.GetNextLodgementNumber("LQ", 1, 6));
+		}
+
+		[Fact]
 		public void UndoingAnAllocationKeepsTheBillsOtherDiscount()
 		{
 			int c = RcFx.Client(out int j);
