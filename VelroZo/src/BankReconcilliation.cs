@@ -180,7 +180,8 @@ namespace VelroZo
 			catch (Exception ErrorMessage)
 			{
                 ErrorMsg = ErrorMessage.ToString();
-				sqlComm.Dispose();
+				if (sqlComm != null)
+					sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
 				return false;
@@ -705,7 +706,8 @@ namespace VelroZo
 			catch (SqlException ErrorMessage)
 			{
 				ErrorMsg = ErrorMessage.ToString();
-				dsBankReconcile.Close();			 				
+				if (dsBankReconcile != null)
+					dsBankReconcile.Close();
 				sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
@@ -907,7 +909,8 @@ namespace VelroZo
 			catch (SqlException ErrorMessage)
 			{
 				ErrorMsg = ErrorMessage.ToString();
-				dsNewBankReconcile.Close();			 				
+				if (dsNewBankReconcile != null)
+					dsNewBankReconcile.Close();
 				sqlComm.Dispose();
 				sqlConn.Close();
 				Cursor.Current = Cursors.Default;
