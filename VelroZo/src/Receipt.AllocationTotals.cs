@@ -71,7 +71,11 @@ namespace VelroZo
 				objSQlComm.Parameters["@DocNO"].Value=strDocNo;
 				objSQlComm.Parameters["@REFNO"].Value=strRefNo;
 				objSQlComm.Parameters["@PayType"].Value=strPayType;
-				objSQlComm.Parameters["@DOCDATE"].Value=dtDocDate;
+				// An unset DocDate (DateTime.MinValue) is written as NULL, as ReconcileDate is below.
+				if (dtDocDate!=Convert.ToDateTime(null))
+					objSQlComm.Parameters["@DOCDATE"].Value=dtDocDate;
+				else
+					objSQlComm.Parameters["@DOCDATE"].Value=DBNull.Value;
 				objSQlComm.Parameters["@TRANDATE"].Value=dtTranDate;
 				objSQlComm.Parameters["@PERIODNO"].Value=intPeriodNo;
 				objSQlComm.Parameters["@TRANTYPE"].Value="Receipt";

@@ -329,10 +329,11 @@ namespace VelroZo.Tests
 			var r = RcFx.NewReceipt(c, j, RcFx.Nominal("Yes"), RcFx.Nominal(), Db.Unique("L"), 100);
 			r.SaveComm = new SqlCommand(" ", Db.Open());
 			Assert.True(r.InsertCostCentreAnalysisClientReceipt(r.SaveComm, j, 1, 60), r.ErrorMsg);
-			r.DocDate = DateTime.MinValue;
-			Assert.True(r.InsertCostCentreAnalysisClientReceipt(r.SaveComm, j, 1, 40), r.ErrorMsg);
+			r.DocDate = DateTime.MinValue; r.Connection = Db.Open();
+			Assert.True(r.InsertClientReceiptAnalysisControlData("Yes", j, 1, 40), r.ErrorMsg);
 			Assert.Equal(1, RcFx.Count("JOURNAL WHERE DOCNO=@p0 AND CREDIT=60 AND DOCDATE=@p1", r.DocNo, DateTime.Today));
 			Assert.Equal(1, RcFx.Count("JOURNAL WHERE DOCNO=@p0 AND CREDIT=40 AND DOCDATE IS NULL", r.DocNo));
+			Assert.Equal(1, RcFx.Count("JOURNAL WHERE DOCNO=@p0 AND DEBIT=40 AND DOCDATE IS NULL", r.DocNo));
 		}
 
 		[Fact]
