@@ -62,6 +62,7 @@ namespace VelroZo
                     "Contact = @Contact, " +
                     "Interest = @Interest, " +
                     "Completed = @Completed, " +
+                    "CompletedOn = @CompletedOn, " +
                     "LastChangedBy = @LastChangedBy, " +
                     "CampaignValue = @CampaignValue, " +
                     "LastChangedOn = @LastChangedOn, " +
@@ -143,6 +144,7 @@ namespace VelroZo
                     AddCharParameter(objCommand, "@Contact", GetFieldValue(strContact,50));
                     AddCharParameter(objCommand, "@Interest",GetFieldValue(strInterest,50));
                     AddCharParameter(objCommand, "@Completed", strCompleted);
+                    AddDateParameter(objCommand, "@CompletedOn", dtCompletedOn);
                     AddIntParameter(objCommand, "@LastChangedBy", intLastChangedBy);
                     AddFloatParameter(objCommand,"@CampaignValue",dblCampaignValue);
                     AddDateParameter(objCommand, "@LastChangedOn", dtLastChangedOn);

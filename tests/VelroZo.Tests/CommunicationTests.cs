@@ -157,6 +157,20 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void SavingAMailAsCompletedStampsTheCompletionDateAndReopeningClearsIt()
+		{
+			var f = new CmFx();
+			int id = f.Add();
+			var c = f.Load(id);
+			c.Completed = "Yes";
+			Assert.True(c.UpdateData_Mail(f.Staff), c.ErrorMsg);
+			Assert.NotNull(CmFx.Col("CompletedOn", id));
+			c.Completed = "No";
+			Assert.True(c.UpdateData_Mail(f.Staff), c.ErrorMsg);
+			Assert.Null(CmFx.Col("CompletedOn", id));
+		}
+
+		[Fact]
 		public void CompletingToHistorySetsTheFlagOfTheUserWhoCompletesIt()
 		{
 			var f = new CmFx();
