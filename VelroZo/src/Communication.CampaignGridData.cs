@@ -150,7 +150,7 @@ namespace VelroZo
                      {
                          strUnion += "T.RemindTime, ";
                      }
-                    if (this.arrColumns.IndexOf("Department") <= 0) strUnion += "'' as Department, ";
+                    if (this.arrColumns.IndexOf("Department") < 0) strUnion += "'' as Department, ";
                     strTemp4 += " Left Join Staff S on T.StaffID = S.ID ";
                     if (this.arrColumns.IndexOf("Department") >= 0)
                     { 

@@ -248,7 +248,7 @@ namespace VelroZo
                     {
                         strTaskTable = strTaskTable + " '' as IncidentNo, ";
                     }
-                    if (!(arrColumns.IndexOf("Department") > 0))
+                    if (!(arrColumns.IndexOf("Department") >= 0))
                         strTaskTable = strTaskTable + "'' as Department, ";
                     // S is always joined because StaffName and the Department join both read from
                     // it.

@@ -41,6 +41,14 @@ namespace VelroZo.Tests
 		}
 		public static object Col(string col, int id) => Db.Scalar("SELECT " + col + " FROM Communication WHERE ID=@p0", id);
 		public static bool Has(DataTable t, int id) => t.Rows.Cast<DataRow>().Any(r => Convert.ToInt32(r["ID"]) == id);
+		// A grid whose query fails shows the error in a message box; while this lives, a timer closes it.
+		public static IDisposable CloseMessages()
+		{
+			var timer = new System.Windows.Forms.Timer { Interval = 100 };
+			timer.Tick += (s, e) => { foreach (var m in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToArray()) m.Close(); };
+			timer.Start();
+			return timer;
+		}
 	}
 
 	public class CommunicationRecordTests
@@ -315,6 +323,21 @@ namespace VelroZo.Tests
 			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
 			t = g.FetchGridData("Staff", f.Staff, f.Staff, false, add.CampaignID, false);
 			Assert.True(CmFx.Has(t, mail) && !CmFx.Has(t, other), g.ErrorMsg);
+		}
+
+		[Fact]
+		public void ListsAClientsMailAndTasksWithTheDepartmentAsTheFirstColumn()
+		{
+			var f = new CmFx();
+			var add = f.New();
+			add.CampaignID = Db.Insert("INSERT INTO Campaign(CampName) VALUES('Autumn')");
+			int mail = add.InsertData();
+			int task = Db.Insert("INSERT INTO Task(StaffID, ClientID, TaskType, TaskDesc, TaskStatus, DraftActual, StartDateTime, PlanID) VALUES(@p0, @p1, 'Task', 'Follow up', 'Open', 'Actual', @p2, 0)", f.Staff, f.Client, DateTime.Now);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			g.arrColumns.AddRange(new[] { "Department", "Subject", "StartDate" });
+			using (CmFx.CloseMessages())
+			foreach (var t in new[] { g.FetchGridData("Client", f.Client, f.Staff, true, false, false), g.FetchGridData("Client", f.Client, f.Staff, true, add.CampaignID, false) })
+				Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, task), g.ErrorMsg);
 		}
 
 		[Fact]
