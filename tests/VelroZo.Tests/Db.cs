@@ -44,6 +44,12 @@ namespace VelroZo.Tests
 			return new SqlConnection("data source=127.0.0.1,1;user id=sa;password=sa;Connect Timeout=2");
 		}
 
+		// A connection to the stand-in's master database, which has no RelateCRM table, for the paths where the first query fails.
+		public static SqlConnection Master()
+		{
+			return new SqlConnection(ConnectionString.Replace("RelateCRM", "master"));
+		}
+
 		// A code no other test run has used, for rows a test makes.
 		public static string Unique(string prefix)
 		{

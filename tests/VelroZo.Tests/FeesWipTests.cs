@@ -411,7 +411,7 @@ namespace VelroZo.Tests
 		public void FailedCountQueryGivesFalseAndClosesTheConnection()
 		{
 			// The master database has no Allocation table, so the first query fails.
-			var f = new FeesStandaloneAlloc { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			var f = new FeesStandaloneAlloc { Connection = Db.Master() };
 			Assert.False(f.InsertAllocationData(1, 2, 1, "Bill", DateTime.Today, 2, "Receipt", DateTime.Today, 50));
 			Assert.Contains("Allocation", f.ErrorMsg);
 			Assert.False(f.DeleteAllocationData(1, 2, 1, "Bill", DateTime.Today, 2, "Receipt", DateTime.Today, 50));
@@ -623,8 +623,7 @@ namespace VelroZo.Tests
 		[Fact]
 		public void FailedBalanceQueriesLeaveTheirErrorInErrorMsg()
 		{
-			// The master database has no Journal table, so each query fails.
-			var f = new FeesJournal { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			var f = new FeesJournal { Connection = Db.Master() };
 			f.Connection.Open();
 			f.UpdateClientFeesBalance();
 			Assert.Contains("Journal", f.ErrorMsg);

@@ -191,8 +191,7 @@ namespace VelroZo.Tests
 			Assert.False(r.UpdateData("Payment", "", 0, -1, "none", "No", DateTime.MinValue));
 			Assert.False(string.IsNullOrEmpty(r.ErrorMsg));
 			Assert.False(new BankReconcilliation { Connection = Db.Down() }.UpdateData("Payment", "", 0, -1, "none", "No", DateTime.MinValue));
-			// The master database has no Journal table, so the list's and the balance's first query fails.
-			r.Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master"));
+			r.Connection = Db.Master();
 			Assert.Null(r.FetchGridData(1, DateTime.Today, "All", false));
 			Assert.Contains("journal", r.ErrorMsg.ToLower());
 			Assert.Equal(0, r.GetNominalBalance(1, DateTime.Today, true, false));

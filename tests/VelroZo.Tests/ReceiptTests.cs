@@ -139,8 +139,7 @@ namespace VelroZo.Tests
 		[Fact]
 		public void AFailedFirstQueryOrConnectionReportsItsError()
 		{
-			// The master database has no Journal table, so the first query fails; on Db.Down() the open fails.
-			var r = new Receipt { Connection = new SqlConnection(Db.ConnectionString.Replace("RelateCRM", "master")) };
+			var r = new Receipt { Connection = Db.Master() };
 			r.Connection.Open();
 			r.RecalculateConvertedAmount(1);
 			Assert.Contains("journal", r.ErrorMsg.ToLower());
