@@ -714,7 +714,8 @@ namespace VelroZo
                 objDataReader = objCommand.ExecuteReader();
                 while (objDataReader.Read())
                 {
-                    dblRate = Convert.ToDouble(objDataReader["ChargeRate" + intRateID.ToString()].ToString());
+                    if (objDataReader["ChargeRate" + intRateID.ToString()] != System.DBNull.Value)
+                        dblRate = Convert.ToDouble(objDataReader["ChargeRate" + intRateID.ToString()].ToString());
                 }
                 objDataReader.Close();
                 return dblRate;

@@ -670,11 +670,12 @@ namespace VelroZo
                     }
 
                     dtrFields = sqlSelFields.ExecuteReader();
-                    // With several matching rows, the last one read decides the amount. With none,
-                    // the amount stays 0.
+                    // With several matching rows, the last one read with a rate in the column decides
+                    // the amount. With none, the amount stays 0.
                     while (dtrFields.Read())
                     {
-                        dblAmount = Convert.ToDouble(dtrFields["ChargeRate" + intRateID.ToString()].ToString());
+                        if (!(dtrFields["ChargeRate" + intRateID.ToString()] == DBNull.Value))
+                            dblAmount = Convert.ToDouble(dtrFields["ChargeRate" + intRateID.ToString()].ToString());
                     }
                     dtrFields.Close();
                     return dblAmount;

@@ -532,6 +532,18 @@ namespace VelroZo.Tests
             Assert.True(b.SetLock(), b.ErrorMsg);
             Assert.True(b.ReleaseLock());
         }
+
+        [Fact]
+        public void RateColumnLeftEmptyGivesNoRate()
+        {
+            int staff = NewStaff();
+            Db.Scalar("INSERT INTO ChargeoutRates (RefID, RefType, ChargeRate1, CostRate1) VALUES (@p0, 'Staff', 100, 40)", staff);
+            var t = new TimeSheetData { Connection = Conn(), StaffID = staff, RateID = 2, TranDate = new DateTime(2026, 2, 2) };
+            var g = new GenerateTimesheet { Connection = Conn(), StaffID = staff, RateID = 2, TranDate = new DateTime(2026, 2, 2) };
+            Assert.Equal(0, t.GetRateAmout(false) + g.GetRateAmout(false));
+            t.RateID = 1;
+            Assert.Equal(100, t.GetRateAmout(false));
+        }
     }
 
     public class TimesheetGenerateTests
