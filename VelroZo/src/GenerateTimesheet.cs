@@ -760,7 +760,8 @@ namespace VelroZo
                 objDataReader = objCommand.ExecuteReader();
                 while (objDataReader.Read())
                 {
-                    dblCostRate = Convert.ToDouble(objDataReader["CostRate" + intRate.ToString()].ToString());
+                    if (objDataReader["CostRate" + intRate.ToString()] != System.DBNull.Value)
+                        dblCostRate = Convert.ToDouble(objDataReader["CostRate" + intRate.ToString()].ToString());
                 }
                 objDataReader.Close();
                 return dblCostRate;

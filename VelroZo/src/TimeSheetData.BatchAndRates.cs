@@ -728,11 +728,12 @@ namespace VelroZo
                 }
 
                 dtrRates = sqlSelCost.ExecuteReader();
-                // If several rate rows overlap the date, the last row read wins. The query has no
-                // ORDER BY, so which row that is depends on the server.
+                // If several rate rows overlap the date, the last row read with a rate in the column
+                // wins. The query has no ORDER BY, so which row that is depends on the server.
                 while (dtrRates.Read())
                 {
-                    dblCostRate = Convert.ToDouble(dtrRates["CostRate" + intRate.ToString()].ToString());
+                    if (!(dtrRates["CostRate" + intRate.ToString()] == DBNull.Value))
+                        dblCostRate = Convert.ToDouble(dtrRates["CostRate" + intRate.ToString()].ToString());
                 }
                 dtrRates.Close();
                 return dblCostRate;

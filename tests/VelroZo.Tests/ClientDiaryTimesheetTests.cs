@@ -541,6 +541,7 @@ namespace VelroZo.Tests
             var t = new TimeSheetData { Connection = Conn(), StaffID = staff, RateID = 2, TranDate = new DateTime(2026, 2, 2) };
             var g = new GenerateTimesheet { Connection = Conn(), StaffID = staff, RateID = 2, TranDate = new DateTime(2026, 2, 2) };
             Assert.Equal(0, t.GetRateAmout(false) + g.GetRateAmout(false));
+            Assert.Equal(0, t.GetCostRate() + g.GetCostRate());
             t.RateID = 1;
             Assert.Equal(100, t.GetRateAmout(false));
         }
