@@ -793,7 +793,8 @@ namespace VelroZo
                 objDataReader = objCommand.ExecuteReader();
                 while (objDataReader.Read())
                 {
-                    dblAccUnits = Convert.ToDouble(objDataReader["AccUnits"].ToString());
+                    if (objDataReader["AccUnits"].ToString() != "")
+                        dblAccUnits = Convert.ToDouble(objDataReader["AccUnits"].ToString());
                 }
                 objDataReader.Close();
                 objCommand.Dispose();

@@ -768,7 +768,8 @@ namespace VelroZo
                 dtrStaff = sqlSelStaff.ExecuteReader();
                 while (dtrStaff.Read())
                 {
-                    dblAccUnits = Convert.ToDouble(dtrStaff["AccUnits"].ToString());
+                    if (dtrStaff["AccUnits"].ToString() != "")
+                        dblAccUnits = Convert.ToDouble(dtrStaff["AccUnits"].ToString());
                 }
                 dtrStaff.Close();
                 sqlSelStaff.Dispose();

@@ -545,6 +545,17 @@ namespace VelroZo.Tests
             t.RateID = 1;
             Assert.Equal(100, t.GetRateAmout(false));
         }
+
+        [Fact]
+        public void StaffWithoutAccountableUnitsTakesTheSettingsUnits()
+        {
+            int set = NewStaff(), unset = Db.Insert("INSERT INTO Staff (Code, Name) VALUES (@p0, 'No units')", Db.Unique("S"));
+            var t = new TimeSheetData { Connection = Conn() };
+            var g = new GenerateTimesheet { Connection = Conn() };
+            Assert.Equal(5, t.GetAccountableUnits(unset, 5));
+            Assert.Equal(5, g.GetAccountableUnits(unset, 5));
+            Assert.Equal(7, t.GetAccountableUnits(set, 5));
+        }
     }
 
     public class TimesheetGenerateTests
