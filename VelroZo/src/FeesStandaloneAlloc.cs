@@ -1631,8 +1631,8 @@ namespace VelroZo
 
         /// <summary>
         /// Removes the allocation between a document and an adjustment. Only when the pair exists
-        /// does it subtract AllocAmount from both WIP rows, both Journal rows and their control
-        /// lines. Unlike InsertAllocationData it applies no receipt sign flip.
+        /// does it take back what InsertAllocationData moved on both WIP rows, both Journal rows
+        /// and their control lines, with the same receipt sign flip on the document side.
         /// </summary>
         public bool DeleteAllocationData(int intDocWipID, int intAdjWipID, int DocID, string DocTranType, System.DateTime DocTranDate, int AdjID, string AdjTranType, System.DateTime AdjTranDate, double AllocAmount)
         {
@@ -1712,7 +1712,10 @@ namespace VelroZo
 
                     sqlComm.Parameters.Clear();
                     sqlComm.Parameters.Add(new SqlParameter("@AllocAmount", SqlDbType.Float));
-                    sqlComm.Parameters["@AllocAmount"].Value = AllocAmount;
+                    if(DocTranType == "Receipt")
+                        sqlComm.Parameters["@AllocAmount"].Value = -AllocAmount;
+                    else
+                        sqlComm.Parameters["@AllocAmount"].Value = AllocAmount;
                     sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                     sqlComm.Parameters["@ID"].Value = intDocWipID;
                 
@@ -1726,7 +1729,10 @@ namespace VelroZo
 
                     sqlComm.Parameters.Clear();
                     sqlComm.Parameters.Add(new SqlParameter("@AllocAmount", SqlDbType.Float));
-                    sqlComm.Parameters["@AllocAmount"].Value = AllocAmount;
+                    if(DocTranType == "Receipt")
+                        sqlComm.Parameters["@AllocAmount"].Value = -AllocAmount;
+                    else
+                        sqlComm.Parameters["@AllocAmount"].Value = AllocAmount;
 
                     sqlComm.Parameters.Add(new SqlParameter("@ID", SqlDbType.Int));
                     sqlComm.Parameters["@ID"].Value = DocID;

@@ -437,6 +437,23 @@ namespace VelroZo.Tests
 			Assert.True(b.SetLock(), b.ErrorMsg);
 			b.ReleaseLock();
 		}
+
+		[Fact]
+		public void DeletingAReceiptsAllocationGivesItBackOnlyThatAmount()
+		{
+			int client = R.Client(), job = R.Job(client);
+			int rcptJ = R.Jnl(client, job, "Receipt", -50), bill1 = R.Jnl(client, job, "Sales Invoice", 120), bill2 = R.Jnl(client, job, "Sales Invoice", 80);
+			int rcptW = R.Wip(client, job, "Receipt", "", -50, 0, rcptJ), w1 = R.Wip(client, job, "Bill", "Bills Raised", 120, 0, bill1), w2 = R.Wip(client, job, "Bill", "Bills Raised", 80, 0, bill2);
+			var f = new FeesStandaloneAlloc { Connection = Db.Open(), ClientID = client, JobID = job, UserID = 1 };
+			Assert.True(f.InsertAllocationData(rcptW, w1, rcptJ, "Receipt", DateTime.Today, bill1, "Bill", DateTime.Today, 30), f.ErrorMsg);
+			Assert.True(f.InsertAllocationData(rcptW, w2, rcptJ, "Receipt", DateTime.Today, bill2, "Bill", DateTime.Today, 20), f.ErrorMsg);
+			Assert.Equal(-50, R.Get("WIP.AllocAmount", rcptW));
+			Assert.True(f.DeleteAllocationData(rcptW, w1, rcptJ, "Receipt", DateTime.Today, bill1, "Bill", DateTime.Today, 30), f.ErrorMsg);
+			Assert.Equal(-20, R.Get("WIP.AllocAmount", rcptW));
+			Assert.Equal(-20, R.Get("Journal.AllocAmount", rcptJ));
+			Assert.Equal(0, R.Get("WIP.AllocAmount", w1));
+			Assert.Equal(20, R.Get("WIP.AllocAmount", w2));
+		}
 	}
 
 	[Collection("FeesWip")]
