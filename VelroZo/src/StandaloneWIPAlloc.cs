@@ -629,9 +629,9 @@ namespace VelroZo
 				string strPRF = "";
 				string strSignedOff = "";
 				int intParentClientID = 0;
-				// Convert.ToDateTime(null) yields DateTime.MinValue. That value is written if no
-				// "Bills Raised" row exists.
-				DateTime dtTranDate = Convert.ToDateTime(null);
+				// The bill's date (ADJTranDate) is written if no "Bills Raised" row exists, as
+				// DateTime.MinValue is out of range for a SQL datetime.
+				DateTime dtTranDate = dtADJTranDate;
 
 				string strQuery = "SELECT COUNT(ID) AS CNT FROM WIP WHERE TRANTYPE='Bill' AND TRANSUBTYPE=@TRANSUBTYPE AND JOURNALID=@JOURNALID AND CLIENTID=@CLIENTID AND JOBID=@JOBID";
 				if (sqlConn.State == ConnectionState.Closed)

@@ -371,6 +371,17 @@ namespace VelroZo.Tests
 			a.CommitTransaction();
 			Assert.Null(Db.Scalar("SELECT ID FROM WIP WHERE ID=@p0", accrued));
 		}
+
+		[Fact]
+		public void WipBilledRowWithoutABillsRaisedRowTakesTheBillDate()
+		{
+			int client = R.Client(), job = R.Job(client), jnl = R.Ref();
+			var a = new StandaloneWIPAlloc { Connection = Db.Open(), ID = jnl, ClientID = client, JobID = job, TranSubType = "WIP Billed", TotalAmount = 25, ADJTranDate = DateTime.Today, UserID = 1 };
+			Assert.True(a.BeginTransaction(), a.ErrorMsg);
+			Assert.True(a.UpdateWIPForWIPBilled(), a.ErrorMsg);
+			a.CommitTransaction();
+			Assert.Equal(25, R.Num("SELECT NetAmount FROM WIP WHERE JournalID=@p0 AND TranSubType='WIP Billed' AND TranDate=@p1", jnl, DateTime.Today));
+		}
 	}
 
 	[Collection("FeesWip")]
