@@ -662,9 +662,9 @@ namespace VelroZo
 
             ArrayList arrNodes = new ArrayList();
 
-            // Due means TaskRemind and Status are "Yes", SnoozeStatus is not "Yes", the reminder
-            // time is earlier than the database server's getdate(), and TaskStatus is not
-            // "Completed".
+            // Due means TaskRemind and Status are "Yes", TaskStatus is not "Completed", and
+            // either SnoozeStatus is not "Yes" and the reminder time is earlier than the database
+            // server's getdate(), or SnoozeStatus is "Yes" and the snooze time is earlier.
             strSQL = "SELECT T.ID, T.TASKTYPE, T.CONTACTNAME AS CONTACT, S.NAME AS STAFFNAME, "
                         + "NA2.NAME AS CLIENTNAME, " +
                         "J.NAME AS JOBNAME, " +
@@ -687,7 +687,7 @@ namespace VelroZo
 						      "Left Join Name NSU on NSU.ID = SU.NameID" +
                 " Left Join Staff SA on T.AssignToID = SA.ID" +
                 " Left Join CommType CT on T.CallTypeID = CT.ID" +
-				" WHERE T.Status=@Status and T.TaskRemind=@TaskRemind and StaffID = @StaffID and TASKTYPE = @TASKTYPE and (SnoozeStatus <>'Yes' or SnoozeStatus is null) and ((T.RemindTime<getdate()and T.Status='Yes') or (T.SnoozeDateTime<getdate()and T.SnoozeStatus='Yes')) AND TASKSTATUS <> 'Completed' ";
+				" WHERE T.Status=@Status and T.TaskRemind=@TaskRemind and StaffID = @StaffID and TASKTYPE = @TASKTYPE and ((T.RemindTime<getdate()and T.Status='Yes' and (SnoozeStatus <>'Yes' or SnoozeStatus is null)) or (T.SnoozeDateTime<getdate()and T.SnoozeStatus='Yes')) AND TASKSTATUS <> 'Completed' ";
 
 			SqlCommand cmd = new SqlCommand(strSQL, Connection);
 			cmd.Parameters.Add(new SqlParameter("@Status", SqlDbType.VarChar));

@@ -369,6 +369,19 @@ namespace VelroZo.Tests
             Assert.Single(v.FetchGridData("All", false).Rows);
             Assert.Empty(v.FetchGridData("All", true).Rows);
         }
+
+        [Fact]
+        public void SnoozedReminderIsDueOnceItsSnoozeEnds()
+        {
+            int staff = NewStaff();
+            var ended = Task(staff, "Call", DateTime.Today, "Yes");
+            var later = Task(staff, "Call", DateTime.Today, "Yes");
+            Db.Scalar("UPDATE Task SET SnoozeStatus = 'Yes', SnoozeDateTime = @p0 WHERE ID = @p1", DateTime.Now.AddHours(-1), ended.ID);
+            Db.Scalar("UPDATE Task SET SnoozeStatus = 'Yes', SnoozeDateTime = @p0 WHERE ID = @p1", DateTime.Now.AddHours(1), later.ID);
+            var due = ended.AddCliledNode(staff, "Call").Cast<string>().ToList();
+            Assert.Contains(due, s => s.Contains(ended.TaskDesc));
+            Assert.DoesNotContain(due, s => s.Contains(later.TaskDesc));
+        }
     }
 
     public class TimesheetTests
