@@ -95,8 +95,9 @@ namespace VelroZo
 				SQLcom = SQLcom + "union all ";
 				// The second half of the union adds tasks whose TaskDetail rows list this staff
 				// member. Each such row is shown under this staff member's name through TT.StaID.
-				// Rows already assigned to them are left out to avoid showing them twice. This
-				// half always hides history rows, whatever boolHist says.
+				// Rows already assigned to them are left out to avoid showing them twice. Like the
+				// first half, it keeps history rows or the others as boolHist says, and the chosen
+				// task status.
 				SQLcom = SQLcom + " Select TT.ID,TT.TASKTYPE,TT.CONTACTNAME AS CONTACT,S.NAME AS STAFFNAME, NA2.NAME AS CLIENTNAME, J.NAME AS JOBNAME, ";
 				SQLcom = SQLcom + " NSU.NAME AS SUPPLIERNAME, TT.TASKDESC, TT.STARTDATETIME, EndDateTime, TT.StaffID, SC.Name as CreatedByName, TT.AssignToID, ";
 				SQLcom = SQLcom + " TT.CallTypeID, SA.Name as AssignToStaffName, CT.Description as CallType, TT.TASKSTATUS, TT.TASKPRIORITY, TT.History, ";
@@ -107,7 +108,8 @@ namespace VelroZo
 				SQLcom = SQLcom + " LEFT OUTER JOIN CLIENT C ON ";
 				SQLcom = SQLcom + " TT.CLIENTID = C.ID LEFT JOIN NAME NA2 ON  C.NAMEID = NA2.ID Left Join Supplier SU on TT.SupplierID = SU.ID Left Join Name NSU ";
 				SQLcom = SQLcom + " on NSU.ID = SU.NameID Left Join Staff SA on TT.AssignToID = SA.ID Left Join Staff SC on TT.CreatedBy = SC.ID Left Join ";
-				SQLcom = SQLcom + " CommType CT on TT.CallTypeID = CT.ID WHERE (TT.History <> 'Yes' or TT.History is null) and (TT.RefID=0 or TT.RefID IS Null) and TT.AssignToID <>" + intStaffID.ToString();
+				SQLcom = SQLcom + " CommType CT on TT.CallTypeID = CT.ID WHERE " + (boolHist ? "TT.History = 'Yes'" : "(TT.History <> 'Yes' or TT.History is null)") + " and (TT.RefID=0 or TT.RefID IS Null) and TT.AssignToID <>" + intStaffID.ToString();
+				if (boolTaskStatus) SQLcom = SQLcom + " and TT.TASKSTATUS = @TASKSTATUS";
 				// The union half also needs the type filter. This is added only for a real type
 				// name. "Job Plan" has no @TASKTYPE bound in this branch, so for it the command
 				// fails when run.

@@ -382,6 +382,23 @@ namespace VelroZo.Tests
             Assert.Contains(due, s => s.Contains(ended.TaskDesc));
             Assert.DoesNotContain(due, s => s.Contains(later.TaskDesc));
         }
+
+        [Fact]
+        public void StaffGridFiltersTheEntriesListedForThemByHistoryAndStatus()
+        {
+            int staff = NewStaff(), owner = NewStaff();
+            var old = Task(owner, "Call", new DateTime(2026, 8, 4, 9, 0, 0));
+            var done = Task(owner, "Call", new DateTime(2026, 8, 4, 10, 0, 0));
+            Db.Scalar("UPDATE Task SET History = 'Yes' WHERE ID = @p0", old.ID);
+            Db.Scalar("UPDATE Task SET TaskStatus = 'Completed' WHERE ID = @p0", done.ID);
+            Db.Scalar("INSERT INTO TaskDetail (TaskID, StaffID) VALUES (@p0, @p2), (@p1, @p2)", old.ID, done.ID, staff);
+            var v = new DiaryData { Connection = Conn(), StaffID = staff, TaskStatus = "" };
+            DataTable hist = v.FetchGridData("All", true);
+            Assert.Single(hist.Rows);
+            Assert.Equal(old.ID.ToString(), hist.Rows[0]["ID"]);
+            v.TaskStatus = "Pending";
+            Assert.Empty(v.FetchGridData("All", false).Rows);
+        }
     }
 
     public class TimesheetTests
