@@ -110,10 +110,10 @@ namespace VelroZo
 				SQLcom = SQLcom + " on NSU.ID = SU.NameID Left Join Staff SA on TT.AssignToID = SA.ID Left Join Staff SC on TT.CreatedBy = SC.ID Left Join ";
 				SQLcom = SQLcom + " CommType CT on TT.CallTypeID = CT.ID WHERE " + (boolHist ? "TT.History = 'Yes'" : "(TT.History <> 'Yes' or TT.History is null)") + " and (TT.RefID=0 or TT.RefID IS Null) and TT.AssignToID <>" + intStaffID.ToString();
 				if (boolTaskStatus) SQLcom = SQLcom + " and TT.TASKSTATUS = @TASKSTATUS";
-				// The union half also needs the type filter. This is added only for a real type
-				// name. "Job Plan" has no @TASKTYPE bound in this branch, so for it the command
-				// fails when run.
-				if (TaskType != "All")  SQLcom = SQLcom + " AND Tasktype = @TASKTYPE";
+				// The union half also needs the type filter, the same as the first half: job plans
+				// by a linked plan, a real type name through @TASKTYPE.
+				if (TaskType == "Job Plan") SQLcom = SQLcom + " AND TT.PlanID>0";
+				else if (TaskType != "All")  SQLcom = SQLcom + " AND Tasktype = @TASKTYPE";
 			}
 			SqlCommand cmd = new SqlCommand(SQLcom, Connection);
 			if (boolTaskStatus)

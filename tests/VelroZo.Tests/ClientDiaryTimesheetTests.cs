@@ -398,6 +398,9 @@ namespace VelroZo.Tests
             Assert.Equal(old.ID.ToString(), hist.Rows[0]["ID"]);
             v.TaskStatus = "Pending";
             Assert.Empty(v.FetchGridData("All", false).Rows);
+            // An entry of a job plan is listed under Job Plan whatever its type.
+            Db.Scalar("UPDATE Task SET PlanID = 1, TaskStatus = 'Pending' WHERE ID = @p0", done.ID);
+            Assert.Single(v.FetchGridData("Job Plan", false).Rows);
         }
     }
 
