@@ -124,12 +124,14 @@ namespace VelroZo
                 if (int_PeriodNo != 9999 && str_YearFlag != "L")
                     Functions.UpdateNomAnalBalance(objSQlComm, int_AnalysisID, dbl_DAmt, 0);
 
+                objConn.Close();
                 return true;
             }
             catch (SqlException exc)
             {
                 // The shared command is disposed and false is returned. The caller must not reuse
                 // the command after a failure.
+                objConn.Close();
                 MessageBox.Show(exc.ToString());
                 objSQlComm.Dispose();
                 return false;

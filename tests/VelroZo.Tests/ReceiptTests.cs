@@ -300,13 +300,16 @@ namespace VelroZo.Tests
 		{
 			int c = RcFx.Client(out int j), discount = RcFx.Nominal();
 			var r = RcFx.Post(c, j, out _, out _, 90, 10, discount);
+			var r2 = RcFx.Post(c, j, out _, out _, 80, 20, discount);
 			string lines = "JOURNAL WHERE DOCNO=@p0 AND TRANSUBTYPE='Analysis' AND (NOMINALID=@p1 OR ANALYSISID=@p1)";
 			Assert.Equal(2, RcFx.Count(lines, r.DocNo, discount));
-			var fix = new Receipt { Connection = new SqlConnection(Db.ConnectionString), DiscountID = discount, DefaultCostID = 1, CurrencyFactor = 1 };
+			// A pool of three connections is enough for the repair as long as it closes each one it opens.
+			var fix = new Receipt { Connection = new SqlConnection(Db.ConnectionString + ";Max Pool Size=3;Connect Timeout=2"), DiscountID = discount, DefaultCostID = 1, CurrencyFactor = 1 };
 			fix.ClearDiscountJournal(r.ID);
 			Assert.Equal(0, RcFx.Count(lines, r.DocNo, discount));
 			fix.InsertDiscountAnalysis(c);
 			Assert.Equal(2, RcFx.Count(lines, r.DocNo, discount));
+			Assert.Equal(2, RcFx.Count(lines, r2.DocNo, discount));
 		}
 
 		[Fact]
