@@ -746,6 +746,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
+				SQLTran.Rollback();
 				return false;
 			}
 		}
@@ -833,6 +834,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
+				SQLTran.Rollback();
 				return false;
 			}
 		}
@@ -920,6 +922,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
+				SQLTran.Rollback();
 				return false;
 			}
 		}
@@ -1199,6 +1202,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
+				SQLTran.Rollback();
 				return false;
 			}
 		}
@@ -1256,7 +1260,7 @@ namespace VelroZo
 		/// table, one Analysis line is written from the header amounts. Rows with a blank GROSS are
 		/// skipped. Blank numeric cells become 0, and blank COSTCENTREID is later replaced by
 		/// DefaultCostID. Exceptions are kept in ErrorMsg and not rethrown, so InsertData still
-		/// commits.
+		/// commits unless a failed line insert has rolled the transaction back.
 		/// </summary>
 		private void AdjustSplitGridRecords(SqlCommand objSQlComm)
 		{
@@ -1318,7 +1322,8 @@ namespace VelroZo
 						strVATCode=dr["VATCode"].ToString();
 						strNarr=dr["Narr"].ToString();
 
-						InsertBillforSplit(objSQlComm, dblGross, intVATID, strVATCode, dblVATRate, dblVATAmt, iCostID, iNomID, strNarr, dblDiscount);
+						if(!InsertBillforSplit(objSQlComm, dblGross, intVATID, strVATCode, dblVATRate, dblVATAmt, iCostID, iNomID, strNarr, dblDiscount))
+							return;
 					}
 				}	
 			}
@@ -1492,6 +1497,7 @@ namespace VelroZo
 			catch(SqlException err)
 			{
 				ErrorMsg=err.ToString();
+				SQLTran.Rollback();
 				return false;
 			}
 		}
@@ -2494,11 +2500,13 @@ namespace VelroZo
 				{
 					if(strMode == "Add")
 					{
-						InsertMasterControlReceipt(objSQlComm);
+						if(!InsertMasterControlReceipt(objSQlComm))
+							throw new InvalidOperationException();
 					}
 					else
 					{
-						UpdateMasterControlReceipt(objSQlComm);
+						if(!UpdateMasterControlReceipt(objSQlComm))
+							throw new InvalidOperationException();
 					}
 					// All non-master rows of this TRANID are deleted and then rebuilt from the
 					// current fields. An edit therefore replaces the lines rather than merging
@@ -2507,24 +2515,30 @@ namespace VelroZo
 					DeleteAnalysisRecords(objSQlComm);
 					// Client receipt: master debit of the gross, an Analysis credit of the gross,
 					// and a Control line carrying the cost centre.
-					InsertAnalysisReceipt(objSQlComm);
+					if(!InsertAnalysisReceipt(objSQlComm))
+						throw new InvalidOperationException();
 					InsertControlReceipt(objSQlComm);
 				}
 				else
 				{
 					if(strMode == "Add")
 					{
-						InsertSplitMasterControl(objSQlComm);
+						if(!InsertSplitMasterControl(objSQlComm))
+							throw new InvalidOperationException();
 					}
 					else
 					{
-						UpdateMasterControlSplit(objSQlComm);
+						if(!UpdateMasterControlSplit(objSQlComm))
+							throw new InvalidOperationException();
 					}
 					DeleteAnalysisRecords(objSQlComm);
 					// Runs after the master insert so that intID holds the identity of the new
 					// master row when the split path is used.
 					UpdateControlAnalysisID(objSQlComm);
 					AdjustSplitGridRecords(objSQlComm);
+					// A line insert that failed there has rolled the transaction back.
+					if(objSQLTran.Connection == null)
+						throw new InvalidOperationException();
 					// With CostCentreSplit, one Control row is written per cost centre found in
 					// the split grid. Otherwise a single Control row is written for the whole
 					// gross.
