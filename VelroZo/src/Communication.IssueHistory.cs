@@ -389,6 +389,9 @@ namespace VelroZo
                 }
             }
 
+            // An issue number above zero keeps only the communications of that incident.
+            if (intIssue > 0) strWhereFilter = strWhereFilter + "C.IncidentNo = @Issue and ";
+
             if (strIDType == "Staff" && intSelectionID != intLogonUserID)
             {
                 strWhereFilter = strWhereFilter + "(CT.Description <> 'Private' or CT.Description is null) and ";
@@ -652,6 +655,7 @@ namespace VelroZo
                 objCmd.SelectCommand.Parameters.AddWithValue("@Status", strStatus.Trim());
                 objCmd.SelectCommand.Parameters.AddWithValue("@CommStatus", strCommStatus.Trim());
                 objCmd.SelectCommand.Parameters.AddWithValue("@CommType", strType == null ? "" : strType.Trim());
+                objCmd.SelectCommand.Parameters.AddWithValue("@Issue", intIssue.ToString());
                 if (strIDType != "All Communications")
                 {
                     objCmd.SelectCommand.Parameters.Add(new SqlParameter("@SelectionID", SqlDbType.Int));

@@ -511,6 +511,18 @@ namespace VelroZo.Tests
 			var t = g.FetchBodyText("Client", f.Client, f.Staff, true, add.CampaignID, false);
 			Assert.Equal(new[] { newer, mail, older }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 		}
+
+		[Fact]
+		public void ListsTheHistoryOfOneIssue()
+		{
+			var f = new CmFx();
+			int first = f.Add(), reply = f.Add(), other = f.Add();
+			Db.Scalar("UPDATE Communication SET IncidentNo=@p0 WHERE ID IN (@p1, @p2)", first.ToString(), first, reply);
+			Db.Scalar("UPDATE Communication SET IncidentNo=@p0 WHERE ID=@p1", other.ToString(), other);
+			var g = new Communication { Connection = new SqlConnection(Db.ConnectionString), CommType = "", Status = "", StaffIDIN = "" };
+			var t = g.FetchGridDataForIssueHistory("All Communications", 0, f.Staff, false, 0, "All", first);
+			Assert.Equal(new[] { first, reply }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])).OrderBy(id => id));
+		}
 	}
 
 	public class CommunicationLookupTests
