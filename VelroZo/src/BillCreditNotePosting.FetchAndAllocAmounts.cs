@@ -759,9 +759,10 @@ namespace VelroZo
         /// <summary>
         /// Reads this credit note's allocations by intID. Only "Delete" mode writes anything: it
         /// subtracts each allocated amount from the matching "Bills Raised" WIP row for the same
-        /// client and job. Other modes only read.
+        /// client and job. Other modes only read. When a reversal fails it records ErrorMsg, rolls
+        /// SQLTran back and returns false.
         /// </summary>
-        public void UpdateAllocatedAmount(string mMode)
+        public bool UpdateAllocatedAmount(string mMode)
         {
             SqlCommand cmdAllocation = new SqlCommand("", Connection);
             cmdAllocation.Transaction = SQLTran;
@@ -813,13 +814,18 @@ namespace VelroZo
                     {
                         cmdAllocation.ExecuteNonQuery();
                     }
-                    catch
+                    catch (SqlException myException)
                     {
+                        ErrorMsg = myException.ToString();
+                        SQLTran.Rollback();
+                        cmdAllocation.Dispose();
+                        return (false);
                     }
                 }
             }
             // Parameters are cleared so the shared command carries none into later use.
             cmdAllocation.Parameters.Clear();
+            return (true);
         }
 
 

@@ -327,9 +327,10 @@ namespace VelroZo
         /// Currency Adjustment depending on strFromPosting. In "Delete" mode it takes each
         /// allocated amount back off the matching Bills Raised WIP line. It then builds
         /// per-document totals and per-cost-centre Control amounts and writes them to JOURNAL. This runs
-        /// inside SQLTran, so it must be called while that transaction is open.
+        /// inside SQLTran, so it must be called while that transaction is open. When a WIP reversal
+        /// fails it records ErrorMsg, rolls SQLTran back and returns false.
         /// </summary>
-        public void UpdateAllocatedAmount(string mMode)
+        public bool UpdateAllocatedAmount(string mMode)
         {
             SqlCommand objSQlComm = new SqlCommand("", Connection);
             objSQlComm.Transaction = SQLTran;
@@ -402,7 +403,13 @@ namespace VelroZo
                     {
                         objSQlComm.ExecuteNonQuery();
                     }
-                    catch { }
+                    catch (SqlException objSQLExc)
+                    {
+                        ErrorMsg = objSQLExc.ToString();
+                        SQLTran.Rollback();
+                        objSQlComm.Dispose();
+                        return false;
+                    }
                 
                 }
             }
@@ -547,6 +554,7 @@ namespace VelroZo
                 objSQlComm.Parameters["@ID"].Value = Convert.ToInt32(dbRow["ID"]);
                 objSQlComm.ExecuteNonQuery();
             }
+            return true;
         }
 
         /// <summary>
