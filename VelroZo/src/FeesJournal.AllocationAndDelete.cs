@@ -105,7 +105,7 @@ namespace VelroZo
 			}
 		}
 
-		private void AdjustAllocationGridRecords()
+		private bool AdjustAllocationGridRecords()
 		{
 			try
 			{
@@ -113,27 +113,35 @@ namespace VelroZo
 				dt = GetResultTable();
 
 				if (dblAllocationDataTable == null)
-					return;
+					return true;
 
 				if (dblAllocationDataTable.Rows.Count == 0)
-					return;
+					return true;
 
 				// For each grid row, the WIP and journal totals are adjusted by the difference
 				// between the new and old figures. The allocation row is then replaced through a
 				// delete and re-insert, and that order keeps a single row per document and journal
-				// pair. Any exception, including a failed step after a rollback, is swallowed, so
-				// callers cannot detect failure from this method.
+				// pair. A step that fails has already set ErrorMsg and rolled SQLTran back, so the
+				// method stops there and returns false.
 				foreach (DataRow r in dblAllocationDataTable.Rows)
 				{
-					UpdateWIPAllocAmount(Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["OLDTHISALLOC"]), Convert.ToInt32(r["ID"]));
-					UpdateJournalAllocAmount(Convert.ToInt32(r["JOURNALID"]), Convert.ToDouble(r["DISCOUNT"]) + Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["OLDDISCOUNT"]) + Convert.ToDouble(r["OLDTHISALLOC"]), r["TRANTYPE"].ToString().Trim());
-					DeleteFromAllocation(Convert.ToInt32(r["JOURNALID"]), intID);
+					if (!UpdateWIPAllocAmount(Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["OLDTHISALLOC"]), Convert.ToInt32(r["ID"])))
+						return false;
+					if (!UpdateJournalAllocAmount(Convert.ToInt32(r["JOURNALID"]), Convert.ToDouble(r["DISCOUNT"]) + Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["OLDDISCOUNT"]) + Convert.ToDouble(r["OLDTHISALLOC"]), r["TRANTYPE"].ToString().Trim()))
+						return false;
+					if (!DeleteFromAllocation(Convert.ToInt32(r["JOURNALID"]), intID))
+						return false;
 
-					InsertToAllocation(Convert.ToInt32(r["JOURNALID"]), Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["DISCOUNT"]), r["TRANTYPE"].ToString());
+					if (!InsertToAllocation(Convert.ToInt32(r["JOURNALID"]), Convert.ToDouble(r["THISALLOC"]), Convert.ToDouble(r["DISCOUNT"]), r["TRANTYPE"].ToString()))
+						return false;
 				}
+				return true;
 			}
-			catch
+			catch (Exception ex)
 			{
+				ErrorMsg = ex.ToString();
+				SQLTran.Rollback();
+				return false;
 			}
 		}
 

@@ -331,8 +331,7 @@ namespace VelroZo
                     this.ID = intNewMasterID;
                 }
 
-                AdjustAllocationGridRecords();
-                return true;
+                return AdjustAllocationGridRecords();
             }
             catch (System.Data.SqlClient.SqlException sqlErr)
             {

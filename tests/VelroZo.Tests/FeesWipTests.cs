@@ -558,6 +558,24 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void AnAllocationLeftEmptyStopsThePostingAndWritesNothing()
+		{
+			int client = R.Client(), job = R.Job(client), tran;
+			int bill1 = R.Jnl(client, job, "Sales Invoice", 150), bill2 = R.Jnl(client, job, "Sales Invoice", 100);
+			int w1 = R.Wip(client, job, "Bill", "Bills Raised", 150, 0, bill1);
+			R.Wip(client, job, "Bill", "Bills Raised", 100, 0, bill2);
+			FeesJournal f = Journal(client, job, "Write-Off Bad Debts", 100, 0, out tran);
+			f.AllocationDataTable = R.Alloc(f.FetchAllocGridData(client, job, 0, false), bill1, 60);
+			// The second bill's allocation cell is emptied, as a user may leave it.
+			f.AllocationDataTable.Rows.Cast<DataRow>().Single(r => r["JOURNALID"].ToString() == bill2.ToString())["THISALLOC"] = DBNull.Value;
+			f.BeginTransaction();
+			Assert.False(f.InsertJournal(false));
+			Assert.Contains("DBNull", f.ErrorMsg);
+			Assert.Equal(0, R.Num("SELECT COUNT(*) FROM Journal WHERE TranID=@p0", tran));
+			Assert.Equal(0, R.Get("WIP.AllocAmount", w1));
+		}
+
+		[Fact]
 		public void EditRewritesLinesAndCurrencyAdjustmentIsSeparate()
 		{
 			int client = R.Client(), job = R.Job(client), tran;
