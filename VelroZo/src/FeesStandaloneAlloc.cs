@@ -315,7 +315,8 @@ namespace VelroZo
             catch (SqlException X)
             {
                 ErrorMsg = X.ToString();
-                // Disposing here also disposes the shared command the callers go on using.
+                // Disposing here also disposes the shared command, so the callers stop on the false
+                // return.
                 objSQlComm.Dispose();
                 return false;
             }
@@ -1553,7 +1554,8 @@ namespace VelroZo
                     
                     // This amount is passed un-negated even for a receipt, unlike the WIP and
                     // Journal updates just above.
-                    UpdatePreviousReceiptControl(sqlComm, MasterTran, WIPCostID, AllocAmount, DocTranType);    
+                    if(!UpdatePreviousReceiptControl(sqlComm, MasterTran, WIPCostID, AllocAmount, DocTranType))
+                        throw new InvalidOperationException(ErrorMsg);
                 }
                 sqlComm.Parameters.Clear();
                 // The adjustment side is always increased by the positive amount, whatever its
@@ -1584,7 +1586,8 @@ namespace VelroZo
                     MasterTran = GetMasterTranID(sqlComm, AdjID);
                     WIPCostID = GetWIPCostCentre(sqlComm, AdjID, intClientID, intJobID, AdjTranType);
 
-                    UpdatePreviousReceiptControl(sqlComm, MasterTran, WIPCostID, AllocAmount, AdjTranType);    
+                    if(!UpdatePreviousReceiptControl(sqlComm, MasterTran, WIPCostID, AllocAmount, AdjTranType))
+                        throw new InvalidOperationException(ErrorMsg);
                 }
                 sqlComm.Parameters.Clear();
 
@@ -1743,8 +1746,8 @@ namespace VelroZo
                     MasterTran = GetMasterTranID(sqlComm, DocID);
                     if(DocTranType == "Fees Journal")
                         ProrataFeesJournal(sqlComm, MasterTran, -AllocAmount);
-                    else
-                        UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, DocID, intClientID, intJobID, DocTranType), -AllocAmount, DocTranType);
+                    else if(!UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, DocID, intClientID, intJobID, DocTranType), -AllocAmount, DocTranType))
+                        throw new InvalidOperationException(ErrorMsg);
 
                     sqlComm.Parameters.Clear();
                     strSQL = "UPDATE Journal SET AllocAmount = AllocAmount - @AllocAmount ";
@@ -1765,8 +1768,8 @@ namespace VelroZo
                     MasterTran = GetMasterTranID(sqlComm, AdjID);
                     if(AdjTranType == "Fees Journal")
                         ProrataFeesJournal(sqlComm, MasterTran, -AllocAmount);
-                    else
-                        UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, AdjID, intClientID, intJobID, AdjTranType), -AllocAmount, AdjTranType);
+                    else if(!UpdatePreviousReceiptControl(sqlComm, MasterTran, GetWIPCostCentre(sqlComm, AdjID, intClientID, intJobID, AdjTranType), -AllocAmount, AdjTranType))
+                        throw new InvalidOperationException(ErrorMsg);
 
                     sqlComm.Parameters.Clear();
                     strSQL = "UPDATE WIP SET AllocAmount = AllocAmount - @AllocAmount ";
