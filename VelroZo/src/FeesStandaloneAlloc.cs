@@ -1999,12 +1999,13 @@ namespace VelroZo
             foreach(System.Data.DataRow dtr in dbtbl.Rows) {
                 int TranCostID = Convert.ToInt32(dtr["ID"]);
                 double Alloc_Amt = SetDoubleValue(dtr["TOALLOC"]);
-                UpdateFeesJournalControl(objSQlComm, TranCostID, Alloc_Amt);
+                if(!UpdateFeesJournalControl(objSQlComm, TranCostID, Alloc_Amt))
+                    throw new InvalidOperationException(ErrorMsg);
             }
         }
         /// <summary>
         /// Adds dblAllocAmt to one journal line. It returns false and disposes the shared command
-        /// on failure, and callers do not check the result.
+        /// on failure, and the caller then throws, so the allocation or its removal returns false.
         /// </summary>
         private bool UpdateFeesJournalControl(SqlCommand objSQlComm, int intID, double dblAllocAmt)
         {
