@@ -620,11 +620,11 @@ namespace VelroZo
         }
         /// <summary>
         /// Rebuilds allocated and discount amounts on WIP rows for one parent client, client and
-        /// job from the Allocation table. It then adds the per-journal totals onto Journal. Any
-        /// exception is swallowed, so a failure part way leaves earlier steps applied within
-        /// SaveTran.
+        /// job from the Allocation table. It then adds the per-journal totals onto Journal. On a
+        /// SqlException it leaves the message in ErrorMsg, rolls SaveTran back, closes the
+        /// connection and returns false.
         /// </summary>
-        public void RecalculateJournalAllocAmount(int intPCID, int intCID, int intJID)
+        public bool RecalculateJournalAllocAmount(int intPCID, int intCID, int intJID)
         {
             try
             {
@@ -722,7 +722,7 @@ namespace VelroZo
                 Application.DoEvents();
 
                 // Temp_JRNAlloc is not dropped beforehand. A copy left by a failed run makes this
-                // CREATE fail, and the catch then silently ends the method.
+                // CREATE fail, and the catch then rolls SaveTran back and returns false.
                 strSQLCommand = "CREATE TABLE Temp_JRNAlloc (JournalID int, Amount numeric(16,2), Discount numeric(16,2)) ";
                 sqlCom1.CommandText = strSQLCommand;
                 sqlCom1.ExecuteNonQuery();
@@ -751,9 +751,12 @@ namespace VelroZo
                 strSQLCommand = "DROP TABLE Temp_JRNAlloc ";
                 sqlCom1.CommandText = strSQLCommand;
                 sqlCom1.ExecuteNonQuery();
+                return true;
             }
-            catch
+            catch (SqlException ex)
             {
+                strErrMsg = ex.Message;
+                return RollbackSave();
             }
         }
         /// <summary>

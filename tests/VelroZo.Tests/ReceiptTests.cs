@@ -233,6 +233,22 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
+		public void RebuildThatFailsPartWaySaysSoAndUndoesItsWork()
+		{
+			// Two allocations of a bill whose sum is too large for the work table make a statement fail.
+			int c = RcFx.Client(out int j), bill = RcFx.TranID();
+			Db.Scalar("INSERT INTO WIP(JOURNALID, PARENTCLIENTID, CLIENTID, JOBID, TRANTYPE, TRANSUBTYPE, GROSSAMOUNT, ALLOCAMOUNT, ALLOCDISC) VALUES(@p0, @p1, @p1, @p2, 'Bill', 'Bills Raised', 150, 70, 0)", bill, c, j);
+			string alloc = "INSERT INTO ALLOCATION(DOCID, ADJID, CLIENTID, JOBID, AMOUNT, DISCOUNT) VALUES(@p0, @p1, @p2, @p3, 60000000000000, 0)";
+			Db.Scalar(alloc, bill, RcFx.TranID(), c, j);
+			Db.Scalar(alloc, bill, RcFx.TranID(), c, j);
+			var r = new Receipt { Connection = new SqlConnection(Db.ConnectionString) };
+			r.BeginTransaction();
+			Assert.False(r.RecalculateJournalAllocAmount(c, c, j));
+			Assert.Contains("overflow", r.ErrorMsg);
+			Assert.Equal(70, RcFx.Num("SELECT ALLOCAMOUNT FROM WIP WHERE JOURNALID=@p0", bill));
+		}
+
+		[Fact]
 		public void ListsAndLooksUpPostedReceipts()
 		{
 			int c = RcFx.Client(out int j);
