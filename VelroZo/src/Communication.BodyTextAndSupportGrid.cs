@@ -566,7 +566,7 @@ namespace VelroZo
 	        
 			strSQL = strComm + "  From Communication C " + strJoinClause;
 			
-            strSQL = strSQL + " Where " + strWhereClause;
+            if (strWhereClause.Length > 0) strSQL = strSQL + " Where " + strWhereClause;
 			
             strComm = "";
             strJoinClause = "";

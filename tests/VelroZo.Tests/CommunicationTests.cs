@@ -354,6 +354,9 @@ namespace VelroZo.Tests
 			Assert.True(CmFx.Has(t, mail), g.ErrorMsg);
 			Assert.Equal(new[] { task, mail }, t.Rows.Cast<DataRow>().Select(r => Convert.ToInt32(r["ID"])));
 			Assert.Equal("Y Actual", t.Rows[0]["ReadFlag1"] + " " + t.Rows[0]["Status"]);
+			using (CmFx.CloseMessages())
+				t = g.FetchGridDataSupport("All Communications", 0, f.Staff, true, 0);
+			Assert.True(CmFx.Has(t, mail) && CmFx.Has(t, task), g.ErrorMsg);
 		}
 
 		[Fact]
