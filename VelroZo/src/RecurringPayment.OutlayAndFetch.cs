@@ -140,11 +140,10 @@ namespace VelroZo
                 sqlComm.Parameters["@WIPCrID"].Value = WIPOutlayControlID;
                 sqlComm.Parameters["@Units"].Value = 0;
                 sqlComm.Parameters["@Rate"].Value = 0;
-                // The recurring WIP net figure carries the marked-up value, 115 in the example.
-                // The gross figure and the cost columns keep the plain cost of 100. Code that
-                // reads these rows has to expect net above gross here.
+                // The recurring WIP net and gross figures carry the marked-up value, 115 in the
+                // example, as no VAT is added. The cost columns keep the plain cost of 100.
                 sqlComm.Parameters["@NetAmount"].Value = dblmarkupamt;
-                sqlComm.Parameters["@GrossAmount"].Value = Amount;
+                sqlComm.Parameters["@GrossAmount"].Value = dblmarkupamt;
                 sqlComm.Parameters["@VatCode"].Value = "";
                 sqlComm.Parameters["@VATRate"].Value = 0;
                 sqlComm.Parameters["@VATAmount"].Value = 0;

@@ -743,10 +743,11 @@ namespace VelroZo
                 sqlComm.Parameters["@WIPCrID"].Value = WIPOutlayControlID;
                 sqlComm.Parameters["@Units"].Value = 0;
                 sqlComm.Parameters["@Rate"].Value = 0; 
-                // NetAmount carries the marked-up figure. GrossAmount and the Cost columns keep
-                // the supplier cost, and FetchLinkedOutlayData returns NetAmount as Amount.
+                // NetAmount and GrossAmount carry the marked-up figure, as no VAT is added. The
+                // Cost columns keep the supplier cost, and FetchLinkedOutlayData returns NetAmount
+                // as Amount.
                 sqlComm.Parameters["@NetAmount"].Value = dblMarkedUpAmount;
-                sqlComm.Parameters["@GrossAmount"].Value = Amount;
+                sqlComm.Parameters["@GrossAmount"].Value = dblMarkedUpAmount;
                 // SqlParameterCollection matches names without regard to case, so "@VatCode" finds
                 // the "@VATCode" parameter added above.
                 sqlComm.Parameters["@VatCode"].Value = "";

@@ -457,6 +457,18 @@ namespace VelroZo.Tests
 			Assert.True(g.InsertData(), g.ErrorMsg);
 		}
 
+		[Fact]
+		public void RecurringLinkedOutlay_GrossCarriesTheMarkup()
+		{
+			Pb.Nominal(); // Pb readies the Token row that the outlay batch number comes from
+			var p = new RecurringPayment { Connection = Db.Open(), ID = JobTests.NewRef() };
+			var r = new RecurringPurchaseInvoice { Connection = Db.Open(), ID = JobTests.NewRef() };
+			// cost 100 at 15 percent is 115, with no VAT
+			Assert.True(p.InsertLinkOutlayData(0, 0, 0, 0, 0, 0, 100, 100, 15, "p") && r.InsertLinkOutlayData(0, 0, 0, 0, 0, 0, 100, 100, "r", 15), p.ErrorMsg + r.ErrorMsg);
+			foreach (int id in new[] { p.ID, r.ID })
+				Assert.Equal(new[] { 115.0, 115, 100 }, new[] { "NetAmount", "GrossAmount", "CostGrossAmount" }.Select(c => Pb.Num("SELECT " + c + " FROM RecurringWIP WHERE LinkedOutlayRefID = @p0", id)));
+		}
+
 		// A payment template to the supplier, generated once; returns the payment's Master Control ID.
 		internal static int PaymentFor(int sup, int bank, double amount, string auto)
 		{
