@@ -1291,7 +1291,7 @@ namespace VelroZo
                 objCommand.Parameters["@RateSource"].Value = strRateSource;
                 if (intRateID == 0)
                     dblNetAmount = dblGrossAmount;
-                objCommand.Parameters["@NetAmount"].Value = dblGrossAmount;
+                objCommand.Parameters["@NetAmount"].Value = dblNetAmount;
                 objCommand.Parameters["@GrossAmount"].Value = dblGrossAmount;
                 objCommand.Parameters["@DiscPercent"].Value = dblDiscPercent;
                 objCommand.Parameters["@DiscAmount"].Value = dblDiscAmount;
@@ -1607,7 +1607,7 @@ namespace VelroZo
                 objCommand.Parameters["@Rate"].Value = dblRate;
                 objCommand.Parameters["@OriginalRate"].Value = dblOriginalRateAmount;
                 objCommand.Parameters["@RateSource"].Value = strRateSource;
-                objCommand.Parameters["@NetAmount"].Value = dblGrossAmount;
+                objCommand.Parameters["@NetAmount"].Value = dblNetAmount;
                 objCommand.Parameters["@GrossAmount"].Value = dblGrossAmount;
                 objCommand.Parameters["@DiscPercent"].Value = dblDiscPercent;
                 objCommand.Parameters["@DiscAmount"].Value = dblDiscAmount;

@@ -641,5 +641,21 @@ namespace VelroZo.Tests
             Db.Scalar("INSERT INTO WIPAllocation (WIPID, Amount) VALUES (@p0, 25), (@p0, 15)", t.ID);
             Assert.Equal(40, t.GetWIPAllocAmount(t.ID));
         }
+
+        [Fact]
+        public void EntryKeepsItsNetAmount()
+        {
+            int staff = NewStaff();
+            var c = NewClient();
+            var g = new GenerateTimesheet { Connection = Conn(), BrowseConnection = Conn(), StaffID = staff, LogonUser = staff, BatchID = 7, YrPrefix = 2026,
+                BatchNo = "2026 Week 7", PostDate = new DateTime(2026, 2, 10), BatchDate = new DateTime(2026, 2, 10), TranDate = new DateTime(2026, 2, 10),
+                ClientID = c.ID, RateID = 1, Units = 2, Rate = 50, GrossAmount = 100, NetAmount = 90, Passed = "No", RefNo = "R", Narration = "n" };
+            Assert.True(g.InsertData(), g.ErrorMsg);
+            Assert.Equal(90.0, Convert.ToDouble(Get("WIP", "NetAmount", g.ID)));
+            g.Units = 3; g.GrossAmount = 150; g.NetAmount = 140;
+            Assert.True(g.UpdateData(), g.ErrorMsg);
+            Assert.Equal(150.0, Convert.ToDouble(Get("WIP", "GrossAmount", g.ID)));
+            Assert.Equal(140.0, Convert.ToDouble(Get("WIP", "NetAmount", g.ID)));
+        }
     }
 }
