@@ -1140,10 +1140,11 @@ namespace VelroZo
 				dsA1.SelectCommand.Parameters["@TranDate"].Value = ReconcileDate;
 				dsA1.Fill(dsSingleReceiptReverse);
 				dsA1.Dispose();
-
+				xsqlConn.Close();
 			}
 			catch
 			{
+				xsqlConn.Close();
 			}
 		}
 

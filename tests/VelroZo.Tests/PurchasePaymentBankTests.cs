@@ -158,6 +158,10 @@ namespace VelroZo.Tests
 			Assert.True(r.UpdateData("Bank Transfer", "To", toLeg, t.TranID, "", "Yes", day), r.ErrorMsg);
 			Assert.Equal("Yes", Db.Scalar("SELECT Reconciled FROM Journal WHERE ID = @p0", toLeg));
 			Assert.Empty(r.FetchGridData(bank, day, "Unreconciled", false).Rows);
+			// A pool of two connections is enough for repeated fetches as long as each one opened is closed.
+			var small = new BankReconcilliation { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString + ";Max Pool Size=2;Connect Timeout=2") };
+			for (int i = 0; i < 3; i++)
+				Assert.Empty(small.FetchGridData(bank, day, "Unreconciled", false).Rows);
 			// both reconciliations take the one 'BT' lock
 			Assert.True(r.SetLock(), r.ErrorMsg);
 			var c = new ClientBankReconciliation { Connection = Db.Open(), UserID = 2 };
