@@ -1644,9 +1644,9 @@ namespace VelroZo
                         if (Convert.ToDouble(rdr["AccUnits"]) > 0) dblWIPHours = Convert.ToDouble(rdr["AccUnits"]);
                     }
                     rdr.Close();
-                    conn.Dispose();
-                    comm.Dispose();
                 }
+                conn.Dispose();
+                comm.Dispose();
                 if (dblWIPHours != 0)
                 {
                     // Rounds up so that partial days count in full. For example, Weekly with 35

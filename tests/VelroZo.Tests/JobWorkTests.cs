@@ -379,6 +379,25 @@ namespace VelroZo.Tests
 			new WorkScheduleDetail { Connection = Db.Open(), UserID = 1 }.CreateScheduleForClient("Staff", 0, 0, client, job.ID, new DateTime(2026, 1, 1), 0, 0, 0, prev);
 			Assert.Equal(old.WorkScheduleID, Convert.ToInt32(Db.Scalar("SELECT MAX(ID) FROM WorkSchedule WHERE ClientID=@p0 AND JobID=@p1", client, job.ID)));
 		}
+
+		[Fact]
+		public void GradePlanReturnsItsConnections()
+		{
+			int client = JobTests.NewRef();
+			var job = JobTests.NewJob(client, Db.Unique("P"));
+			int prev = JobTests.NewJob(client, Db.Unique("Q")).ID;
+			int a = AddressTests.NewStaff(Db.Unique("W")), b = AddressTests.NewStaff(Db.Unique("W"));
+			Db.Scalar("UPDATE Staff SET GradeID = CASE WHEN ID=@p0 THEN 1 ELSE 2 END WHERE ID IN (@p0, @p1)", a, b);
+			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 12, 600, 'Yes', 'L'), (@p0, @p1, @p3, 'Time', 5, 250, 'Yes', 'L')", client, prev, a, b);
+			Rows.Settings();
+			Db.Scalar("UPDATE Settings SET WIPHours = ISNULL(WIPHours, 35)");
+			var ws = new WorkSchedule { Connection = Db.Open(), ClientID = client, JobID = job.ID, Description = "Grades", UserID = 1 };
+			Assert.True(ws.InsertData(), ws.ErrorMsg);
+			// A pool of three connections is enough for the plan as long as each one opened for its days is closed.
+			var plan = new WorkScheduleDetail { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString + ";Max Pool Size=3;Connect Timeout=2"), WorkScheduleID = ws.WorkScheduleID, JobID = job.ID, UserID = 1 };
+			Assert.True(plan.CreatePlanFromLastYearData("Grade", 0, 0, client, prev, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
+			Assert.Equal(2, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", ws.WorkScheduleID)));
+		}
 	}
 
 	public class RatesExpenseTests
