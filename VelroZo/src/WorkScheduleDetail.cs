@@ -1176,6 +1176,7 @@ namespace VelroZo
                             sqlConn.Close();
                             sqlComm.Dispose();
                         }
+                        sqlRdr.Close();
                         return false;
                     }
                 }
@@ -1228,10 +1229,12 @@ namespace VelroZo
                                 sqlConn.Close();
                                 sqlComm.Dispose();
                             }
+                            sqlRdr.Close();
                             return false;
                         }
                     }
                 }
+                sqlRdr.Close();
                 // Commit and cleanup happen only when this method owns the transaction. A caller
                 // that owns it, such as CreateScheduleForClient, commits it itself.
                 if (boolInTransaction)
@@ -1239,7 +1242,6 @@ namespace VelroZo
                     sqlTran.Commit();
                     sqlTran.Dispose();
                     boolInTran = false;
-                    sqlRdr.Close();
                     sqlConn.Close();
                     sqlComm.Dispose();
                 }
@@ -1257,6 +1259,8 @@ namespace VelroZo
                     sqlConn.Close();
                     sqlComm.Dispose();
                 }
+                if (sqlRdr != null)
+                    sqlRdr.Close();
                 Cursor.Current = Cursors.Default;
                 return false;
             }
@@ -1452,7 +1456,8 @@ namespace VelroZo
         /// Returns an open reader of the client's posted time totals, grouped by the columns
         /// PlanType needs. The caller owns the reader. It runs on a connection of its own, opened
         /// from Connection's connection string, so it can be read while other commands run on
-        /// Connection. Returns null on error, with the message in ErrorMsg.
+        /// Connection; closing the reader closes that connection. Returns null on error, with the
+        /// message in ErrorMsg.
         /// </summary>
         public SqlDataReader GetLastYearData(string PlanType, int intGenClientID, int intGenJobID)
         {
@@ -1545,7 +1550,7 @@ namespace VelroZo
                     sqlComm.Parameters["@JobID"].Value = intGenJobID;
                 }
 
-                sqlRdr = sqlComm.ExecuteReader();
+                sqlRdr = sqlComm.ExecuteReader(CommandBehavior.CloseConnection);
                 Cursor.Current = Cursors.Default;
                 return sqlRdr;
             }

@@ -393,10 +393,14 @@ namespace VelroZo.Tests
 			Db.Scalar("UPDATE Settings SET WIPHours = ISNULL(WIPHours, 35)");
 			var ws = new WorkSchedule { Connection = Db.Open(), ClientID = client, JobID = job.ID, Description = "Grades", UserID = 1 };
 			Assert.True(ws.InsertData(), ws.ErrorMsg);
-			// A pool of three connections is enough for the plan as long as each one opened for its days is closed.
+			// A pool of three connections is enough for the plan, made again and again, as long as each one opened is closed.
 			var plan = new WorkScheduleDetail { Connection = new System.Data.SqlClient.SqlConnection(Db.ConnectionString + ";Max Pool Size=3;Connect Timeout=2"), WorkScheduleID = ws.WorkScheduleID, JobID = job.ID, UserID = 1 };
-			Assert.True(plan.CreatePlanFromLastYearData("Grade", 0, 0, client, prev, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
+			for (int i = 0; i < 3; i++)
+				Assert.True(plan.CreatePlanFromLastYearData("Grade", 0, 0, client, prev, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
 			Assert.Equal(2, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", ws.WorkScheduleID)));
+			for (int i = 0; i < 3; i++)
+				plan.CreateScheduleForClient("Grade", 0, 0, client, job.ID, new DateTime(2026, 1, 1), 0, 0, 0, prev);
+			Assert.Equal(2, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", plan.WorkScheduleID)));
 		}
 	}
 
