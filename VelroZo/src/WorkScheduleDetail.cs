@@ -1645,8 +1645,8 @@ namespace VelroZo
                     rdr = comm.ExecuteReader();
                     if (rdr.Read())
                     {
-                        // Staff with AccUnits of 0 or less keep the Settings hours.
-                        if (Convert.ToDouble(rdr["AccUnits"]) > 0) dblWIPHours = Convert.ToDouble(rdr["AccUnits"]);
+                        // Staff with no AccUnits, or AccUnits of 0 or less, keep the Settings hours.
+                        if (rdr["AccUnits"].ToString() != "" && Convert.ToDouble(rdr["AccUnits"]) > 0) dblWIPHours = Convert.ToDouble(rdr["AccUnits"]);
                     }
                     rdr.Close();
                 }

@@ -381,14 +381,14 @@ namespace VelroZo.Tests
 		}
 
 		[Fact]
-		public void GradePlanReturnsItsConnections()
+		public void PlansFromLastYearReturnTheirConnectionsAndCountDays()
 		{
 			int client = JobTests.NewRef();
 			var job = JobTests.NewJob(client, Db.Unique("P"));
 			int prev = JobTests.NewJob(client, Db.Unique("Q")).ID;
 			int a = AddressTests.NewStaff(Db.Unique("W")), b = AddressTests.NewStaff(Db.Unique("W"));
 			Db.Scalar("UPDATE Staff SET GradeID = CASE WHEN ID=@p0 THEN 1 ELSE 2 END WHERE ID IN (@p0, @p1)", a, b);
-			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 12, 600, 'Yes', 'L'), (@p0, @p1, @p3, 'Time', 5, 250, 'Yes', 'L')", client, prev, a, b);
+			Db.Scalar("INSERT INTO WIP (ClientID, JobID, StaffID, TranType, Units, GrossAmount, Passed, YearFlag) VALUES (@p0, @p1, @p2, 'Time', 40, 2000, 'Yes', 'L'), (@p0, @p1, @p3, 'Time', 5, 250, 'Yes', 'L')", client, prev, a, b);
 			Rows.Settings();
 			Db.Scalar("UPDATE Settings SET WIPHours = ISNULL(WIPHours, 35)");
 			var ws = new WorkSchedule { Connection = Db.Open(), ClientID = client, JobID = job.ID, Description = "Grades", UserID = 1 };
@@ -401,6 +401,12 @@ namespace VelroZo.Tests
 			for (int i = 0; i < 3; i++)
 				plan.CreateScheduleForClient("Grade", 0, 0, client, job.ID, new DateTime(2026, 1, 1), 0, 0, 0, prev);
 			Assert.Equal(2, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM WorkScheduleDtl WHERE WorkScheduleID=@p0", plan.WorkScheduleID)));
+			// A staff member's own hours set the days, or the Settings hours when none are set: 40 units at 35 take two days, 5 at 2 take three.
+			Db.Scalar("UPDATE Staff SET AccUnits = 2 WHERE ID=@p0", b);
+			Assert.True(plan.CreatePlanFromLastYearData("Staff", 0, 0, client, prev, new DateTime(2026, 1, 1), 0, 0, 0), plan.ErrorMsg);
+			string finish = "SELECT PlanFinishDate FROM WorkScheduleDtl WHERE WorkScheduleID=@p0 AND StaffID=@p1";
+			Assert.Equal(new DateTime(2026, 1, 2), Db.Scalar(finish, plan.WorkScheduleID, a));
+			Assert.Equal(new DateTime(2026, 1, 3), Db.Scalar(finish, plan.WorkScheduleID, b));
 		}
 	}
 
