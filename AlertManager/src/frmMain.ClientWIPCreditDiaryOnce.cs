@@ -854,10 +854,10 @@ namespace AlertManager
                 foreach (DataRow drNewData in dtNewData.Rows)
                 {
                     RelateFunctions.WriteToLogFile("Construct Diary data Just Once started");
-                    // This holds the ID of the staff member the task is
-                    // assigned to. All the staff, partner and manager lookups below are keyed on
-                    // it.
-                    AssignToID = Convert.ToInt32(drNewData.Field<int>("AssignToID"));
+                    // This holds the ID of the task's staff member (StaffID), by whose partner and
+                    // manager the caller grouped the task. All the staff, partner and manager lookups
+                    // below are keyed on it.
+                    AssignToID = Convert.ToInt32(drNewData.Field<int>("StaffID"));
                     strTaskType = Convert.ToString(drNewData.Field<string>("TaskType"));
                     strTaskDesc = Convert.ToString(drNewData.Field<string>("TaskDesc"));
                     dtStartDateTime = Convert.ToDateTime(drNewData.Field<DateTime>("StartDateTime"));
@@ -896,8 +896,8 @@ namespace AlertManager
                         //Send Partner Email
                         if (strPartnerEmail.Trim() != "" && strPartner == "Yes")
                         {
-                            // A partner who is also the assignee gets no separate partner entry
-                            // about their own task.
+                            // A partner who is also the task's staff member gets no separate partner
+                            // entry about their own task.
                             if (AssignToID != PartnerID)
                                 if (intRecCount == 1)
                                     strEmailBody = strEmailBody + ConstructDiaryEmailBody("Partner", strTaskType, dtStartDateTime, strPartnerName, strStaffName, strTaskDesc, ref strSub);
@@ -907,8 +907,8 @@ namespace AlertManager
                         //Send Manager Email
                         if (strManagerEmail.Trim() != "" && strManager == "Yes")
                         {
-                            // In the same way, a manager assigned to their own task is not also
-                            // told about it as a manager.
+                            // In the same way, a manager whose own task it is is not also told
+                            // about it as a manager.
                             if (AssignToID != ManagerID)
                                 if (intRecCount == 1)
                                     strEmailBody = strEmailBody + ConstructDiaryEmailBody("Manager", strTaskType, dtStartDateTime, strManagerName, strStaffName, strTaskDesc, ref strSub);

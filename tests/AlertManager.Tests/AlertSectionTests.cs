@@ -185,6 +185,17 @@ namespace AlertManager.Tests
             Delivered("spm", "Review " + w.T);
         }
 
+        // The task of the staff member, assigned to the manager: it goes to the staff member's partner and manager,
+        // under whom the pass groups it, about the staff member.
+        [Fact]
+        public void Diary_TaskAssignedToAnother_GoesToItsStaffMembersPartnerAndManager()
+        {
+            World.Settings("Diary", "Just Once", "Just Once", "Just Once");
+            World.Sql("UPDATE Task SET AssignToID = @p0 WHERE ClientID = @p1", w.M, w.C);
+            Pass();
+            Delivered("pm", "AMT Staff " + w.T + " has an upcoming Meeting Review " + w.T);
+        }
+
         [Fact]
         public void Deadlines_OutstandingDeadlineGoesToStaffPartnerAndManager()
         {
